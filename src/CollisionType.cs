@@ -1,0 +1,8 @@
+/// <summary>
+/// Tells handlers whether a contact just began or is continuing.
+/// </summary>
+public enum CollisionType
+{
+	CollisionEnter,
+	CollisionStay
+}

@@ -1,0 +1,12 @@
+using DralaLio;
+
+/// <summary>
+///** => Effect Base class
+/// </summary>
+public class Effect
+{
+    /// <summary>
+    /// The base effect has no DTO and returns null.
+    /// </summary>
+    public virtual EffectDTO GetEffectDTO() { return null; }
+}

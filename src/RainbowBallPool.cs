@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using DralaLio.BallComponent;
+using MoreMountains.CorgiEngine;
+using SharedData;
+
+/// <summary>
+/// Rainbow balls are handed to the player who currently owns the fewest balls.
+/// </summary>
+public class RainbowBallPool : BallPool
+{
+    public PlayerMatch GetNextPlayer()
+    {
+        // Only the first replacement bot is removed from the candidates.
+        List<PlayerMatch> players = new List<PlayerMatch>(SingletonMB<LevelManagerServer>.Instance.PlayersMatch);
+        for (int i = 0; i < players.Count; i++)
+        {
+            if (players[i].isReplacementBot)
+            {
+                players.RemoveAt(i);
+                break;
+            }
+        }
+        int[] countPerPlayers = new int[players.Count];
+        for (int i = 0; i < countPerPlayers.Length; i++)
+        {
+            countPerPlayers[i] = 0;
+        }
+        List<BallItem> ballItems = SingletonMB<LevelManagerServer>.Instance.Balls.Values.ToList();
+        for (int i = 0;i < ballItems.Count; i++)
+        {
+            BallOwner ballOwner = ballItems[i].BallOwner;
+            if(ballOwner  != null)
+            {
+                
+                // Counts owned balls per candidate. An owner missing from the list gives index -1.
+                int index = players.IndexOf(ballOwner.GetOwner());
+                countPerPlayers[index]++;
+            }
+        }
+        List<PlayerMatch> minBalls = new List<PlayerMatch>();
+      
+        // The starting minimum of 10 assumes every player owns fewer than 10 balls. If all own 10
+        // or more, minBalls stays empty.
+        int min = 10;
+        for (int i = 0; i < countPerPlayers.Length; i++)
+        {
+            if (countPerPlayers[i] < min)
+            {
+                min = countPerPlayers[i];
+                minBalls.Clear();
+                minBalls.Add(players[i]);
+            }
+            else if (countPerPlayers[i] == min)
+            {
+                minBalls.Add(players[i]);
+            }
+        }
+        
+        // Ties are broken by the lowest position in the player list. With counts [1, 0, 0], player
+        // index 1 is chosen.
+        int index2 = 10;
+
+        for (int i = 0; i < minBalls.Count; i++)
+        {
+            if (index2 > players.IndexOf(minBalls[i]))
+            {
+                index2 = players.IndexOf(minBalls[i]);
+            }
+        }
+
+        return players[index2];
+    }
+    public List<IPlayerMatch> pastSpawnOrder = new List<IPlayerMatch>();
+    public override BallItem SpawnBall(Vector3 position, Quaternion rotation, Vector3 dirForward = default(Vector3), Transform parent = null, bool worldPositionStays = true)
+    {
+        GameObject newBall = null;
+        TrySpawn(position, rotation, parent, worldPositionStays, out newBall);
+        BallItem ballItem = newBall.GetComponent<BallItem>();
+
+        PlayerMatch player = GetNextPlayer();
+
+        ballItem.BallOwner.SetOwner(player);
+        
+        UpdatePastSpawnOrder(player);
+
+        byte newId = BallIdGenerator.GetBallId(PreSpawnBallType.Rainbow);
+        ballItem.Init(newId, this);
+
+        return ballItem;
+    }
+
+    /// <summary>
+    /// Moves the player to the end of the list, so the list holds each player once, most recent
+    /// last.
+    /// </summary>
+    public void UpdatePastSpawnOrder(IPlayerMatch player)
+    {
+        if (pastSpawnOrder.Contains(player))
+        {
+            pastSpawnOrder.Remove(player);
+        }
+        pastSpawnOrder.Add(player);
+    }
+
+    public override void Reset()
+    {
+        base.Reset();
+        pastSpawnOrder.Clear();
+    }
+
+    /// <summary>
+    /// Calling GetNextPlayer here only reads the owner counts. No state changes.
+    /// </summary>
+    public override Color GetColor()
+    {
+        return GetNextPlayer().SetupData.colorPalette.mainBodyColor;
+    }
+}
