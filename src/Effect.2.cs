@@ -3,7 +3,7 @@ using DralaLio;
 /// <summary>
 ///** => Effect Base class
 /// </summary>
-public class Effect
+public partial class Effect
 {
     /// <summary>
     /// The base effect has no DTO and returns null.

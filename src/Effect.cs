@@ -4,7 +4,7 @@ using UnityEngine;
 /// A timed status effect. Non-charging effects activate directly. Charging effects build charge up
 /// to maxCharge, then self-activate for duration, and leak charge when not fed.
 /// </summary>
-public abstract class Effect
+public abstract partial class Effect
 {
     protected PlayerStateManager _playerState;
     protected PlayerItem _playerItem;
