@@ -5,6 +5,6 @@ public class BuildTests
     [Fact]
     public void GameAssemblyLoads()
     {
-        Assert.NotNull(typeof(UnityEngine.Placeholder).Assembly);
+        Assert.NotNull(typeof(UnityEngine.Physics).Assembly);
     }
 }
