@@ -1,4 +1,3 @@
-using MelneTia.FlowSociety.Clicker.Scripting;
 using DralaLio.BallComponent;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,4 @@
-using ClipperLib;
-using MelneTia.FlowSociety.Clicker.Scripting;
 using DG.Tweening;
-using LeanPool;
 using MoreMountains.Feedbacks;
 using DralaLio;
 using DralaLio.BallComponent;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Inputs;
 using DG.Tweening;
 using DralaLio;
 using DralaLio.BallComponent;
@@ -279,7 +278,7 @@ public class ImpactManager : SingletonMB<ImpactManager>
                 }
                 else
                 {
-                    destr.TakeImpact(item.BallSpeedState.priority, vec3Collision);
+                    destr.TakeImpact(item.BallSpeedState.priority, vec3Collision, null);
                 }
 
 

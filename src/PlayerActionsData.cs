@@ -3,6 +3,7 @@ using DralaLio.ActionEvent;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.PlayerLoop;
+using BallComponent = DralaLio.BallComponent;
 
 [CreateAssetMenu(fileName = "PlayerActionsData", menuName = "DralaLio/Player/PlayerActionsData")]
 public class PlayerActionsData : ScriptableObject

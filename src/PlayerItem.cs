@@ -4,7 +4,6 @@ using DralaLio.PlayerComponents;
 using UnityEngine;
 using MoreMountains.Tools;
 using MoreMountains.Feedbacks;
-using IsolatedMasterStateMachine;
 
 /// <summary>
 /// Server-side player character that composes the per-player components, drives their per-tick

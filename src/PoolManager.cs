@@ -5,20 +5,13 @@ using System.Collections.Generic;
 using System;
 using MoreMountains.TopDownEngine;
 using MoreMountains.Feedbacks;
-using UnityEngine.Rendering;
 using BrunoMikoski.AnimationSequencer;
-using UnityEngine.Windows;
 using System.Linq;
-using MoreMountains.CorgiEngine;
 using DralaLio.BallComponent;
-using Inputs;
 using UnityEngine.SceneManagement;
-using SharedData;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using Utils;
 using BallItem = DralaLio.BallComponent.BallItem;
-using Server;
 
 /// <summary>
 /// Owns the ball pools and drives ball spawning each server tick, and tracks every ball on stage so

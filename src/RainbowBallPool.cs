@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DralaLio.BallComponent;
-using MoreMountains.CorgiEngine;
-using SharedData;
 
 /// <summary>
 /// Rainbow balls are handed to the player who currently owns the fewest balls.
@@ -76,7 +74,7 @@ public class RainbowBallPool : BallPool
     public override BallItem SpawnBall(Vector3 position, Quaternion rotation, Vector3 dirForward = default(Vector3), Transform parent = null, bool worldPositionStays = true)
     {
         GameObject newBall = null;
-        TrySpawn(position, rotation, parent, worldPositionStays, out newBall);
+        TrySpawn(position, rotation, parent, worldPositionStays, ref newBall);
         BallItem ballItem = newBall.GetComponent<BallItem>();
 
         PlayerMatch player = GetNextPlayer();

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using SharedData;
 
 /// <summary>
 /// Builds the players and spawn points, then waits for every client to join before moving on.

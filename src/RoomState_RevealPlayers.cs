@@ -1,9 +1,7 @@
-using MoreMountains.CorgiEngine;
 using MoreMountains.TopDownEngine;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using Utils;
 
 /// <summary>
 /// Reveals the players one at a time in ascending Id order, then waits 1000 ms before the

@@ -1,4 +1,3 @@
-using SharedData;
 using System.Collections.Generic;
 public class RoomState_ShowScore : RoomStateBase
 {

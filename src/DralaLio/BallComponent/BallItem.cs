@@ -1,4 +1,3 @@
-using CysaNia;
 using System.Collections.Generic;
 using UnityEngine;
 

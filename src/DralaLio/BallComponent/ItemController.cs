@@ -2,7 +2,6 @@ using MoreMountains.Feedbacks;
 using DralaLio.PlayerComponents;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 
 namespace DralaLio.BallComponent
 {

@@ -1,4 +1,3 @@
-using CysaNia;
 using DralaLio.PlayerComponents;
 using DralaLio.SpecialRules;
 using MoreMountains.Feedbacks;

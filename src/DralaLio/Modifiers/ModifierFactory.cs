@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using ModifierDataType = global::ModifierDataType;
 
 namespace DralaLio.Modifiers
 {

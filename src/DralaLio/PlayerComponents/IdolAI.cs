@@ -1,4 +1,3 @@
-using Inputs;
 using DralaLio.Props;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using DralaLio.BallComponent;
 using DralaLio.SpecialRules;
-using DralaLio.Audio;
 using Random = UnityEngine.Random;
 
 namespace DralaLio.PlayerComponents

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using PhysicsController;
 using DralaLio.BallComponent;
 using UnityEngine;
-using DralaLio.Arrow;
-using DralaLio.Battle;
 
 namespace DralaLio.PlayerComponents
 {

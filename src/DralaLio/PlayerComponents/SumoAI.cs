@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DralaLio.Inputs;
 using UnityEngine;
 namespace DralaLio.PlayerComponents
 {

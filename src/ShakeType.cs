@@ -1,0 +1,7 @@
+/// <summary>
+/// Camera shake channels.
+/// </summary>
+public enum ShakeType
+{
+    death,
+}

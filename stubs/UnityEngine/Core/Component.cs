@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): the owner object,
+// its transform, tag and the GetComponent family forwarded to the GameObject; Behaviour.enabled.
+using System;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject gameObjectField;
+
+        public GameObject gameObject => gameObjectField;
+
+        public Transform transform => gameObjectField.transform;
+
+        public override string name
+        {
+            get => gameObjectField != null ? gameObjectField.name : base.name;
+            set { if (gameObjectField != null) gameObjectField.name = value; else base.name = value; }
+        }
+
+        public string tag
+        {
+            get => gameObjectField.tag;
+            set => gameObjectField.tag = value;
+        }
+
+        public bool CompareTag(string tag) => gameObjectField.tag == tag;
+
+        public T GetComponent<T>() => gameObjectField.GetComponent<T>();
+
+        public Component GetComponent(Type type) => gameObjectField.GetComponent(type);
+
+        public T[] GetComponents<T>() => gameObjectField.GetComponents<T>();
+
+        public T GetComponentInChildren<T>() => gameObjectField.GetComponentInChildren<T>(false);
+
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObjectField.GetComponentInChildren<T>(includeInactive);
+
+        public T[] GetComponentsInChildren<T>() => gameObjectField.GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectField.GetComponentsInChildren<T>(includeInactive);
+
+        public T GetComponentInParent<T>() => gameObjectField.GetComponentInParent<T>(false);
+
+        public T GetComponentInParent<T>(bool includeInactive) => gameObjectField.GetComponentInParent<T>(includeInactive);
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool enabledField = true;
+
+        public bool enabled
+        {
+            get => enabledField;
+            set
+            {
+                if (enabledField == value) return;
+                enabledField = value;
+                if (this is MonoBehaviour mb && !isDestroyed) UnityRuntime.EnabledChanged(mb);
+            }
+        }
+
+        public bool isActiveAndEnabled => enabledField && !isDestroyed && gameObjectField.activeInHierarchy;
+    }
+}
