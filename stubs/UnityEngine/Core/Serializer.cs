@@ -114,7 +114,8 @@ namespace UnityEngine
             }
             catch (MissingMethodException)
             {
-                return null;
+                // Unity's serializer builds such classes without running a constructor.
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             }
         }
 
