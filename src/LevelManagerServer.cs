@@ -45,7 +45,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
             set => _PlayersItem = value;
         }
-        public List<PlayerItem> TieBreakerPlayers;
+        public List<PlayerItem> TieBreakerPlayers = new List<PlayerItem>();
         public RoomStateBase RoomState;
 
         public event TickEvent OnTick;
@@ -495,6 +495,16 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
     private void Tick()
     {
+        // Bots and replacement bots have no client: each tick, a bot's input is what its
+        // AIController holds (an idle controller while it has no body or no brain running).
+        foreach (PlayerMatch player in PlayersMatch)
+        {
+            if (player.isBot || player.isReplacementBot)
+            {
+                TickInput input = player.PlayerItem != null ? player.PlayerItem.aiController.GetInput() : default(TickInput);
+                player.ReceiveInput(TickId, input, ProcessedTickId);
+            }
+        }
     }
 
     private bool GetTicks()

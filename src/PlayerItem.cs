@@ -102,6 +102,8 @@ public class PlayerItem : ComponentManager
         // name.
         Id = player.PlayerId; // Get id from server
         name = PlayerName;
+        // The prefab's asset is shared by every player; each player logs into its own copy.
+        ActionsData = Instantiate(ActionsData);
         ActionsData.Init(player);
         character.Init(this);
         playerEffectManager.Init(this);

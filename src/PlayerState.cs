@@ -23,7 +23,7 @@ public enum PlayerState
     Walking = Standing,
 
     // Rolling: the body rolls on its own velocity (PlayerController moves StrongRolling; the
-    // stick steers it in PlayerBallRollControl; PlayerItem.IsRolling reads Impact, ImpactBot).
+    // stick steers it in PlayerBallRollControl; PlayerItem.IsRolling reads Impact).
     // A Queue release sets Dash (PlayerQueue, SumoZone), a flipper sets Roll (ImpactManager), a
     // spawner tube launches a player in FLY (BallSpawner); PlayerStanding stands up out of Dash;
     // PlayerKick can kick from BallGrabbing and aims it along the roll; the bots' QuickPressRoll
@@ -35,7 +35,6 @@ public enum PlayerState
     FLY = StrongRolling,
     Fly = StrongRolling,
     Impact = StrongRolling,
-    ImpactBot = StrongRolling,
     BallGrabbing = StrongRolling,
     Rolling = StrongRolling,
     ROLL = StrongRolling,
@@ -56,14 +55,6 @@ public enum PlayerState
     GettingKicked_And_Standing,
     GettingKicked = GettingKicked_And_Standing,
 
-    // Stunned: StunEffect and FreezeEffect set STUNNED; PlayerKick, PlayerOrientation,
-    // PlayerPickable, PlayerQueue read Stun; FfaAI and PoolAI read Stunned, FootballAI the same
-    // slot as HIT.
-    Stun,
-    STUNNED = Stun,
-    Stunned = Stun,
-    HIT = Stun,
-
     // Frozen: FreezeEffect sets FREEZE; PlayerController slides the body in Freeze; PlayerItem
     // counts FreezeRoll as rolling.
     Freeze,
@@ -76,7 +67,21 @@ public enum PlayerState
 
     Queue,
     LightRolling,
+
+    // Stunned: a player knocked by an impact or a kick slides on the velocity it was given and
+    // cannot act; PlayerController slides the body in EndLimit and ends any stand-up push on
+    // entering it, as ApplyResult does before a stun. StunEffect and FreezeEffect set STUNNED;
+    // PlayerKick, PlayerOrientation, PlayerPickable, PlayerQueue read Stun; FfaAI and PoolAI read
+    // Stunned, FootballAI the same slot as HIT. PlayerItem.IsRolling counts the knocked body as
+    // ImpactBot, so it keeps the speed tier of the hit or kick (BallSpeedState drops the tier of
+    // a player entering any state that is not rolling, and GetKicked gives only a direction).
     EndLimit,
+    ImpactBot = EndLimit,
+    Stun = EndLimit,
+    STUNNED = EndLimit,
+    Stunned = EndLimit,
+    HIT = EndLimit,
+
     BURN,
     Charge,
     Pickup,

@@ -85,6 +85,8 @@ public class PoolManager : SingletonMB<PoolManager>, MMEventListener<DralaLioEve
         {
             BallIdGenerator.RemoveBallId(ballItem.pool.type, ballItem.Id);
         }
+
+        DralaLioEvent.Trigger(DralaLioEventTypes.BALLREMOVED);
     }
 
     float spawnBallDelay;

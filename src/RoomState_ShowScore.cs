@@ -18,5 +18,8 @@ public class RoomState_ShowScore : RoomStateBase
     {
         // Counts fixed tick steps, not measured time, so late ticks stretch the real duration.
         stateTimeCounterMS += TimeData.TickRateMs;
+        if (stateTimeCounterMS < stateDurationMS) return;
+
+        room.SetRoomState_NextRound();
     }
 }

@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.Debug (Unity engine): log calls write one line to Console.Out and raise
-// Application.logMessageReceived; drawing calls do nothing.
+// Stand-in for UnityEngine.Debug, ILogHandler and ILogger (Unity engine): log calls go through
+// Debug.unityLogger.logHandler, which a host may replace to decide what is printed. The default
+// handler writes one line to Console.Out and raises Application.logMessageReceived; drawing calls
+// do nothing.
 using System;
 
 namespace UnityEngine
@@ -13,16 +15,43 @@ namespace UnityEngine
         Exception = 4
     }
 
+    public interface ILogHandler
+    {
+        void LogFormat(LogType logType, Object context, string format, params object[] args);
+
+        void LogException(Exception exception, Object context);
+    }
+
+    public interface ILogger
+    {
+        ILogHandler logHandler { get; set; }
+    }
+
     public static class Debug
     {
-        public static void Log(object message) => Write(message?.ToString() ?? "Null", "", LogType.Log);
+        private sealed class Logger : ILogger
+        {
+            public ILogHandler logHandler { get; set; } = new ConsoleLogHandler();
+        }
 
-        public static void LogWarning(object message) => Write(message?.ToString() ?? "Null", "", LogType.Warning);
+        private sealed class ConsoleLogHandler : ILogHandler
+        {
+            public void LogFormat(LogType logType, Object context, string format, params object[] args)
+                => Write(string.Format(format, args), "", logType);
 
-        public static void LogError(object message) => Write(message?.ToString() ?? "Null", "", LogType.Error);
+            public void LogException(Exception exception, Object context)
+                => Write(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+        }
 
-        public static void LogException(Exception exception)
-            => Write(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+        public static ILogger unityLogger { get; } = new Logger();
+
+        public static void Log(object message) => unityLogger.logHandler.LogFormat(LogType.Log, null, "{0}", message?.ToString() ?? "Null");
+
+        public static void LogWarning(object message) => unityLogger.logHandler.LogFormat(LogType.Warning, null, "{0}", message?.ToString() ?? "Null");
+
+        public static void LogError(object message) => unityLogger.logHandler.LogFormat(LogType.Error, null, "{0}", message?.ToString() ?? "Null");
+
+        public static void LogException(Exception exception) => unityLogger.logHandler.LogException(exception, null);
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 

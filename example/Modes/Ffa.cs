@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Free-for-all: every player for themselves on a walled floor with holes. A player who drops in
+/// a hole loses a life and the last one to hit them scores a kill; a match ends when one player
+/// is left, and its round points are the kills (counted).
+/// </summary>
+public class Ffa : ModeSetup
+{
+    private const float SizeX = 20f;
+    private const float SizeZ = 14f;
+
+    public override MultiplayerGameMode GameMode => MultiplayerGameMode.Ffa;
+
+    public override void FillData(GameType game, MultiplayerModeData mode)
+    {
+        mode.multiplayerType = MultiplayerType.freeForAll;
+        mode.pointSystem = PointSystem.onKill;
+        mode.scoringSystem = ScoringSystem.counted;
+        mode.endCondition = EndCondition.onePlayerLeft;
+        mode.maxScore = 5;
+        mode.playerCanRespawn = true;
+        mode.playerHasLives = true;
+        mode.playerMaxLives = 2;
+        mode.usePoolPresets = true;
+        mode.sameModeForTieBreaker = true;
+        game.modeData.usePoolPresets = true;
+        // Balls also spawn on the player spawn points: fewer balls than those points keeps one
+        // free for a respawn.
+        foreach (PoolPresetData preset in game.modeData.poolPresets)
+        {
+            preset.minBallCount = 1;
+            preset.targetedBallCount = 2;
+            preset.maxBallCount = 3;
+        }
+        AddBallPool(game, "Ball", PreSpawnBallType.None);
+    }
+
+    public override void BuildLevel(int bodies)
+    {
+        // Pockets in the corners and halfway along the long sides.
+        List<Hole> holes = new List<Hole>();
+        foreach (float x in new[] { -SizeX / 2f + 1.2f, 0f, SizeX / 2f - 1.2f })
+        {
+            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
+            {
+                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
+            }
+        }
+        SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
+        SceneKit.Walls(SizeX, SizeZ);
+
+        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -2.5f), Character.FacingDirections.East);
+        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 2.5f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 2.5f), Character.FacingDirections.East);
+        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -2.5f), Character.FacingDirections.West);
+
+        SceneKit.BallSpawn(new Vector3(0f, 0.5f, 0f));
+        SceneKit.BallSpawn(new Vector3(-2.5f, 0.5f, 0f));
+        SceneKit.BallSpawn(new Vector3(2.5f, 0.5f, 0f));
+    }
+}

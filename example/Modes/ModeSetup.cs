@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+/// <summary>
+/// One game mode's part of the start: its data and its level. Each mode is one subclass in
+/// Modes/, named as the mode is on the command line (found by reflection).
+/// </summary>
+public abstract class ModeSetup
+{
+    public abstract MultiplayerGameMode GameMode { get; }
+
+    /// <summary>
+    /// The scene the mode's matches load (its one stage).
+    /// </summary>
+    public virtual string SceneName => GetType().Name;
+
+    /// <summary>
+    /// Chooses the mode's settings (type, points, scoring, end conditions, lives, rules, pools,
+    /// the props of GameDataLoader.Instance); every other value keeps the data classes' own
+    /// defaults. All the persistent holders exist by then.
+    /// </summary>
+    public abstract void FillData(GameType game, MultiplayerModeData mode);
+
+    /// <summary>
+    /// Builds the level of a loaded match scene (floor, walls, holes, spawn points, level
+    /// objects); bodies is the number of players who need a start.
+    /// </summary>
+    public abstract void BuildLevel(int bodies);
+
+    /// <summary>
+    /// The level's own data (LevelDataHolder).
+    /// </summary>
+    public virtual LevelData LevelData() => ScriptableObject.CreateInstance<LevelData>();
+
+    /// <summary>
+    /// The bots' profiles for this mode, one per level, with the data class's values.
+    /// </summary>
+    public virtual List<AIDifficultyData> Difficulties()
+    {
+        List<AIDifficultyData> list = new List<AIDifficultyData>();
+        foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
+        {
+            AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
+            data.gameMode = GameMode;
+            data.botLevel = level;
+            list.Add(data);
+        }
+        return list;
+    }
+
+    /// <summary>
+    /// Registers a ball pool and its ball with Addressables and makes the mode use them.
+    /// </summary>
+    protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f, BallModifierType preset = BallModifierType.None)
+    {
+        GameObject ball = Prefabs.Ball(ballName, preset);
+        Addressables.Register(ballName, ball);
+        Addressables.Register(ballName + "Pool", Prefabs.BallPool(ballName + "Pool", ballName, type, weight));
+        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
+        game.modeData.ballAvailable.Add(ball);
+    }
+
+    public static IEnumerable<Type> All() =>
+        typeof(ModeSetup).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(ModeSetup)) && !t.IsAbstract);
+
+    public static ModeSetup Find(string name)
+    {
+        Type type = All().FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
+        return type == null ? null : (ModeSetup)Activator.CreateInstance(type);
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+/// <summary>
+/// Issue 8: a short free-for-all from Start to game over through the start program's MatchHost.
+/// </summary>
+public class MatchTests
+{
+    [Fact]
+    public void FfaRunsToGameOverAndScoresFollowTheKills()
+    {
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = 1, Bots = 1, Seed = 3, MaxScore = 2 }, line => { });
+
+        Assert.True(result.GameOver);
+        Assert.Equal(new[]
+        {
+            "Initialisation", "PostCard", "CanFlipPostCard", "PostCardFlipped", "CanSkipFlipedPostCard",
+            "GameControlsDescription", "CanSkipGameControlsDescription", "RevealPlayers", "Countdown", "Running",
+            "Finished", "RevealScoreBoard", "ShowScore", "NextRound", "NonRandomMatch", "Initialisation",
+        }, result.States.Take(16));
+        Assert.Equal(new[] { "ShowScore", "NextRound", "GameOver" }, result.States.Skip(result.States.Count - 3));
+        Assert.DoesNotContain("TieBreaker", result.States);
+        Assert.Equal(result.States.Count(s => s == "ShowScore"), result.Rounds.Count);
+
+        // Counted scoring: a round's points are its kills; the game's score is their sum, capped
+        // at the max score, and the first in the final order reached it.
+        Assert.True(result.Rounds.Sum(r => r.Kills.Values.Sum()) > 0);
+        foreach (MatchResult.Round round in result.Rounds)
+            Assert.Equal(round.Kills, round.Points);
+        foreach (byte id in new byte[] { 0, 1 })
+            Assert.Equal(Math.Min(2, result.Rounds.Sum(r => r.Kills[id])), result.Scores[id]);
+        Assert.Equal(2, result.Scores[result.FinalOrder[0]]);
+
+        // Both bodies moved, rolled and kicked: the scripted player (0) and the bot (1).
+        foreach (byte id in new byte[] { 0, 1 })
+        {
+            Assert.True(result.Activity[id].Moved > 10f);
+            Assert.True(result.Activity[id].Rolls > 0);
+            Assert.True(result.Activity[id].Kicks > 0);
+        }
+    }
+}
