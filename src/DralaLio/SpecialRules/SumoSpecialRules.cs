@@ -26,7 +26,7 @@ namespace DralaLio.SpecialRules
 
         public override void OnStart()
         {
-
+            DralaLioEvent.Trigger(DralaLioEventTypes.OnStartFloorFall);
         }
 
         public override void OnTick()
