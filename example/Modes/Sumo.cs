@@ -5,10 +5,10 @@ using UnityEngine;
 
 /// <summary>
 /// Sumo: every player for themselves on a round floor of tiles, with no balls and no kicks. The
-/// players grow once spawned; a player rolling out of the ring is thrown outward and stunned, and
-/// whoever falls into the void is out, the kill going to the last one who hit them. Some seconds
-/// in, the floor tiles drop one by one from the edge inward. A match ends when one player is left,
-/// who takes the round's point.
+/// players grow once spawned; a player knocked or rolling out of the ring is thrown outward and
+/// stunned, and whoever falls into the void is out for the match (no respawn), the kill going to
+/// the last one who hit them. Two seconds in, the floor tiles start to drop one by one from the
+/// edge inward. A match ends when one player is left, who takes the round's point.
 /// </summary>
 public class Sumo : ModeSetup
 {
@@ -25,13 +25,14 @@ public class Sumo : ModeSetup
         mode.scoringSystem = ScoringSystem.SURVIVOR;
         mode.endCondition = EndCondition.onePlayerLeft;
         mode.maxScore = 3;
+        mode.playerCanRespawn = false;
         mode.sameModeForTieBreaker = true;
         mode.specialRules.Add(ScriptableObject.CreateInstance<SumoSpecialRules>());
     }
 
     public override void BuildLevel(int bodies)
     {
-        // The ring: players leaving it are thrown outward.
+        // The ring: a player leaving it other than on foot (or kicking) is thrown outward.
         GameObject ring = SceneKit.Make("SumoZone", new Vector3(0f, 1f, 0f));
         CapsuleCollider zone = ring.AddComponent<CapsuleCollider>();
         zone.radius = RingRadius;
