@@ -7,5 +7,7 @@ public enum BallModifierType
     Neutral,
     Spike,
     SpikeBall,
-    NeutralSpike
+    NeutralSpike,
+    // The hot potato a ball carries from its holder (the HotPotato modifier data's bmType).
+    HotPotato
 }

@@ -409,9 +409,8 @@ namespace DralaLio.PlayerComponents
                     strategy = Strategy.Attack;
                     return;
                 }
-                // The target is only replaced when one is already set. If targetPlayer is still
-                // null here, the position read below has nothing to read.
-                if (targetPlayer != null)
+                // A target is picked when none is set yet, so the position read below has one.
+                if (targetPlayer == null)
                 {
                     targetPlayer = this.SelectBestPlayer(this.aiController.GetPlayersOnStage());
                 }
@@ -1126,7 +1125,7 @@ namespace DralaLio.PlayerComponents
         /// Gives an immediate new heading when a ball is removed, without waiting for the next
         /// tick.
         /// </summary>
-        public void OnBallRemoved()
+        public override void OnBallRemoved()
         {
             SetRandomPosAsNewTarget();
             UpdateJoystickDirBasedOnTarget();

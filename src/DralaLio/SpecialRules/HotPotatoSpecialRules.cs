@@ -40,7 +40,8 @@ namespace DralaLio.SpecialRules
 
         /// <summary>
         /// Reset must run first, since the asset keeps its values from the last match. Replacement
-        /// bots are not counted in playersCountOnStart.
+        /// bots, and players without a body (left out of a tie breaker), are not counted in
+        /// playersCountOnStart.
         /// </summary>
         public override void OnStart()
         {
@@ -57,7 +58,7 @@ namespace DralaLio.SpecialRules
 
             foreach (PlayerMatch player in levelManager.Players.Values)
             {
-                if (player.isReplacementBot)
+                if (player.isReplacementBot || player.PlayerItem == null)
                 {
                     playersCountOnStart--;
                 }
