@@ -6,9 +6,6 @@ using UnityEngine;
 using UnityEngine.PlayerLoop;
 using Xunit;
 
-// The engine stand-in is one static world: tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// Drives a free-for-all level of the start program frame by frame, the way its clients do (two
 /// scripted players, no bots), so a test can act on the level's objects once play runs.
