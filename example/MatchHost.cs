@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MoreMountains.Tools;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.PlayerLoop;
@@ -17,6 +18,8 @@ public class MatchOptions
     public string InputScript;
     /// <summary>Overrides the mode's maxScore when set.</summary>
     public int? MaxScore;
+    /// <summary>Overrides the mode's time of play (MultiplayerModeData.gameDuration, seconds) when set.</summary>
+    public float? Time;
     public BotLevel BotLevel = BotLevel.Medium;
     public bool Snapshots;
     public int MaxFrames = 200000;
@@ -29,6 +32,8 @@ public class MatchResult
         /// <summary>Kills and round points per player id, as the round ended (ShowScore).</summary>
         public Dictionary<byte, int> Kills = new Dictionary<byte, int>();
         public Dictionary<byte, int> Points = new Dictionary<byte, int>();
+        /// <summary>Goals per team in team goal modes (LevelManagerServer.GetTeamWithScores).</summary>
+        public Dictionary<Team, float> TeamGoals = new Dictionary<Team, float>();
     }
 
     public List<string> Lines = new List<string>();
@@ -61,6 +66,11 @@ public static class MatchHost
     {
         private readonly Action<string> print;
         private readonly bool snapshots;
+        /// <summary>
+        /// Warnings and errors already printed, with how often each came again since (collapsed, as
+        /// Unity's console can).
+        /// </summary>
+        public readonly Dictionary<string, int> Repeats = new Dictionary<string, int>();
 
         public HostLog(Action<string> print, bool snapshots)
         {
@@ -71,8 +81,13 @@ public static class MatchHost
         public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
         {
             string message = string.Format(format, args);
-            if (logType != LogType.Log)
+            if (logType != LogType.Log && Repeats.ContainsKey(logType + ": " + message))
+                Repeats[logType + ": " + message]++;
+            else if (logType != LogType.Log)
+            {
+                Repeats[logType + ": " + message] = 0;
                 print(logType + ": " + message);
+            }
             else if (message.StartsWith("[Sender] ") && (snapshots || !message.StartsWith("[Sender] SendGameState(")))
                 print(message);
         }
@@ -81,6 +96,27 @@ public static class MatchHost
         {
             string at = exception.StackTrace?.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => !l.StartsWith("at System.")) ?? "";
             print("Exception: " + exception.GetType().Name + ": " + exception.Message + " " + at);
+        }
+    }
+
+    /// <summary>
+    /// Prints the match clock's events: time up (TimeOut) and the end of the extra time.
+    /// </summary>
+    private class ClockLog : MMEventListener<DralaLioEvent>
+    {
+        private readonly Action<string> print;
+
+        public ClockLog(Action<string> print)
+        {
+            this.print = print;
+        }
+
+        public void OnMMEvent(DralaLioEvent dralaLioEvent)
+        {
+            if (dralaLioEvent.EventType == DralaLioEventTypes.TimeOut)
+                print("[Event] TimeOut");
+            else if (dralaLioEvent.EventType == DralaLioEventTypes.GameEndAnnouncementStart)
+                print("[Event] GameEndAnnouncementStart");
         }
     }
 
@@ -99,7 +135,10 @@ public static class MatchHost
             print(line);
         };
         ILogHandler previousLog = Debug.unityLogger.logHandler;
-        Debug.unityLogger.logHandler = new HostLog(emit, options.Snapshots);
+        HostLog log = new HostLog(emit, options.Snapshots);
+        Debug.unityLogger.logHandler = log;
+        ClockLog clock = new ClockLog(emit);
+        clock.MMEventStartListening();
         try
         {
             EngineLoop.Reset(options.Seed);
@@ -133,20 +172,32 @@ public static class MatchHost
             result.GameOver = podium && result.States.Contains("GameOver");
             List<PlayerMatchInfo> infos = MatchInfoHolder.Instance.GetMatchInfo().PlayersInfos;
             string Name(byte id) => infos.First(p => p.PlayerId == id).Name;
+            // With a team score panel the game's scores are kept per team.
+            bool teamScores = GameType.Instance.gameModeData.CompareMultiplayerType(MultiplayerType.teamWork) && GameType.Instance.gameModeData.displayTeamScorePanel;
+            string ScoreName(byte key) => teamScores ? TeamName((Team)key) : Name(key);
+            foreach (var repeat in log.Repeats.Where(r => r.Value > 0))
+                emit(repeat.Key + " (" + repeat.Value + " more times)");
             emit(result.GameOver ? "Game over after " + result.Rounds.Count + " rounds." : "Stopped after " + options.MaxFrames + " frames, without game over.");
             for (int i = 0; i < result.Rounds.Count; i++)
                 emit("Round " + (i + 1) + ": kills " + string.Join(", ", result.Rounds[i].Kills.Select(k => Name(k.Key) + " " + k.Value))
-                    + "; points " + string.Join(", ", result.Rounds[i].Points.Select(k => Name(k.Key) + " " + k.Value)));
+                    + "; points " + string.Join(", ", result.Rounds[i].Points.Select(k => Name(k.Key) + " " + k.Value))
+                    + (result.Rounds[i].TeamGoals.Count > 0 ? "; team goals " + string.Join(", ", result.Rounds[i].TeamGoals.OrderBy(t => t.Key).Select(t => TeamName(t.Key) + " " + t.Value)) : ""));
             emit("Activity: " + string.Join(", ", result.Activity.OrderBy(a => a.Key).Select(a => Name(a.Key) + " moved " + a.Value.Moved.ToString("0") + " m, rolled " + a.Value.Rolls + ", kicked " + a.Value.Kicks)));
-            emit("Final scores: " + string.Join(", ", result.Scores.Select(s => Name(s.Key) + " " + s.Value)));
-            emit("Final order: " + string.Join(", ", result.FinalOrder.Select(Name)));
+            emit("Final scores: " + string.Join(", ", result.Scores.Select(s => ScoreName(s.Key) + " " + s.Value)));
+            emit("Final order: " + string.Join(", ", result.FinalOrder.Select(ScoreName)));
             return result;
         }
         finally
         {
             Debug.unityLogger.logHandler = previousLog;
+            clock.MMEventStopListening();
         }
     }
+
+    /// <summary>
+    /// A playing team's name (Team has several names for each of them).
+    /// </summary>
+    private static string TeamName(Team team) => team == Team.Red ? "Red" : team == Team.Blue ? "Blue" : team.ToString();
 
     /// <summary>
     /// The objects kept across scenes: the game type with its data, the match info with the
@@ -180,6 +231,8 @@ public static class MatchHost
         setup.FillData(game, mode);
         if (options.MaxScore.HasValue)
             mode.maxScore = options.MaxScore.Value;
+        if (options.Time.HasValue)
+            mode.gameDuration = options.Time.Value;
         game.SetMutliplayerGameModeData(mode);
         inventory.MultiplayerModes.Add(mode);
 
@@ -280,6 +333,8 @@ public static class MatchHost
                     round.Kills[player.PlayerId] = player.PlayerStats.kills;
                     round.Points[player.PlayerId] = player.PlayerStats.finalScore;
                 }
+                if (level.GameModeData.CompareMultiplayerType(MultiplayerType.teamWork))
+                    round.TeamGoals = level.GetTeamWithScores();
                 result.Rounds.Add(round);
             }
         }

@@ -38,7 +38,6 @@ public enum DralaLioEventTypes
     OnTutoEndRound,
 
     // Special rules, props and floor
-    OnBasePhaseEnded,
     GameEndAnnouncementStart,
     OnStartFloorFall,
 
@@ -57,6 +56,8 @@ public enum DralaLioEventTypes
     NewMatch = GameBegin,
     // StartGame raises StartCountDown as play starts; AIController starts its bot on COUNTDOWN_START.
     COUNTDOWN_START = StartCountDown,
+    // RoomState_Running raises TimeOut when the mode's time is up; SpecialRulesManager runs the rules' OnTimeOut on OnBasePhaseEnded, the end of the base phase of play.
+    OnBasePhaseEnded = TimeOut,
     // SpecialRulesManager runs the rules' OnStart on ReidStart.
     ReidStart = StartCountDown,
     // IdolServer lets the idol be picked up from RulesLaunched.

@@ -86,10 +86,12 @@ public class GameManager : SingletonMB<GameManager>
             for (int i = 0; i < players.Count; i++)
             {
                 // The ContainsKey check keeps a score that already exists from being reset to
-                // zero.
-                if (!players[i].isReplacementBot && !scores.ContainsKey(players[i].PlayerId))
+                // zero. With a team score panel the scores are kept per team, as GetFinalScore
+                // gives them.
+                byte key = gameType.gameModeData.CompareMultiplayerType(MultiplayerType.TEAM_VS) && gameType.gameModeData.displayTeamScorePanel ? (byte)players[i].Team : players[i].PlayerId;
+                if (!players[i].isReplacementBot && !scores.ContainsKey(key))
                 {
-                    scores.Add(players[i].PlayerId, 0);
+                    scores.Add(key, 0);
                 }
             }
         }

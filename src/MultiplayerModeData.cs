@@ -29,6 +29,17 @@ public class MultiplayerModeData : ScriptableObject
     public bool timeOutTriggerEndOfGame;
     public bool displayTeamScorePanel;
 
+    [Header("Time")]
+    /// <summary>
+    /// Seconds of play before time is up (TimeOut, the end of the base phase); 0 plays without a
+    /// time limit.
+    /// </summary>
+    public float gameDuration;
+    /// <summary>
+    /// Seconds of extra time after that, at the end of which GameEndAnnouncementStart is raised.
+    /// </summary>
+    public float extraTimeDuration;
+
     [Header("Players")]
     public bool playerCanRespawn;
     public bool playerHasLives;

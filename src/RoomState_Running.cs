@@ -11,4 +11,26 @@ public class RoomState_Running : RoomStateBase
         room.StartGame();
         room.Sender.UpdateState(GameState.Running);
     }
+
+    uint stateTimeCounterMS = 0;
+
+    /// <summary>
+    /// The mode's clock: TimeOut once gameDuration has been played, then GameEndAnnouncementStart
+    /// at the end of the extra time. A mode without a duration plays without a time limit.
+    /// </summary>
+    public override void Tick()
+    {
+        if (room.GameModeData.gameDuration <= 0)
+            return;
+
+        uint timeOutMS = (uint)(room.GameModeData.gameDuration * 1000);
+        uint extraTimeOutMS = timeOutMS + (uint)(room.GameModeData.extraTimeDuration * 1000);
+        uint previousMS = stateTimeCounterMS;
+        stateTimeCounterMS += TimeData.TickRateMs;
+
+        if (previousMS < timeOutMS && stateTimeCounterMS >= timeOutMS)
+            DralaLioEvent.Trigger(DralaLioEventTypes.TimeOut);
+        if (previousMS < extraTimeOutMS && stateTimeCounterMS >= extraTimeOutMS)
+            DralaLioEvent.Trigger(DralaLioEventTypes.GameEndAnnouncementStart);
+    }
 }

@@ -1,0 +1,177 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+/// <summary>
+/// What the two-team goal modes (Football, MatchPoint) share: the two teams, a field split at
+/// x = 0 with team Red's side at x &lt; 0 and Blue's at x &gt; 0, a goal hole at each end that
+/// scores for the team attacking it, the side spawn points, and the spawn tubes the golden ball
+/// (and the tennis serves) come through. A match is played against the clock; the team that
+/// wins it takes the podium's top points, which end the game.
+/// </summary>
+public abstract class TeamGoalMode : ModeSetup
+{
+    protected const float SizeX = 20f;
+    protected const float SizeZ = 12f;
+
+    /// <summary>
+    /// A team match on goals: teams dealt on the level's sides, the team's goals summed on a team
+    /// score panel, a podium at the end of time (the winners 3, the others 2) and a game over at 3.
+    /// The rules decide the end of time, so neither the level manager's time-out nor its golden
+    /// goal is used.
+    /// </summary>
+    protected static void FillTeamMatch(GameType game, MultiplayerModeData mode, float duration, float extraTime)
+    {
+        mode.multiplayerType = MultiplayerType.teamWork;
+        mode.pointSystem = PointSystem.onGoal;
+        mode.scoringSystem = ScoringSystem.PODIUM;
+        mode.displayTeamScorePanel = true;
+        mode.maxScore = 3;
+        mode.gameDuration = duration;
+        mode.extraTimeDuration = extraTime;
+        mode.playerCanRespawn = true;
+        mode.playerHasLives = false;
+        mode.respawnDelay = 2f;
+
+        TeamSetupData red = ScriptableObject.CreateInstance<TeamSetupData>();
+        red.name = "Red";
+        red.teamId = (byte)Team.Red;
+        TeamSetupData blue = ScriptableObject.CreateInstance<TeamSetupData>();
+        blue.name = "Blue";
+        blue.teamId = (byte)Team.Blue;
+        game.gameGeneralData.teamSetupDatas = new[] { red, blue };
+    }
+
+    /// <summary>
+    /// The walled field, with a goal mouth of the given width in the middle of each end wall and,
+    /// behind it, a walled pocket over the goal hole, out of the stage bound the bots pick their
+    /// places in. The goal at x &lt; 0 (behind Red's side) scores for Blue, the one at x &gt; 0
+    /// for Red.
+    /// </summary>
+    protected static void Field(float mouthWidth, float pocketDepth)
+    {
+        SceneKit.Floor(SizeX, SizeZ);
+        const float height = 2f;
+        const float thickness = 1f;
+        SceneKit.Wall(new Vector3(0f, height / 2f, SizeZ / 2f + thickness / 2f), new Vector3(SizeX + 2f * thickness, height, thickness));
+        SceneKit.Wall(new Vector3(0f, height / 2f, -SizeZ / 2f - thickness / 2f), new Vector3(SizeX + 2f * thickness, height, thickness));
+        float postLength = (SizeZ - mouthWidth) / 2f;
+        float postZ = (SizeZ + mouthWidth) / 4f;
+        float pocketX = SizeX / 2f + pocketDepth / 2f;
+        foreach (float side in new[] { -1f, 1f })
+        {
+            SceneKit.Wall(new Vector3(side * (SizeX / 2f + thickness / 2f), height / 2f, postZ), new Vector3(thickness, height, postLength));
+            SceneKit.Wall(new Vector3(side * (SizeX / 2f + thickness / 2f), height / 2f, -postZ), new Vector3(thickness, height, postLength));
+            SceneKit.Wall(new Vector3(side * (SizeX / 2f + pocketDepth + thickness / 2f), height / 2f, 0f), new Vector3(thickness, height, mouthWidth + 2f * thickness));
+            SceneKit.Wall(new Vector3(side * pocketX, height / 2f, (mouthWidth + thickness) / 2f), new Vector3(pocketDepth, height, thickness));
+            SceneKit.Wall(new Vector3(side * pocketX, height / 2f, -(mouthWidth + thickness) / 2f), new Vector3(pocketDepth, height, thickness));
+        }
+        Goal(0, -pocketX, mouthWidth, pocketDepth, Team.Blue);
+        Goal(1, pocketX, mouthWidth, pocketDepth, Team.Red);
+    }
+
+    /// <summary>
+    /// A goal: a hole filling the pocket, always a goal, whose balls score for the team given.
+    /// </summary>
+    protected static Hole Goal(byte id, float x, float width, float depth, Team scoringTeam)
+    {
+        Hole hole = SceneKit.Hole(id, x, 0f, depth / 2f);
+        ((BoxCollider)hole.mySpace).size = new Vector3(depth, 2f, width);
+        hole.isGoal = true;
+        hole.assignedTeam = scoringTeam;
+        hole.alwaysGiveToAssignedTeam = true;
+        return hole;
+    }
+
+    /// <summary>
+    /// Two start points per team on its own side, facing the other side.
+    /// </summary>
+    protected static void SideSpawns(float x, float z)
+    {
+        foreach (float side in new[] { -1f, 1f })
+        {
+            SideSpawn(new Vector3(-x, 0.5f, side * z), Team.Red);
+            SideSpawn(new Vector3(x, 0.5f, side * z), Team.Blue);
+        }
+    }
+
+    protected static PlayerSpawnPoint SideSpawn(Vector3 position, Team team)
+    {
+        PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, position.x < 0f ? Character.FacingDirections.East : Character.FacingDirections.West);
+        spawn.teamAssigned = team;
+        spawn.name = "PlayerSpawnPoint" + team;
+        return spawn;
+    }
+
+    /// <summary>
+    /// A spawn tube in the long wall at z = ±SizeZ/2 over x, on a team's side (or none), that
+    /// launches its balls into the field: the ball waits at the pre-spawn point, below the floor
+    /// behind the wall (out of the bots' sight), the repealer clears the exit, and the ball
+    /// leaves the exit along the tube's right.
+    /// </summary>
+    protected static BallSpawner Tube(byte id, float x, bool top, Team team)
+    {
+        float wallZ = SizeZ / 2f * (top ? 1f : -1f);
+        Vector3 exit = new Vector3(x, 0.5f, wallZ - (top ? 1f : -1f));
+        Vector3 launch = top ? Vector3.back : Vector3.forward;
+
+        GameObject go = SceneKit.Make("Tube" + id, exit);
+        go.transform.rotation = Quaternion.LookRotation(Vector3.Cross(launch, Vector3.up));
+        go.AddComponent<SphereCollider>().isTrigger = true;
+        go.GetComponent<SphereCollider>().radius = 0.8f;
+        BallSpawner tube = go.AddComponent<BallSpawner>();
+        tube.radius = 0.8f;
+        tube.Id = id;
+        tube.teamAssigned = team;
+        tube.speedOnSpawn = 8f;
+        tube.spawnPoint = SceneKit.Make("SpawnPoint", exit, go.transform).transform;
+
+        Vector3 waiting = new Vector3(x, -1f, wallZ + (top ? 2f : -2f));
+        tube.preSpawnPoint = SceneKit.Make("PreSpawnPoint", waiting, go.transform).transform;
+        GameObject pad = SceneKit.Make("TubePad", waiting + new Vector3(0f, -1f, 0f));
+        pad.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+
+        GameObject detector = SceneKit.Make("BallDetector", exit, go.transform);
+        SphereCollider area = detector.AddComponent<SphereCollider>();
+        area.isTrigger = true;
+        area.radius = 1.5f;
+        BallDetector ballDetector = detector.AddComponent<BallDetector>();
+        BallRepealer repealer = detector.AddComponent<BallRepealer>();
+        SceneKit.Set(repealer, "ballDetector", ballDetector);
+        SceneKit.Set(repealer, "maxPushForce", 8f);
+        SceneKit.Set(repealer, "playerStunDuration", 0.5f);
+        SceneKit.Set(tube, "ballRepealer", repealer);
+        return tube;
+    }
+
+    private static Transform poolHolder;
+
+    /// <summary>
+    /// Registers a ball and a pool of type T that spawns it, and makes the mode use them: as
+    /// Prefabs.BallPool does, under an inactive root kept across scenes. A pool that is not random
+    /// spawns only on request (the golden ball for the golden goal).
+    /// </summary>
+    protected static T AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool
+    {
+        if (poolHolder == null)
+        {
+            GameObject root = new GameObject("ModePools");
+            root.SetActive(false);
+            Object.DontDestroyOnLoad(root);
+            poolHolder = root.transform;
+        }
+        GameObject ball = Prefabs.Ball(ballName);
+        Addressables.Register(ballName, ball);
+        GameObject go = new GameObject(ballName + "Pool");
+        go.transform.SetParent(poolHolder, false);
+        T pool = go.AddComponent<T>();
+        pool.type = type;
+        pool.weight = 1f;
+        pool.canBeRandomlySpawn = random;
+        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
+        Addressables.Register(go.name, go);
+        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(go.name)).ToArray();
+        game.modeData.ballAvailable.Add(ball);
+        return pool;
+    }
+}
