@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DralaLio.BallComponent;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issues 10 and 11: Football and MatchPoint team matches through the start program's MatchHost.
+/// The players are scripted and idle, so the only goals are the ones a test drops into a goal:
+/// a ball on the field is put over the goal hole and falls in, and the game's own code (Hole,
+/// HolesManager, AddScoreToTeam, the rules, the match clock) does the rest.
+/// </summary>
+public class TeamGoalTests
+{
+    private class Match
+    {
+        public MatchResult Result;
+        public readonly List<string> Lines = new List<string>();
+    }
+
+    /// <summary>
+    /// Runs a match of two idle scripted players; onTick sees the level on every world tick.
+    /// </summary>
+    private static Match Play(string mode, float time, Action<LevelManagerServer> onTick, int frames = 6000, Action<string> onLine = null)
+    {
+        Match match = new Match();
+        LevelManagerServer hooked = null;
+        MatchOptions options = new MatchOptions { Mode = mode, Players = 2, Bots = 0, Seed = 5, InputScript = "", Time = time, MaxFrames = frames };
+        match.Result = MatchHost.Run(options, line =>
+        {
+            match.Lines.Add(line);
+            onLine?.Invoke(line);
+            LevelManagerServer level = LevelManagerServer.Instance;
+            if (level != null && level != hooked)
+            {
+                hooked = level;
+                level.OnTick += () => onTick(level);
+            }
+        });
+        return match;
+    }
+
+    /// <summary>
+    /// The ball in play (on the field, not waiting in a tube), or null.
+    /// </summary>
+    private static BallItem BallInPlay(LevelManagerServer level) =>
+        level.Balls.Values.FirstOrDefault(b => b.transform.position.y > 0f && b.gameObject.activeSelf);
+
+    /// <summary>
+    /// Puts the ball over the goal that scores for the team; it falls into the hole.
+    /// </summary>
+    private static void Sink(BallItem ball, LevelManagerServer level, Team scoringTeam)
+    {
+        Hole goal = level.HolesManager.Holes.Values.First(h => h.assignedTeam == scoringTeam);
+        ball.ItemController.SetTheoreticalVelocity(Vector3.zero);
+        ball.transform.position = goal.transform.position + new Vector3(0f, 2f, 0f);
+    }
+
+    private static byte PlayerOf(LevelManagerServer level, Team team) => level.PlayersMatch.First(p => p.Team == team).PlayerId;
+
+    [Fact]
+    public void FootballGoalScoresForTheTeamThenPlayersAndBallAreReset()
+    {
+        bool sunk = false;
+        byte redId = 0;
+        Vector3 startOfRed = default;
+        Dictionary<Team, float> afterGoal = null;
+        Vector3? kickOff = null;
+        Vector3 redAtKickOff = default;
+        Match match = Play("Football", 6f, level =>
+        {
+            if (level.State.Value != GameState.Running)
+                return;
+            PlayerItem red = level.PlayersItem.First(p => p.Team == Team.Red);
+            BallItem ball = BallInPlay(level);
+            if (!sunk && ball != null)
+            {
+                redId = red.Id;
+                startOfRed = red.transform.position;
+                red.transform.position += new Vector3(2f, 0f, 1f);
+                Sink(ball, level, Team.Red);
+                sunk = true;
+            }
+            else if (sunk && afterGoal == null && level.Balls.Count == 0)
+                afterGoal = level.GetTeamWithScores();
+            else if (afterGoal != null && kickOff == null && ball != null)
+            {
+                kickOff = ball.transform.position;
+                redAtKickOff = red.transform.position;
+            }
+        }, 900);
+
+        // The goal went to Red, credited to Red's player, and the ball left the field.
+        Assert.Equal(1f, afterGoal[Team.Red]);
+        Assert.Equal(0f, afterGoal[Team.Blue]);
+        Assert.Contains("[Sender] DralaLioEvent_AddScore(" + redId + ", 1)", match.Lines);
+        // FootSpecialRules (rocketLeague) put Red back on its start and kicked a new ball off at
+        // the level's ball spawn point.
+        Assert.True(Vector3.Distance(new Vector3(0f, 0.5f, 0f), kickOff.Value) < 0.1f);
+        Assert.True(Vector3.Distance(startOfRed, redAtKickOff) < 0.1f);
+    }
+
+    /// <summary>
+    /// The ball of the given pool type in play, or null.
+    /// </summary>
+    private static BallItem BallInPlay(LevelManagerServer level, PreSpawnBallType type) =>
+        level.Balls.Values.FirstOrDefault(b => b.transform.position.y > 0f && b.gameObject.activeSelf && b.pool.type == type);
+
+    private static int IndexOf(Match match, string line) => match.Lines.IndexOf(line);
+
+    [Fact]
+    public void FootballOneGoalAheadAtTimeUpPlaysExtraTimeThenTheLeadersWinTheGame()
+    {
+        bool sunk = false;
+        Match match = Play("Football", 3f, level =>
+        {
+            BallItem ball = BallInPlay(level);
+            if (!sunk && level.State.Value == GameState.Running && ball != null)
+            {
+                Sink(ball, level, Team.Blue);
+                sunk = true;
+            }
+        });
+
+        // 0-1 when time is up: extra time, which runs out without a goal, and the game ends.
+        int timeOut = IndexOf(match, "[Event] TimeOut");
+        int extraTime = IndexOf(match, "[Sender] LedPanel_ExtraTime()");
+        int extraTimeOut = IndexOf(match, "[Event] GameEndAnnouncementStart");
+        int finished = IndexOf(match, "[Room] Finished");
+        Assert.True(0 < timeOut && timeOut < extraTime && extraTime < extraTimeOut && extraTimeOut < finished);
+        Assert.DoesNotContain("[Sender] LedPanel_GoldenGoal()", match.Lines);
+        Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
+        Assert.Equal(0f, match.Result.Rounds[0].TeamGoals[Team.Red]);
+
+        // The podium gives the winners 3 and the others 2, kept per team (the team score panel):
+        // Blue reaches the max score alone, so the game is over without a tie-breaker.
+        Assert.True(match.Result.GameOver);
+        Assert.DoesNotContain("TieBreaker", match.Result.States);
+        Assert.Equal(new Dictionary<byte, int> { { (byte)Team.Red, 2 }, { (byte)Team.Blue, 3 } }, match.Result.Scores);
+        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+    }
+
+    [Fact]
+    public void FootballTieAtTimeUpPlaysAGoldenGoalWithTheGoldenBall()
+    {
+        bool sunk = false;
+        Match match = Play("Football", 3f, level =>
+        {
+            BallItem golden = BallInPlay(level, PreSpawnBallType.GoldenBall);
+            if (!sunk && golden != null)
+            {
+                Sink(golden, level, Team.Red);
+                sunk = true;
+            }
+        });
+
+        // 0-0 when time is up: the golden goal brings the golden ball through the spawn tube
+        // (requested as PreSpawnGolden, the GoldenBall pool), and its goal ends the game at once.
+        int timeOut = IndexOf(match, "[Event] TimeOut");
+        int goldenGoal = IndexOf(match, "[Sender] LedPanel_GoldenGoal()");
+        int goldenBall = IndexOf(match, "[Sender] SpawnerBallSpawn(0, GoldenBall, 255)");
+        int finished = IndexOf(match, "[Room] Finished");
+        Assert.True(0 < timeOut && timeOut < goldenGoal && goldenGoal < goldenBall && goldenBall < finished);
+        Assert.DoesNotContain("[Sender] LedPanel_ExtraTime()", match.Lines);
+        Assert.DoesNotContain("[Event] GameEndAnnouncementStart", match.Lines);
+        Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
+        Assert.Equal(new[] { (byte)Team.Red, (byte)Team.Blue }, match.Result.FinalOrder);
+    }
+
+    [Fact]
+    public void MatchPointServesEachTeamInTurnAndTwoPointsAheadWinsAtTimeUp()
+    {
+        List<Team> servedTo = new List<Team>();
+        List<Team> scoredBy = new List<Team>();
+        BallItem last = null;
+        Match match = Play("MatchPoint", 12f, level =>
+        {
+            if (level.State.Value != GameState.Running)
+                return;
+            BallItem ball = BallInPlay(level);
+            bool served = ball != null && last == null;
+            last = ball;
+            if (!served)
+                return;
+            // A new serve: the tube it came out of is on the side of the team served.
+            servedTo.Add(UnityEngine.Object.FindObjectsOfType<BallSpawner>().OrderBy(t => Vector3.Distance(t.spawnPoint.position, ball.transform.position)).First().teamAssigned);
+            if (scoredBy.Count < 2)
+            {
+                Sink(ball, level, Team.Blue);
+                scoredBy.Add(Team.Blue);
+            }
+        });
+
+        // Serves go to Red, Blue, Red...; the first two balls are points for Blue.
+        Assert.True(servedTo.Count >= 3);
+        for (int i = 0; i < servedTo.Count; i++)
+            Assert.Equal(i % 2 == 0 ? Team.Red : Team.Blue, servedTo[i]);
+        Assert.Equal(2f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
+        Assert.Equal(0f, match.Result.Rounds[0].TeamGoals[Team.Red]);
+
+        // Two points ahead when time is up: the match ends there, with neither extra time nor a
+        // golden goal.
+        int timeOut = IndexOf(match, "[Event] TimeOut");
+        Assert.Equal("[Room] Finished", match.Lines.Skip(timeOut + 1).First(l => l.StartsWith("[Room]") || l.StartsWith("[Sender] LedPanel")));
+        Assert.True(match.Result.GameOver);
+        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+    }
+
+    [Fact]
+    public void MatchPointPointThatLevelsInExtraTimeLeadsToAGoldenGoal()
+    {
+        int step = 0;
+        bool extraTime = false;
+        Match match = Play("MatchPoint", 6f, level =>
+        {
+            BallItem ball = BallInPlay(level);
+            if (ball == null || level.State.Value != GameState.Running)
+                return;
+            // Red scores first; Blue levels in extra time; Blue scores the golden goal.
+            if (step == 0)
+            {
+                Sink(ball, level, Team.Red);
+                step++;
+            }
+            else if (step == 1 && extraTime && ball.pool.type != PreSpawnBallType.GoldenBall)
+            {
+                Sink(ball, level, Team.Blue);
+                step++;
+            }
+            else if (step == 2 && ball.pool.type == PreSpawnBallType.GoldenBall)
+            {
+                Sink(ball, level, Team.Blue);
+                step++;
+            }
+        }, 6000, line => extraTime |= line == "[Sender] LedPanel_ExtraTime()");
+
+        int extra = IndexOf(match, "[Sender] LedPanel_ExtraTime()");
+        int goldenGoal = IndexOf(match, "[Sender] LedPanel_GoldenGoal()");
+        int finished = IndexOf(match, "[Room] Finished");
+        Assert.True(0 < IndexOf(match, "[Event] TimeOut") && IndexOf(match, "[Event] TimeOut") < extra && extra < goldenGoal && goldenGoal < finished);
+        Assert.Contains(match.Lines.Skip(goldenGoal), l => l.StartsWith("[Sender] SpawnerBallSpawn(") && l.Contains("GoldenBall"));
+        Assert.Equal(3, step);
+        Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
+        Assert.Equal(2f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
+        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+    }
+}
