@@ -123,7 +123,6 @@ public abstract class TeamGoalMode : ModeSetup
         tube.radius = 0.8f;
         tube.Id = id;
         tube.teamAssigned = team;
-        tube.speedOnSpawn = 8f;
         tube.spawnPoint = SceneKit.Make("SpawnPoint", exit, go.transform).transform;
 
         Vector3 waiting = new Vector3(x, -1f, wallZ + (top ? 2f : -2f));
@@ -168,6 +167,8 @@ public abstract class TeamGoalMode : ModeSetup
         pool.type = type;
         pool.weight = 1f;
         pool.canBeRandomlySpawn = random;
+        // Balls leave a spawn tube rolling.
+        pool.speedStateOnSpawn = SpeedState.Regular;
         SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
         Addressables.Register(go.name, go);
         game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(go.name)).ToArray();
