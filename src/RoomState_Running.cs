@@ -5,6 +5,8 @@ using UnityEngine;
 /// </summary>
 public class RoomState_Running : RoomStateBase
 {
+    uint stateTimeCounterMS = 0;
+
     public RoomState_Running(LevelManagerServer room) : base(room)
     {
         room.State.Value = GameState.Running;
@@ -12,11 +14,10 @@ public class RoomState_Running : RoomStateBase
         room.Sender.UpdateState(GameState.Running);
     }
 
-    uint stateTimeCounterMS = 0;
-
     /// <summary>
     /// The mode's clock: TimeOut once gameDuration has been played, then GameEndAnnouncementStart
-    /// at the end of the extra time. A mode without a duration plays without a time limit.
+    /// once the extra time after it has run out too. A mode without a duration plays without a
+    /// time limit.
     /// </summary>
     public override void Tick()
     {

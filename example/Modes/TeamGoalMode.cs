@@ -99,7 +99,6 @@ public abstract class TeamGoalMode : ModeSetup
     {
         PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, position.x < 0f ? Character.FacingDirections.East : Character.FacingDirections.West);
         spawn.teamAssigned = team;
-        spawn.name = "PlayerSpawnPoint" + team;
         return spawn;
     }
 
@@ -148,7 +147,7 @@ public abstract class TeamGoalMode : ModeSetup
     /// <summary>
     /// Registers a ball and a pool of type T that spawns it, and makes the mode use them: as
     /// Prefabs.BallPool does, under an inactive root kept across scenes. A pool that is not random
-    /// spawns only on request (the golden ball for the golden goal).
+    /// spawns only when the rules ask (the football's kick-off, the golden ball).
     /// </summary>
     protected static T AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool
     {
