@@ -19,6 +19,8 @@ public class MatchOptions
     public int? MaxScore;
     public BotLevel BotLevel = BotLevel.Medium;
     public bool Snapshots;
+    /// <summary>Runs online: the scripted players' clients reach the server through the network service.</summary>
+    public bool Online;
     public int MaxFrames = 200000;
 }
 
@@ -73,7 +75,7 @@ public static class MatchHost
             string message = string.Format(format, args);
             if (logType != LogType.Log)
                 print(logType + ": " + message);
-            else if (message.StartsWith("[Sender] ") && (snapshots || !message.StartsWith("[Sender] SendGameState(")))
+            else if ((message.StartsWith("[Sender] ") || message.StartsWith("[ServerGS] ")) && (snapshots || !message.Contains("] SendGameState(")))
                 print(message);
         }
 
@@ -107,6 +109,7 @@ public static class MatchHost
             InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
 
             BuildHolders(setup, options);
+            NetClients net = options.Online ? NetClients.Connect(emit, options.Snapshots) : null;
             Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(setup.Difficulties()));
 
             int bodies = options.Players + options.Bots;
@@ -125,7 +128,8 @@ public static class MatchHost
             };
             SceneManager.LoadScene(setup.SceneName);
 
-            Play(options, script, emit, result, () => podium);
+            Play(options, script, emit, result, () => podium, net);
+            net?.Summary();
 
             GameManager gameManager = GameManager.Instance;
             result.Scores = new Dictionary<byte, int>(gameManager.scores);
@@ -232,7 +236,7 @@ public static class MatchHost
     /// sends its input for each tick up to the level's TickId; after it, a room state newly
     /// entered is printed.
     /// </summary>
-    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium)
+    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net = null)
     {
         LevelManagerServer level = null;
         RoomStateBase state = null;
@@ -245,6 +249,9 @@ public static class MatchHost
             {
                 bool press = PressStates.Contains(level.State.Value);
                 bool running = level.State.Value == GameState.Running;
+                if (net != null)
+                    nextTick = net.Send(tick => press ? new TickInput { Roll = true, RollDown = true } : running ? script.Input((int)(tick - runningFrom)) : default);
+                else
                 for (; nextTick <= level.TickId; nextTick++)
                 {
                     TickInput input = press ? new TickInput { Roll = true, RollDown = true }

@@ -3,7 +3,7 @@ using System.IO;
 
 /// <summary>
 /// dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]
-///     [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]
+///     [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]
 /// </summary>
 public static class Program
 {
@@ -29,6 +29,7 @@ public static class Program
                     case "--input": options.InputScript = File.ReadAllText(Value()); break;
                     case "--bot-level": options.BotLevel = Enum.Parse<BotLevel>(Value(), true); break;
                     case "--snapshots": options.Snapshots = true; break;
+                    case "--online": options.Online = true; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
@@ -39,7 +40,7 @@ public static class Program
         {
             Console.Error.WriteLine("error: " + e.Message);
             Console.Error.WriteLine("usage: dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]"
-                + " [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]");
+                + " [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]");
             return 2;
         }
     }

@@ -496,13 +496,14 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
     private void Tick()
     {
         // Bots and replacement bots have no client: each tick, a bot's input is what its
-        // AIController holds (an idle controller while it has no body or no brain running).
+        // AIController holds (an idle controller while it has no body or no brain running). A bot
+        // has received every state built so far: the last one is ProcessedTickId - 1.
         foreach (PlayerMatch player in PlayersMatch)
         {
             if (player.isBot || player.isReplacementBot)
             {
                 TickInput input = player.PlayerItem != null ? player.PlayerItem.aiController.GetInput() : default(TickInput);
-                player.ReceiveInput(TickId, input, ProcessedTickId);
+                player.ReceiveInput(TickId, input, ProcessedTickId - 1);
             }
         }
     }
