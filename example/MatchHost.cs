@@ -22,6 +22,8 @@ public class MatchOptions
     public float? Time;
     public BotLevel BotLevel = BotLevel.Medium;
     public bool Snapshots;
+    /// <summary>Runs online: the scripted players' clients reach the server through the network service.</summary>
+    public bool Online;
     public int MaxFrames = 200000;
 }
 
@@ -88,7 +90,7 @@ public static class MatchHost
                 Repeats[logType + ": " + message] = 0;
                 print(logType + ": " + message);
             }
-            else if (message.StartsWith("[Sender] ") && (snapshots || !message.StartsWith("[Sender] SendGameState(")))
+            else if ((message.StartsWith("[Sender] ") || message.StartsWith("[ServerGS] ")) && (snapshots || !message.Contains("] SendGameState(")))
                 print(message);
         }
 
@@ -146,6 +148,7 @@ public static class MatchHost
             InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
 
             BuildHolders(setup, options);
+            NetClients net = options.Online ? NetClients.Connect(emit, options.Snapshots) : null;
             Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(setup.Difficulties()));
 
             int bodies = options.Players + options.Bots;
@@ -164,7 +167,8 @@ public static class MatchHost
             };
             SceneManager.LoadScene(setup.SceneName);
 
-            Play(options, script, emit, result, () => podium);
+            Play(options, script, emit, result, () => podium, net);
+            net?.Summary();
 
             GameManager gameManager = GameManager.Instance;
             result.Scores = new Dictionary<byte, int>(gameManager.scores);
@@ -285,7 +289,7 @@ public static class MatchHost
     /// sends its input for each tick up to the level's TickId; after it, a room state newly
     /// entered is printed.
     /// </summary>
-    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium)
+    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net = null)
     {
         LevelManagerServer level = null;
         RoomStateBase state = null;
@@ -298,6 +302,9 @@ public static class MatchHost
             {
                 bool press = PressStates.Contains(level.State.Value);
                 bool running = level.State.Value == GameState.Running;
+                if (net != null)
+                    nextTick = net.Send(tick => press ? new TickInput { Roll = true, RollDown = true } : running ? script.Input((int)(tick - runningFrom)) : default);
+                else
                 for (; nextTick <= level.TickId; nextTick++)
                 {
                     TickInput input = press ? new TickInput { Roll = true, RollDown = true }
