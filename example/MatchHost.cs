@@ -104,7 +104,7 @@ public static class MatchHost
         {
             EngineLoop.Reset(options.Seed);
             SceneKit.DefineLayers();
-            InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
+            InputScript script = InputScript.Parse(options.InputScript ?? setup.DefaultInput, emit);
 
             BuildHolders(setup, options);
             Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(setup.Difficulties()));

@@ -154,6 +154,10 @@ public static class Prefabs
         item.playerEffectManager = go.GetComponent<PlayerEffectManager>();
         item.playerModifierManager = go.GetComponent<PlayerModifierManager>();
         item.playerTimerExplose = go.GetComponent<TimerExploseBall>();
+        // The player's explode timer (BallExplode, Dodgeball): 3 s in the other half, a blink 1 s before.
+        item.playerTimerExplose.isPlayer = true;
+        item.playerTimerExplose.lifeSpan = 3f;
+        item.playerTimerExplose.blinkTime = 1f;
 
         AIController ai = go.AddComponent<AIController>();
         ai.player = item;

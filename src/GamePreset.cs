@@ -4,5 +4,7 @@
 public enum GamePreset
 {
     POOL,
-    PAGames,
+    // TimerExploseBall scores an exploded ball under PAGames and GameManager moves a finished round on
+    // under POOL: both test for the preset this game is played in, so the two names are one.
+    PAGames = POOL,
 }

@@ -290,16 +290,16 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
                 }
             }
             Dictionary<byte, byte> playerTeam = new Dictionary<byte, byte>();
-            for (int i = 0; i < PlayersMatch.Count; i++)
+            for (int i = 0; i < PlayersItem.Count; i++)
             {
                 // Slots are drawn at random without replacement, which shuffles the team
-                // assignment. There must be at least as many slots as entries in PlayersMatch, or
-                // Random.Range(0, 0) returns 0 and indexing the empty list throws.
+                // assignment. The slots are counted for the players with a body (PlayersItem), and
+                // only those draw one.
                 int teamIndex = UnityEngine.Random.Range(0, usedTeams.Count);
                 TeamSetupData team = usedTeams[teamIndex];
                 usedTeams.RemoveAt(teamIndex);
-                PlayersMatch[i].SetupData.teamSetupData = team;
-                playerTeam[PlayersMatch[i].PlayerId] = team.teamId;
+                PlayersItem[i].Player.SetupData.teamSetupData = team;
+                playerTeam[PlayersItem[i].Id] = team.teamId;
             }
             Sender.TeamSetupData(playerTeam);
             List<PlayerSpawnPoint> playerSpawnPoints = FindObjectsOfType<PlayerSpawnPoint>().ToList();

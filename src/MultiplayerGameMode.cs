@@ -25,8 +25,9 @@ public enum MultiplayerGameMode
     // PlayerPickable lets players pick up in SelfNucker, and the idol is what they pick up: the idol mode.
     SelfNucker = ExaltedIdol,
     BallExplode,
-    // PlayerItem switches the players' explode timers on in Dodgeball; TimerExploseBall runs them in BallExplode: one mode.
-    Dodgeball = BallExplode,
+    // Its own mode: TimerExploseBall switches every timer (balls' and players') on in BallExplode only,
+    // and PlayerItem switches the players' timers alone back on in Dodgeball.
+    Dodgeball,
     TUTORIAL,
     // HolesManager validates tutorial kicks (TutorialManager.AddKickPlayer) in TUTORIAL_GOLF, the tutorial mode.
     TUTORIAL_GOLF = TUTORIAL,

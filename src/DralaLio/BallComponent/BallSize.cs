@@ -18,7 +18,9 @@ namespace DralaLio.BallComponent
             {
                 if (_col == null)
                 {
-                    _col = GetComponentInChildren<CapsuleCollider>();
+                    // Inactive included: an item deactivated mid-impact (a player just killed)
+                    // still has its radius.
+                    _col = GetComponentInChildren<CapsuleCollider>(true);
                 }
                 // The world radius assumes uniform scale, reading only x.
                 return _col.radius * transform.localScale.x;

@@ -48,7 +48,9 @@ namespace DralaLio.BallComponent
             if (!enable)
                 return;
             levelManager = SingletonMB<LevelManagerServer>.Instance;
-            levelManager.OnTick += Tick;
+            // A player's timer is ticked by PlayerItem.Tick; only a ball's follows the level's tick.
+            if(!isPlayer)
+                levelManager.OnTick += Tick;
             if(!isPlayer)
                 StarTimer();
         }

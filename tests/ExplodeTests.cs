@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using DralaLio.BallComponent;
+using DralaLio.Modifiers;
+using UnityEngine;
+using UnityEngine.PlayerLoop;
+using Xunit;
+
+/// <summary>
+/// Issue 16: BallExplode, Dodgeball and Deathmatch through the start program: each mode's level
+/// from MatchHost, stepped frame by frame as its clients would, with what the game sends.
+/// </summary>
+public class ExplodeTests
+{
+    /// <summary>
+    /// A mode's level from the start program with scripted players only (idle unless a test
+    /// moves them), stepped frame by frame, printing what the game sends into Sent with the time
+    /// it was sent.
+    /// </summary>
+    private class Level : ILogHandler
+    {
+        public readonly List<(float Time, string Line)> Sent = new List<(float, string)>();
+        public LevelManagerServer Server => LevelManagerServer.Instance;
+        public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
+        private readonly int players;
+        private uint nextTick;
+
+        private Level(int players)
+        {
+            this.players = players;
+        }
+
+        public static Level Running(string mode, int players, int seed)
+        {
+            MatchHost.Run(new MatchOptions { Mode = mode, Players = players, Bots = 0, Seed = seed, MaxFrames = 1 }, line => { });
+            Level level = new Level(players);
+            Debug.unityLogger.logHandler = level;
+            level.StepUntil(() => level.Server.State.Value == GameState.Running, 2000);
+            return level;
+        }
+
+        /// <summary>
+        /// Sends every client's input up to the level's tick (a press where the room waits for
+        /// one, else input(tick, player), idle by default), then steps one frame.
+        /// </summary>
+        public void Step(Func<uint, byte, TickInput> input = null)
+        {
+            GameState state = Server.State.Value;
+            bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
+            for (; nextTick <= Server.TickId; nextTick++)
+            {
+                for (byte id = 0; id < players; id++)
+                {
+                    TickInput sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default : input(nextTick, id);
+                    Server.SendInputs(nextTick, id, sent, Server.ProcessedTickId);
+                }
+            }
+            EngineLoop.Step();
+        }
+
+        public void StepUntil(Func<bool> done, int maxFrames, Func<uint, byte, TickInput> input = null)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++)
+                Step(input);
+            Assert.True(done(), "not reached in " + maxFrames + " frames");
+        }
+
+        public void StepFor(float seconds, Func<uint, byte, TickInput> input = null)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end)
+                Step(input);
+        }
+
+        public bool Has(string line) => Sent.Any(s => s.Line == line);
+        public bool HasPrefix(string prefix) => Sent.Any(s => s.Line.StartsWith(prefix));
+        public float SentAt(string line) => Sent.First(s => s.Line == line).Time;
+        public List<(float Time, string Line)> Starting(string prefix) => Sent.Where(s => s.Line.StartsWith(prefix)).ToList();
+
+        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
+        {
+            string line = string.Format(format, args);
+            if (!line.StartsWith("[Sender] SendGameState"))
+                Sent.Add((Time.time, line));
+        }
+
+        public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
+    }
+
+    /// <summary>
+    /// BallExplode, one player a team: a tube ball explodes 5 s after it came out, with a blink
+    /// 2 s before, and scores for the team whose half it is not in; a player who walks into the
+    /// other half explodes 3 s after crossing (a blink 1 s before), dies with no killer and comes
+    /// back in his own half; the match ends as a team scores its third goal, and the round moves on
+    /// to the scoreboard with the team's goals as round points.
+    /// </summary>
+    [Fact]
+    public void BallExplodeBallsScoreForTheOtherHalfAndAPlayerInTheOtherHalfExplodes()
+    {
+        Level level = Level.Running("BallExplode", 2, 1);
+        PlayerItem runner = level.Player(0);
+        float toward = runner.Team == Team.TeamA ? 1f : -1f;
+        float start = Time.time;
+        float crossed = 0f;
+        for (int i = 0; i < 400 && !level.HasPrefix("[Sender] PlayerKillEvent(0, "); i++)
+        {
+            level.Step((tick, id) => id == 0 && Time.time - start < 2f ? Stick(toward, 0f) : default);
+            if (crossed == 0f && runner.transform.position.x * toward > 0.3f)
+                crossed = Time.time;
+        }
+        Assert.True(crossed > 0f);
+        float exploded = level.Starting("[Sender] PlayerKillEvent(0, ").Single().Time;
+        Assert.InRange(exploded - crossed, 2.95f, 3.05f);
+        Assert.Contains(level.Starting("[Sender] TimerExploseBall_Start(0)"), s => Math.Abs(s.Time - crossed) < 0.05f);
+        Assert.Contains(level.Starting("[Sender] TimerExploseBall_Blink(0)"), s => Math.Abs(s.Time - (crossed + 2f)) < 0.05f);
+        Assert.Equal(exploded, level.SentAt("[Sender] DralaLioEvent_PlayerDie(0, 255)"));
+        Assert.False(runner.gameObject.activeSelf);
+        level.StepFor(2f);
+        Assert.True(runner.gameObject.activeSelf && runner.Player.IsAlive);
+        Assert.True(runner.transform.position.x * toward < 0f);
+
+        level.StepUntil(() => level.Server.State.Value == GameState.RevealScoreBoard, 2500);
+        var explosions = level.Starting("[Sender] TimerExploseBall_Explosion(");
+        Assert.True(explosions.Count >= 3);
+        Dictionary<Team, int> goals = new Dictionary<Team, int> { [Team.TeamA] = 0, [Team.TeamB] = 0 };
+        foreach (var explosion in explosions)
+        {
+            string id = explosion.Line.Substring("[Sender] TimerExploseBall_Explosion(".Length).Split(',')[0];
+            Assert.Contains(level.Starting("[Sender] TimerExploseBall_Blink(" + id + ")"), s => Math.Abs(s.Time - (explosion.Time - 2f)) < 0.05f);
+            Team scorer = X(explosion.Line.Substring(explosion.Line.IndexOf(", (") + 2)) < 0f ? Team.TeamB : Team.TeamA;
+            goals[scorer]++;
+            byte scorerId = level.Server.PlayersMatch.Single(p => p.Team == scorer).PlayerId;
+            Assert.Contains(level.Sent, s => s.Time == explosion.Time && s.Line == "[Sender] DralaLioEvent_AddScore(" + scorerId + ", " + goals[scorer] + ")");
+        }
+        Team winner = goals[Team.TeamA] == 3 ? Team.TeamA : Team.TeamB;
+        Assert.Equal(3, goals[winner]);
+        Assert.Equal(explosions.Last().Time, level.SentAt("[Sender] UpdateState(Finished)"));
+        Assert.True(level.SentAt("[Sender] UpdateState(RevealScoreBoard)") - explosions.Last().Time < 2.5f);
+        byte winnerId = level.Server.PlayersMatch.Single(p => p.Team == winner).PlayerId;
+        Assert.Equal(3, level.Server.PlayersMatch.Single(p => p.PlayerId == winnerId).PlayerStats.finalScore);
+    }
+
+    /// <summary>
+    /// A ball shot over the white line starts its timer again as it crosses, takes the team of
+    /// the half it enters, and explodes 5 s after its last crossing for the team whose half it is
+    /// not in.
+    /// </summary>
+    [Fact]
+    public void BallExplodeTheWhiteLineStartsTheTimerAgainAndTheHalfNamesTheScorer()
+    {
+        Level level = Level.Running("BallExplode", 2, 2);
+        level.StepUntil(() => level.Server.Balls.Count > 0 && level.HasPrefix("[Sender] SpawnerBallSpawn("), 300);
+        level.StepFor(2f);
+        BallItem ball = level.Server.Balls.Values.First(b => Mathf.Abs(b.transform.position.x) < 8f);
+        float side = Mathf.Sign(ball.transform.position.x);
+        PlayerItem kicker = level.Player(0);
+        Shoot(ball, kicker, new Vector2(-side, 0.2f), SpeedState.Regular);
+        float shot = Time.time;
+        string id = ball.Id.ToString();
+        Dictionary<float, float> xAt = new Dictionary<float, float>();
+        level.StepUntil(() =>
+        {
+            xAt[Time.time] = ball.transform.position.x;
+            return level.HasPrefix("[Sender] TimerExploseBall_Explosion(" + id + ", ");
+        }, 500);
+
+        // The timer started again when the ball was on the line, after the shot.
+        var explosion = level.Starting("[Sender] TimerExploseBall_Explosion(" + id + ", ").Single();
+        var restart = level.Starting("[Sender] TimerExploseBall_Start(" + id + ")").Single(s => Math.Abs(explosion.Time - 5f - s.Time) < 0.05f);
+        Assert.True(restart.Time > shot);
+        Assert.True(Mathf.Abs(xAt[restart.Time]) < 0.6f);
+        float x = X(explosion.Line.Substring(explosion.Line.IndexOf(", (") + 2));
+        Team scorer = x < 0f ? Team.TeamB : Team.TeamA;
+        byte scorerId = level.Server.PlayersMatch.Single(p => p.Team == scorer).PlayerId;
+        Assert.Contains(level.Sent, s => s.Time == explosion.Time && s.Line == "[Sender] DralaLioEvent_AddScore(" + scorerId + ", 1)");
+        Assert.False(ball.gameObject.activeSelf);
+    }
+
+    /// <summary>
+    /// Dodgeball from the start command, one scripted player and three bots: every kill is of a
+    /// player of the other team than the killer's, and the game gets to game over, through a
+    /// tie-breaker between the two teammates who shared the winning score.
+    /// </summary>
+    [Fact]
+    public void DodgeballKillsOnlyAcrossTeamsToGameOver()
+    {
+        List<(byte Victim, byte Killer, Team VictimTeam, Team KillerTeam)> kills = new List<(byte, byte, Team, Team)>();
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Dodgeball", Players = 1, Bots = 3, Seed = 2, MaxScore = 2 }, line =>
+        {
+            if (!line.StartsWith("[Sender] DralaLioEvent_PlayerDie(") && !line.StartsWith("[Sender] PlayerActionType("))
+                return;
+            if (line.EndsWith(", Kill)"))
+            {
+                LevelManagerServer server = LevelManagerServer.Instance;
+                byte killer = byte.Parse(line.Substring("[Sender] PlayerActionType(".Length).Split(',')[0]);
+                PlayerMatch dead = server.PlayersMatch.Last(p => !p.IsAlive && p.PlayerItem != null);
+                kills.Add((dead.PlayerId, killer, dead.Team, server.Players[killer].Team));
+            }
+        });
+        Assert.True(result.GameOver);
+        Assert.Contains("TieBreaker", result.States);
+        Assert.NotEmpty(kills);
+        Assert.All(kills, k => Assert.NotEqual(k.VictimTeam, k.KillerTeam));
+        Assert.Equal(2, result.Scores.Values.Count(v => v >= 2));
+    }
+
+    /// <summary>
+    /// A dodge ball shot by a player passes its spikes harmlessly over his teammate and kills a
+    /// player of the other team, credited to the shooter; clients hear the ball's team.
+    /// </summary>
+    [Fact]
+    public void DodgeBallSparesTheShootersTeamAndKillsTheOtherTeam()
+    {
+        Level level = Level.Running("Dodgeball", 4, 3);
+        PlayerItem shooter = level.Player(0);
+        PlayerItem mate = level.Server.PlayersItem.Single(p => p != shooter && p.Team == shooter.Team);
+        PlayerItem target = level.Server.PlayersItem.First(p => p.Team != shooter.Team);
+        float side = Mathf.Sign(shooter.transform.position.x);
+        level.StepFor(0.5f);
+
+        // The ball in the teammate's lane, shot at him from the centre side.
+        BallItem first = level.Server.Balls.Values.OrderBy(b => (b.transform.position - mate.transform.position).sqrMagnitude).First();
+        Vector3 toMate = mate.transform.position - first.transform.position;
+        Shoot(first, shooter, new Vector2(toMate.x, toMate.z));
+        Assert.Equal("[Sender] DodgeBall_UpdateImpact(" + first.Id + ", " + shooter.Team + ")", level.Sent.Last(s => s.Line.StartsWith("[Sender] DodgeBall_UpdateImpact(" + first.Id + ", ")).Line);
+        level.StepUntil(() => level.HasPrefix("[Sender] TakeImpactEvent(" + mate.Id + ")") || !mate.Player.IsAlive, 100);
+        Assert.True(mate.Player.IsAlive);
+        Assert.DoesNotContain(level.Sent, s => s.Line.StartsWith("[Sender] PlayerKillEvent("));
+        first.Despawn();
+
+        // The ball in front of an opponent, shot at him.
+        level.StepFor(1f);
+        BallItem second = level.Server.Balls.Values.Where(b => b != first).OrderBy(b => (b.transform.position - target.transform.position).sqrMagnitude).First();
+        Vector3 toTarget = target.transform.position - second.transform.position;
+        Shoot(second, shooter, new Vector2(toTarget.x, toTarget.z));
+        level.StepUntil(() => !target.Player.IsAlive, 100);
+        Assert.Contains(level.Sent, s => s.Line.StartsWith("[Sender] PlayerKillEvent(" + second.Id + ", "));
+        level.StepFor(1f);
+        Assert.False(target.gameObject.activeSelf);
+        Assert.True(shooter.Player.IsAlive && mate.Player.IsAlive);
+        Assert.Equal(level.Server.PlayersItem.Count(p => !p.Player.IsAlive), shooter.Stats.kills);
+    }
+
+    private static TickInput Stick(float x, float y) => new TickInput { MoveX = x, MoveY = y, Move = new Vector2(x, y) };
+
+    /// <summary>
+    /// A shot as PlayerKick.Shoot gives it: the ball's new tier, then the kick by kicker along dir.
+    /// </summary>
+    private static void Shoot(ComponentManager item, PlayerItem kicker, Vector2 dir, SpeedState tier = SpeedState.High)
+    {
+        item.BallSpeedState.SetSpeedState(tier);
+        item.ItemController.GetKicked(kicker, dir.normalized);
+    }
+
+    private static BallItem Ball(Level level, byte id) => level.Server.Balls[id];
+
+    private static float X(string vector) => float.Parse(vector.TrimStart('(').Split(',')[0], CultureInfo.InvariantCulture);
+}
