@@ -207,6 +207,31 @@ public class ExplodeTests
     }
 
     /// <summary>
+    /// In Dodgeball PlayerItem switches a player's timer on as he spawns: a player who walks into the other half explodes 3 s after crossing, and
+    /// with nobody coming back his team is out and the match is over.
+    /// </summary>
+    [Fact]
+    public void DodgeballAPlayerInTheOtherHalfExplodesAndHisTeamIsOut()
+    {
+        Level level = Level.Running("Dodgeball", 2, 1);
+        PlayerItem runner = level.Player(0);
+        float toward = runner.Team == Team.TeamA ? 1f : -1f;
+        float start = Time.time;
+        float crossed = 0f;
+        for (int i = 0; i < 300 && level.Server.State.Value == GameState.Running; i++)
+        {
+            level.Step((tick, id) => id == 0 && Time.time - start < 1.5f ? Stick(toward, 0f) : default);
+            if (crossed == 0f && runner.transform.position.x * toward > 0.3f)
+                crossed = Time.time;
+        }
+        Assert.True(crossed > 0f);
+        Assert.InRange(level.Starting("[Sender] PlayerKillEvent(0, ").Single().Time - crossed, 2.95f, 3.05f);
+        Assert.Equal(GameState.Finished, level.Server.State.Value);
+        Assert.False(runner.Player.IsAlive);
+        Assert.True(level.Player(1).Player.IsAlive);
+    }
+
+    /// <summary>
     /// A dodge ball shot by a player passes its spikes harmlessly over his teammate and kills a
     /// player of the other team, credited to the shooter; clients hear the ball's team.
     /// </summary>
@@ -241,6 +266,111 @@ public class ExplodeTests
         Assert.False(target.gameObject.activeSelf);
         Assert.True(shooter.Player.IsAlive && mate.Player.IsAlive);
         Assert.Equal(level.Server.PlayersItem.Count(p => !p.Player.IsAlive), shooter.Stats.kills);
+    }
+
+    /// <summary>
+    /// Deathmatch, two players: nobody may kick; a spike ball shot by one kills the other, for a
+    /// kill; the dead player comes back 1 s later through a tube, which first (at 1.83 s) stuns and
+    /// pushes out the player standing at its mouth, then (at 1.9 s) launches him, shielded; his
+    /// second death is his last life and ends the match.
+    /// </summary>
+    [Fact]
+    public void DeathmatchPlayersComeBackThroughTubesUntilTheirLastLife()
+    {
+        Level level = Level.Running("Deathmatch", 2, 4);
+        PlayerItem victim = level.Player(0);
+        PlayerItem shooter = level.Player(1);
+        foreach (PlayerItem p in new[] { victim, shooter })
+        {
+            Assert.False(p.GetPlayerKick().AbilityPermitted);
+            Assert.True(p.GetPlayerQueue().AbilityPermitted && p.GetPlayerMovement().AbilityPermitted);
+        }
+        // Out of the tubes' lanes.
+        victim.transform.position = new Vector3(-2.5f, 0.5f, -4f);
+        shooter.transform.position = new Vector3(2.5f, 0.5f, 4f);
+        level.StepUntil(() => level.Server.Balls.Count > 0, 300);
+        level.StepFor(0.1f);
+
+        BallItem ball = level.Server.Balls.Values.First();
+        ball.transform.position = victim.transform.position + new Vector3(2f, 0f, 0f);
+        Shoot(ball, shooter, new Vector2(-1f, 0f));
+        level.StepUntil(() => !victim.Player.IsAlive, 50);
+        Assert.True(level.HasPrefix("[Sender] PlayerKillEvent(" + ball.Id + ", "));
+        Assert.True(level.Has("[Sender] DralaLioEvent_PlayerDie(0, 1)"));
+        Assert.Equal(1, shooter.Stats.kills);
+        float died = Time.time;
+
+        level.StepUntil(() => level.HasPrefix("[Sender] SpawnerPlayerSpawn("), 100);
+        var announced = level.Starting("[Sender] SpawnerPlayerSpawn(").Single();
+        Assert.InRange(announced.Time - died, 0.95f, 1.1f);
+        byte tubeId = byte.Parse(announced.Line.Substring("[Sender] SpawnerPlayerSpawn(".Length).Split(',')[0]);
+        Assert.EndsWith(", 0)", announced.Line);
+        BallSpawner tube = UnityEngine.Object.FindObjectsOfType<BallSpawner>().Single(t => t.Id == tubeId);
+        Vector3 mouth = tube.spawnPoint.position;
+        shooter.transform.position = mouth + tube.transform.right * 1.5f;
+
+        level.StepFor(announced.Time + 1.86f - Time.time);
+        Assert.True(shooter.GetPlayerEffectManager().IsStunned());
+        Vector3 push = shooter.ItemController.GetTheoriticalVelocity();
+        Assert.True(Vector3.Dot(push.normalized, tube.transform.right) > 0.9f);
+        Assert.False(victim.gameObject.activeSelf);
+
+        level.StepFor(announced.Time + 1.94f - Time.time);
+        Assert.True(victim.gameObject.activeSelf && victim.Player.IsAlive);
+        Assert.True(victim.GetPlayerEffectManager().IsInvincible());
+        Assert.True(Vector3.Distance(victim.transform.position, mouth) < 1f);
+        Assert.True(Vector3.Dot(victim.ItemController.GetTheoriticalVelocity().normalized, tube.transform.right) > 0.9f);
+
+        // Once his shield is gone, the last life.
+        level.StepFor(2.5f);
+        Assert.False(victim.GetPlayerEffectManager().IsInvincible());
+        BallItem second = level.Server.Balls.Values.Where(b => b.gameObject.activeSelf).OrderBy(b => (b.transform.position - victim.transform.position).sqrMagnitude).First();
+        second.transform.position = victim.transform.position + new Vector3(0f, 0f, victim.transform.position.z > 0f ? -2f : 2f);
+        Shoot(second, shooter, victim.transform.position.z > 0f ? new Vector2(0f, 1f) : new Vector2(0f, -1f));
+        level.StepUntil(() => level.Server.State.Value == GameState.Finished, 50);
+        Assert.False(victim.Player.IsAlive || victim.Stats.HasLives);
+        Assert.Equal(2, shooter.Stats.kills);
+    }
+
+    /// <summary>
+    /// A spike ball that nobody hit, spiked by its tier, kills the player it touches with no
+    /// killer; it retracts once it is Neutral and slower than minVelocityToKill; a spike ball shot
+    /// at the destructible block breaks it on the first contact.
+    /// </summary>
+    [Fact]
+    public void SpikeBallKillsRetractsWhenSlowAndBreaksTheBlockAtOnce()
+    {
+        Level level = Level.Running("Deathmatch", 2, 5);
+        PlayerItem victim = level.Player(0);
+        victim.transform.position = new Vector3(-2.5f, 0.5f, -4f);
+        level.Player(1).transform.position = new Vector3(2.5f, 0.5f, 4f);
+        level.StepUntil(() => level.Server.Balls.Count > 0, 300);
+        level.StepFor(0.1f);
+
+        BallItem ball = level.Server.Balls.Values.First();
+        ball.BallImpactDetection.ResetLastImpact();
+        ball.transform.position = victim.transform.position + new Vector3(2f, 0f, 0f);
+        ball.BallSpeedState.SetSpeedState(SpeedState.High);
+        ball.ItemController.SetTheoreticalVelocity(Vector3.left);
+        level.StepUntil(() => !victim.Player.IsAlive, 50);
+        Assert.True(level.Has("[Sender] DralaLioEvent_PlayerDie(0, 255)"));
+
+        SpikeBall spikes = ball.GetComponentInChildren<SpikeBall>();
+        level.StepUntil(() => level.Has("[Sender] SpikeBall_Retract(" + ball.Id + ")"), 500);
+        Assert.False(spikes.canKill.Value);
+        Assert.True(ball.BallSpeedState.CompareSpeedState(SpeedState.Neutral));
+        Assert.True(ball.ItemController.GetTheoriticalVelocityMagnitude() < spikes.minVelocityToKill);
+
+        Destructible block = UnityEngine.Object.FindObjectsOfType<Destructible>().Single();
+        int durability = block.durability;
+        level.StepUntil(() => level.Server.Balls.Values.Any(b => b != ball), 300);
+        level.StepFor(0.1f);
+        BallItem other = level.Server.Balls.Values.First(b => b != ball);
+        other.transform.position = block.transform.position + new Vector3(0f, -0.5f, 2.5f);
+        Shoot(other, level.Player(1), new Vector2(0f, -1f));
+        level.StepUntil(() => block.hasBeenBrocken, 50);
+        Assert.False(block.gameObject.activeSelf);
+        Assert.Equal(durability - 1, block.durability);
     }
 
     private static TickInput Stick(float x, float y) => new TickInput { MoveX = x, MoveY = y, Move = new Vector2(x, y) };
