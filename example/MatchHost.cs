@@ -145,7 +145,7 @@ public static class MatchHost
         {
             EngineLoop.Reset(options.Seed);
             SceneKit.DefineLayers();
-            InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
+            InputScript script = InputScript.Parse(options.InputScript ?? setup.DefaultInput, emit);
 
             BuildHolders(setup, options);
             NetClients net = options.Online ? NetClients.Connect(emit, options.Snapshots) : null;
