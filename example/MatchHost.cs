@@ -17,6 +17,11 @@ public class MatchOptions
     public string InputScript;
     /// <summary>Overrides the mode's maxScore when set.</summary>
     public int? MaxScore;
+    /// <summary>A random session: after each match the players vote for the next mode.</summary>
+    public bool Random;
+    /// <summary>The session's modes, the game's mode inventory (ids in this order), Mode naming the
+    /// first played; null for one of each mode in Modes/, by name.</summary>
+    public List<ModeSetup> Modes;
     public BotLevel BotLevel = BotLevel.Medium;
     public bool Snapshots;
     public int MaxFrames = 200000;
@@ -29,6 +34,9 @@ public class MatchResult
         /// <summary>Kills and round points per player id, as the round ended (ShowScore).</summary>
         public Dictionary<byte, int> Kills = new Dictionary<byte, int>();
         public Dictionary<byte, int> Points = new Dictionary<byte, int>();
+        /// <summary>The mode played, and each player's lives left as the round ended.</summary>
+        public string Mode;
+        public Dictionary<byte, int> Lives = new Dictionary<byte, int>();
     }
 
     public List<string> Lines = new List<string>();
@@ -86,9 +94,10 @@ public static class MatchHost
 
     public static MatchResult Run(MatchOptions options, Action<string> print)
     {
-        ModeSetup setup = ModeSetup.Find(options.Mode);
+        List<ModeSetup> modes = options.Modes ?? ModeSetup.All().OrderBy(t => t.Name, StringComparer.Ordinal).Select(t => (ModeSetup)Activator.CreateInstance(t)).ToList();
+        ModeSetup setup = modes.FirstOrDefault(m => string.Equals(m.GetType().Name, options.Mode, StringComparison.OrdinalIgnoreCase));
         if (setup == null)
-            throw new ArgumentException("unknown mode '" + options.Mode + "'; modes: " + string.Join(", ", ModeSetup.All().Select(t => t.Name)));
+            throw new ArgumentException("unknown mode '" + options.Mode + "'; modes: " + string.Join(", ", modes.Select(m => m.GetType().Name)));
         if (options.Players < 1 || options.Players + options.Bots < 2 || options.Players + options.Bots > 4)
             throw new ArgumentException("a match needs 1 to 4 scripted players and 2 to 4 players in all");
 
@@ -106,11 +115,12 @@ public static class MatchHost
             SceneKit.DefineLayers();
             InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
 
-            BuildHolders(setup, options);
-            Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(setup.Difficulties()));
+            Dictionary<MultiplayerModeData, ModeSetup> setups = BuildHolders(modes, setup, options);
+            Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(modes.SelectMany(m => m.Difficulties()).ToList()));
 
             int bodies = options.Players + options.Bots;
             bool podium = false;
+            ModeSetup filled = modes.Last();
             SceneManager.sceneLoaded += (scene, loadMode) =>
             {
                 emit("[Scene] " + scene.name);
@@ -119,7 +129,13 @@ public static class MatchHost
                     podium = true;
                     return;
                 }
-                ModeSetup level = ModeSetup.All().Select(t => (ModeSetup)Activator.CreateInstance(t)).FirstOrDefault(m => m.SceneName == scene.name) ?? setup;
+                // The level of the mode now played; another mode's game data replaces the last one's.
+                ModeSetup level = setups[GameType.Instance.gameModeData];
+                if (level != filled)
+                {
+                    FillGameData(GameType.Instance, level, NewMode(level));
+                    filled = level;
+                }
                 level.BuildLevel(bodies);
                 SceneKit.Managers(level.LevelData());
             };
@@ -135,7 +151,7 @@ public static class MatchHost
             string Name(byte id) => infos.First(p => p.PlayerId == id).Name;
             emit(result.GameOver ? "Game over after " + result.Rounds.Count + " rounds." : "Stopped after " + options.MaxFrames + " frames, without game over.");
             for (int i = 0; i < result.Rounds.Count; i++)
-                emit("Round " + (i + 1) + ": kills " + string.Join(", ", result.Rounds[i].Kills.Select(k => Name(k.Key) + " " + k.Value))
+                emit("Round " + (i + 1) + " (" + result.Rounds[i].Mode + "): kills " + string.Join(", ", result.Rounds[i].Kills.Select(k => Name(k.Key) + " " + k.Value))
                     + "; points " + string.Join(", ", result.Rounds[i].Points.Select(k => Name(k.Key) + " " + k.Value)));
             emit("Activity: " + string.Join(", ", result.Activity.OrderBy(a => a.Key).Select(a => Name(a.Key) + " moved " + a.Value.Moved.ToString("0") + " m, rolled " + a.Value.Rolls + ", kicked " + a.Value.Kicks)));
             emit("Final scores: " + string.Join(", ", result.Scores.Select(s => Name(s.Key) + " " + s.Value)));
@@ -152,7 +168,7 @@ public static class MatchHost
     /// The objects kept across scenes: the game type with its data, the match info with the
     /// players (scripted first, then bots), and the game's other holders.
     /// </summary>
-    private static void BuildHolders(ModeSetup setup, MatchOptions options)
+    private static Dictionary<MultiplayerModeData, ModeSetup> BuildHolders(List<ModeSetup> modes, ModeSetup setup, MatchOptions options)
     {
         GameObject holders = new GameObject("Holders");
         UnityEngine.Object.DontDestroyOnLoad(holders);
@@ -165,26 +181,27 @@ public static class MatchHost
         holders.AddComponent<AddressableSceneManager>();
         holders.AddComponent<AchivementsManager>();
 
-        game.gameGeneralData = ScriptableObject.CreateInstance<GameGeneralData>();
         game.gamePhysicData = ScriptableObject.CreateInstance<GamePhysicData>();
         game.gamePhysicData.layerMaskAimAssist = (1 << SceneKit.WallLayer) | (1 << SceneKit.HoleLayer);
-        game.gameGeneralData.ballLayer = (1 << SceneKit.BallLayer) | (1 << SceneKit.PlayerLayer);
-        game.modeData = ScriptableObject.CreateInstance<GamePresetData>();
         game.botLevel = options.BotLevel;
+        game.isRandom = options.Random;
 
-        MultiplayerModeData mode = ScriptableObject.CreateInstance<MultiplayerModeData>();
-        mode.name = options.Mode;
-        mode.multiplayerGameMode = setup.GameMode;
-        mode.stagesName = new[] { setup.SceneName };
-        mode.TieBreakerMode = mode;
-        setup.FillData(game, mode);
-        if (options.MaxScore.HasValue)
-            mode.maxScore = options.MaxScore.Value;
-        game.SetMutliplayerGameModeData(mode);
-        inventory.MultiplayerModes.Add(mode);
+        // The game's modes, one per setup: the votes draw from them.
+        Dictionary<MultiplayerModeData, ModeSetup> setups = new Dictionary<MultiplayerModeData, ModeSetup>();
+        foreach (ModeSetup each in modes)
+        {
+            MultiplayerModeData mode = NewMode(each);
+            FillGameData(game, each, mode);
+            if (options.MaxScore.HasValue)
+                mode.maxScore = options.MaxScore.Value;
+            inventory.MultiplayerModes.Add(mode);
+            setups[mode] = each;
+        }
+        MultiplayerModeData first = inventory.MultiplayerModes[modes.IndexOf(setup)];
+        game.SetMutliplayerGameModeData(first);
 
         match.SceneName = setup.SceneName;
-        match.ModeId = 0;
+        match.ModeId = inventory.GetIdFromMode(first);
         for (int i = 0; i < options.Players + options.Bots; i++)
         {
             bool bot = i >= options.Players;
@@ -196,6 +213,32 @@ public static class MatchHost
                 InputId = bot ? 0 : i,
             });
         }
+        return setups;
+    }
+
+    /// <summary>
+    /// A mode as its setup names it: its type, its one stage, itself as its tie-breaker.
+    /// </summary>
+    private static MultiplayerModeData NewMode(ModeSetup setup)
+    {
+        MultiplayerModeData mode = ScriptableObject.CreateInstance<MultiplayerModeData>();
+        mode.name = setup.GetType().Name;
+        mode.multiplayerGameMode = setup.GameMode;
+        mode.stagesName = new[] { setup.SceneName };
+        mode.TieBreakerMode = mode;
+        return mode;
+    }
+
+    /// <summary>
+    /// The game's data for a mode: fresh general and preset data, then the mode's own settings
+    /// (its ball pools, presets and props) in them and in mode.
+    /// </summary>
+    private static void FillGameData(GameType game, ModeSetup setup, MultiplayerModeData mode)
+    {
+        game.gameGeneralData = ScriptableObject.CreateInstance<GameGeneralData>();
+        game.gameGeneralData.ballLayer = (1 << SceneKit.BallLayer) | (1 << SceneKit.PlayerLayer);
+        game.modeData = ScriptableObject.CreateInstance<GamePresetData>();
+        setup.FillData(game, mode);
     }
 
     /// <summary>
@@ -228,9 +271,23 @@ public static class MatchHost
     }
 
     /// <summary>
+    /// A scripted player's input in a mode vote: the button of its option (Roll, Kick, Third for
+    /// options 0, 1, 2) pressed on one tick 2 s into the vote (after the 1.8 s reveal), each player
+    /// 10 ticks after the one before; none for option -1.
+    /// </summary>
+    private static TickInput Ballot(int option, byte id, uint ticks)
+    {
+        if (option < 0 || ticks != 100 + 10 * id)
+            return default;
+        return new TickInput { Roll = option == 0, RollDown = option == 0, Kick = option == 1, KickDown = option == 1, ThirdDown = option == 2 };
+    }
+
+    /// <summary>
     /// Steps frames until the podium loads. Before each frame every scripted player's client
     /// sends its input for each tick up to the level's TickId; after it, a room state newly
-    /// entered is printed.
+    /// entered is printed. In a mode vote each scripted player votes for one of the modes
+    /// shown (ShowVoteEvent), drawn from the seed; with fewer than three shown they leave it to the
+    /// draw, as the vote takes the three buttons only for three options.
     /// </summary>
     private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium)
     {
@@ -238,6 +295,9 @@ public static class MatchHost
         RoomStateBase state = null;
         uint nextTick = 0;
         uint runningFrom = 0;
+        uint voteFrom = 0;
+        int[] ballots = new int[options.Players];
+        System.Random votes = new System.Random(options.Seed);
         Dictionary<PlayerItem, (Vector3, PlayerState)> seen = new Dictionary<PlayerItem, (Vector3, PlayerState)>();
         for (int frame = 0; frame < options.MaxFrames && !podium(); frame++)
         {
@@ -245,12 +305,13 @@ public static class MatchHost
             {
                 bool press = PressStates.Contains(level.State.Value);
                 bool running = level.State.Value == GameState.Running;
+                bool vote = level.RoomState is RoomState_ModeVote;
                 for (; nextTick <= level.TickId; nextTick++)
                 {
                     TickInput input = press ? new TickInput { Roll = true, RollDown = true }
                         : running ? script.Input((int)(nextTick - runningFrom)) : default;
                     for (byte id = 0; id < options.Players; id++)
-                        level.SendInputs(nextTick, id, input, level.ProcessedTickId);
+                        level.SendInputs(nextTick, id, vote ? Ballot(ballots[id], id, nextTick - voteFrom) : input, level.ProcessedTickId);
                 }
             }
 
@@ -272,13 +333,23 @@ public static class MatchHost
             result.States.Add(name);
             if (state is RoomState_Running)
                 runningFrom = nextTick;
+            if (state is RoomState_ModeVote)
+            {
+                voteFrom = nextTick;
+                string shown = result.Lines.Last(l => l.StartsWith("[Sender] ShowVoteEvent("));
+                string ids = shown.Substring(shown.IndexOf('[', 9) + 1).TrimEnd(')', ']');
+                int count = ids.Length == 0 ? 0 : ids.Split(',').Length;
+                for (int i = 0; i < ballots.Length; i++)
+                    ballots[i] = count >= 3 ? votes.Next(count) : -1;
+            }
             if (state is RoomState_ShowScore)
             {
-                MatchResult.Round round = new MatchResult.Round();
+                MatchResult.Round round = new MatchResult.Round { Mode = GameType.Instance.gameModeData.name };
                 foreach (PlayerMatch player in level.PlayersMatch)
                 {
                     round.Kills[player.PlayerId] = player.PlayerStats.kills;
                     round.Points[player.PlayerId] = player.PlayerStats.finalScore;
+                    round.Lives[player.PlayerId] = player.PlayerStats.lives;
                 }
                 result.Rounds.Add(round);
             }

@@ -3,7 +3,7 @@ using System.IO;
 
 /// <summary>
 /// dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]
-///     [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]
+///     [--max-score N] [--random] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]
 /// </summary>
 public static class Program
 {
@@ -25,6 +25,7 @@ public static class Program
                     case "--bots": options.Bots = Number(); break;
                     case "--seed": options.Seed = Number(); break;
                     case "--max-score": options.MaxScore = Number(); break;
+                    case "--random": options.Random = true; break;
                     case "--max-frames": options.MaxFrames = Number(); break;
                     case "--input": options.InputScript = File.ReadAllText(Value()); break;
                     case "--bot-level": options.BotLevel = Enum.Parse<BotLevel>(Value(), true); break;
@@ -39,7 +40,7 @@ public static class Program
         {
             Console.Error.WriteLine("error: " + e.Message);
             Console.Error.WriteLine("usage: dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]"
-                + " [--max-score N] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]");
+                + " [--max-score N] [--random] [--bot-level Easy|Medium|Hard] [--snapshots] [--max-frames N]");
             return 2;
         }
     }

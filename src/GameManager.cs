@@ -17,8 +17,7 @@ public class GameManager : SingletonMB<GameManager>
     private int roundsCount;
 
     /// <summary>
-    /// Cumulative score per player Id, or per team when team scores are displayed; replacement bots
-    /// never get an entry.
+    /// Cumulative score per player Id; replacement bots never get an entry.
     /// </summary>
     public Dictionary<byte, int> scores = new Dictionary<byte, int>();
 
@@ -463,8 +462,11 @@ public class GameManager : SingletonMB<GameManager>
     public Dictionary<byte, int> ComputeEndOfRound()
     {
         Dictionary<byte, int> finalScore = GetFinalScore();
+        // The round scores go out per team when the team score panel shows; each player adds their
+        // own round points (in team play, their team's).
+        Dictionary<byte, int> playerScore = levelManager.PlayersMatch.Where(p => !p.isReplacementBot).ToDictionary(p => p.PlayerId, p => p.PlayerStats.finalScore);
 
-        foreach (byte id in finalScore.Keys)
+        foreach (byte id in playerScore.Keys)
         {
             if (isTieBreaker)
             {
@@ -474,18 +476,18 @@ public class GameManager : SingletonMB<GameManager>
                     // In a tie breaker, players already at the max rise to max plus the
                     // tie-breaker points, e.g. max 10 with 2 points gives 12. This keeps their
                     // ranking above the max.
-                    scores[id] = gameType.gameModeData.maxScore + finalScore[id];   // scoreID = la somme du maxScore + points gagné en fin de tiebreaker mode
+                    scores[id] = gameType.gameModeData.maxScore + playerScore[id];   // scoreID = la somme du maxScore + points gagné en fin de tiebreaker mode
                 }
                 else
                 {
-                    scores[id] += finalScore[id];
+                    scores[id] += playerScore[id];
                 }
                 
             }
             else
             {
                 // Outside tie breakers the cumulative score is capped at maxScore.
-                scores[id] += finalScore[id];
+                scores[id] += playerScore[id];
                 if(scores[id] >= gameType.gameModeData.maxScore)
                 {
                     scores[id] = gameType.gameModeData.maxScore;

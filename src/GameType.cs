@@ -26,7 +26,8 @@ public class GameType : SingletonMB<GameType>
     public bool isRandom;
 
     /// <summary>
-    /// Modes that can still be offered in a vote; a played mode is removed.
+    /// Modes that can still be offered in a vote; a voted mode is removed. Refilled from the
+    /// inventory when fewer than a vote's three are left.
     /// </summary>
     public List<MultiplayerModeData> currentPool = new List<MultiplayerModeData>();
 
@@ -47,10 +48,20 @@ public class GameType : SingletonMB<GameType>
     }
 
     /// <summary>
-    /// Up to three different modes drawn at random from currentPool.
+    /// Up to three different modes drawn at random from currentPool; fewer only when the inventory
+    /// holds fewer.
     /// </summary>
     public List<MultiplayerModeData> GetNextVoteOptions()
     {
+        if (currentPool.Count < 3)
+        {
+            foreach (MultiplayerModeData mode in GameModeInventory.Instance.MultiplayerModes)
+            {
+                if (!currentPool.Contains(mode))
+                    currentPool.Add(mode);
+            }
+        }
+
         List<MultiplayerModeData> candidates = new List<MultiplayerModeData>(currentPool);
         List<MultiplayerModeData> options = new List<MultiplayerModeData>();
         while (options.Count < 3 && candidates.Count > 0)

@@ -744,14 +744,15 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             return false;
 
         List<float> teamScores = GetTeamScores();
+        if (teamScores.Count < 2)
+            return false;
 
         float previous = float.NegativeInfinity;
 
         for (int i = 0; i < teamScores.Count; i++)
         {
             // The first team score becomes the reference, and the teams count as tied only if
-            // every score matches it. With no teams, or with a point system that fills none, this
-            // also returns true.
+            // every score matches it.
             if (previous == float.NegativeInfinity)
                 previous = teamScores[i];
 
@@ -814,8 +815,8 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
 
 
-        // A tie first starts golden goal and returns without finishing the game. Since goldenGoal
-        // is never set in this file, this branch is not blocked from running again here.
+        // A tie first starts golden goal and returns without finishing the game; once golden goal
+        // is on, the next end finishes it.
         if (DidGameEndOnTie() && !goldenGoal && GameModeData.useGoldenGoal)
         {
             DralaLioEvent.Trigger(DralaLioEventTypes.StartGoldenGoal);
@@ -979,10 +980,9 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
                                 playerOnLives.PlayerItem.PlayerAddScore(1);
                                 if (CheckIfPlayerHasReachMaxScore(playerOnLives.PlayerItem))
                                 {
-                                    // Reaching the max score sets the flag but starts no next
-                                    // round, which leaves the round stopped for the end-of-game
-                                    // path.
+                                    // Reaching the round goal starts no next round: the game ends.
                                     waitForNextRound = true;
+                                    GameEnd();
                                     return;
                                 }
                                 Sender.DralaLioEvent_LeadingPlayer(playerOnLives.PlayerId);
@@ -1142,6 +1142,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
     public void StartGoldenGoal()
     {
         // The stored coroutine is never cleared, so golden goal starts at most once per instance.
+        goldenGoal = true;
         if (goldenGoalCoroutine == null)
             goldenGoalCoroutine = StartCoroutine(GoldenGoalCoroutine());
     }

@@ -151,5 +151,7 @@ public class RoomState_ModeVote : RoomStateBase
             matchInfo.SceneName = GameType.Instance.GetSceneName(modeData);
 
         room.Sender.NextModeVote(matchInfo.ModeId, matchInfo.SceneName, matchInfo.PlayersInfos, winningVote);
+
+        AddressableSceneManager.Instance.LoadAddressableLevel("Assets/Scenes/Finished/Multiplayer/" + matchInfo.SceneName + ".unity", true, false);
     }
 }

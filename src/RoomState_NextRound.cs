@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class RoomState_NextRound : RoomStateBase
 {
-    uint stateDurationMS;
+    uint stateDurationMS = 1000;
     uint stateTimeCounterMS;
 
     public RoomState_NextRound(LevelManagerServer room) : base(room)

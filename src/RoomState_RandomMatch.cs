@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class RoomState_RandomMatch : RoomStateBase
 {
-    uint stateDurationMS;
+    uint stateDurationMS = 1000;
     uint stateTimeCounterMS;
 
     public RoomState_RandomMatch(LevelManagerServer room) : base(room)
