@@ -116,6 +116,8 @@ public static class MatchHost
             InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
 
             Dictionary<MultiplayerModeData, ModeSetup> setups = BuildHolders(modes, setup, options);
+            if (options.Random)
+                emit("Modes: " + string.Join(", ", GameModeInventory.Instance.MultiplayerModes.Select((m, id) => id + " " + m.name)));
             Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(modes.SelectMany(m => m.Difficulties()).ToList()));
 
             int bodies = options.Players + options.Bots;
@@ -285,9 +287,9 @@ public static class MatchHost
     /// <summary>
     /// Steps frames until the podium loads. Before each frame every scripted player's client
     /// sends its input for each tick up to the level's TickId; after it, a room state newly
-    /// entered is printed. In a mode vote each scripted player votes for one of the modes
-    /// shown (ShowVoteEvent), drawn from the seed; with fewer than three shown they leave it to the
-    /// draw, as the vote takes the three buttons only for three options.
+    /// entered is printed. In a mode vote scripted player i votes for option (seed + i) mod 3 of the
+    /// modes shown (ShowVoteEvent); with fewer than three shown they leave it to the draw, as a
+    /// press there indexes past the options (RoomState_ModeVote reads all three).
     /// </summary>
     private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium)
     {
@@ -297,7 +299,6 @@ public static class MatchHost
         uint runningFrom = 0;
         uint voteFrom = 0;
         int[] ballots = new int[options.Players];
-        System.Random votes = new System.Random(options.Seed);
         Dictionary<PlayerItem, (Vector3, PlayerState)> seen = new Dictionary<PlayerItem, (Vector3, PlayerState)>();
         for (int frame = 0; frame < options.MaxFrames && !podium(); frame++)
         {
@@ -340,7 +341,7 @@ public static class MatchHost
                 string ids = shown.Substring(shown.IndexOf('[', 9) + 1).TrimEnd(')', ']');
                 int count = ids.Length == 0 ? 0 : ids.Split(',').Length;
                 for (int i = 0; i < ballots.Length; i++)
-                    ballots[i] = count >= 3 ? votes.Next(count) : -1;
+                    ballots[i] = count >= 3 ? ((options.Seed + i) % 3 + 3) % 3 : -1;
             }
             if (state is RoomState_ShowScore)
             {

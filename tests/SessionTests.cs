@@ -191,6 +191,31 @@ public class SessionTests
     }
 
     /// <summary>
+    /// The vote's buttons: Roll, Kick and Third put a player's ballot on the first, second and
+    /// third mode shown (the start program's scripted player i takes option (seed + i) mod 3); the
+    /// mode played next is the one holding the ballot drawn.
+    /// </summary>
+    [Fact]
+    public void EachVoteButtonPicksItsOptionAndTheDrawnBallotWins()
+    {
+        List<ModeSetup> modes = new List<ModeSetup> { new ScoredFfa(), new ScoredFfaB(), new ScoredFfaC() };
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "ScoredFfaB", Modes = modes, Random = true, Players = 3, Bots = 1, Seed = 1, MaxScore = 10, MaxFrames = 5000 }, line => { });
+
+        List<int> shown = Regex.Matches(result.Lines.Single(l => l.StartsWith("[Sender] ShowVoteEvent(")), @"\d+").Select(m => int.Parse(m.Value)).ToList();
+        string last = result.Lines.Last(l => l.StartsWith("[Sender] UpdateVote("));
+        // {mode:[players], ...} in the order shown.
+        List<(int Mode, List<int> Players)> ballots = Regex.Matches(last, @"(\d+):\[([\d,]*)\]")
+            .Select(m => (int.Parse(m.Groups[1].Value), m.Groups[2].Value.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList())).ToList();
+        Assert.Equal(shown, ballots.Select(b => b.Mode));
+        for (int player = 0; player < 3; player++)
+            Assert.Contains(player, ballots[(1 + player) % 3].Players);
+
+        Match next = Regex.Match(result.Lines.Single(l => l.StartsWith("[Sender] NextModeVote(")), @"NextModeVote\((\d+), (\w+), \[0,1,2,3\], (\d+)\)");
+        Assert.Contains(int.Parse(next.Groups[3].Value), ballots.Single(b => b.Mode == int.Parse(next.Groups[1].Value)).Players);
+        Assert.Equal("[Scene] " + next.Groups[2].Value, After(result, "[Room] ModeVote").First(l => l.StartsWith("[Scene] ")));
+    }
+
+    /// <summary>
     /// Each scoring system's points for one four-player match, from its kills and who was left.
     /// </summary>
     [Theory]
