@@ -3,7 +3,7 @@ using System.IO;
 
 /// <summary>
 /// dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]
-///     [--max-score N] [--time S] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]
+///     [--max-score N] [--time S] [--random] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]
 /// </summary>
 public static class Program
 {
@@ -26,6 +26,7 @@ public static class Program
                     case "--seed": options.Seed = Number(); break;
                     case "--max-score": options.MaxScore = Number(); break;
                     case "--time": options.Time = Number(); break;
+                    case "--random": options.Random = true; break;
                     case "--max-frames": options.MaxFrames = Number(); break;
                     case "--input": options.InputScript = File.ReadAllText(Value()); break;
                     case "--bot-level": options.BotLevel = Enum.Parse<BotLevel>(Value(), true); break;
@@ -41,7 +42,7 @@ public static class Program
         {
             Console.Error.WriteLine("error: " + e.Message);
             Console.Error.WriteLine("usage: dotnet run --project example -- MODE [--players N] [--bots N] [--seed S] [--input SCRIPT]"
-                + " [--max-score N] [--time S] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]");
+                + " [--max-score N] [--time S] [--random] [--bot-level Easy|Medium|Hard] [--snapshots] [--online] [--max-frames N]");
             return 2;
         }
     }

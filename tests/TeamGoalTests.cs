@@ -17,6 +17,8 @@ public class TeamGoalTests
     {
         public MatchResult Result;
         public readonly List<string> Lines = new List<string>();
+        /// <summary>The player id on each team (one player a side).</summary>
+        public readonly Dictionary<Team, byte> Of = new Dictionary<Team, byte>();
     }
 
     /// <summary>
@@ -35,7 +37,12 @@ public class TeamGoalTests
             if (level != null && level != hooked)
             {
                 hooked = level;
-                level.OnTick += () => onTick(level);
+                level.OnTick += () =>
+                {
+                    foreach (PlayerMatch player in level.PlayersMatch)
+                        match.Of[player.Team] = player.PlayerId;
+                    onTick(level);
+                };
             }
         });
         return match;
@@ -137,8 +144,8 @@ public class TeamGoalTests
         // Blue reaches the max score alone, so the game is over without a tie-breaker.
         Assert.True(match.Result.GameOver);
         Assert.DoesNotContain("TieBreaker", match.Result.States);
-        Assert.Equal(new Dictionary<byte, int> { { (byte)Team.Red, 2 }, { (byte)Team.Blue, 3 } }, match.Result.Scores);
-        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+        Assert.Equal(new Dictionary<byte, int> { { match.Of[Team.Red], 2 }, { match.Of[Team.Blue], 3 } }, match.Result.Scores);
+        Assert.Equal(new[] { match.Of[Team.Blue], match.Of[Team.Red] }, match.Result.FinalOrder);
     }
 
     [Fact]
@@ -165,7 +172,7 @@ public class TeamGoalTests
         Assert.DoesNotContain("[Sender] LedPanel_ExtraTime()", match.Lines);
         Assert.DoesNotContain("[Event] GameEndAnnouncementStart", match.Lines);
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
-        Assert.Equal(new[] { (byte)Team.Red, (byte)Team.Blue }, match.Result.FinalOrder);
+        Assert.Equal(new[] { match.Of[Team.Red], match.Of[Team.Blue] }, match.Result.FinalOrder);
     }
 
     [Fact]
@@ -204,7 +211,7 @@ public class TeamGoalTests
         int timeOut = IndexOf(match, "[Event] TimeOut");
         Assert.Equal("[Room] Finished", match.Lines.Skip(timeOut + 1).First(l => l.StartsWith("[Room]") || l.StartsWith("[Sender] LedPanel")));
         Assert.True(match.Result.GameOver);
-        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+        Assert.Equal(new[] { match.Of[Team.Blue], match.Of[Team.Red] }, match.Result.FinalOrder);
     }
 
     [Fact]
@@ -243,6 +250,6 @@ public class TeamGoalTests
         Assert.Equal(3, step);
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(2f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
-        Assert.Equal(new[] { (byte)Team.Blue, (byte)Team.Red }, match.Result.FinalOrder);
+        Assert.Equal(new[] { match.Of[Team.Blue], match.Of[Team.Red] }, match.Result.FinalOrder);
     }
 }
