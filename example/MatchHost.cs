@@ -38,6 +38,8 @@ public class MatchResult
     /// <summary>Per player id, over the whole game: metres moved on the floor, rolls charged, kicks.</summary>
     public Dictionary<byte, (float Moved, int Rolls, int Kicks)> Activity = new Dictionary<byte, (float, int, int)>();
     public byte[] FinalOrder = new byte[0];
+    /// <summary>AchivementsManager's counts at the end, by achievement.</summary>
+    public Dictionary<string, int> Achievements = new Dictionary<string, int>();
     public bool GameOver;
 }
 
@@ -140,6 +142,8 @@ public static class MatchHost
             emit("Activity: " + string.Join(", ", result.Activity.OrderBy(a => a.Key).Select(a => Name(a.Key) + " moved " + a.Value.Moved.ToString("0") + " m, rolled " + a.Value.Rolls + ", kicked " + a.Value.Kicks)));
             emit("Final scores: " + string.Join(", ", result.Scores.Select(s => Name(s.Key) + " " + s.Value)));
             emit("Final order: " + string.Join(", ", result.FinalOrder.Select(Name)));
+            result.Achievements = new Dictionary<string, int>(AchivementsManager.Instance.Counts);
+            emit("Achievements: " + (result.Achievements.Count == 0 ? "none" : string.Join(", ", result.Achievements.Select(a => a.Key + " " + a.Value))));
             return result;
         }
         finally

@@ -35,6 +35,11 @@ public class Ffa : ModeSetup
             preset.maxBallCount = 3;
         }
         AddBallPool(game, "Ball", PreSpawnBallType.None);
+        // The highlights of kills into holes.
+        mode.playerActionEvents.Add(ActionEvents.KillStreak());
+        mode.playerActionEvents.Add(ActionEvents.LongShot());
+        mode.playerActionEvents.Add(ActionEvents.Rebound());
+        mode.playerActionEvents.Add(ActionEvents.Revenge());
     }
 
     public override void BuildLevel(int bodies)
