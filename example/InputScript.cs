@@ -6,9 +6,9 @@ using UnityEngine;
 /// <summary>
 /// The scripted player's controller during play. One line per span of ticks, counted from the
 /// start of Running (50 ticks a second):
-///     FROM[-TO] [X,Y] [kick] [roll]    # comment
+///     FROM[-TO] [X,Y] [kick] [roll] [third]    # comment
 /// X,Y is the stick (-1..1, y forward); kick and roll are held over the span: pressed on its first
-/// tick, released after its last. "loop N" replays the script every N ticks. A tick no line covers
+/// tick, released after its last; third is pressed on the span's first tick. "loop N" replays the script every N ticks. A tick no line covers
 /// is the idle controller; where lines overlap, the later one wins.
 /// </summary>
 public class InputScript
@@ -20,6 +20,7 @@ loop 400
 80-130    -1,0 roll    # charge a roll, aiming left
 130-140   -1,0         # let go: dash
 170-175   kick         # kick what is in front
+150       third        # the third button (flippers swing)
 200-240   0,-1
 240-290   1,0.5 roll
 290-300   1,0.5
@@ -33,6 +34,7 @@ loop 400
         public int From, To;
         public Vector2 Stick;
         public bool Kick, Roll;
+        public bool Third;
     }
 
     private readonly List<Span> spans = new List<Span>();
@@ -83,6 +85,8 @@ loop 400
                     span.Kick = true;
                 else if (word == "roll")
                     span.Roll = true;
+                else if (word == "third")
+                    span.Third = true;
                 else if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
                     && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
                     span.Stick = Vector2.ClampMagnitude(new Vector2(x, y), 1f);
@@ -128,6 +132,7 @@ loop 400
             Roll = now.Roll,
             RollDown = now.Roll && !before.Roll,
             RollUp = !now.Roll && before.Roll,
+            ThirdDown = now.Third && !before.Third,
         };
     }
 }

@@ -92,6 +92,8 @@ public static class MatchHost
             }
             else if ((message.StartsWith("[Sender] ") || message.StartsWith("[ServerGS] ")) && (snapshots || !message.Contains("] SendGameState(")))
                 print(message);
+            else if (message.StartsWith("[Arena] "))
+                print(message);
         }
 
         public void LogException(Exception exception, UnityEngine.Object context)

@@ -78,6 +78,9 @@ public static class Prefabs
     {
         GameObject go = Root("Player");
         go.layer = SceneKit.PlayerLayer;
+        // The body's object is tagged as its collider is: a contact's Collision.gameObject is the
+        // body's object, whose tag ButtonController and BallSpawnerTag read.
+        go.tag = "Player";
         CharacterController controller = Body(go, 0.5f);
         CapsuleCollider shell = Shell(go, "Player", SceneKit.PlayerLayer, 0.55f);
         GameObject model = Model(go);
@@ -176,6 +179,7 @@ public static class Prefabs
     {
         GameObject go = Root(name);
         go.layer = SceneKit.BallLayer;
+        go.tag = "Ball";
         CharacterController controller = Body(go, 0.5f);
         CapsuleCollider shell = Shell(go, "Ball", SceneKit.BallLayer, 0.5f);
         GameObject model = Model(go);

@@ -27,6 +27,7 @@ public class Flipper : MonoBehaviour
 
     protected void SetId(byte id)
     {
+        Id = id;
         SingletonMB<LevelManagerServer>.Instance.FlipperManager.Add(this);
     }
 
