@@ -8,8 +8,9 @@ using UnityEngine;
 /// start of Running (50 ticks a second):
 ///     FROM[-TO] [X,Y] [kick] [roll] [third]    # comment
 /// X,Y is the stick (-1..1, y forward); kick and roll are held over the span: pressed on its first
-/// tick, released after its last; third is pressed on the span's first tick. "loop N" replays the script every N ticks. A tick no line covers
-/// is the idle controller; where lines overlap, the later one wins.
+/// tick, released after its last; third is pressed on the span's first tick. "loop N" replays the
+/// script every N ticks. A tick no line covers is the idle controller; where lines overlap, the
+/// later one wins.
 /// </summary>
 public class InputScript
 {
@@ -19,8 +20,8 @@ loop 400
 40-80     0,1          # walk forward
 80-130    -1,0 roll    # charge a roll, aiming left
 130-140   -1,0         # let go: dash
+150       third        # press the third button (flippers swing)
 170-175   kick         # kick what is in front
-150       third        # the third button (flippers swing)
 200-240   0,-1
 240-290   1,0.5 roll
 290-300   1,0.5

@@ -54,8 +54,9 @@ public class Arena : ModeSetup
 
     public override void BuildLevel(int bodies)
     {
-        // The flippers come first: where a player touches a flipper's FlippKill strip and a wall in
-        // the same tick, the strip's contact is then handled before the wall's.
+        // The flippers come first: contacts are reported in the order their colliders were made, and
+        // a player pinned between a FlippKill strip and a wall dies only when the strip's contact
+        // is handled before the wall's.
         Flipper(0, new Vector3(-6f, 0.5f, -6f), 110f, 60f);
         Flipper(1, new Vector3(6f, 0.5f, -6f), 250f, 300f);
 
