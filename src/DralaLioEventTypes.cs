@@ -19,7 +19,6 @@ public enum DralaLioEventTypes
     EndOfRound,
     WinnerDismissed,
     ResultScreenEnter,
-    ProcessScoreIfPlayerCrossedTheGoal,
 
     // Players
     OnPlayerDead,
@@ -44,8 +43,6 @@ public enum DralaLioEventTypes
 
     // Bots
     BALLREMOVED,
-    DISCOBALL_INIT,
-    EVERYONE_GET_COIN,
     SERVER_SORT,
 
     // The same events under the names their listeners wait for.
@@ -73,4 +70,10 @@ public enum DralaLioEventTypes
     BallDestroy = OnPlayerAndBallRemoved,
     // BallSpawner raises BallSpawn when a ball leaves a tube; AIController lets its brain look again on BALLSPAWNED.
     BALLSPAWNED = BallSpawn,
+    // PlayerAddScore raises AddScore with the player who scored; LevelManagerServer ends the match on ProcessScoreIfPlayerCrossedTheGoal once that player's goals reach the round's goal.
+    ProcessScoreIfPlayerCrossedTheGoal = AddScore,
+    // TutorialManager raises AddKickPlayerTuto with the id of each player whose kick it validates; AIController sends that player's bot off wandering on EVERYONE_GET_COIN, its kick done.
+    EVERYONE_GET_COIN = AddKickPlayerTuto,
+    // TutorialManager raises OnTutoEndRound as the tutorial's fight starts; AIController switches its bot to the free-for-all brain on DISCOBALL_INIT.
+    DISCOBALL_INIT = OnTutoEndRound,
 }

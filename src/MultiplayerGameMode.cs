@@ -27,7 +27,8 @@ public enum MultiplayerGameMode
     BallExplode,
     // PlayerItem switches the players' explode timers on in Dodgeball; TimerExploseBall runs them in BallExplode: one mode.
     Dodgeball = BallExplode,
-    TUTORIAL,
+    // AIController gives the bots of Discoball the pool brain and, on the tutorial's fight (DISCOBALL_INIT), the free-for-all brain; HolesManager and TutorialManager run the tutorial's kick step and fight in TUTORIAL: one mode.
+    TUTORIAL = Discoball,
     // HolesManager validates tutorial kicks (TutorialManager.AddKickPlayer) in TUTORIAL_GOLF, the tutorial mode.
     TUTORIAL_GOLF = TUTORIAL,
     // PlayerQueue validates tutorial rolls (TutorialManager.AddRollPlayer) in TRAINING, the same tutorial.

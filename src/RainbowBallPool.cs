@@ -20,6 +20,8 @@ public class RainbowBallPool : BallPool
                 break;
             }
         }
+        // Players without a body in this match (outside a tie breaker's tied players) get no ball.
+        players.RemoveAll(p => p.PlayerItem == null);
         int[] countPerPlayers = new int[players.Count];
         for (int i = 0; i < countPerPlayers.Length; i++)
         {

@@ -34,6 +34,9 @@ public class TutorialManager : SingletonMB<TutorialManager>
         // step.
         for (int i = 0; i < players.Count; i++)
         {
+            // In a tie breaker only the tied players play (LevelManagerServer gives no body to the others).
+            if (SingletonMB<GameManager>.Instance.isTieBreaker && SingletonMB<GameManager>.Instance.scores[players[i].PlayerId] < SingletonMB<GameManager>.Instance.gameType.originalGameModeData.maxScore)
+                continue;
             if (!players[i].isReplacementBot && !players[i].isBot)
                 playerCount++;
         }
@@ -110,6 +113,9 @@ public class TutorialManager : SingletonMB<TutorialManager>
 
         foreach(var player in LevelManagerServer.Instance.PlayersMatch)
         {
+            // Players without a body in this match (outside a tie breaker's tied players) get no life.
+            if (player.PlayerItem == null)
+                continue;
             // Lives are swapped for the last round: living players drop to 0 and eliminated ones
             // get 1.
             if(player.IsAlive)
