@@ -75,6 +75,8 @@ public static class MatchHost
                 print(logType + ": " + message);
             else if (message.StartsWith("[Sender] ") && (snapshots || !message.StartsWith("[Sender] SendGameState(")))
                 print(message);
+            else if (message.StartsWith("[Level] "))
+                print(message);
         }
 
         public void LogException(Exception exception, UnityEngine.Object context)
@@ -104,7 +106,7 @@ public static class MatchHost
         {
             EngineLoop.Reset(options.Seed);
             SceneKit.DefineLayers();
-            InputScript script = InputScript.Parse(options.InputScript ?? InputScript.Default, emit);
+            InputScript script = InputScript.Parse(options.InputScript ?? setup.DefaultInput, emit);
 
             BuildHolders(setup, options);
             Addressables.Register(Prefabs.PlayerKey, Prefabs.Player(setup.Difficulties()));

@@ -6,6 +6,7 @@ using Xunit;
 /// <summary>
 /// Issue 8: a short free-for-all from Start to game over through the start program's MatchHost.
 /// </summary>
+[Collection("Engine")]
 public class MatchTests
 {
     [Fact]

@@ -31,6 +31,11 @@ public abstract class ModeSetup
     public abstract void BuildLevel(int bodies);
 
     /// <summary>
+    /// The scripted players' input script when none is given (InputScript format).
+    /// </summary>
+    public virtual string DefaultInput => InputScript.Default;
+
+    /// <summary>
     /// The level's own data (LevelDataHolder).
     /// </summary>
     public virtual LevelData LevelData() => ScriptableObject.CreateInstance<LevelData>();
