@@ -160,14 +160,14 @@ public class PoolModesTests
     }
 
     /// <summary>
-    /// A Discoball tie breaker between two bots (the scripted player is out): its kick step ends
+    /// A Discoball tie breaker between two of three bots (the scripted player is out): its kick step ends
     /// on a bot's kick, its fight leaves no life to the absent player, and the game ends.
     /// </summary>
     [Fact]
     public void DiscoballTieBreakerWithoutTheScriptedPlayerPlaysToGameOver()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 2, Seed = 19, MaxScore = 2, MaxFrames = 4000 }, line => { });
-        int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,2])");
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 3, Seed = 34, MaxScore = 2, MaxFrames = 3800 }, line => { });
+        int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,3])");
         Assert.True(tie > 0);
         List<string> tieBreaker = result.Lines.Skip(tie).ToList();
         Assert.Contains("[Sender] StartTutoFight()", tieBreaker);

@@ -2,14 +2,15 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Discoball, the game's tutorial (MultiplayerGameMode.TUTORIAL is Discoball): a dance floor with a
-/// pocket in each corner and a bouncer in the middle. First the kick step: a player whose kick
-/// sends a ball (or a player) into a pocket has his kick validated and gets a point; a bot whose
-/// kick is validated wanders from then on. Once every scripted player's kick is validated, the
-/// others are validated too and the fight starts: the bots switch from the pool brain to the
-/// free-for-all brain, and 4.2 s later whoever is alive is on his last life (the dead get one
-/// more). A match ends when one player is left; its points are the validated kick and roll and
-/// the fight's kills.
+/// Discoball, the game's tutorial (MultiplayerGameMode.TUTORIAL is Discoball): a floor with four
+/// lanes, each a player start, a ball placed ahead of it and a pocket ahead of that at the far
+/// wall, two more pockets in the near corners and a bouncer in the middle. First the kick step:
+/// a player whose kick sends a ball (or a player) into a pocket has his kick validated and scores
+/// a point, and so does a player's first roll; a bot whose kick is validated wanders from then on.
+/// Once every scripted player's kick is validated, the others are validated too and the fight
+/// starts: the bots switch from the pool brain to the free-for-all brain, and 4.2 s later whoever
+/// is alive is on his last life (the dead get one more). A match ends when one player is left;
+/// its points are the validated kick and roll and the fight's kills.
 /// </summary>
 public class Discoball : ModeSetup
 {
@@ -42,24 +43,22 @@ public class Discoball : ModeSetup
     }
 
     /// <summary>
-    /// The bots' pool brain takes the Discoball profile (always at Hard) and their free-for-all
-    /// brain the Ffa profile at the chosen level.
+    /// Each scripted player watches the bots for 4 s, kicks what is in front of him (first the
+    /// ball placed there) toward the pockets ahead, then walks, rolls and kicks; the whole repeats
+    /// every 12 s.
     /// </summary>
-    public override List<AIDifficultyData> Difficulties()
-    {
-        List<AIDifficultyData> list = base.Difficulties();
-        foreach (AIDifficultyData ffa in new Ffa().Difficulties())
-            list.Add(ffa);
-        return list;
-    }
-
-    /// <summary>
-    /// Each scripted player stays at his start and, every 5 s, kicks what is in front of him
-    /// toward the pockets ahead: first the ball placed there (after watching the bots for 4 s).
-    /// </summary>
-    public override string DefaultInput => @"# every 5 s, kick what is in front toward the pockets ahead
-loop 250
-200-230    0,1 kick
+    public override string DefaultInput => @"# watch, kick ahead toward the pockets, then walk, roll and kick, every 12 s
+loop 600
+200-230    0,1 kick     # kick what is in front, toward the pockets ahead
+260-300    1,0
+300-340    0,-1
+340-390    -1,0 roll    # charge a roll, aiming left
+390-400    -1,0         # let go: dash
+430-435    kick
+460-500    0,1
+500-550    1,0.5 roll
+550-560    1,0.5
+580-585    kick
 ";
 
     public override void BuildLevel(int bodies)

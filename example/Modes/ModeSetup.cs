@@ -53,6 +53,17 @@ public abstract class ModeSetup
             data.botLevel = level;
             list.Add(data);
         }
+        // Discoball (the tutorial) fights with the Ffa brain, which takes the Ffa profiles.
+        if (GameMode == MultiplayerGameMode.Discoball)
+        {
+            foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
+            {
+                AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
+                data.gameMode = MultiplayerGameMode.Ffa;
+                data.botLevel = level;
+                list.Add(data);
+            }
+        }
         return list;
     }
 
