@@ -104,6 +104,8 @@ public static class MatchHost
                 print(message);
             else if (message.StartsWith("[Arena] "))
                 print(message);
+            else if (message.StartsWith("[Level] "))
+                print(message);
         }
 
         public void LogException(Exception exception, UnityEngine.Object context)

@@ -42,8 +42,6 @@ public enum DralaLioEventTypes
 
     // Bots
     BALLREMOVED,
-    DISCOBALL_INIT,
-    EVERYONE_GET_COIN,
     SERVER_SORT,
 
     // The same events under the names their listeners wait for.
@@ -76,4 +74,8 @@ public enum DralaLioEventTypes
     // PlayerAddScore raises AddScore with the scoring player; LevelManagerServer ends the game on
     // ProcessScoreIfPlayerCrossedTheGoal once that player's goals reach the round's goal.
     ProcessScoreIfPlayerCrossedTheGoal = AddScore,
+    // TutorialManager raises AddKickPlayerTuto with the id of each player whose kick it validates; AIController sends that player's bot off wandering on EVERYONE_GET_COIN, its kick done.
+    EVERYONE_GET_COIN = AddKickPlayerTuto,
+    // TutorialManager raises OnTutoEndRound as the tutorial's fight starts; AIController switches its bot to the free-for-all brain on DISCOBALL_INIT.
+    DISCOBALL_INIT = OnTutoEndRound,
 }

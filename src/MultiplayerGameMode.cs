@@ -28,7 +28,8 @@ public enum MultiplayerGameMode
     // Its own mode: TimerExploseBall switches every timer (balls' and players') on in BallExplode only,
     // and PlayerItem switches the players' timers alone back on in Dodgeball.
     Dodgeball,
-    TUTORIAL,
+    // AIController gives the bots of Discoball the pool brain and, on the tutorial's fight (DISCOBALL_INIT), the free-for-all brain; HolesManager and TutorialManager run the tutorial's kick step and fight in TUTORIAL: one mode.
+    TUTORIAL = Discoball,
     // HolesManager validates tutorial kicks (TutorialManager.AddKickPlayer) in TUTORIAL_GOLF, the tutorial mode.
     TUTORIAL_GOLF = TUTORIAL,
     // PlayerQueue validates tutorial rolls (TutorialManager.AddRollPlayer) in TRAINING, the same tutorial.
