@@ -19,7 +19,6 @@ public enum DralaLioEventTypes
     EndOfRound,
     WinnerDismissed,
     ResultScreenEnter,
-    ProcessScoreIfPlayerCrossedTheGoal,
 
     // Players
     OnPlayerDead,
@@ -73,4 +72,6 @@ public enum DralaLioEventTypes
     BallDestroy = OnPlayerAndBallRemoved,
     // BallSpawner raises BallSpawn when a ball leaves a tube; AIController lets its brain look again on BALLSPAWNED.
     BALLSPAWNED = BallSpawn,
+    // PlayerItem raises AddScore with the player after each score; LevelManagerServer ends the match on ProcessScoreIfPlayerCrossedTheGoal when that player reached the round's score.
+    ProcessScoreIfPlayerCrossedTheGoal = AddScore,
 }

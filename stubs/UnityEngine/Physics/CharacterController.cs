@@ -83,20 +83,27 @@ namespace UnityEngine
 
         private void Resolve(ref Vector3 pos, ref Vector3 left, Vector3? direction, Quaternion rotation, Vector3 scale)
         {
-            for (int pass = 0; pass < 4; pass++)
+            // The deepest overlap is pushed out of first: the surface the step went into, before the
+            // edge of a neighbouring surface level with it, which is then no longer touched.
+            for (int pass = 0; pass < 8; pass++)
             {
-                bool pushed = false;
+                int deepest = -1;
+                float depth = 0f;
+                Vector3 deepestPoint = default, deepestNormal = default;
                 for (int i = 0; i < nearShapes.Count; i++)
                 {
                     float d = PhysicsShape.Distance(BuildShape(pos, rotation, scale), nearShapes[i], out _, out Vector3 point, out Vector3 normal);
-                    if (d >= 0f) continue;
-                    pos += normal * (PhysicsWorld.Skin - d);
-                    pushed = true;
-                    float into = Vector3.Dot(left, normal);
-                    if (into < 0f) left -= normal * into;
-                    if (direction.HasValue) AddHit(nearColliders[i], point, normal, direction.Value);
+                    if (d >= depth) continue;
+                    deepest = i;
+                    depth = d;
+                    deepestPoint = point;
+                    deepestNormal = normal;
                 }
-                if (!pushed) return;
+                if (deepest < 0) return;
+                pos += deepestNormal * (PhysicsWorld.Skin - depth);
+                float into = Vector3.Dot(left, deepestNormal);
+                if (into < 0f) left -= deepestNormal * into;
+                if (direction.HasValue) AddHit(nearColliders[deepest], deepestPoint, deepestNormal, direction.Value);
             }
         }
 
