@@ -25,12 +25,12 @@ public class GolfTests
     private static readonly Regex GoalLine = new Regex(@"PlayerActionType\((\d+), Goal\)");
 
     /// <summary>
-    /// Seed 22 runs to the end of the first round within the frames: the bot scores once with a
-    /// rainbow ball it owns, then the player scores twice.
+    /// Seed 33 runs to the end of the first round within the frames: the player scores, the bot
+    /// scores with a rainbow ball it owns that the player kicked in, then the player scores again.
     /// </summary>
     private static MatchResult Run(List<Goal> goals = null)
     {
-        return MatchHost.Run(new MatchOptions { Mode = "Golf", Players = 1, Bots = 1, Seed = 22, MaxFrames = 2800 }, line =>
+        return MatchHost.Run(new MatchOptions { Mode = "Golf", Players = 1, Bots = 1, Seed = 33, MaxFrames = 3700 }, line =>
         {
             Match goal = GoalLine.Match(line);
             if (goals == null || !goal.Success)
@@ -115,7 +115,7 @@ public class GolfTests
         // The match ends on the player's second goal (roundMaxScore 2), not on the bot's first.
         int finished = Index(lines, "[Room] Finished");
         List<string> goals = lines.Take(finished).Where(l => GoalLine.IsMatch(l)).ToList();
-        Assert.Equal(new[] { "[Sender] PlayerActionType(1, Goal)", "[Sender] PlayerActionType(0, Goal)", "[Sender] PlayerActionType(0, Goal)" }, goals);
+        Assert.Equal(new[] { "[Sender] PlayerActionType(0, Goal)", "[Sender] PlayerActionType(1, Goal)", "[Sender] PlayerActionType(0, Goal)" }, goals);
         Assert.Contains("[Sender] DralaLioEvent_AddScore(0, 2)", lines.Skip(finished - 3).Take(4));
     }
 

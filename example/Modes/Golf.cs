@@ -99,14 +99,21 @@ public class Golf : ModeSetup
         }
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
+        // What drops through a trap hole whose door is closing (its trigger already off) falls
+        // to the kill plane under the level.
+        GameObject killPlane = SceneKit.Make("KillPlane", new Vector3(0f, -8f, 0f));
+        BoxCollider plane = killPlane.AddComponent<BoxCollider>();
+        plane.size = new Vector3(SizeX + 10f, 2f, SizeZ + 10f);
+        plane.isTrigger = true;
+        killPlane.AddComponent<KillPlane>();
 
         SceneKit.PlayerSpawn(new Vector3(-2f, 0.5f, -2.5f), Character.FacingDirections.East);
         SceneKit.PlayerSpawn(new Vector3(2f, 0.5f, 2.5f), Character.FacingDirections.West);
         SceneKit.PlayerSpawn(new Vector3(-2.5f, 0.5f, 2f), Character.FacingDirections.East);
         SceneKit.PlayerSpawn(new Vector3(2.5f, 0.5f, -2f), Character.FacingDirections.West);
         // More places to respawn than players: bots that stand keep theirs taken.
-        SceneKit.PlayerSpawn(new Vector3(-6.5f, 0.5f, 0f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(6.5f, 0.5f, 0f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawn(new Vector3(-6.6f, 0.5f, -2.4f), Character.FacingDirections.East);
+        SceneKit.PlayerSpawn(new Vector3(6.6f, 0.5f, 2.4f), Character.FacingDirections.West);
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, -2.2f), Character.FacingDirections.North);
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, 2.2f), Character.FacingDirections.South);
 
