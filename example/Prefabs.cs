@@ -139,6 +139,12 @@ public static class Prefabs
         kick.timeToForgetInterKickCount = 1f;
         go.AddComponent<PlayerBallRollControl>();
         go.AddComponent<PlayerPickable>().carriedHolder = model.transform;
+        PlayerPickable pickable = go.GetComponent<PlayerPickable>();
+        pickable.pickupRange = 1.2f;
+        pickable.pickUpLayer = 1 << SceneKit.PickupLayer;
+        pickable.pickupTime = 0.2f;
+        pickable.pickupDistanceOverTime = Line(0f, 1f);
+        pickable.pickupHeightOverTime = Line(0f, 1f);
 
         go.AddComponent<PlayerEffectManager>();
         go.AddComponent<PlayerModifierManager>().modifierScriptsHolder = model;

@@ -17,6 +17,7 @@ public static class SceneKit
     public const int BallLayer = 9;
     public const int PlayerLayer = 10;
     public const int HoleLayer = 11;
+    public const int PickupLayer = 12;
 
     public static void DefineLayers()
     {
@@ -25,6 +26,7 @@ public static class SceneKit
         EngineLoop.DefineLayer(BallLayer, "Ball");
         EngineLoop.DefineLayer(PlayerLayer, "Player");
         EngineLoop.DefineLayer(HoleLayer, "Hole");
+        EngineLoop.DefineLayer(PickupLayer, "Pickup");
     }
 
     public static GameObject Make(string name, Vector3 position, Transform parent = null)

@@ -19,7 +19,6 @@ public enum DralaLioEventTypes
     EndOfRound,
     WinnerDismissed,
     ResultScreenEnter,
-    ProcessScoreIfPlayerCrossedTheGoal,
 
     // Players
     OnPlayerDead,
@@ -73,4 +72,6 @@ public enum DralaLioEventTypes
     BallDestroy = OnPlayerAndBallRemoved,
     // BallSpawner raises BallSpawn when a ball leaves a tube; AIController lets its brain look again on BALLSPAWNED.
     BALLSPAWNED = BallSpawn,
+    // PlayerAddScore raises AddScore with the player; LevelManagerServer ends the match on ProcessScoreIfPlayerCrossedTheGoal when his goals reach the round's score.
+    ProcessScoreIfPlayerCrossedTheGoal = AddScore,
 }

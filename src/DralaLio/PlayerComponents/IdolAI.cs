@@ -163,6 +163,12 @@ namespace DralaLio.PlayerComponents
 
         public override void Initialize(AIController aiController, AIDifficultyData aIDifficultyData)
         {
+            // These random thresholds only last until InitializeDifficulty overwrites
+            // veryCloseThreshold and closeForKickThreshold. The small spread keeps several bots
+            // from reacting at exactly the same distance.
+            veryCloseThreshold = UnityEngine.Random.Range(2.5f, 2.6f);
+            closeForKickThreshold = UnityEngine.Random.Range(2.7f, 2.85f);
+
             base.Initialize(aiController, aIDifficultyData);
 
 
@@ -171,12 +177,6 @@ namespace DralaLio.PlayerComponents
             shouldRoll = true;
             tRoll = 0;
             tStandUp = 0;
-
-            // These random thresholds only last until InitializeDifficulty overwrites
-            // veryCloseThreshold and closeForKickThreshold. The small spread keeps several bots
-            // from reacting at exactly the same distance.
-            veryCloseThreshold = UnityEngine.Random.Range(2.5f, 2.6f);
-            closeForKickThreshold = UnityEngine.Random.Range(2.7f, 2.85f);
 
             // A bot does nothing at all until this delay has ticked down, so bots spawned together
             // start at different moments. If MaxStartDelay is 0, the delay is 0 and the bot acts
@@ -444,9 +444,9 @@ namespace DralaLio.PlayerComponents
                     return;
                 }
                 // This is the pink-ball counterpart of the spike branch. It aims the kick at a
-                // player through the same spike kick state machine, and has the same
-                // null-targetPlayer precondition.
-                if (targetPlayer != null)
+                // player through the same spike kick state machine; a bot with no target player
+                // yet (one that took the idol first) picks one here.
+                if (targetPlayer == null)
                 {
                     targetPlayer = SelectBestPlayer(aiController.GetPlayersOnStage());
                 }

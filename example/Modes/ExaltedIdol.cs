@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using DralaLio.Props;
+using DralaLio.SpecialRules;
+using UnityEngine;
+
+/// <summary>
+/// Exalted Idol: an idol waits at the middle of a walled floor with holes. A player who walks up
+/// to it picks it up and scores a point every second he carries it, at a slower carry speed; a
+/// kick, a hit or a fall makes him drop it. A dropped idol left alone drifts back to the middle,
+/// and one that falls below the floor is put back by the kill plane. A match ends when a carrier
+/// reaches the round's points (roundMaxScore), and its round points are the idol points (counted).
+/// </summary>
+public class ExaltedIdol : ModeSetup
+{
+    private const float SizeX = 20f;
+    private const float SizeZ = 14f;
+    private static readonly Vector3 IdolSpawn = new Vector3(0f, 0.5f, 0f);
+
+    public override MultiplayerGameMode GameMode => MultiplayerGameMode.ExaltedIdol;
+
+    public override void FillData(GameType game, MultiplayerModeData mode)
+    {
+        mode.multiplayerType = MultiplayerType.freeForAll;
+        mode.pointSystem = PointSystem.onGoal;
+        mode.scoringSystem = ScoringSystem.counted;
+        mode.endCondition = EndCondition.achieveRoundGoal;
+        mode.roundMaxScore = 10;
+        mode.maxScore = 20;
+        mode.playerCanRespawn = true;
+        mode.playerHasLives = false;
+        mode.usePoolPresets = true;
+        mode.sameModeForTieBreaker = true;
+        game.modeData.usePoolPresets = true;
+        foreach (PoolPresetData preset in game.modeData.poolPresets)
+        {
+            preset.minBallCount = 1;
+            preset.targetedBallCount = 2;
+            preset.maxBallCount = 2;
+        }
+        AddBallPool(game, "Ball", PreSpawnBallType.None);
+
+        IdolSpecialRules rules = ScriptableObject.CreateInstance<IdolSpecialRules>();
+        rules.timeBetweenPoint = 1f;
+        rules.playerSpeedWhenPicked = 4f;
+        rules.idolSpeed = 0.1f;
+        rules.timeToPickUp = 3f;
+        mode.specialRules.Add(rules);
+
+        SingletonMB<GameDataLoader>.Instance.idolServer = IdolPrefab();
+    }
+
+    /// <summary>
+    /// The idol prefab: a body that falls when dropped, with one solid collider on its own object
+    /// tagged Idol (the kill plane reads it there) on the pickup layer (the players' pickup scan).
+    /// Kept under an inactive root so that nothing on it wakes; its clones are active.
+    /// </summary>
+    private static GameObject IdolPrefab()
+    {
+        GameObject root = new GameObject("IdolPrefab");
+        root.SetActive(false);
+        Object.DontDestroyOnLoad(root);
+        GameObject go = new GameObject("Idol");
+        go.transform.SetParent(root.transform, false);
+        go.tag = "Idol";
+        go.layer = SceneKit.PickupLayer;
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = 0.4f;
+        go.AddComponent<IdolServer>().timeToPauseSpeedBoost = 0.5f;
+        return go;
+    }
+
+    /// <summary>
+    /// The idol bots kick a rival from closeForKickThreshold: within the player prefab's kick reach
+    /// (maxDistanceToConnect 1.5 and the lunge), so that a kick at the thief connects.
+    /// </summary>
+    public override List<AIDifficultyData> Difficulties()
+    {
+        List<AIDifficultyData> list = base.Difficulties();
+        foreach (AIDifficultyData data in list)
+            data.closeForKickThreshold = 1.6f;
+        return list;
+    }
+
+    public override LevelData LevelData()
+    {
+        LevelData data = base.LevelData();
+        data.ballSpawnPoint = IdolSpawn;
+        return data;
+    }
+
+    public override void BuildLevel(int bodies)
+    {
+        // Pockets in the corners and halfway along the long sides.
+        List<Hole> holes = new List<Hole>();
+        foreach (float x in new[] { -SizeX / 2f + 1.2f, 0f, SizeX / 2f - 1.2f })
+        {
+            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
+            {
+                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
+            }
+        }
+        SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
+        SceneKit.Walls(SizeX, SizeZ);
+        KillPlane(SizeX, SizeZ);
+
+        SceneKit.PlayerSpawn(new Vector3(-6f, 0.5f, -3f), Character.FacingDirections.East);
+        SceneKit.PlayerSpawn(new Vector3(6f, 0.5f, 3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawn(new Vector3(-6f, 0.5f, 3f), Character.FacingDirections.East);
+        SceneKit.PlayerSpawn(new Vector3(6f, 0.5f, -3f), Character.FacingDirections.West);
+
+        SceneKit.BallSpawn(new Vector3(-3f, 0.5f, 0f));
+        SceneKit.BallSpawn(new Vector3(3f, 0.5f, 0f));
+    }
+
+    /// <summary>
+    /// A trigger under the whole stage, deeper than a hole's drop, that returns what falls out.
+    /// </summary>
+    private static void KillPlane(float sizeX, float sizeZ)
+    {
+        GameObject go = SceneKit.Make("KillPlane", new Vector3(0f, -10f, 0f));
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.size = new Vector3(sizeX + 10f, 2f, sizeZ + 10f);
+        box.isTrigger = true;
+        go.AddComponent<global::KillPlane>();
+    }
+}
