@@ -444,9 +444,9 @@ namespace DralaLio.PlayerComponents
                     return;
                 }
                 // This is the pink-ball counterpart of the spike branch. It aims the kick at a
-                // player through the same spike kick state machine; a bot with no target player
-                // yet (one that took the idol first) picks one here.
-                if (targetPlayer == null)
+                // player through the same spike kick state machine, and has the same
+                // null-targetPlayer precondition.
+                if (targetPlayer != null)
                 {
                     targetPlayer = SelectBestPlayer(aiController.GetPlayersOnStage());
                 }
