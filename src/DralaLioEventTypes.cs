@@ -72,6 +72,7 @@ public enum DralaLioEventTypes
     BallDestroy = OnPlayerAndBallRemoved,
     // BallSpawner raises BallSpawn when a ball leaves a tube; AIController lets its brain look again on BALLSPAWNED.
     BALLSPAWNED = BallSpawn,
-    // PlayerAddScore raises AddScore with the player; LevelManagerServer ends the match on ProcessScoreIfPlayerCrossedTheGoal when his goals reach the round's score.
+    // PlayerAddScore raises AddScore with the scoring player; LevelManagerServer ends the game on
+    // ProcessScoreIfPlayerCrossedTheGoal once that player's goals reach the round's goal.
     ProcessScoreIfPlayerCrossedTheGoal = AddScore,
 }
