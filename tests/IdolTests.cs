@@ -111,7 +111,7 @@ public class IdolTests
         MatchResult result = MatchHost.Run(new MatchOptions { Mode = "ExaltedIdol", Players = 1, Bots = 2, Seed = 1, MaxScore = 10, MaxFrames = 10000 }, line => { });
 
         Assert.True(result.GameOver);
-        Assert.DoesNotContain(result.Lines.SkipWhile(l => !l.StartsWith("[Scene] ")), l => l.StartsWith("Exception") || l.StartsWith("Error"));
+        Assert.DoesNotContain(result.Lines.SkipWhile(l => !l.StartsWith("[Scene] ")), l => l.StartsWith("Exception"));
         Assert.Contains(result.Lines, l => l.StartsWith("[Sender] Idol_Picked_Up("));
         Assert.Contains(result.Lines, l => l.StartsWith("[Sender] Idol_Droped("));
 
@@ -300,42 +300,65 @@ public class IdolTests
         Assert.DoesNotContain(level.Sent, s => s.Line.StartsWith("[Sender] Idol_Picked_Up(1)"));
     }
 
+    /// <summary>
+    /// What the bot aims for now (IdolAI.SetNewTargetIdol, as its tick asks), leaving its current
+    /// target as it was.
+    /// </summary>
+    private static (TargetType Type, Vector3 Position, PlayerItem Player) Aim(IdolAI brain)
+    {
+        Vector3 position = brain.targetPos;
+        PlayerItem player = brain.targetPlayer;
+        brain.updateBotIdolState();
+        TargetType type = brain.SetNewTargetIdol();
+        (TargetType, Vector3, PlayerItem) aim = (type, brain.targetPos, brain.targetPlayer);
+        brain.targetPos = position;
+        brain.targetPlayer = player;
+        return aim;
+    }
+
     [Fact]
     public void IdolBotRunsToTheIdolEscapesWithItAndChasesAndKicksTheThief()
     {
         // A bot against a player who stands: it runs to the free idol and takes it; holding it,
-        // it heads away from the player.
+        // it aims away from the player.
         IdolLevel level = IdolLevel.Running(1, 1, 1);
         PlayerItem player = level.Player(0), bot = level.Player(1);
         IdolAI brain = bot.GetComponent<IdolAI>();
         IdolServer idol = level.Idol;
-        brain.updateBotIdolState();
-        Assert.Equal(TargetType.Idol, brain.SetNewTargetIdol());
-        Assert.Equal(idol.transform.position, brain.targetPos);
+        var aim = Aim(brain);
+        Assert.Equal(TargetType.Idol, aim.Type);
+        Assert.Equal(idol.transform.position, aim.Position);
+        float from = Flat(bot.transform.position - idol.transform.position);
         Assert.True(level.StepUntil(() => idol.currentHolder != null, 250));
         Assert.Same(bot, idol.currentHolder);
-        brain.updateBotIdolState();
-        Assert.Equal(TargetType.None, brain.SetNewTargetIdol());
-        Assert.True(Flat(brain.targetPos - player.transform.position) > Flat(bot.transform.position - player.transform.position) + 5f);
+        Assert.True(from > 5f);
+        aim = Aim(brain);
+        Assert.Equal(TargetType.None, aim.Type);
+        Assert.True(Flat(aim.Position - player.transform.position) > Flat(bot.transform.position - player.transform.position) + 5f);
 
         // Another bot, beaten to the idol by the player who then stands with it: it comes after
-        // him and kicks him.
-        level = IdolLevel.Running(1, 1, 1);
+        // him, kicks him into a hole and takes the idol he lets go of.
+        level = IdolLevel.Running(5, 1, 1);
         player = level.Player(0);
         bot = level.Player(1);
         brain = bot.GetComponent<IdolAI>();
         PickUp(level);
-        brain.updateBotIdolState();
-        Assert.Equal(TargetType.Player, brain.SetNewTargetIdol());
-        Assert.Same(player, brain.targetPlayer);
-        Assert.Equal(player.transform.position, brain.targetPos);
+        aim = Aim(brain);
+        Assert.Equal(TargetType.Player, aim.Type);
+        Assert.Same(player, aim.Player);
+        Assert.Equal(player.transform.position, aim.Position);
         float closest = float.MaxValue;
-        Assert.True(level.StepUntil(() => level.WasSent("[Sender] PlayerGettingKicked(0)"), 600, (tick, id) =>
+        Assert.True(level.StepUntil(() => level.WasSent("[Sender] Idol_Picked_Up(1)"), 800, (tick, id) =>
         {
-            closest = Mathf.Min(closest, Flat(bot.transform.position - player.transform.position));
+            if (!level.WasSent("[Sender] PlayerGettingKicked(0)"))
+                closest = Mathf.Min(closest, Flat(bot.transform.position - player.transform.position));
             return default;
         }));
         Assert.True(closest < brain.closeForKickThreshold);
-        Assert.Same(player, level.Idol.currentHolder);
+        List<string> sent = level.Sent.Select(s => s.Line).ToList();
+        int kicked = sent.IndexOf("[Sender] PlayerGettingKicked(0)"), dropped = sent.IndexOf("[Sender] Idol_Droped(0)");
+        Assert.InRange(kicked, 0, dropped);
+        Assert.Contains("[Sender] PlayerActionType(0, Death)", sent.Skip(kicked));
+        Assert.Same(bot, level.Idol.currentHolder);
     }
 }

@@ -81,31 +81,22 @@ namespace UnityEngine
                 gameObject.SendMessage("OnControllerColliderHit", hits[i], SendMessageOptions.DontRequireReceiver);
         }
 
-        /// <summary>Pushes the capsule out of what it overlaps, the deepest overlap first: a capsule sunk
-        /// into one floor box and grazing the edge of the box laid next to it is lifted by the floor and
-        /// no longer touches the edge, so it walks across the seam as over one floor.</summary>
         private void Resolve(ref Vector3 pos, ref Vector3 left, Vector3? direction, Quaternion rotation, Vector3 scale)
         {
-            for (int pass = 0; pass < 4 * nearShapes.Count; pass++)
+            for (int pass = 0; pass < 4; pass++)
             {
-                PhysicsShape shape = BuildShape(pos, rotation, scale);
-                int deepest = -1;
-                float depth = 0f;
-                Vector3 point = default, normal = default;
+                bool pushed = false;
                 for (int i = 0; i < nearShapes.Count; i++)
                 {
-                    float d = PhysicsShape.Distance(shape, nearShapes[i], out _, out Vector3 p, out Vector3 n);
-                    if (d >= depth) continue;
-                    deepest = i;
-                    depth = d;
-                    point = p;
-                    normal = n;
+                    float d = PhysicsShape.Distance(BuildShape(pos, rotation, scale), nearShapes[i], out _, out Vector3 point, out Vector3 normal);
+                    if (d >= 0f) continue;
+                    pos += normal * (PhysicsWorld.Skin - d);
+                    pushed = true;
+                    float into = Vector3.Dot(left, normal);
+                    if (into < 0f) left -= normal * into;
+                    if (direction.HasValue) AddHit(nearColliders[i], point, normal, direction.Value);
                 }
-                if (deepest < 0) return;
-                pos += normal * (PhysicsWorld.Skin - depth);
-                float into = Vector3.Dot(left, normal);
-                if (into < 0f) left -= normal * into;
-                if (direction.HasValue) AddHit(nearColliders[deepest], point, normal, direction.Value);
+                if (!pushed) return;
             }
         }
 
