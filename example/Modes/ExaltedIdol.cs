@@ -5,10 +5,11 @@ using UnityEngine;
 
 /// <summary>
 /// Exalted Idol: an idol waits at the middle of a walled floor with holes. A player who walks up
-/// to it picks it up and scores a point every second he carries it, at a slower carry speed; a
-/// kick, a hit or a fall makes him drop it. A dropped idol left alone drifts back to the middle,
-/// and one that falls below the floor is put back by the kill plane. A match ends when a carrier
-/// reaches the round's points (roundMaxScore), and its round points are the idol points (counted).
+/// to it picks it up and scores a point every second he carries it, at a slower carry speed; he
+/// drops it when he falls (kicked or walking into a hole) or dies. A dropped idol left alone
+/// drifts back to the middle, and one that falls below the floor is put back by the kill plane.
+/// A match ends when a carrier reaches the round's points (roundMaxScore), and its round points
+/// are the idol points (counted).
 /// </summary>
 public class ExaltedIdol : ModeSetup
 {
@@ -26,6 +27,8 @@ public class ExaltedIdol : ModeSetup
         mode.endCondition = EndCondition.achieveRoundGoal;
         mode.roundMaxScore = 10;
         mode.maxScore = 20;
+        // Where the mode has a time of play, its time out also ends the match.
+        mode.timeOutTriggerEndOfGame = true;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
         mode.usePoolPresets = true;
