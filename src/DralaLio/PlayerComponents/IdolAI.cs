@@ -163,6 +163,12 @@ namespace DralaLio.PlayerComponents
 
         public override void Initialize(AIController aiController, AIDifficultyData aIDifficultyData)
         {
+            // These random thresholds only last until InitializeDifficulty overwrites
+            // veryCloseThreshold and closeForKickThreshold. The small spread keeps several bots
+            // from reacting at exactly the same distance.
+            veryCloseThreshold = UnityEngine.Random.Range(2.5f, 2.6f);
+            closeForKickThreshold = UnityEngine.Random.Range(2.7f, 2.85f);
+
             base.Initialize(aiController, aIDifficultyData);
 
 
@@ -171,12 +177,6 @@ namespace DralaLio.PlayerComponents
             shouldRoll = true;
             tRoll = 0;
             tStandUp = 0;
-
-            // These random thresholds only last until InitializeDifficulty overwrites
-            // veryCloseThreshold and closeForKickThreshold. The small spread keeps several bots
-            // from reacting at exactly the same distance.
-            veryCloseThreshold = UnityEngine.Random.Range(2.5f, 2.6f);
-            closeForKickThreshold = UnityEngine.Random.Range(2.7f, 2.85f);
 
             // A bot does nothing at all until this delay has ticked down, so bots spawned together
             // start at different moments. If MaxStartDelay is 0, the delay is 0 and the bot acts
