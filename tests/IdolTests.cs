@@ -338,7 +338,7 @@ public class IdolTests
 
         // Another bot, beaten to the idol by the player who then stands with it: it comes after
         // him, kicks him into a hole and takes the idol he lets go of.
-        level = IdolLevel.Running(5, 1, 1);
+        level = IdolLevel.Running(4, 1, 1);
         player = level.Player(0);
         bot = level.Player(1);
         brain = bot.GetComponent<IdolAI>();

@@ -103,7 +103,7 @@ public class PoolModesTests
     [Fact]
     public void BilliardBattleTieBreakerGivesBallsOnlyToTheTiedPlayers()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 9, MaxScore = 2, MaxFrames = 3700 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 19, MaxScore = 2, MaxFrames = 3700 }, line => { });
         int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,2])");
         Assert.True(tie > 0);
         List<int> owners = result.Lines.Skip(tie).Select(l => Spawn.Match(l)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToList();
@@ -112,7 +112,7 @@ public class PoolModesTests
     }
 
     /// <summary>
-    /// Discoball's kick step and fight (seed 5, one scripted player, two bots): a bot whose kick
+    /// Discoball's kick step and fight (seed 2, one scripted player, two bots): a bot whose kick
     /// is validated (EVERYONE_GET_COIN) wanders; once the scripted player's kick is validated the
     /// fight starts (DISCOBALL_INIT) and the bots switch from the pool brain to the Ffa brain.
     /// </summary>
@@ -123,7 +123,8 @@ public class PoolModesTests
         FieldInfo current = typeof(AIController).GetField("currenAIBrain", BindingFlags.Instance | BindingFlags.NonPublic);
         Dictionary<byte, (AIBrain Brain, int PoolTicks)> atFight = new Dictionary<byte, (AIBrain, int)>();
         List<PlayerItem> bots = new List<PlayerItem>();
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 2, Seed = 5, MaxFrames = 900 }, line =>
+        // (A bot dead as the fight starts is not listening and keeps its pool brain: here both are alive.)
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 2, Seed = 2, MaxFrames = 900 }, line =>
         {
             if (line != "[Sender] StartTutoFight()")
                 return;
@@ -166,7 +167,7 @@ public class PoolModesTests
     [Fact]
     public void DiscoballTieBreakerWithoutTheScriptedPlayerPlaysToGameOver()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 3, Seed = 34, MaxScore = 2, MaxFrames = 6000 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 3, Seed = 239, MaxScore = 2, MaxFrames = 6000 }, line => { });
         int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,3])");
         Assert.True(tie > 0);
         List<string> tieBreaker = result.Lines.Skip(tie).ToList();

@@ -154,7 +154,9 @@ public class SessionTests
     public void RandomSessionVotesThenTieBreaksThenEnds()
     {
         List<ModeSetup> modes = new List<ModeSetup> { new ScoredFfa(), new ScoredFfaB(), new ScoredFfaC() };
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "ScoredFfa", Modes = modes, Random = true, Players = 1, Bots = 1, Seed = 5, MaxScore = 4, MaxFrames = 20000 }, line => { });
+        // Seed 2: nobody falls into a hole between a match's end and its scores (players still
+        // walk then), so the lives left there show who was left.
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "ScoredFfa", Modes = modes, Random = true, Players = 1, Bots = 1, Seed = 2, MaxScore = 4, MaxFrames = 20000 }, line => { });
 
         Assert.True(result.GameOver);
         List<string> after = result.States.SkipWhile(s => s != "ShowScore").ToList();
@@ -259,7 +261,9 @@ public class SessionTests
     /// <summary>
     /// Teams on a team score panel: the round scores go out per team (team death order: the team
     /// left 3, the other 2) while each player keeps the cumulative score of their team's points;
-    /// with golden goal on and no team goal scores, a team left ends the match without one.
+    /// with golden goal on and no team goal scores, a team left ends the match without one. The
+    /// teams are drawn for each match, so the game can end with some players tied at the max: the
+    /// tie-breaker plays them, and the others, with no body and no team (0), score nothing.
     /// </summary>
     [Fact]
     public void TeamPanelScoresPerTeamAndKeepsPlayerScores()
@@ -277,14 +281,22 @@ public class SessionTests
         {
             Dictionary<int, int> team = Parse(teams[i]);
             Dictionary<int, int> perTeam = Parse(roundScores[i]);
-            Assert.Equal(new[] { 1, 2 }, perTeam.Keys.OrderBy(k => k));
-            Assert.Equal(new[] { 2, 3 }, perTeam.Values.OrderBy(v => v));
+            Assert.Equal(new[] { 1, 2 }, perTeam.Keys.Where(k => k != 0).OrderBy(k => k));
+            Assert.Equal(new[] { 2, 3 }, perTeam.Where(t => t.Key != 0).Select(t => t.Value).OrderBy(v => v));
+            Assert.Equal(team.Count < 4, perTeam.ContainsKey(0));
+            Assert.Equal(0, perTeam.GetValueOrDefault(0));
             foreach (KeyValuePair<byte, int> points in result.Rounds[i].Points)
-                Assert.Equal(perTeam[team[points.Key]], points.Value);
+                Assert.Equal(team.ContainsKey(points.Key) ? perTeam[team[points.Key]] : 0, points.Value);
         }
         // The next match opens on each player's cumulative score.
         Assert.Equal(result.Rounds[0].Points.ToDictionary(p => (int)p.Key, p => p.Value), Parse(classements[1]));
         Assert.Equal(new byte[] { 0, 1, 2, 3 }, result.Scores.Keys.OrderBy(k => k));
+        // Seed 1: after two matches three players are at the max (5), and the tie-breaker is
+        // theirs: two teams of them.
+        Assert.Equal(new Dictionary<int, int> { { 0, 4 }, { 1, 5 }, { 2, 5 }, { 3, 5 } }, Parse(classements[2]));
+        Assert.Contains("[Sender] UpdateTieBreaker(true, [1,2,3])", result.Lines);
+        Assert.Equal(new[] { 1, 2, 3 }, Parse(teams[2]).Keys.OrderBy(k => k));
+        Assert.Equal(new[] { 1, 2 }, Parse(teams[2]).Values.Distinct().OrderBy(t => t));
     }
 
     /// <summary>

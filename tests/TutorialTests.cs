@@ -7,7 +7,9 @@ using Xunit;
 
 /// <summary>
 /// Issue 15, the tutorial: runs from the start program's MatchHost, the scripted player playing
-/// example/Scripts/Tutorial.txt from the first slot; the bots stand.
+/// example/Scripts/Tutorial.txt from the first slot. The tutorial is Discoball's game mode: its bots
+/// play the kick step with the pool brain and the fight with the free-for-all brain, so what they
+/// do, and so the seeds below, are those of the game's bots.
 /// </summary>
 public class TutorialTests
 {
@@ -22,52 +24,73 @@ public class TutorialTests
         throw new FileNotFoundException("example/Scripts/Tutorial.txt");
     }
 
-    private static MatchResult Run(int bots, int frames, string script = null, Action<string> print = null) =>
-        MatchHost.Run(new MatchOptions { Mode = "Tutorial", Players = 1, Bots = bots, Seed = 1, MaxFrames = frames, InputScript = script ?? Script() }, print ?? (line => { }));
+    private static MatchResult Run(int bots, int frames, string script = null, Action<string> print = null, int seed = 1, int players = 1) =>
+        MatchHost.Run(new MatchOptions { Mode = "Tutorial", Players = players, Bots = bots, Seed = seed, MaxFrames = frames, InputScript = script ?? Script() }, print ?? (line => { }));
 
     private static int Index(List<string> lines, string text) => lines.IndexOf("[Sender] " + text);
 
     [Fact]
     public void RollAndKickAreValidatedThenTheFightRunsToTheEnd()
     {
-        MatchResult result = Run(3, 2000);
+        // Seed 30: the bots roll and one of them (bot 2) kicks another into a hole before the
+        // human's kick; the human survives the fight.
+        List<(float Time, string Line)> timed = new List<(float, string)>();
+        MatchResult result = Run(3, 4000, null, line => timed.Add((Time.time, line)), 30);
         List<string> lines = result.Lines;
+        int running = lines.IndexOf("[Room] Running");
+        int finished = lines.IndexOf("[Room] Finished");
 
-        // The human's roll, then their kick (the ball into the lane's hole); then every bot is
-        // validated without a kick and the fight starts.
+        // The human's roll, then their kick (a ball they kicked drops in), each validated and
+        // scored once; every player not yet validated then is validated without a kick or a point,
+        // in id order, and the fight starts.
         int roll = Index(lines, "ValidateTutoRoll(0)");
         int kick = Index(lines, "ValidateTutoKick(0)");
         int fight = Index(lines, "StartTutoFight()");
-        Assert.True(roll > Index(lines, "UpdateState(Running)"));
+        Assert.True(roll > running);
         Assert.True(kick > roll);
-        Assert.Equal(new[] { "ValidateTutoKick(1)", "ValidateTutoKick(2)", "ValidateTutoKick(3)", "StartTutoFight()" },
-            lines.Skip(kick + 1).Take(4).Select(l => l.Replace("[Sender] ", "")));
-        Assert.Single(lines, l => l.Contains("ValidateTutoRoll"));
-        Assert.Equal(4, lines.Count(l => l.Contains("ValidateTutoKick")));
-
-        // The fight: the player knocks each bot into a hole; with no life to spare none comes
-        // back, and the tutorial ends when the player is the one left.
-        int finished = lines.IndexOf("[Room] Finished");
-        foreach (byte bot in new byte[] { 1, 2, 3 })
+        Assert.Equal("[Sender] DralaLioEvent_AddScore(0, 2)", lines[kick - 1]);
+        Assert.DoesNotContain("PlayerDie(", lines[kick - 2]);
+        List<string> round = lines.GetRange(running, finished - running);
+        List<byte> validatedBefore = round.Take(kick - running).Where(l => l.StartsWith("[Sender] ValidateTutoKick(")).Select(l => byte.Parse(l.Substring(26, 1))).ToList();
+        Assert.Equal(new byte[] { 2 }, validatedBefore);
+        Assert.Equal(new[] { "ValidateTutoKick(1)", "ValidateTutoKick(3)", "StartTutoFight()" },
+            lines.Skip(kick + 1).Take(3).Select(l => l.Replace("[Sender] ", "")));
+        Assert.StartsWith("[Sender] Hole_AnimateFall(", lines[fight + 1]);
+        for (byte id = 0; id < 4; id++)
         {
-            int death = lines.FindIndex(l => l.StartsWith("[Sender] DralaLioEvent_PlayerDie(" + bot + ","));
-            Assert.InRange(death, fight, finished);
+            Assert.Single(round, l => l == "[Sender] ValidateTutoKick(" + id + ")");
+            Assert.Single(round, l => l == "[Sender] ValidateTutoRoll(" + id + ")");
         }
-        Assert.Equal(3, lines.Count(l => l.Contains("DralaLioEvent_PlayerDie(")));
+        // A bot's own roll or kick is validated as a human's is, with a point.
+        foreach (int i in Enumerable.Range(0, round.Count).Where(i => round[i].StartsWith("[Sender] ValidateTutoRoll(")))
+            Assert.StartsWith("[Sender] DralaLioEvent_AddScore(" + round[i].Substring(26, 1) + ", ", round[i + 1]);
+        foreach (byte bot in validatedBefore)
+            Assert.StartsWith("[Sender] DralaLioEvent_AddScore(" + bot + ", ", round[round.IndexOf("[Sender] ValidateTutoKick(" + bot + ")") - 1]);
+
+        // The fight: 4.2 s after it starts nobody has a life to spare (the dead get one back), so
+        // from then on each player dies at most once, and the tutorial ends when one is left.
+        float swap = timed.First(t => t.Line == "[Sender] StartTutoFight()").Time + 4.2f;
+        float end = timed.First(t => t.Line == "[Room] Finished").Time;
+        List<string> deaths = timed.Where(t => t.Time > swap && t.Time <= end && t.Line.StartsWith("[Sender] DralaLioEvent_PlayerDie("))
+            .Select(t => t.Line.Substring(33, 1)).ToList();
+        Assert.Equal(new[] { "1", "2", "3" }, deaths.OrderBy(d => d));
         Assert.True(result.GameOver);
-        // Its points are the validations: the human's roll and kick, none for the bots.
-        Assert.Equal(new Dictionary<byte, int> { { 0, 2 }, { 1, 0 }, { 2, 0 }, { 3, 0 } }, result.Rounds.Single().Points);
-        Assert.Equal(1, result.Scores[0]);
+        // Its points are the validations scored: the human's roll and kick, the bots' own rolls,
+        // and bot 2's kick.
+        Assert.Equal(new Dictionary<byte, int> { { 0, 2 }, { 1, 1 }, { 2, 2 }, { 3, 1 } }, result.Rounds.First().Points);
     }
 
     [Fact]
     public void ABallThatFallsWithoutAKickValidatesNoKick()
     {
         // A roll straight into the ball sends it into the hole: the roll counts, the kick does not.
-        List<string> lines = Run(1, 1200, "10-30  1,0 roll").Lines;
+        // Two scripted players roll in their lanes (a bot would kick).
+        List<string> lines = Run(0, 1200, "10-30  1,0 roll", players: 2).Lines;
 
         Assert.Contains("[Sender] ValidateTutoRoll(0)", lines);
-        Assert.Contains("[Sender] Hole_AnimateFall(0, false, false)", lines);
+        Assert.Contains("[Sender] ValidateTutoRoll(1)", lines);
+        Assert.Contains("[Sender] Hole_AnimateFall(0, false, true)", lines);
+        Assert.Contains("[Sender] Hole_AnimateFall(1, false, true)", lines);
         Assert.DoesNotContain(lines, l => l.Contains("ValidateTutoKick") || l.Contains("StartTutoFight"));
     }
 
@@ -87,22 +110,29 @@ public class TutorialTests
     [Fact]
     public void LivesAreSwappedFourPointTwoSecondsAfterTheFightStarts()
     {
+        // Seed 2: the human's kick sends the bot into a hole, which validates it and starts the
+        // fight; the bot comes back and falls again, and is dead when the lives are swapped.
         float fight = 0f;
         Run(1, 600, null, line =>
         {
             if (line == "[Sender] StartTutoFight()")
                 fight = Time.time;
-        });
+        }, 2);
         Assert.True(fight > 0f);
 
-        int[] Lives(float at)
+        (int[] Lives, bool[] Alive) At(float at)
         {
-            Run(1, Mathf.RoundToInt(at / 0.02f));
-            return LevelManagerServer.Instance.PlayersMatch.Select(p => p.PlayerStats.lives).ToArray();
+            Run(1, Mathf.RoundToInt(at / 0.02f), null, null, 2);
+            List<PlayerMatch> players = LevelManagerServer.Instance.PlayersMatch;
+            return (players.Select(p => p.PlayerStats.lives).ToArray(), players.Select(p => p.IsAlive).ToArray());
         }
-        // Both still have their 3 lives just before; just after, both are alive and have none
-        // to spare.
-        Assert.Equal(new[] { 3, 3 }, Lives(fight + 4.1f));
-        Assert.Equal(new[] { 0, 0 }, Lives(fight + 4.3f));
+        // Just before, the human has all 9 lives and the dead bot 7; just after, the living human
+        // has none to spare and the dead bot one.
+        var before = At(fight + 4.1f);
+        Assert.Equal(new[] { 9, 7 }, before.Lives);
+        Assert.Equal(new[] { true, false }, before.Alive);
+        var after = At(fight + 4.3f);
+        Assert.Equal(new[] { 0, 1 }, after.Lives);
+        Assert.Equal(new[] { true, false }, after.Alive);
     }
 }

@@ -5,13 +5,16 @@ using UnityEngine;
 /// <summary>
 /// The tutorial (TutorialManager, TutorialSpecialRules): each slot has a lane, from the south, with
 /// its start at the west end, a ball placed ahead and a hole beyond (TutorialPreSpawnedBall hides
-/// the balls of empty slots). Each human's first roll is validated (PlayerQueue tells the tutorial
+/// the balls of empty slots). Each player's first roll is validated (PlayerQueue tells the tutorial
 /// in TRAINING), and so is their first kick that sends a ball or a player into a hole
-/// (HolesManager in TUTORIAL_GOLF); when every human has kicked, the others are validated too and
-/// the fight starts; 4.2 s later the living are left with no life to spare and the fallen get one
-/// back, and the tutorial ends when one player is left. Its points are the validations; the game
-/// ends with it (max score 1). Bots have no brain here and stand. example/Scripts/Tutorial.txt
-/// plays it from the first slot.
+/// (HolesManager in TUTORIAL_GOLF), each with a point; when every human has kicked, the others are
+/// validated too, without a point, and the fight starts; 4.2 s later the living are left with no
+/// life to spare and the fallen get one back, and the tutorial ends when one player is left. The
+/// game ends with it (max score 1); players tied there play it again as a tie-breaker.
+/// TUTORIAL is Discoball's game mode, and this is another level of it (Discoball.cs is the
+/// other): the bots play the kick step with the pool brain, aiming at the holes (goals here, as
+/// Discoball's pockets are), wander once their kick is validated, and fight with the free-for-all
+/// brain. example/Scripts/Tutorial.txt plays it from the first slot.
 /// </summary>
 public class Tutorial : ModeSetup
 {
@@ -39,7 +42,9 @@ public class Tutorial : ModeSetup
         mode.maxScore = 1;
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
-        mode.playerMaxLives = 3;
+        // Enough lives for the kick step (the bots' pool brain drops in the holes too): a player out
+        // of lives before the fight gets one back there but is not brought back to use it.
+        mode.playerMaxLives = 9;
         mode.usePoolPresets = false;
         mode.sameModeForTieBreaker = true;
         mode.specialRules.Add(ScriptableObject.CreateInstance<TutorialSpecialRules>());
@@ -51,7 +56,10 @@ public class Tutorial : ModeSetup
         List<Hole> holes = new List<Hole>();
         foreach (float z in Lanes)
         {
-            holes.Add(SceneKit.Hole((byte)holes.Count, HoleX, z, HoleHalfSize));
+            // Goals, as a Discoball level's pockets are: the bots' pool brain aims at them.
+            Hole hole = SceneKit.Hole((byte)holes.Count, HoleX, z, HoleHalfSize);
+            hole.isGoal = true;
+            holes.Add(hole);
         }
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);

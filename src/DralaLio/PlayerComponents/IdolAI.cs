@@ -387,9 +387,8 @@ namespace DralaLio.PlayerComponents
                     strategy = Strategy.Attack;
                     return;
                 }
-                // This only picks a new target when one already exists. If targetPlayer is null
-                // here, it stays null and the direction calculation below throws.
-                if (targetPlayer != null)
+                // A target is picked when none is set yet, so the direction calculation below has one.
+                if (targetPlayer == null)
                 {
                     targetPlayer = SelectBestPlayer(aiController.GetPlayersOnStage());
                 }
@@ -444,9 +443,8 @@ namespace DralaLio.PlayerComponents
                     return;
                 }
                 // This is the pink-ball counterpart of the spike branch. It aims the kick at a
-                // player through the same spike kick state machine, and has the same
-                // null-targetPlayer precondition.
-                if (targetPlayer != null)
+                // player through the same spike kick state machine.
+                if (targetPlayer == null)
                 {
                     targetPlayer = SelectBestPlayer(aiController.GetPlayersOnStage());
                 }
