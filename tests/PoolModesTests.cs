@@ -23,7 +23,8 @@ public class PoolModesTests
         List<string> lines = result.Lines;
         int from = Enumerable.Range(0, lines.Count).Where(i => lines[i] == "[Room] Running").ElementAt(round);
         int to = lines.FindIndex(from, l => l == "[Room] Finished");
-        return lines.GetRange(from, (to < 0 ? lines.Count : to + 1) - from);
+        // The highlights the detectors send between an action's lines are left out.
+        return lines.GetRange(from, (to < 0 ? lines.Count : to + 1) - from).Where(l => !l.StartsWith("[Sender] ActionEventData(")).ToList();
     }
 
     /// <summary>
