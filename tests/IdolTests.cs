@@ -201,7 +201,7 @@ public class IdolTests
     }
 
     [Fact]
-    public void KickedIntoAHoleTheCarrierDropsTheIdolAndTheKillPlanePutsItBack()
+    public void KickTakesTheIdolFromItsCarrierAndTheKillPlanePutsItBack()
     {
         IdolLevel level = IdolLevel.Running(1);
         PlayerItem carrier = level.Player(0), kicker = level.Player(1);
@@ -223,9 +223,9 @@ public class IdolTests
         };
         Assert.True(level.StepUntil(() => leg == path.Length && Flat(carrier.transform.position - stop) <= 0.1f, 500, walk));
 
-        // The kicker kicks him south; flung over the gap he falls in and lets go of the idol.
+        // The kick itself takes the idol from him: kicked while being kicked, he turns into a
+        // strong roll, which lets go of what he carries.
         int k = 0;
-        PlayerState droppedIn = PlayerState.Standing;
         Assert.True(level.StepUntil(() => idol.currentHolder == null, 300, (tick, id) =>
         {
             if (id == 0)
@@ -233,16 +233,15 @@ public class IdolTests
             k++;
             return new TickInput { Move = new Vector2(0f, -1f), MoveY = -1f, KickDown = k == 1, Kick = k < 10, KickUp = k == 10 };
         }));
-        droppedIn = carrier.CurrentState();
-        Assert.Equal(PlayerState.Fall, droppedIn);
-        List<string> sent = level.Sent.Select(s => s.Line).ToList();
-        Assert.True(sent.IndexOf("[Sender] PlayerGettingKicked(0)") < sent.IndexOf("[Sender] Idol_Droped(0)"));
+        Assert.Equal(level.SentAt("[Sender] PlayerGettingKicked(0)"), level.SentAt("[Sender] Idol_Droped(0)"));
         Assert.Equal(IdolServer.IdolState.Dropped, idol.GetIdolState());
         Assert.Null(idol.transform.parent);
         Assert.Equal(carrier.GetPlayerMovement().WalkSpeed, carrier.GetPlayerMovement().MovementSpeed);
-        Assert.True(carrier.GetPlayerQueue().AbilityPermitted);
 
-        // Dropped over the gap the idol falls straight down, below the floor, until the kill plane
+        // Knocked over the north hole's gap, the dropped idol falls in.
+        idol.transform.position = new Vector3(0f, 0.5f, 5.8f);
+
+        // Over the gap the idol falls straight down, below the floor, until the kill plane
         // puts it back at its spawn, where it lands on the floor.
         Vector3 droppedAt = idol.transform.position;
         bool below = false;

@@ -298,12 +298,13 @@ namespace DralaLio.PlayerComponents
             if (playerItem.GetPlayerEffectManager().IsInvincible())
                 return;
             
-            float stunDuration = GetPlayerItem().BallSpeedState.GetThisStunDuration();
-            playerItem.GetPlayerEffectManager().AddStun(stunDuration);
-                    
-            // Someone kicked in the middle of the getting-kicked state turns into a strong roll.
+            // Someone kicked in the middle of the getting-kicked state turns into a strong roll,
+            // before the stun takes the state over.
             if (playerItem.IsGettingKicked())
                 GetPlayerItem().StateManager.ChangeState(PlayerState.StrongRolling);
+
+            float stunDuration = GetPlayerItem().BallSpeedState.GetThisStunDuration();
+            playerItem.GetPlayerEffectManager().AddStun(stunDuration);
                     
             SingletonMB<LevelManagerServer>.Instance.Sender.PlayerGettingKicked(playerItem.Id);
                     
