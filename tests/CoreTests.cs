@@ -3,62 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DralaLio.BallComponent;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
-
-/// <summary>
-/// Drives a free-for-all level of the start program frame by frame, the way its clients do (two
-/// scripted players, no bots), so a test can act on the level's objects once play runs.
-/// </summary>
-internal class LevelDriver : ILogHandler
-{
-    public readonly List<string> Sent = new List<string>();
-    public LevelManagerServer Level => LevelManagerServer.Instance;
-    public PlayerItem Player(byte id) => Level.Players[id].PlayerItem;
-    private uint nextTick;
-
-    public static LevelDriver Running(int seed = 1)
-    {
-        MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = 2, Bots = 0, Seed = seed, MaxFrames = 1 }, line => { });
-        LevelDriver driver = new LevelDriver();
-        Debug.unityLogger.logHandler = driver;
-        for (int i = 0; i < 2000 && driver.Level.State.Value != GameState.Running; i++)
-            driver.Step();
-        Assert.Equal(GameState.Running, driver.Level.State.Value);
-        return driver;
-    }
-
-    /// <summary>
-    /// Sends every client's input up to the level's tick, then steps one frame. In a room state
-    /// that waits for a press, the players press; otherwise input(tick, player) is sent, null for
-    /// no input at all.
-    /// </summary>
-    public void Step(Func<uint, byte, TickInput?> input = null)
-    {
-        GameState state = Level.State.Value;
-        bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-        for (; nextTick <= Level.TickId; nextTick++)
-        {
-            for (byte id = 0; id < 2; id++)
-            {
-                TickInput? sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default(TickInput) : input(nextTick, id);
-                if (sent.HasValue)
-                    Level.SendInputs(nextTick, id, sent.Value, Level.ProcessedTickId);
-            }
-        }
-        EngineLoop.Step();
-    }
-
-    public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-    {
-        Sent.Add(string.Format(format, args));
-    }
-
-    public void LogException(Exception exception, UnityEngine.Object context)
-    {
-        throw exception;
-    }
-}
 
 /// <summary>
 /// Issues 4-7: the input buffer the tick loop consumes, a player's roll, a ball's speed tiers,
@@ -69,13 +14,13 @@ public class CoreTests
     [Fact]
     public void TickLoopWaitsForEveryPlayersInputAndConsumesItInOrder()
     {
-        LevelDriver driver = LevelDriver.Running();
-        LevelManagerServer level = driver.Level;
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        LevelManagerServer level = driver.Server;
         uint start = level.ProcessedTickId;
 
         // Player 1 sends nothing: the world stops, player 0's inputs wait in its buffer.
         for (int i = 0; i < 5; i++)
-            driver.Step((tick, id) => id == 0 ? new TickInput { MoveX = tick } : (TickInput?)null);
+            driver.StepSending((tick, id) => id == 0 ? new TickInput { MoveX = tick } : (TickInput?)null);
         Assert.Equal(start, level.ProcessedTickId);
         Assert.True(level.Players[0].Inputs.Count >= 5);
 
@@ -94,9 +39,9 @@ public class CoreTests
     [Fact]
     public void RollPressedThenReleasedTakesAPlayerThroughQueueToDash()
     {
-        LevelDriver driver = LevelDriver.Running();
+        LevelDriver driver = LevelDriver.Running("Ffa");
         PlayerItem player = driver.Player(0);
-        uint from = driver.Level.TickId + 2;
+        uint from = driver.Server.TickId + 2;
         List<PlayerState> states = new List<PlayerState> { player.CurrentState() };
         Vector3 before = player.transform.position;
 
@@ -121,11 +66,10 @@ public class CoreTests
     [Fact]
     public void BallTierUpgradesThenDecaysBackToNeutral()
     {
-        LevelDriver driver = LevelDriver.Running();
-        for (int i = 0; i < 100 && driver.Level.Balls.Count == 0; i++)
-            driver.Step();
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        driver.StepUntil(() => driver.Server.Balls.Count > 0, 100);
         driver.Step();
-        BallItem ball = driver.Level.Balls.Values.First();
+        BallItem ball = driver.Server.Balls.Values.First();
         GamePhysicData physics = GameType.Instance.gamePhysicData;
 
         ball.BallSpeedState.UpgradeSpeedState();
@@ -147,11 +91,10 @@ public class CoreTests
     [Fact]
     public void BallBouncesOffAWallAndFallsIntoAHole()
     {
-        LevelDriver driver = LevelDriver.Running();
-        for (int i = 0; i < 100 && driver.Level.Balls.Count == 0; i++)
-            driver.Step();
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        driver.StepUntil(() => driver.Server.Balls.Count > 0, 100);
         driver.Step();
-        BallItem ball = driver.Level.Balls.Values.First();
+        BallItem ball = driver.Server.Balls.Values.First();
 
         // East wall of the 20 m floor: the ball comes back toward the middle.
         ball.transform.position = new Vector3(6f, 0.5f, 0f);
@@ -163,7 +106,7 @@ public class CoreTests
             driver.Step();
             maxX = Mathf.Max(maxX, ball.transform.position.x);
         }
-        Assert.Contains(driver.Sent, l => l.StartsWith("[Sender] WallCollisionEvent(" + ball.Id + ", false"));
+        Assert.Contains(driver.Lines, l => l.StartsWith("[Sender] WallCollisionEvent(" + ball.Id + ", false"));
         Assert.True(maxX < 10f);
         Assert.True(ball.ItemController.GetCurrentVelocity().x < 0f);
         Assert.True(ball.transform.position.x < maxX - 1f);
@@ -172,9 +115,9 @@ public class CoreTests
         byte id = ball.Id;
         ball.transform.position = new Vector3(0f, 0.5f, 3f);
         ball.ItemController.SetTheoreticalVelocity(Vector3.forward);
-        for (int i = 0; i < 150 && driver.Level.Balls.ContainsKey(id); i++)
+        for (int i = 0; i < 150 && driver.Server.Balls.ContainsKey(id); i++)
             driver.Step();
-        Assert.Contains(driver.Sent, l => l.StartsWith("[Sender] Hole_AnimateFall("));
-        Assert.False(driver.Level.Balls.TryGetValue(id, out BallItem still) && still == ball);
+        Assert.Contains(driver.Lines, l => l.StartsWith("[Sender] Hole_AnimateFall("));
+        Assert.False(driver.Server.Balls.TryGetValue(id, out BallItem still) && still == ball);
     }
 }
