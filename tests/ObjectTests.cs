@@ -5,106 +5,59 @@ using System.Reflection;
 using DralaLio.BallComponent;
 using DralaLio.CameraComponents;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
-
-/// <summary>
-/// The start program's Arena level with two scripted players and no bot, stepped frame by frame as
-/// its clients would; every line the game logs goes to Sent.
-/// </summary>
-internal class ArenaLevel : ILogHandler
-{
-    public readonly List<string> Sent = new List<string>();
-    public LevelManagerServer Server => LevelManagerServer.Instance;
-    public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
-    private uint nextTick;
-
-    public static ArenaLevel Running(int seed = 1)
-    {
-        MatchHost.Run(new MatchOptions { Mode = "Arena", Players = 2, Bots = 0, Seed = seed, MaxFrames = 1 }, line => { });
-        ArenaLevel level = new ArenaLevel();
-        Debug.unityLogger.logHandler = level;
-        for (int i = 0; i < 2000 && level.Server.State.Value != GameState.Running; i++)
-            level.Step();
-        Assert.Equal(GameState.Running, level.Server.State.Value);
-        // The first balls wait on the flippers.
-        for (int i = 0; i < 200 && level.Server.Balls.Count < 2; i++)
-            level.Step();
-        level.Step();
-        return level;
-    }
-
-    /// <summary>
-    /// Sends both clients' input up to the level's tick (a press where the room waits for one,
-    /// else input(tick, player), idle by default), then steps one frame.
-    /// </summary>
-    public void Step(Func<uint, byte, TickInput> input = null)
-    {
-        GameState state = Server.State.Value;
-        bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-        for (; nextTick <= Server.TickId; nextTick++)
-        {
-            for (byte id = 0; id < 2; id++)
-            {
-                TickInput sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default : input(nextTick, id);
-                Server.SendInputs(nextTick, id, sent, Server.ProcessedTickId);
-            }
-        }
-        EngineLoop.Step();
-    }
-
-    public void Steps(int frames, Func<uint, byte, TickInput> input = null)
-    {
-        for (int i = 0; i < frames; i++)
-            Step(input);
-    }
-
-    /// <summary>
-    /// The ball waiting nearest to a place, moved there and left at rest for a tick.
-    /// </summary>
-    public BallItem Ball(Vector3 at, BallItem except = null)
-    {
-        BallItem ball = Server.Balls.Values.Where(b => b != except).OrderBy(b => Vector3.Distance(b.transform.position, at)).First();
-        ball.transform.position = at;
-        ball.ItemController.SetTheoreticalVelocity(Vector3.zero);
-        Step();
-        return ball;
-    }
-
-    /// <summary>
-    /// Sets a ball rolling along dir at the tier given (Neutral: at the speed given).
-    /// </summary>
-    public static void Roll(BallItem ball, Vector3 dir, SpeedState tier, float neutralSpeed = 4f)
-    {
-        ball.BallSpeedState.SetSpeedState(tier);
-        ball.ItemController.SetTheoreticalVelocity(tier == SpeedState.Neutral ? dir.normalized * neutralSpeed : dir.normalized, true);
-    }
-
-    public T Object<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => c.name == name);
-
-    public int Count(string start) => Sent.Count(l => l.StartsWith(start));
-
-    public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args) => Sent.Add(string.Format(format, args));
-
-    public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
-}
 
 /// <summary>
 /// Issue 18: the level objects of the Arena mode, each doing its job in a running match.
 /// </summary>
 public class ObjectTests
 {
+    /// <summary>
+    /// The Arena level with two scripted players and no bot, running, once its first balls wait
+    /// on the flippers.
+    /// </summary>
+    private static LevelDriver ArenaRunning()
+    {
+        LevelDriver level = LevelDriver.Running("Arena");
+        level.StepUntil(() => level.Server.Balls.Count >= 2, 200);
+        level.Step();
+        return level;
+    }
+
+    /// <summary>
+    /// The ball waiting nearest to a place, moved there and left at rest for a tick.
+    /// </summary>
+    private static BallItem Ball(LevelDriver level, Vector3 at, BallItem except = null)
+    {
+        BallItem ball = level.Server.Balls.Values.Where(b => b != except).OrderBy(b => Vector3.Distance(b.transform.position, at)).First();
+        ball.transform.position = at;
+        ball.ItemController.SetTheoreticalVelocity(Vector3.zero);
+        level.Step();
+        return ball;
+    }
+
+    /// <summary>
+    /// Sets a ball rolling along dir at the tier given (Neutral: at the speed given).
+    /// </summary>
+    private static void Roll(BallItem ball, Vector3 dir, SpeedState tier, float neutralSpeed = 4f)
+    {
+        ball.BallSpeedState.SetSpeedState(tier);
+        ball.ItemController.SetTheoreticalVelocity(tier == SpeedState.Neutral ? dir.normalized * neutralSpeed : dir.normalized, true);
+    }
+
+    private static T Object<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => c.name == name);
+
     private static TickInput Third(uint tick, byte id, uint at) => id == 0 && tick == at ? new TickInput { ThirdDown = true } : default;
 
     [Fact]
     public void FlippersSwingOnThirdAndLaunchWhatTheyHitATierUp()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        Flipper left = level.Object<Flipper>("Flipper0");
-        Flipper right = level.Object<Flipper>("Flipper1");
+        LevelDriver level = ArenaRunning();
+        Flipper left = Object<Flipper>("Flipper0");
+        Flipper right = Object<Flipper>("Flipper1");
         Vector3 leftRest = left.transform.forward;
         Vector3 rightRest = right.transform.forward;
-        BallItem ball = level.Ball(new Vector3(-3.85f, 0.5f, -5.9f));
+        BallItem ball = Ball(level, new Vector3(-3.85f, 0.5f, -5.9f));
         Assert.Equal(SpeedState.Neutral, ball.BallSpeedState.GetSpeedState());
 
         // Nobody presses: the flippers stay at rest.
@@ -127,7 +80,7 @@ public class ObjectTests
         Assert.True(ball.BallSpeedState.GetSpeedState() >= SpeedState.Regular);
         Assert.True(ball.ItemController.GetCurrentVelocity().z > 0f);
         Assert.True(ball.transform.position.z > -4f);
-        Assert.Contains(level.Sent, l => l.StartsWith("[Sender] WallCollisionEvent(" + ball.Id + ", false"));
+        Assert.Contains(level.Lines, l => l.StartsWith("[Sender] WallCollisionEvent(" + ball.Id + ", false"));
 
         // Both swing back to rest.
         level.Steps(20);
@@ -138,7 +91,7 @@ public class ObjectTests
     [Fact]
     public void FlippKillCrushesAPlayerPinnedAgainstAWallOnly()
     {
-        ArenaLevel level = ArenaLevel.Running();
+        LevelDriver level = ArenaRunning();
         PlayerItem pinned = level.Player(0);
         PlayerItem free = level.Player(1);
 
@@ -149,22 +102,22 @@ public class ObjectTests
         level.Steps(5);
 
         Assert.False(pinned.Player.IsAlive);
-        Assert.Contains(level.Sent, l => l.StartsWith("[Sender] PlayerKillEvent(0, "));
-        Assert.Contains("[Sender] PlayerActionType(0, Death)", level.Sent);
+        Assert.Contains(level.Lines, l => l.StartsWith("[Sender] PlayerKillEvent(0, "));
+        Assert.Contains("[Sender] PlayerActionType(0, Death)", level.Lines);
         Assert.True(free.Player.IsAlive);
-        Assert.DoesNotContain(level.Sent, l => l.StartsWith("[Sender] PlayerKillEvent(1,"));
+        Assert.DoesNotContain(level.Lines, l => l.StartsWith("[Sender] PlayerKillEvent(1,"));
     }
 
     [Fact]
     public void DestructibleWearsThenBreaksAndLetsTheBallThrough()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        Destructible crate = level.Object<Destructible>("Crate");
-        BallItem ball = level.Ball(new Vector3(-3.5f, 0.5f, 1.5f));
+        LevelDriver level = ArenaRunning();
+        Destructible crate = Object<Destructible>("Crate");
+        BallItem ball = Ball(level, new Vector3(-3.5f, 0.5f, 1.5f));
 
         // A first contact wears it by two points (it takes the hit before and after the bounce),
         // and the ball bounces back.
-        ArenaLevel.Roll(ball, Vector3.forward, SpeedState.Regular);
+        Roll(ball, Vector3.forward, SpeedState.Regular);
         for (int i = 0; i < 40 && crate.durability == 4; i++)
             level.Step();
         level.Step();
@@ -175,7 +128,7 @@ public class ObjectTests
         // The second breaks it: hidden, and the ball goes through to the LED panel behind it.
         ball.transform.position = new Vector3(-3.5f, 0.5f, 1.5f);
         level.Step();
-        ArenaLevel.Roll(ball, Vector3.forward, SpeedState.Regular);
+        Roll(ball, Vector3.forward, SpeedState.Regular);
         for (int i = 0; i < 40 && !crate.hasBeenBrocken; i++)
             level.Step();
         Assert.True(crate.hasBeenBrocken);
@@ -183,18 +136,18 @@ public class ObjectTests
         level.Steps(10);
         Assert.True(ball.ItemController.GetCurrentVelocity().z > 0f);
         Assert.True(ball.transform.position.z > 5f);
-        Assert.Contains("BREAK", level.Sent);
+        Assert.Contains("BREAK", level.Lines);
     }
 
     [Fact]
     public void DestructibleBreaksOnlyFromItsPriorityAndCanReboundFirst()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        Destructible glass = level.Object<Destructible>("Glass");
-        BallItem ball = level.Ball(new Vector3(3.5f, 0.5f, 1.5f));
+        LevelDriver level = ArenaRunning();
+        Destructible glass = Object<Destructible>("Glass");
+        BallItem ball = Ball(level, new Vector3(3.5f, 0.5f, 1.5f));
 
         // A Regular ball bounces off the glass, which breaks only from High.
-        ArenaLevel.Roll(ball, Vector3.forward, SpeedState.Regular);
+        Roll(ball, Vector3.forward, SpeedState.Regular);
         level.Steps(30);
         Assert.False(glass.hasBeenBrocken);
         Assert.True(ball.ItemController.GetCurrentVelocity().z < 0f);
@@ -202,7 +155,7 @@ public class ObjectTests
         // A High one breaks it and goes through.
         ball.transform.position = new Vector3(3.5f, 0.5f, 1.5f);
         level.Step();
-        ArenaLevel.Roll(ball, Vector3.forward, SpeedState.High);
+        Roll(ball, Vector3.forward, SpeedState.High);
         for (int i = 0; i < 40 && !glass.hasBeenBrocken; i++)
             level.Step();
         Assert.True(glass.hasBeenBrocken);
@@ -211,10 +164,10 @@ public class ObjectTests
 
         // The barrel breaks under a Regular ball (2 points, worn by the hit's priority twice),
         // rebounds it first, and leaves its rubble in the barrel's material.
-        Destructible barrel = level.Object<Destructible>("Barrel");
+        Destructible barrel = Object<Destructible>("Barrel");
         Material material = barrel.GetComponent<MeshRenderer>().material;
-        BallItem other = level.Ball(new Vector3(0f, 0.5f, 1.5f));
-        ArenaLevel.Roll(other, Vector3.forward, SpeedState.Regular);
+        BallItem other = Ball(level, new Vector3(0f, 0.5f, 1.5f));
+        Roll(other, Vector3.forward, SpeedState.Regular);
         for (int i = 0; i < 40 && !barrel.hasBeenBrocken; i++)
             level.Step();
         Assert.True(barrel.hasBeenBrocken);
@@ -229,11 +182,11 @@ public class ObjectTests
     [Fact]
     public void SpeedPadRaisesABallOnceAndTheDirectionalPadPushesIt()
     {
-        ArenaLevel level = ArenaLevel.Running();
+        LevelDriver level = ArenaRunning();
 
         // Rolled onto the pad at rest speed: one tier up on entering, none more while inside.
-        BallItem ball = level.Ball(new Vector3(-7.7f, 0.5f, 0f));
-        ArenaLevel.Roll(ball, Vector3.right, SpeedState.Neutral, 3f);
+        BallItem ball = Ball(level, new Vector3(-7.7f, 0.5f, 0f));
+        Roll(ball, Vector3.right, SpeedState.Neutral, 3f);
         for (int i = 0; i < 15 && ball.BallSpeedState.GetSpeedState() == SpeedState.Neutral; i++)
             level.Step();
         Assert.Equal(SpeedState.Regular, ball.BallSpeedState.GetSpeedState());
@@ -242,7 +195,7 @@ public class ObjectTests
         Assert.Equal(SpeedState.Regular, ball.BallSpeedState.GetSpeedState());
 
         // Left at rest on the conveyor: pushed north (its right), no tier added.
-        BallItem other = level.Ball(new Vector3(6f, 0.5f, -0.5f));
+        BallItem other = Ball(level, new Vector3(6f, 0.5f, -0.5f));
         float z = other.transform.position.z;
         level.Steps(5);
         Assert.Equal(SpeedState.Neutral, other.BallSpeedState.GetSpeedState());
@@ -254,11 +207,11 @@ public class ObjectTests
     [Fact]
     public void ButtonIsPressedByAFastBallThenReleasedAndReady()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        Collider plate = level.Object<ButtonController>("Button").GetComponent<Collider>();
+        LevelDriver level = ArenaRunning();
+        Collider plate = Object<ButtonController>("Button").GetComponent<Collider>();
 
         // A ball at rest on it does not press it.
-        BallItem ball = level.Ball(new Vector3(8f, 0.5f, -3f));
+        BallItem ball = Ball(level, new Vector3(8f, 0.5f, -3f));
         level.Steps(5);
         Assert.Equal(0, level.Count("[Sender] ButtonController_UpdateState"));
 
@@ -266,10 +219,10 @@ public class ObjectTests
         // off until the one-second press sequence ends.
         ball.transform.position = new Vector3(6f, 0.5f, -3f);
         level.Step();
-        ArenaLevel.Roll(ball, Vector3.right, SpeedState.Regular);
+        Roll(ball, Vector3.right, SpeedState.Regular);
         for (int i = 0; i < 30 && level.Count("[Sender] ButtonController_UpdateState") == 0; i++)
             level.Step();
-        Assert.Equal(new[] { "[Sender] ButtonController_UpdateState(0, true)" }, level.Sent.Where(l => l.StartsWith("[Sender] Button")));
+        Assert.Equal(new[] { "[Sender] ButtonController_UpdateState(0, true)" }, level.Lines.Where(l => l.StartsWith("[Sender] Button")));
         float pressed = Time.time;
         level.Step();
         Assert.False(plate.enabled);
@@ -277,7 +230,7 @@ public class ObjectTests
             level.Step();
         float released = Time.time - pressed;
         Assert.InRange(released, 0.6f, 0.7f);
-        Assert.Equal(new[] { "[Arena] Button 0 onPressed", "[Arena] Button 0 onRelease" }, level.Sent.Where(l => l.StartsWith("[Arena] Button")));
+        Assert.Equal(new[] { "[Arena] Button 0 onPressed", "[Arena] Button 0 onRelease" }, level.Lines.Where(l => l.StartsWith("[Arena] Button")));
         Assert.False(plate.enabled);
 
         for (int i = 0; i < 100 && !plate.enabled; i++)
@@ -300,10 +253,10 @@ public class ObjectTests
     [Fact]
     public void KillPlaneDespawnsBallsAndKillsPlayersOffTheEdge()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        BallItem ball = level.Ball(new Vector3(10f, 0.5f, 0.8f));
+        LevelDriver level = ArenaRunning();
+        BallItem ball = Ball(level, new Vector3(10f, 0.5f, 0.8f));
         byte id = ball.Id;
-        ArenaLevel.Roll(ball, Vector3.right, SpeedState.Regular);
+        Roll(ball, Vector3.right, SpeedState.Regular);
 
         // Player 1 walks east through the gap in the east wall and off the stage.
         PlayerItem player = level.Player(1);
@@ -315,43 +268,43 @@ public class ObjectTests
         Assert.False(level.Server.Balls.TryGetValue(id, out BallItem still) && still == ball);
         Assert.False(ball.gameObject.activeSelf);
         Assert.False(player.Player.IsAlive);
-        Assert.Contains("[Sender] DralaLioEvent_PlayerDie(1, 255)", level.Sent);
+        Assert.Contains("[Sender] DralaLioEvent_PlayerDie(1, 255)", level.Lines);
         Assert.Equal(0, level.Server.Players[0].PlayerStats.kills);
     }
 
     [Fact]
     public void LedPanelAndHoloWallReportTheirHits()
     {
-        ArenaLevel level = ArenaLevel.Running();
-        BallItem ball = level.Ball(new Vector3(-1.5f, 0.5f, 6f));
-        ArenaLevel.Roll(ball, Vector3.forward, SpeedState.Regular);
+        LevelDriver level = ArenaRunning();
+        BallItem ball = Ball(level, new Vector3(-1.5f, 0.5f, 6f));
+        Roll(ball, Vector3.forward, SpeedState.Regular);
         for (int i = 0; i < 20 && level.Count("[Sender] LedPanelImpact(") == 0; i++)
             level.Step();
-        string led = Assert.Single(level.Sent, l => l.StartsWith("[Sender] LedPanelImpact("));
+        string led = Assert.Single(level.Lines, l => l.StartsWith("[Sender] LedPanelImpact("));
         Assert.StartsWith("[Sender] LedPanelImpact(0, (-1.5", led);
         Assert.EndsWith(", 8))", led);
-        Assert.DoesNotContain("holoWall Hit", level.Sent);
+        Assert.DoesNotContain("holoWall Hit", level.Lines);
 
         // The south wall is neither; the holographic west wall takes the hit's place.
         ball.transform.position = new Vector3(-1.5f, 0.5f, -6.5f);
         level.Step();
-        ArenaLevel.Roll(ball, Vector3.back, SpeedState.Regular);
+        Roll(ball, Vector3.back, SpeedState.Regular);
         level.Steps(15);
         Assert.Equal(1, level.Count("[Sender] LedPanelImpact("));
-        Assert.DoesNotContain("holoWall Hit", level.Sent);
+        Assert.DoesNotContain("holoWall Hit", level.Lines);
 
         ball.transform.position = new Vector3(-10f, 0.5f, 0f);
         level.Step();
-        ArenaLevel.Roll(ball, Vector3.left, SpeedState.Regular);
+        Roll(ball, Vector3.left, SpeedState.Regular);
         level.Steps(15);
-        Assert.Contains("holoWall Hit", level.Sent);
+        Assert.Contains("holoWall Hit", level.Lines);
         Assert.Equal(1, level.Count("[Sender] LedPanelImpact("));
     }
 
     [Fact]
     public void StageBoundGivesPointsOnTheStageAndOutOfItsHoles()
     {
-        ArenaLevel level = ArenaLevel.Running();
+        LevelDriver level = ArenaRunning();
         StageBound bound = level.Server.stageBound;
         Assert.NotNull(bound);
         HolesManager holes = level.Server.HolesManager;
@@ -382,7 +335,7 @@ public class ObjectTests
     [Fact]
     public void PlayerDetectorCountsThePlayersInsideIt()
     {
-        ArenaLevel level = ArenaLevel.Running();
+        LevelDriver level = ArenaRunning();
         PlayerDetector detector = UnityEngine.Object.FindObjectsOfType<PlayerDetector>().Single();
         PlayerItem player = level.Player(1);
         level.Steps(2);
@@ -408,10 +361,10 @@ public class ObjectTests
     public void AimAssistBendsAKickTowardTheOpenHolesOfTheKickersTeam()
     {
         // The kick of player 0, stick east-south-east, at a ball by the south-east hole.
-        Vector3 Kick(ArenaLevel level, out bool hitHole)
+        Vector3 Kick(LevelDriver level, out bool hitHole)
         {
             PlayerItem player = level.Player(0);
-            BallItem ball = level.Ball(new Vector3(4f, 0.5f, -3.6f));
+            BallItem ball = Ball(level, new Vector3(4f, 0.5f, -3.6f));
             player.transform.position = new Vector3(3f, 0.5f, -3f);
             level.Steps(3);
             uint from = level.Server.TickId + 1;
@@ -435,11 +388,11 @@ public class ObjectTests
         Vector2 toHole = new Vector2(10.8f - 4f, -6.8f + 3.6f).normalized;
         float Off(Vector3 v) => Vector2.Angle(new Vector2(v.x, v.z), toHole);
 
-        ArenaLevel assisted = ArenaLevel.Running();
+        LevelDriver assisted = ArenaRunning();
         Vector3 bent = Kick(assisted, out bool found);
         Assert.True(found);
 
-        ArenaLevel plain = ArenaLevel.Running();
+        LevelDriver plain = ArenaRunning();
         plain.Server.Players[0].SetupData.aimAssist = false;
         Vector3 straight = Kick(plain, out bool foundWithout);
         Assert.False(foundWithout);
@@ -479,15 +432,15 @@ public class ObjectTests
     [Fact]
     public void CameraPunchKicksOnImpactsOncePerFifthOfASecond()
     {
-        ArenaLevel level = ArenaLevel.Running();
+        LevelDriver level = ArenaRunning();
         CameraPunch punch = CameraPunch.GetInstance();
         FieldInfo last = typeof(CameraPunch).GetField("lastImpactShake", BindingFlags.Instance | BindingFlags.NonPublic);
-        BallItem a = level.Ball(new Vector3(-8f, 0.5f, 1f));
-        BallItem b = level.Ball(new Vector3(-8f, 0.5f, 4f), a);
+        BallItem a = Ball(level, new Vector3(-8f, 0.5f, 1f));
+        BallItem b = Ball(level, new Vector3(-8f, 0.5f, 4f), a);
 
         // Two balls at rest nudged together: a Neutral impact, whose multiplier is 0.
         a.transform.position = new Vector3(-8f, 0.5f, 2.9f);
-        ArenaLevel.Roll(a, Vector3.forward, SpeedState.Neutral, 1f);
+        Roll(a, Vector3.forward, SpeedState.Neutral, 1f);
         level.Steps(5);
         Assert.Equal(0f, (float)last.GetValue(punch));
 
@@ -497,10 +450,10 @@ public class ObjectTests
             b.transform.position = new Vector3(-8f, 0.5f, 4f);
             a.transform.position = new Vector3(-8f, 0.5f, 2.5f);
             b.ItemController.SetTheoreticalVelocity(Vector3.zero, true);
-            ArenaLevel.Roll(a, Vector3.forward, SpeedState.Regular);
-            for (int i = 0; i < 10 && !level.Sent.Any(l => l.StartsWith("[Sender] BallCollisionEvent(")); i++)
+            Roll(a, Vector3.forward, SpeedState.Regular);
+            for (int i = 0; i < 10 && !level.HasPrefix("[Sender] BallCollisionEvent("); i++)
                 level.Step();
-            level.Sent.RemoveAll(l => l.StartsWith("[Sender] BallCollisionEvent("));
+            level.Sent.RemoveAll(s => s.Line.StartsWith("[Sender] BallCollisionEvent("));
         }
         Hit();
         float first = (float)last.GetValue(punch);
