@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using DralaLio.SpecialRules;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
+using static LevelDriver;
 
 /// <summary>
 /// Issue 9: Sumo through the start program: a whole match, then a Sumo level driven frame by
@@ -12,61 +12,6 @@ using Xunit;
 /// </summary>
 public class SumoTests
 {
-    /// <summary>
-    /// The start program's Sumo level with two scripted players and no bot, stepped frame by frame
-    /// as its clients would, printing what the game sends into Sent with the time it was sent.
-    /// </summary>
-    private class SumoLevel : ILogHandler
-    {
-        public readonly List<(float Time, string Line)> Sent = new List<(float, string)>();
-        public LevelManagerServer Server => LevelManagerServer.Instance;
-        public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
-        private uint nextTick;
-
-        public static SumoLevel Running(int seed)
-        {
-            MatchHost.Run(new MatchOptions { Mode = "Sumo", Players = 2, Bots = 0, Seed = seed, MaxFrames = 1 }, line => { });
-            SumoLevel level = new SumoLevel();
-            Debug.unityLogger.logHandler = level;
-            for (int i = 0; i < 2000 && level.Server.State.Value != GameState.Running; i++)
-                level.Step();
-            Assert.Equal(GameState.Running, level.Server.State.Value);
-            return level;
-        }
-
-        /// <summary>
-        /// Sends both clients' input up to the level's tick (a press where the room waits for
-        /// one, else input(tick, player), idle by default), then steps one frame.
-        /// </summary>
-        public void Step(Func<uint, byte, TickInput> input = null)
-        {
-            GameState state = Server.State.Value;
-            bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-            for (; nextTick <= Server.TickId; nextTick++)
-            {
-                for (byte id = 0; id < 2; id++)
-                {
-                    TickInput sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default : input(nextTick, id);
-                    Server.SendInputs(nextTick, id, sent, Server.ProcessedTickId);
-                }
-            }
-            EngineLoop.Step();
-        }
-
-        public float SentAt(string line) => Sent.First(s => s.Line == line).Time;
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            string line = string.Format(format, args);
-            if (!line.StartsWith("[Sender] SendGameState"))
-                Sent.Add((Time.time, line));
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
-    }
-
-    private static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
-
     [Fact]
     public void SumoMatchPlaysRoundsOfOneSurvivorToGameOver()
     {
@@ -128,7 +73,7 @@ public class SumoTests
     [Fact]
     public void ARolledHitThrowsThePlayerOutOfTheRingAndTheVoidKillsHimForTheHitter()
     {
-        SumoLevel level = SumoLevel.Running(1);
+        LevelDriver level = LevelDriver.Running("Sumo", seed: 1);
         PlayerItem hit = level.Player(0), roller = level.Player(1);
         float ring = UnityEngine.Object.FindAnyObjectByType<SumoZone>().GetComponent<CapsuleCollider>().radius;
         float body = hit.BallSize.Radius;
@@ -180,7 +125,7 @@ public class SumoTests
     [Fact]
     public void TilesDropFromTheEdgeInOrderOnceFallingStartsAndAPlayerOnOneFallsWithNoKiller()
     {
-        SumoLevel level = SumoLevel.Running(1);
+        LevelDriver level = LevelDriver.Running("Sumo", seed: 1);
         float start = Time.time;
         FloorManagerServer floor = FloorManagerServer.Instance;
         List<FloorTileServer> tiles = floor.floorTiles.ToList();
