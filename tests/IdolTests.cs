@@ -5,8 +5,8 @@ using DralaLio.PlayerComponents;
 using DralaLio.Props;
 using DralaLio.SpecialRules;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
+using static LevelDriver;
 
 /// <summary>
 /// Issue 13: Exalted Idol through the start program: a whole match, then an idol level driven
@@ -15,94 +15,18 @@ using Xunit;
 /// </summary>
 public class IdolTests
 {
-    /// <summary>
-    /// The start program's ExaltedIdol level with its scripted players (and bots), stepped frame by
-    /// frame as its clients would, keeping what the game sends in Sent with the time it was sent.
-    /// </summary>
-    private class IdolLevel : ILogHandler
-    {
-        public readonly List<(float Time, string Line)> Sent = new List<(float, string)>();
-        public LevelManagerServer Server => LevelManagerServer.Instance;
-        public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
-        public IdolServer Idol => UnityEngine.Object.FindAnyObjectByType<IdolServer>();
-        public IdolSpecialRules Rules => (IdolSpecialRules)Server.GameModeData.specialRules.Single();
-        private uint nextTick;
-        private int scripted;
+    private static IdolServer Idol() => UnityEngine.Object.FindAnyObjectByType<IdolServer>();
 
-        public static IdolLevel Running(int seed, int players = 2, int bots = 0)
-        {
-            MatchHost.Run(new MatchOptions { Mode = "ExaltedIdol", Players = players, Bots = bots, Seed = seed, MaxFrames = 1 }, line => { });
-            IdolLevel level = new IdolLevel { scripted = players };
-            Debug.unityLogger.logHandler = level;
-            for (int i = 0; i < 2000 && level.Server.State.Value != GameState.Running; i++)
-                level.Step();
-            Assert.Equal(GameState.Running, level.Server.State.Value);
-            return level;
-        }
-
-        /// <summary>
-        /// Sends the scripted clients' input up to the level's tick (a press where the room waits
-        /// for one, else input(tick, player), idle by default), then steps one frame.
-        /// </summary>
-        public void Step(Func<uint, byte, TickInput> input = null)
-        {
-            GameState state = Server.State.Value;
-            bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-            for (; nextTick <= Server.TickId; nextTick++)
-            {
-                for (byte id = 0; id < scripted; id++)
-                {
-                    TickInput sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default : input(nextTick, id);
-                    Server.SendInputs(nextTick, id, sent, Server.ProcessedTickId);
-                }
-            }
-            EngineLoop.Step();
-        }
-
-        /// <summary>
-        /// Steps until done() or frames run out; true when done.
-        /// </summary>
-        public bool StepUntil(Func<bool> done, int frames, Func<uint, byte, TickInput> input = null)
-        {
-            for (int i = 0; i < frames && !done(); i++)
-                Step(input);
-            return done();
-        }
-
-        public float SentAt(string line) => Sent.First(s => s.Line == line).Time;
-
-        public bool WasSent(string line) => Sent.Any(s => s.Line == line);
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            string line = string.Format(format, args);
-            if (line.StartsWith("[Sender] ") && !line.StartsWith("[Sender] SendGameState"))
-                Sent.Add((Time.time, line));
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
-    }
-
-    /// <summary>
-    /// The stick of a player walking toward a point (on the floor's plane).
-    /// </summary>
-    private static TickInput Toward(PlayerItem player, Vector3 to)
-    {
-        Vector3 d = to - player.transform.position;
-        Vector2 stick = new Vector2(d.x, d.z).normalized;
-        return new TickInput { Move = stick, MoveX = stick.x, MoveY = stick.y };
-    }
-
-    private static float Flat(Vector3 v) => new Vector2(v.x, v.z).magnitude;
+    private static IdolSpecialRules Rules(LevelDriver level) => (IdolSpecialRules)level.Server.GameModeData.specialRules.Single();
 
     /// <summary>
     /// Player 0 walks to the idol until he has picked it up; player 1 stands.
     /// </summary>
-    private static void PickUp(IdolLevel level)
+    private static void PickUp(LevelDriver level)
     {
         PlayerItem carrier = level.Player(0);
-        Assert.True(level.StepUntil(() => level.WasSent("[Sender] Idol_Picked_Up(0)"), 300,
-            (tick, id) => id == 0 ? Toward(carrier, level.Idol.transform.position) : default));
+        Assert.True(level.StepUntil(() => level.Has("[Sender] Idol_Picked_Up(0)"), 300,
+            (tick, id) => id == 0 ? Toward(carrier, Idol().transform.position) : default));
     }
 
     [Fact]
@@ -154,13 +78,13 @@ public class IdolTests
     [Fact]
     public void TheIdolIsPickedUpAtItsSpawnCarriedAtTheCarrySpeedAndScoresEveryTimeBetweenPoint()
     {
-        IdolLevel level = IdolLevel.Running(1);
+        LevelDriver level = LevelDriver.Running("ExaltedIdol", seed: 1);
         PlayerItem carrier = level.Player(0), other = level.Player(1);
-        IdolSpecialRules rules = level.Rules;
+        IdolSpecialRules rules = Rules(level);
 
         // The rules spawned the idol from the GameDataLoader prefab at the level's ball spawn
         // point once the players were placed; it waits there, free.
-        IdolServer idol = level.Idol;
+        IdolServer idol = Idol();
         Assert.True(Vector3.Distance(LevelDataHolder.Instance.levelData.ballSpawnPoint, idol.originalPos) < 0.01f);
         Assert.Equal(IdolServer.IdolState.Idle, idol.GetIdolState());
         Assert.True(idol.canBePicked);
@@ -173,7 +97,7 @@ public class IdolTests
         Assert.False(carrier.GetPlayerQueue().AbilityPermitted);
 
         // Once lifted (pickupTime), the idol is in the world snapshot where its carrier holds it.
-        level.StepUntil(() => false, (int)(carrier.playerPickable.pickupTime / TimeData.TickRate) + 2);
+        level.Steps((int)(carrier.playerPickable.pickupTime / TimeData.TickRate) + 2);
         GameSnapshot snapshot = new GameSnapshot();
         level.Server.PickabalesManager.GetWorldState(ref snapshot);
         PickableItemState state = snapshot.Pickables[idol.Id];
@@ -189,7 +113,7 @@ public class IdolTests
         Assert.InRange(carried / walked, rules.playerSpeedWhenPicked / other.GetPlayerMovement().WalkSpeed - 0.05f, rules.playerSpeedWhenPicked / other.GetPlayerMovement().WalkSpeed + 0.05f);
 
         // One point to the carrier every timeBetweenPoint (counted down by ticks) from the pickup.
-        level.StepUntil(() => level.WasSent("[Sender] DralaLioEvent_AddScore(0, 4)"), 400);
+        level.StepUntil(() => level.Has("[Sender] DralaLioEvent_AddScore(0, 4)"), 400);
         float[] points = Enumerable.Range(1, 4).Select(n => level.SentAt("[Sender] DralaLioEvent_AddScore(0, " + n + ")")).ToArray();
         float tick = TimeData.TickRate;
         Assert.InRange(points[0] - pickedAt, rules.timeBetweenPoint, rules.timeBetweenPoint + 3 * tick);
@@ -203,9 +127,9 @@ public class IdolTests
     [Fact]
     public void KickTakesTheIdolFromItsCarrierAndTheKillPlanePutsItBack()
     {
-        IdolLevel level = IdolLevel.Running(1);
+        LevelDriver level = LevelDriver.Running("ExaltedIdol", seed: 1);
         PlayerItem carrier = level.Player(0), kicker = level.Player(1);
-        IdolServer idol = level.Idol;
+        IdolServer idol = Idol();
         PickUp(level);
 
         // The carrier stops 1.2 m short of the south hole's gap; the kicker comes down from the
@@ -253,7 +177,7 @@ public class IdolTests
             return default;
         }));
         Assert.True(below);
-        level.StepUntil(() => false, 25);
+        level.Steps(25);
         Assert.True(Flat(idol.transform.position - idol.originalPos) < 0.01f);
         Assert.InRange(idol.transform.position.y, 0.3f, 0.5f);
         Assert.True(idol.canBePicked);
@@ -262,10 +186,10 @@ public class IdolTests
     [Fact]
     public void IdolDroppedOnTheFloorAndLeftAloneDriftsBackToItsSpawn()
     {
-        IdolLevel level = IdolLevel.Running(1);
+        LevelDriver level = LevelDriver.Running("ExaltedIdol", seed: 1);
         PlayerItem carrier = level.Player(0), other = level.Player(1);
-        IdolServer idol = level.Idol;
-        IdolSpecialRules rules = level.Rules;
+        IdolServer idol = Idol();
+        IdolSpecialRules rules = Rules(level);
         PickUp(level);
         Vector3 spot = new Vector3(-3f, 0.5f, 0f);
         Assert.True(level.StepUntil(() => Flat(carrier.transform.position - spot) < 0.1f, 200,
@@ -320,10 +244,10 @@ public class IdolTests
     {
         // A bot against a player who stands: it runs to the free idol and takes it; holding it,
         // it aims away from the player.
-        IdolLevel level = IdolLevel.Running(1, 1, 1);
+        LevelDriver level = LevelDriver.Running("ExaltedIdol", 1, 1, 1);
         PlayerItem player = level.Player(0), bot = level.Player(1);
         IdolAI brain = bot.GetComponent<IdolAI>();
-        IdolServer idol = level.Idol;
+        IdolServer idol = Idol();
         var aim = Aim(brain);
         Assert.Equal(TargetType.Idol, aim.Type);
         Assert.Equal(idol.transform.position, aim.Position);
@@ -337,7 +261,7 @@ public class IdolTests
 
         // Another bot, beaten to the idol by the player who then stands with it: it comes after
         // him, kicks him into a hole and takes the idol he lets go of.
-        level = IdolLevel.Running(4, 1, 1);
+        level = LevelDriver.Running("ExaltedIdol", 1, 1, 4);
         player = level.Player(0);
         bot = level.Player(1);
         brain = bot.GetComponent<IdolAI>();
@@ -347,9 +271,9 @@ public class IdolTests
         Assert.Same(player, aim.Player);
         Assert.Equal(player.transform.position, aim.Position);
         float closest = float.MaxValue;
-        Assert.True(level.StepUntil(() => level.WasSent("[Sender] Idol_Picked_Up(1)"), 800, (tick, id) =>
+        Assert.True(level.StepUntil(() => level.Has("[Sender] Idol_Picked_Up(1)"), 800, (tick, id) =>
         {
-            if (!level.WasSent("[Sender] PlayerGettingKicked(0)"))
+            if (!level.Has("[Sender] PlayerGettingKicked(0)"))
                 closest = Mathf.Min(closest, Flat(bot.transform.position - player.transform.position));
             return default;
         }));
@@ -358,6 +282,6 @@ public class IdolTests
         int kicked = sent.IndexOf("[Sender] PlayerGettingKicked(0)"), dropped = sent.IndexOf("[Sender] Idol_Droped(0)");
         Assert.InRange(kicked, 0, dropped);
         Assert.Contains("[Sender] PlayerActionType(0, Death)", sent.Skip(kicked));
-        Assert.Same(bot, level.Idol.currentHolder);
+        Assert.Same(bot, Idol().currentHolder);
     }
 }
