@@ -5,8 +5,8 @@ using System.Linq;
 using DralaLio.BallComponent;
 using DralaLio.Modifiers;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
+using static LevelDriver;
 
 /// <summary>
 /// Issue 16: BallExplode, Dodgeball and Deathmatch through the start program: each mode's level
@@ -14,81 +14,6 @@ using Xunit;
 /// </summary>
 public class ExplodeTests
 {
-    /// <summary>
-    /// A mode's level from the start program with scripted players only (idle unless a test
-    /// moves them), stepped frame by frame, printing what the game sends into Sent with the time
-    /// it was sent.
-    /// </summary>
-    private class Level : ILogHandler
-    {
-        public readonly List<(float Time, string Line)> Sent = new List<(float, string)>();
-        public LevelManagerServer Server => LevelManagerServer.Instance;
-        public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
-        private readonly int players;
-        private uint nextTick;
-
-        private Level(int players)
-        {
-            this.players = players;
-        }
-
-        public static Level Running(string mode, int players, int seed)
-        {
-            MatchHost.Run(new MatchOptions { Mode = mode, Players = players, Bots = 0, Seed = seed, MaxFrames = 1 }, line => { });
-            Level level = new Level(players);
-            Debug.unityLogger.logHandler = level;
-            level.StepUntil(() => level.Server.State.Value == GameState.Running, 2000);
-            return level;
-        }
-
-        /// <summary>
-        /// Sends every client's input up to the level's tick (a press where the room waits for
-        /// one, else input(tick, player), idle by default), then steps one frame.
-        /// </summary>
-        public void Step(Func<uint, byte, TickInput> input = null)
-        {
-            GameState state = Server.State.Value;
-            bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-            for (; nextTick <= Server.TickId; nextTick++)
-            {
-                for (byte id = 0; id < players; id++)
-                {
-                    TickInput sent = press ? new TickInput { Roll = true, RollDown = true } : input == null ? default : input(nextTick, id);
-                    Server.SendInputs(nextTick, id, sent, Server.ProcessedTickId);
-                }
-            }
-            EngineLoop.Step();
-        }
-
-        public void StepUntil(Func<bool> done, int maxFrames, Func<uint, byte, TickInput> input = null)
-        {
-            for (int i = 0; i < maxFrames && !done(); i++)
-                Step(input);
-            Assert.True(done(), "not reached in " + maxFrames + " frames");
-        }
-
-        public void StepFor(float seconds, Func<uint, byte, TickInput> input = null)
-        {
-            float end = Time.time + seconds;
-            while (Time.time < end)
-                Step(input);
-        }
-
-        public bool Has(string line) => Sent.Any(s => s.Line == line);
-        public bool HasPrefix(string prefix) => Sent.Any(s => s.Line.StartsWith(prefix));
-        public float SentAt(string line) => Sent.First(s => s.Line == line).Time;
-        public List<(float Time, string Line)> Starting(string prefix) => Sent.Where(s => s.Line.StartsWith(prefix)).ToList();
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            string line = string.Format(format, args);
-            if (!line.StartsWith("[Sender] SendGameState"))
-                Sent.Add((Time.time, line));
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
-    }
-
     /// <summary>
     /// BallExplode, one player a team: a tube ball explodes 5 s after it came out, with a blink
     /// 2 s before, and scores for the team whose half it is not in; a player who walks into the
@@ -99,7 +24,7 @@ public class ExplodeTests
     [Fact]
     public void BallExplodeBallsScoreForTheOtherHalfAndAPlayerInTheOtherHalfExplodes()
     {
-        Level level = Level.Running("BallExplode", 2, 1);
+        LevelDriver level = LevelDriver.Running("BallExplode", 2, seed: 1);
         PlayerItem runner = level.Player(0);
         float toward = runner.Team == Team.TeamA ? 1f : -1f;
         float start = Time.time;
@@ -121,7 +46,7 @@ public class ExplodeTests
         Assert.True(runner.gameObject.activeSelf && runner.Player.IsAlive);
         Assert.True(runner.transform.position.x * toward < 0f);
 
-        level.StepUntil(() => level.Server.State.Value == GameState.RevealScoreBoard, 2500);
+        Assert.True(level.StepUntil(() => level.Server.State.Value == GameState.RevealScoreBoard, 2500));
         var explosions = level.Starting("[Sender] TimerExploseBall_Explosion(");
         Assert.True(explosions.Count >= 3);
         Dictionary<Team, int> goals = new Dictionary<Team, int> { [Team.TeamA] = 0, [Team.TeamB] = 0 };
@@ -150,8 +75,8 @@ public class ExplodeTests
     [Fact]
     public void BallExplodeTheWhiteLineStartsTheTimerAgainAndTheHalfNamesTheScorer()
     {
-        Level level = Level.Running("BallExplode", 2, 2);
-        level.StepUntil(() => level.Server.Balls.Count > 0 && level.HasPrefix("[Sender] SpawnerBallSpawn("), 300);
+        LevelDriver level = LevelDriver.Running("BallExplode", 2, seed: 2);
+        Assert.True(level.StepUntil(() => level.Server.Balls.Count > 0 && level.HasPrefix("[Sender] SpawnerBallSpawn("), 300));
         level.StepFor(2f);
         BallItem ball = level.Server.Balls.Values.First(b => Mathf.Abs(b.transform.position.x) < 8f);
         float side = Mathf.Sign(ball.transform.position.x);
@@ -160,11 +85,11 @@ public class ExplodeTests
         float shot = Time.time;
         string id = ball.Id.ToString();
         Dictionary<float, float> xAt = new Dictionary<float, float>();
-        level.StepUntil(() =>
+        Assert.True(level.StepUntil(() =>
         {
             xAt[Time.time] = ball.transform.position.x;
             return level.HasPrefix("[Sender] TimerExploseBall_Explosion(" + id + ", ");
-        }, 500);
+        }, 500));
 
         // The timer started again when the ball was on the line, after the shot.
         var explosion = level.Starting("[Sender] TimerExploseBall_Explosion(" + id + ", ").Single();
@@ -213,7 +138,7 @@ public class ExplodeTests
     [Fact]
     public void DodgeballAPlayerInTheOtherHalfExplodesAndHisTeamIsOut()
     {
-        Level level = Level.Running("Dodgeball", 2, 1);
+        LevelDriver level = LevelDriver.Running("Dodgeball", 2, seed: 1);
         PlayerItem runner = level.Player(0);
         float toward = runner.Team == Team.TeamA ? 1f : -1f;
         float start = Time.time;
@@ -238,7 +163,7 @@ public class ExplodeTests
     [Fact]
     public void DodgeBallSparesTheShootersTeamAndKillsTheOtherTeam()
     {
-        Level level = Level.Running("Dodgeball", 4, 3);
+        LevelDriver level = LevelDriver.Running("Dodgeball", 4, seed: 3);
         PlayerItem shooter = level.Player(0);
         PlayerItem mate = level.Server.PlayersItem.Single(p => p != shooter && p.Team == shooter.Team);
         PlayerItem target = level.Server.PlayersItem.First(p => p.Team != shooter.Team);
@@ -250,7 +175,7 @@ public class ExplodeTests
         Vector3 toMate = mate.transform.position - first.transform.position;
         Shoot(first, shooter, new Vector2(toMate.x, toMate.z));
         Assert.Equal("[Sender] DodgeBall_UpdateImpact(" + first.Id + ", " + shooter.Team + ")", level.Sent.Last(s => s.Line.StartsWith("[Sender] DodgeBall_UpdateImpact(" + first.Id + ", ")).Line);
-        level.StepUntil(() => level.HasPrefix("[Sender] TakeImpactEvent(" + mate.Id + ")") || !mate.Player.IsAlive, 100);
+        Assert.True(level.StepUntil(() => level.HasPrefix("[Sender] TakeImpactEvent(" + mate.Id + ")") || !mate.Player.IsAlive, 100));
         Assert.True(mate.Player.IsAlive);
         Assert.DoesNotContain(level.Sent, s => s.Line.StartsWith("[Sender] PlayerKillEvent("));
         first.Despawn();
@@ -260,7 +185,7 @@ public class ExplodeTests
         BallItem second = level.Server.Balls.Values.Where(b => b != first).OrderBy(b => (b.transform.position - target.transform.position).sqrMagnitude).First();
         Vector3 toTarget = target.transform.position - second.transform.position;
         Shoot(second, shooter, new Vector2(toTarget.x, toTarget.z));
-        level.StepUntil(() => !target.Player.IsAlive, 100);
+        Assert.True(level.StepUntil(() => !target.Player.IsAlive, 100));
         Assert.Contains(level.Sent, s => s.Line.StartsWith("[Sender] PlayerKillEvent(" + second.Id + ", "));
         level.StepFor(1f);
         Assert.False(target.gameObject.activeSelf);
@@ -277,7 +202,7 @@ public class ExplodeTests
     [Fact]
     public void DeathmatchPlayersComeBackThroughTubesUntilTheirLastLife()
     {
-        Level level = Level.Running("Deathmatch", 2, 4);
+        LevelDriver level = LevelDriver.Running("Deathmatch", 2, seed: 4);
         PlayerItem victim = level.Player(0);
         PlayerItem shooter = level.Player(1);
         foreach (PlayerItem p in new[] { victim, shooter })
@@ -288,19 +213,19 @@ public class ExplodeTests
         // Out of the tubes' lanes.
         victim.transform.position = new Vector3(-2.5f, 0.5f, -4f);
         shooter.transform.position = new Vector3(2.5f, 0.5f, 4f);
-        level.StepUntil(() => level.Server.Balls.Count > 0, 300);
+        Assert.True(level.StepUntil(() => level.Server.Balls.Count > 0, 300));
         level.StepFor(0.1f);
 
         BallItem ball = level.Server.Balls.Values.First();
         ball.transform.position = victim.transform.position + new Vector3(2f, 0f, 0f);
         Shoot(ball, shooter, new Vector2(-1f, 0f));
-        level.StepUntil(() => !victim.Player.IsAlive, 50);
+        Assert.True(level.StepUntil(() => !victim.Player.IsAlive, 50));
         Assert.True(level.HasPrefix("[Sender] PlayerKillEvent(" + ball.Id + ", "));
         Assert.True(level.Has("[Sender] DralaLioEvent_PlayerDie(0, 1)"));
         Assert.Equal(1, shooter.Stats.kills);
         float died = Time.time;
 
-        level.StepUntil(() => level.HasPrefix("[Sender] SpawnerPlayerSpawn("), 100);
+        Assert.True(level.StepUntil(() => level.HasPrefix("[Sender] SpawnerPlayerSpawn("), 100));
         var announced = level.Starting("[Sender] SpawnerPlayerSpawn(").Single();
         Assert.InRange(announced.Time - died, 0.95f, 1.1f);
         byte tubeId = byte.Parse(announced.Line.Substring("[Sender] SpawnerPlayerSpawn(".Length).Split(',')[0]);
@@ -327,7 +252,7 @@ public class ExplodeTests
         BallItem second = level.Server.Balls.Values.Where(b => b.gameObject.activeSelf).OrderBy(b => (b.transform.position - victim.transform.position).sqrMagnitude).First();
         second.transform.position = victim.transform.position + new Vector3(0f, 0f, victim.transform.position.z > 0f ? -2f : 2f);
         Shoot(second, shooter, victim.transform.position.z > 0f ? new Vector2(0f, 1f) : new Vector2(0f, -1f));
-        level.StepUntil(() => level.Server.State.Value == GameState.Finished, 50);
+        Assert.True(level.StepUntil(() => level.Server.State.Value == GameState.Finished, 50));
         Assert.False(victim.Player.IsAlive || victim.Stats.HasLives);
         Assert.Equal(2, shooter.Stats.kills);
     }
@@ -340,11 +265,11 @@ public class ExplodeTests
     [Fact]
     public void SpikeBallKillsRetractsWhenSlowAndBreaksTheBlockAtOnce()
     {
-        Level level = Level.Running("Deathmatch", 2, 5);
+        LevelDriver level = LevelDriver.Running("Deathmatch", 2, seed: 5);
         PlayerItem victim = level.Player(0);
         victim.transform.position = new Vector3(-2.5f, 0.5f, -4f);
         level.Player(1).transform.position = new Vector3(2.5f, 0.5f, 4f);
-        level.StepUntil(() => level.Server.Balls.Count > 0, 300);
+        Assert.True(level.StepUntil(() => level.Server.Balls.Count > 0, 300));
         level.StepFor(0.1f);
 
         BallItem ball = level.Server.Balls.Values.First();
@@ -352,39 +277,26 @@ public class ExplodeTests
         ball.transform.position = victim.transform.position + new Vector3(2f, 0f, 0f);
         ball.BallSpeedState.SetSpeedState(SpeedState.High);
         ball.ItemController.SetTheoreticalVelocity(Vector3.left);
-        level.StepUntil(() => !victim.Player.IsAlive, 50);
+        Assert.True(level.StepUntil(() => !victim.Player.IsAlive, 50));
         Assert.True(level.Has("[Sender] DralaLioEvent_PlayerDie(0, 255)"));
 
         SpikeBall spikes = ball.GetComponentInChildren<SpikeBall>();
-        level.StepUntil(() => level.Has("[Sender] SpikeBall_Retract(" + ball.Id + ")"), 500);
+        Assert.True(level.StepUntil(() => level.Has("[Sender] SpikeBall_Retract(" + ball.Id + ")"), 500));
         Assert.False(spikes.canKill.Value);
         Assert.True(ball.BallSpeedState.CompareSpeedState(SpeedState.Neutral));
         Assert.True(ball.ItemController.GetTheoriticalVelocityMagnitude() < spikes.minVelocityToKill);
 
         Destructible block = UnityEngine.Object.FindObjectsOfType<Destructible>().Single();
         int durability = block.durability;
-        level.StepUntil(() => level.Server.Balls.Values.Any(b => b != ball), 300);
+        Assert.True(level.StepUntil(() => level.Server.Balls.Values.Any(b => b != ball), 300));
         level.StepFor(0.1f);
         BallItem other = level.Server.Balls.Values.First(b => b != ball);
         other.transform.position = block.transform.position + new Vector3(0f, -0.5f, 2.5f);
         Shoot(other, level.Player(1), new Vector2(0f, -1f));
-        level.StepUntil(() => block.hasBeenBrocken, 50);
+        Assert.True(level.StepUntil(() => block.hasBeenBrocken, 50));
         Assert.False(block.gameObject.activeSelf);
         Assert.Equal(durability - 1, block.durability);
     }
-
-    private static TickInput Stick(float x, float y) => new TickInput { MoveX = x, MoveY = y, Move = new Vector2(x, y) };
-
-    /// <summary>
-    /// A shot as PlayerKick.Shoot gives it: the ball's new tier, then the kick by kicker along dir.
-    /// </summary>
-    private static void Shoot(ComponentManager item, PlayerItem kicker, Vector2 dir, SpeedState tier = SpeedState.High)
-    {
-        item.BallSpeedState.SetSpeedState(tier);
-        item.ItemController.GetKicked(kicker, dir.normalized);
-    }
-
-    private static BallItem Ball(Level level, byte id) => level.Server.Balls[id];
 
     private static float X(string vector) => float.Parse(vector.TrimStart('(').Split(',')[0], CultureInfo.InvariantCulture);
 }
