@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
 
 /// <summary>
@@ -28,161 +27,111 @@ public class ActionTests
     };
 
     /// <summary>
-    /// The start program's Ffa level with scripted players only, idle, stepped frame by frame as
-    /// their clients would; what the game sends goes into Sent.
+    /// The killer kicks the victim from the lane's start toward its hole, as PlayerKick.Shoot
+    /// does (the victim's new tier, then GetKicked), once both are in play and the victim's
+    /// respawn shield is off; then the frames run until the victim has died. Returns the
+    /// highlights sent meanwhile.
     /// </summary>
-    private class FfaLevel : ILogHandler
+    private static List<string> Kill(LevelDriver level, byte killer, byte victim, (Vector3 From, Vector3 Hole) lane)
     {
-        public readonly List<string> Sent = new List<string>();
-        public LevelManagerServer Server => LevelManagerServer.Instance;
-        public PlayerItem Player(byte id) => Server.Players[id].PlayerItem;
-        private int players;
-        private uint nextTick;
-
-        public static FfaLevel Running(int players)
+        PlayerItem by = level.Player(killer), target = level.Player(victim);
+        for (int i = 0; i < 1000 && !(Ready(by) && Ready(target)); i++)
         {
-            MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = players, Bots = 0, Seed = 1, MaxFrames = 1 }, line => { });
-            FfaLevel level = new FfaLevel { players = players };
-            Debug.unityLogger.logHandler = level;
-            for (int i = 0; i < 2000 && level.Server.State.Value != GameState.Running; i++)
-                level.Step();
-            Assert.Equal(GameState.Running, level.Server.State.Value);
-            return level;
+            StandAside(level);
+            level.Step();
         }
+        Assert.True(Ready(by) && Ready(target));
 
-        public void Step()
-        {
-            GameState state = Server.State.Value;
-            bool press = state == GameState.CanFlipPostCard || state == GameState.CanSkipFlipPostCard || state == GameState.CanSkipGameControlsDescription;
-            for (; nextTick <= Server.TickId; nextTick++)
-                for (byte id = 0; id < players; id++)
-                    Server.SendInputs(nextTick, id, press ? new TickInput { Roll = true, RollDown = true } : default, Server.ProcessedTickId);
-            EngineLoop.Step();
-        }
-
-        public void Wait(float seconds)
-        {
-            float end = Time.time + seconds;
-            while (Time.time < end)
-                Step();
-        }
-
-        /// <summary>
-        /// The killer kicks the victim from the lane's start toward its hole, as PlayerKick.Shoot
-        /// does (the victim's new tier, then GetKicked), once both are in play and the victim's
-        /// respawn shield is off; then the frames run until the victim has died. Returns the
-        /// highlights sent meanwhile.
-        /// </summary>
-        public List<string> Kill(byte killer, byte victim, (Vector3 From, Vector3 Hole) lane)
-        {
-            PlayerItem by = Player(killer), target = Player(victim);
-            for (int i = 0; i < 1000 && !(Ready(by) && Ready(target)); i++)
-            {
-                StandAside();
-                Step();
-            }
-            Assert.True(Ready(by) && Ready(target));
-
-            int from = Sent.Count;
-            StandAside();
-            target.transform.position = lane.From;
-            Vector3 aim = lane.Hole - lane.From;
-            target.BallSpeedState.SetSpeedState(SpeedState.High);
-            target.ItemController.GetKicked(by, new Vector2(aim.x, aim.z).normalized);
-            for (int i = 0; i < 300 && target.Player.IsAlive; i++)
-                Step();
-            Assert.Contains("[Sender] DralaLioEvent_PlayerDie(" + victim + ", " + killer + ")", Sent.Skip(from));
-            return Sent.Skip(from).Where(l => l.StartsWith("[Sender] ActionEventData(")).ToList();
-        }
-
-        /// <summary>
-        /// Every player in play steps to his parking place, leaving the spawn points to the balls
-        /// and to the players who respawn.
-        /// </summary>
-        private void StandAside()
-        {
-            foreach (PlayerItem player in Server.PlayersItem)
-                if (Ready(player))
-                    player.transform.position = Parking[player.Id];
-        }
-
-        private static bool Ready(PlayerItem player) =>
-            player.Player.IsAlive && player.gameObject.activeSelf && !player.GetPlayerEffectManager().IsInvincible();
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            string line = string.Format(format, args);
-            if (!line.StartsWith("[Sender] SendGameState"))
-                Sent.Add(line);
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
+        int from = level.Sent.Count;
+        StandAside(level);
+        target.transform.position = lane.From;
+        Vector3 aim = lane.Hole - lane.From;
+        LevelDriver.Shoot(target, by, new Vector2(aim.x, aim.z));
+        for (int i = 0; i < 300 && target.Player.IsAlive; i++)
+            level.Step();
+        List<string> sent = level.Lines.Skip(from).ToList();
+        Assert.Contains("[Sender] DralaLioEvent_PlayerDie(" + victim + ", " + killer + ")", sent);
+        return sent.Where(l => l.StartsWith("[Sender] ActionEventData(")).ToList();
     }
+
+    /// <summary>
+    /// Every player in play steps to his parking place, leaving the spawn points to the balls
+    /// and to the players who respawn.
+    /// </summary>
+    private static void StandAside(LevelDriver level)
+    {
+        foreach (PlayerItem player in level.Server.PlayersItem)
+            if (Ready(player))
+                player.transform.position = Parking[player.Id];
+    }
+
+    private static bool Ready(PlayerItem player) =>
+        player.Player.IsAlive && player.gameObject.activeSelf && !player.GetPlayerEffectManager().IsInvincible();
 
     [Fact]
     public void KillsCloseTogetherMakeADoubleThenATripleKillUnlessTooLateOrTheKillerDiedBetween()
     {
-        FfaLevel level = FfaLevel.Running(4);
+        LevelDriver level = LevelDriver.Running("Ffa", 4);
 
-        Assert.Empty(level.Kill(0, 1, NorthWest));
+        Assert.Empty(Kill(level, 0, 1, NorthWest));
         // The killer dies: his streak ends, and his next kill, within 10 s of the first, starts a
         // new one.
-        level.Kill(3, 0, SouthWest);
-        Assert.Empty(level.Kill(0, 2, NorthEast));
+        Kill(level, 3, 0, SouthWest);
+        Assert.Empty(Kill(level, 0, 2, NorthEast));
         // Over 10 s after it: the streak starts again at this kill; two more close behind make a
         // double, then a triple kill.
-        level.Wait(10.5f);
-        Assert.Empty(level.Kill(0, 1, NorthWest));
-        Assert.Equal(new[] { "[Sender] ActionEventData(0, DoubleKill)" }, level.Kill(0, 2, SouthWest));
-        Assert.Equal(new[] { "[Sender] ActionEventData(0, TripleKill)" }, level.Kill(0, 3, NorthEast));
+        level.StepFor(10.5f);
+        Assert.Empty(Kill(level, 0, 1, NorthWest));
+        Assert.Equal(new[] { "[Sender] ActionEventData(0, DoubleKill)" }, Kill(level, 0, 2, SouthWest));
+        Assert.Equal(new[] { "[Sender] ActionEventData(0, TripleKill)" }, Kill(level, 0, 3, NorthEast));
 
         // Each kill and death was sent to the clients under the recorder's name.
-        Assert.Equal(5, level.Sent.Count(l => l == "[Sender] PlayerActionType(0, Kill)"));
-        Assert.Single(level.Sent, "[Sender] PlayerActionType(0, Death)");
+        Assert.Equal(5, level.Lines.Count(l => l == "[Sender] PlayerActionType(0, Kill)"));
+        Assert.Single(level.Lines, "[Sender] PlayerActionType(0, Death)");
     }
 
     [Fact]
     public void AKillWhoseVictimWentFarIsALongShot()
     {
-        FfaLevel level = FfaLevel.Running(2);
+        LevelDriver level = LevelDriver.Running("Ffa", 2);
 
         // 3 m from the kick to the hole; then 11 m.
-        Assert.DoesNotContain("[Sender] ActionEventData(0, LongShot)", level.Kill(0, 1, NorthWest));
-        Assert.Contains("[Sender] ActionEventData(0, LongShot)", level.Kill(0, 1, Across));
+        Assert.DoesNotContain("[Sender] ActionEventData(0, LongShot)", Kill(level, 0, 1, NorthWest));
+        Assert.Contains("[Sender] ActionEventData(0, LongShot)", Kill(level, 0, 1, Across));
     }
 
     [Fact]
     public void KillingYourLastKillerSoonAfterIsRevengeOnce()
     {
-        FfaLevel level = FfaLevel.Running(4);
+        LevelDriver level = LevelDriver.Running("Ffa", 4);
 
         const string revenge = "[Sender] ActionEventData(0, REVENGE)";
-        level.Kill(1, 0, NorthWest);
+        Kill(level, 1, 0, NorthWest);
         // Another player than his killer: no revenge; the killer himself: revenge, even with that
         // other kill between.
-        Assert.DoesNotContain(revenge, level.Kill(0, 2, SouthWest));
-        Assert.Contains(revenge, level.Kill(0, 1, NorthEast));
+        Assert.DoesNotContain(revenge, Kill(level, 0, 2, SouthWest));
+        Assert.Contains(revenge, Kill(level, 0, 1, NorthEast));
         // Revenge is taken: killing him again is not another.
-        Assert.DoesNotContain(revenge, level.Kill(0, 1, NorthWest));
+        Assert.DoesNotContain(revenge, Kill(level, 0, 1, NorthWest));
 
         // Over 15 s after the death: too late.
-        level.Kill(2, 3, SouthWest);
-        level.Wait(15.5f);
-        Assert.DoesNotContain("[Sender] ActionEventData(3, REVENGE)", level.Kill(3, 2, NorthEast));
+        Kill(level, 2, 3, SouthWest);
+        level.StepFor(15.5f);
+        Assert.DoesNotContain("[Sender] ActionEventData(3, REVENGE)", Kill(level, 3, 2, NorthEast));
     }
 
     [Fact]
     public void AKillThatBouncedOffAWallIntoTheHoleIsABasketRebound()
     {
-        FfaLevel level = FfaLevel.Running(2);
+        LevelDriver level = LevelDriver.Running("Ffa", 2);
 
-        Assert.DoesNotContain("[Sender] ActionEventData(0, BASKET_REBOUND)", level.Kill(0, 1, NorthWest));
+        Assert.DoesNotContain("[Sender] ActionEventData(0, BASKET_REBOUND)", Kill(level, 0, 1, NorthWest));
 
         // A wall across the middle (z from 1 to 2): kicked south from z = 3.5, the victim comes
         // back north off it into the hole halfway along the north side, 3.9 m from the wall hit.
         SceneKit.Wall(new Vector3(0f, 1f, 1.5f), new Vector3(3f, 2f, 1f));
-        List<string> sent = level.Kill(0, 1, (new Vector3(0f, 0.5f, 3.5f), new Vector3(0f, 0.5f, 0f)));
-        Assert.Contains(level.Sent, l => l.StartsWith("[Sender] WallCollisionEvent(1, true"));
+        List<string> sent = Kill(level, 0, 1, (new Vector3(0f, 0.5f, 3.5f), new Vector3(0f, 0.5f, 0f)));
+        Assert.Contains(level.Lines, l => l.StartsWith("[Sender] WallCollisionEvent(1, true"));
         Assert.Contains("[Sender] ActionEventData(0, BASKET_REBOUND)", sent);
     }
 
