@@ -8,7 +8,6 @@ using DralaLio.PlayerComponents;
 using DralaLio.Props;
 using DralaLio.SpecialRules;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
 
 /// <summary>
@@ -102,12 +101,12 @@ public class JinxTests
     [Fact]
     public void ThePotatoPassesOnTheHoldersKickStunOrHotBallAndHisKicksAndReleasesGainATier()
     {
-        using Live live = Live.Start(seed: 0);
-        HotPotatoSpecialRules rules = live.Rules;
+        using LevelDriver live = Potato(0);
+        HotPotatoSpecialRules rules = Rules(live);
         PlayerItem a = rules.currentHolder;
-        PlayerItem b = live.Level.PlayersItem.First(p => p != a);
-        PlayerItem c = live.Level.PlayersItem.Last(p => p != a);
-        BallItem ball = live.Level.Balls.Values.First();
+        PlayerItem b = live.Server.PlayersItem.First(p => p != a);
+        PlayerItem c = live.Server.PlayersItem.Last(p => p != a);
+        BallItem ball = live.Server.Balls.Values.First();
 
         Assert.Contains(rules.hotPotatoModifier, a.GetPlayerModifierManager().currentBallModifiers);
         Assert.True(a.GetComponentInChildren<HotPotatoPlayerModifier>().modifierEnabled);
@@ -126,18 +125,18 @@ public class JinxTests
         Assert.Same(b, rules.GetHotPotato());
         Assert.DoesNotContain(rules.hotPotatoModifier, a.GetPlayerModifierManager().currentBallModifiers);
         Assert.False(a.GetComponentInChildren<HotPotatoPlayerModifier>().modifierEnabled);
-        Assert.Equal(new[] { "HotPotato_RemoveModifier(" + a.Id + ")", "HotPotato_AddModifier(" + b.Id + ")" },
-            live.Sent.Where(l => l.StartsWith("HotPotato_")).TakeLast(2));
+        Assert.Equal(new[] { "[Sender] HotPotato_RemoveModifier(" + a.Id + ")", "[Sender] HotPotato_AddModifier(" + b.Id + ")" },
+            live.Lines.Where(l => l.StartsWith("[Sender] HotPotato_")).TakeLast(2));
         before = ball.BallSpeedState.GetSpeedState();
         a.GetPlayerModifierManager().InvokeAfterKick(ball);
         Assert.Equal(before, ball.BallSpeedState.GetSpeedState());
 
         // Stunning a player hands it on too (the new holder's script hooks itself up on the
         // next frame).
-        live.Step(1);
+        live.Step();
         b.GetPlayerModifierManager().InvokeOnStunPlayer(c);
         Assert.Same(c, rules.currentHolder);
-        live.Step(1);
+        live.Step();
 
         // A ball the holder kicks takes the potato (it is no longer neutral) and hands it to
         // the player it hits; every ball then falls back to neutral.
@@ -145,7 +144,7 @@ public class JinxTests
         c.GetPlayerModifierManager().InvokeAfterKick(ball);
         Assert.Equal(new[] { BallModifierType.HotPotato }, ball.BallModifierController.currentModifiers);
         Assert.False(ball.BallModifierController.IsOnlyNeutral());
-        live.Step(1);
+        live.Step();
         ball.BallModifierController.InvokeOnImpactWithPlayer(a);
         Assert.Same(a, rules.currentHolder);
         Assert.Equal(new[] { BallModifierType.None }, ball.BallModifierController.currentModifiers);
@@ -156,13 +155,13 @@ public class JinxTests
     [Fact]
     public void CursedBotChasesAnotherPlayerAndTheOthersTargetTheCursedOne()
     {
-        using Live live = Live.Start(seed: 0);
-        HotPotatoSpecialRules rules = live.Rules;
-        PlayerItem cursed = live.Level.PlayersItem.First(p => p.isBot && p != rules.currentHolder);
+        using LevelDriver live = Potato(0);
+        HotPotatoSpecialRules rules = Rules(live);
+        PlayerItem cursed = live.Server.PlayersItem.First(p => p.isBot && p != rules.currentHolder);
         rules.currentHolder.GetPlayerModifierManager().InvokeOnKickPlayer(cursed);
         Assert.Same(cursed, rules.currentHolder);
-        PlayerItem other = live.Level.PlayersItem.First(p => p.isBot && p != cursed);
-        live.Step(6);
+        PlayerItem other = live.Server.PlayersItem.First(p => p.isBot && p != cursed);
+        live.Steps(6);
 
         JinxAI cursedBrain = cursed.GetComponent<JinxAI>();
         JinxAI otherBrain = other.GetComponent<JinxAI>();
@@ -182,7 +181,7 @@ public class JinxTests
         Assert.InRange(otherBrain.targetPos.z, -6f, 6f);
 
         // Going for a ball before it has chased anyone: it picks a player to shoot the ball at.
-        BallItem ball = live.Level.Balls.Values.First();
+        BallItem ball = live.Server.Balls.Values.First();
         SceneKit.Set(cursedBrain, "randomStartDelay", 0f);
         SceneKit.Set(cursedBrain, "strategy", Strategy.PinkBall);
         SceneKit.Set(cursedBrain, "targetPinkBall", ball);
@@ -204,64 +203,21 @@ public class JinxTests
         throw new MissingFieldException(target.GetType().Name, name);
     }
 
+    private static HotPotatoSpecialRules Rules(LevelDriver live) =>
+        (HotPotatoSpecialRules)live.Server.SpecialRulesManager.GetDataFromType(typeof(HotPotatoSpecialRules));
+
     /// <summary>
-    /// A Jinx match of one scripted player and two bots, run by MatchHost into Running and then
-    /// stepped here (the scripted player idle) until the ghost has handed out the potato; it
-    /// records what the game sends and logs as errors.
+    /// A Jinx level of one scripted player (idle) and two bots, running and stepped until the
+    /// ghost has handed out the potato; disposed, it is torn down so the next test starts clean.
     /// </summary>
-    private sealed class Live : IDisposable, ILogHandler
+    private static LevelDriver Potato(int seed)
     {
-        public LevelManagerServer Level;
-        public HotPotatoSpecialRules Rules;
-        public readonly List<string> Sent = new List<string>();
-        public readonly List<string> Errors = new List<string>();
-        private ILogHandler previous;
-
-        public static Live Start(int seed)
-        {
-            Live live = new Live();
-            MatchHost.Run(new MatchOptions { Mode = "Jinx", Players = 1, Bots = 2, Seed = seed, MaxFrames = 380 }, line => { });
-            live.Level = LevelManagerServer.Instance;
-            Assert.Equal(GameState.Running, live.Level.State.Value);
-            live.Rules = (HotPotatoSpecialRules)live.Level.SpecialRulesManager.GetDataFromType(typeof(HotPotatoSpecialRules));
-            live.previous = Debug.unityLogger.logHandler;
-            Debug.unityLogger.logHandler = live;
-            for (int i = 0; i < 400 && live.Rules.currentHolder == null; i++)
-                live.Step(1);
-            Assert.NotNull(live.Rules.currentHolder);
-            // The holder's modifier script starts (and hooks itself up) on the next frame.
-            live.Step(1);
-            return live;
-        }
-
-        public void Step(int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                for (uint tick = Level.ProcessedTickId; tick <= Level.TickId; tick++)
-                    Level.SendInputs(tick, 0, default, Level.ProcessedTickId);
-                EngineLoop.Step();
-            }
-        }
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            string message = string.Format(format, args);
-            if (logType == LogType.Error || logType == LogType.Exception)
-                Errors.Add(message);
-            else if (message.StartsWith("[Sender] "))
-                Sent.Add(message.Substring("[Sender] ".Length));
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context) => Errors.Add(exception.ToString());
-
-        /// <summary>
-        /// Tears the match down (what that logs is dropped), so the next test starts clean.
-        /// </summary>
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Debug.unityLogger.logHandler = previous;
-        }
+        LevelDriver live = LevelDriver.Running("Jinx", 1, 2, seed);
+        HotPotatoSpecialRules rules = Rules(live);
+        live.StepUntil(() => rules.currentHolder != null, 400);
+        Assert.NotNull(rules.currentHolder);
+        // The holder's modifier script starts (and hooks itself up) on the next frame.
+        live.Step();
+        return live;
     }
 }

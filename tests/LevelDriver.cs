@@ -11,9 +11,10 @@ using Xunit;
 /// for each tick up to the level's TickId (Roll pressed in the room states that wait for a press),
 /// through LevelManagerServer.SendInputs, or online through the network service. Bots play
 /// through their AIController. What the game logs goes into Sent with the time it was logged (the
-/// snapshots left out); its errors also into Errors; an exception it logs is thrown.
+/// snapshots left out); its errors also into Errors; an exception it logs is thrown. Disposed, it
+/// tears the level down.
 /// </summary>
-internal class LevelDriver : ILogHandler
+internal class LevelDriver : ILogHandler, IDisposable
 {
     private static readonly GameState[] PressStates =
     {
@@ -26,6 +27,8 @@ internal class LevelDriver : ILogHandler
     public readonly int Players;
     private readonly bool online;
     private uint nextTick;
+    private ILogHandler previous;
+    private bool tornDown;
 
     private LevelDriver(int players, bool online)
     {
@@ -43,7 +46,7 @@ internal class LevelDriver : ILogHandler
     public static LevelDriver Start(string mode, int players = 2, int bots = 0, int seed = 1, bool online = false)
     {
         MatchHost.Run(new MatchOptions { Mode = mode, Players = players, Bots = bots, Seed = seed, Online = online, MaxFrames = 1 }, line => { });
-        LevelDriver driver = new LevelDriver(players, online);
+        LevelDriver driver = new LevelDriver(players, online) { previous = Debug.unityLogger.logHandler };
         Debug.unityLogger.logHandler = driver;
         return driver;
     }
@@ -152,8 +155,21 @@ internal class LevelDriver : ILogHandler
         item.ItemController.GetKicked(kicker, dir.normalized);
     }
 
+    /// <summary>
+    /// Tears the level down (what that logs is dropped), so that the next match starts clean, and
+    /// gives the log back.
+    /// </summary>
+    public void Dispose()
+    {
+        tornDown = true;
+        EngineLoop.Reset();
+        Debug.unityLogger.logHandler = previous;
+    }
+
     public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
     {
+        if (tornDown)
+            return;
         string line = string.Format(format, args);
         if (logType == LogType.Error || logType == LogType.Exception)
             Errors.Add(line);
@@ -161,5 +177,9 @@ internal class LevelDriver : ILogHandler
             Sent.Add((Time.time, line));
     }
 
-    public void LogException(Exception exception, UnityEngine.Object context) => throw exception;
+    public void LogException(Exception exception, UnityEngine.Object context)
+    {
+        if (!tornDown)
+            throw exception;
+    }
 }
