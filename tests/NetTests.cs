@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DralaLio.BallComponent;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Xunit;
 
 /// <summary>
@@ -12,47 +11,17 @@ using Xunit;
 /// </summary>
 public class NetTests
 {
-    private class Lines : ILogHandler
-    {
-        public readonly List<string> Sent = new List<string>();
-
-        public void LogFormat(LogType logType, UnityEngine.Object context, string format, params object[] args)
-        {
-            Sent.Add(string.Format(format, args));
-        }
-
-        public void LogException(Exception exception, UnityEngine.Object context)
-        {
-            throw exception;
-        }
-    }
-
     /// <summary>
     /// An online level after its first frame: the server is ready and waits for the joins.
     /// </summary>
-    private static Lines Ready(int players, int bots)
+    private static LevelDriver Ready(int players, int bots)
     {
-        MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = players, Bots = bots, Seed = 1, Online = true, MaxFrames = 1 }, line => { });
-        Lines lines = new Lines();
-        Debug.unityLogger.logHandler = lines;
-        Assert.Equal(GameState.Initialisation, LevelManagerServer.Instance.State.Value);
-        return lines;
+        LevelDriver driver = LevelDriver.Start("Ffa", players, bots, online: true);
+        Assert.Equal(GameState.Initialisation, driver.Server.State.Value);
+        return driver;
     }
 
     private static TickInput Input(float tag) => new TickInput { MoveX = tag };
-
-    /// <summary>
-    /// Sends each listed player an idle input for every tick up to the level's clock (one a batch),
-    /// then steps a frame.
-    /// </summary>
-    private static void Frame(ref uint next, params byte[] ids)
-    {
-        LevelManagerServer level = LevelManagerServer.Instance;
-        for (; next <= level.TickId; next++)
-            foreach (byte id in ids)
-                ServerGS.Instance.SendInputs(next, id, new[] { default(TickInput) });
-        EngineLoop.Step();
-    }
 
     [Fact]
     public void EachPlayersDeltaHoldsWhatChangedSinceTheStateHeLastReceived()
@@ -136,31 +105,30 @@ public class NetTests
     [Fact]
     public void InitialisationWaitsUntilEveryPlayerHasJoined()
     {
-        Lines lines = Ready(2, 1);
-        LevelManagerServer level = LevelManagerServer.Instance;
-        uint next = 0;
+        LevelDriver driver = Ready(2, 1);
+        LevelManagerServer level = driver.Server;
 
         // Player 0 and the bot join; player 1's client sends input but has not joined.
         ServerGS.Instance.PlayerJoined(0);
         ServerGS.Instance.PlayerJoined(2);
         for (int i = 0; i < 60; i++)
-            Frame(ref next, 0, 1);
+            driver.Step();
         Assert.True(level.ProcessedTickId > 50);
         Assert.Equal(GameState.Initialisation, level.State.Value);
-        Assert.Contains("[ServerGS] UpdateState(0, Initialisation)", lines.Sent);
-        Assert.Contains("[ServerGS] UpdateState(2, Initialisation)", lines.Sent);
+        Assert.Contains("[ServerGS] UpdateState(0, Initialisation)", driver.Lines);
+        Assert.Contains("[ServerGS] UpdateState(2, Initialisation)", driver.Lines);
 
         ServerGS.Instance.PlayerJoined(1);
-        Assert.Contains("[ServerGS] UpdateState(1, Initialisation)", lines.Sent);
-        Frame(ref next, 0, 1);
+        Assert.Contains("[ServerGS] UpdateState(1, Initialisation)", driver.Lines);
+        driver.Step();
         Assert.Equal(GameState.PostCard, level.State.Value);
     }
 
     [Fact]
     public void BatchedInputsAreTakenNewestFirstWithoutOldOrKnownTicksAndTimeSyncAnswersTheAsker()
     {
-        Lines lines = Ready(2, 0);
-        LevelManagerServer level = LevelManagerServer.Instance;
+        LevelDriver driver = Ready(2, 0);
+        LevelManagerServer level = driver.Server;
         PlayerMatch player = level.Players[0];
         ServerGS.Instance.PlayerJoined(0);
         ServerGS.Instance.PlayerJoined(1);
@@ -176,9 +144,8 @@ public class NetTests
         Assert.Equal(0u, player.LastStateReceived);
 
         // Player 1 sends along until the world waits for player 0's tick 4; his tick 3 was played.
-        uint next = 0;
         for (int i = 0; i < 10 && level.ProcessedTickId < 4; i++)
-            Frame(ref next, 1);
+            driver.StepSending((tick, id) => id == 1 ? default(TickInput) : (TickInput?)null);
         Assert.Equal(4u, level.ProcessedTickId);
         Assert.Equal(3f, player.ThisTickInput.MoveX);
 
@@ -189,6 +156,6 @@ public class NetTests
 
         // The clock answer goes to the asker, with his time and the server's.
         ServerGS.Instance.TimeSyncRequest(1, 1234);
-        Assert.Equal("[ServerGS] TimeSyncResponse(1, 1234, " + level.TimeData.TimeMs + ")", lines.Sent.Last());
+        Assert.Equal("[ServerGS] TimeSyncResponse(1, 1234, " + level.TimeData.TimeMs + ")", driver.Lines.Last());
     }
 }
