@@ -11,6 +11,16 @@ using Xunit;
 /// </summary>
 public class CoreTests
 {
+    /// <summary>
+    /// The first ball on the floor, a frame after it came.
+    /// </summary>
+    private static BallItem FirstBall(LevelDriver driver)
+    {
+        driver.StepUntil(() => driver.Server.Balls.Count > 0, 100);
+        driver.Step();
+        return driver.Server.Balls.Values.First();
+    }
+
     [Fact]
     public void TickLoopWaitsForEveryPlayersInputAndConsumesItInOrder()
     {
@@ -67,9 +77,7 @@ public class CoreTests
     public void BallTierUpgradesThenDecaysBackToNeutral()
     {
         LevelDriver driver = LevelDriver.Running("Ffa");
-        driver.StepUntil(() => driver.Server.Balls.Count > 0, 100);
-        driver.Step();
-        BallItem ball = driver.Server.Balls.Values.First();
+        BallItem ball = FirstBall(driver);
         GamePhysicData physics = GameType.Instance.gamePhysicData;
 
         ball.BallSpeedState.UpgradeSpeedState();
@@ -92,9 +100,7 @@ public class CoreTests
     public void BallBouncesOffAWallAndFallsIntoAHole()
     {
         LevelDriver driver = LevelDriver.Running("Ffa");
-        driver.StepUntil(() => driver.Server.Balls.Count > 0, 100);
-        driver.Step();
-        BallItem ball = driver.Server.Balls.Values.First();
+        BallItem ball = FirstBall(driver);
 
         // East wall of the 20 m floor: the ball comes back toward the middle.
         ball.transform.position = new Vector3(6f, 0.5f, 0f);

@@ -27,14 +27,7 @@ public class ExplodeTests
         LevelDriver level = LevelDriver.Running("BallExplode", 2, seed: 1);
         PlayerItem runner = level.Player(0);
         float toward = runner.Team == Team.TeamA ? 1f : -1f;
-        float start = Time.time;
-        float crossed = 0f;
-        for (int i = 0; i < 400 && !level.HasPrefix("[Sender] PlayerKillEvent(0, "); i++)
-        {
-            level.Step((tick, id) => id == 0 && Time.time - start < 2f ? Stick(toward, 0f) : default);
-            if (crossed == 0f && runner.transform.position.x * toward > 0.3f)
-                crossed = Time.time;
-        }
+        float crossed = Cross(level, toward, 2f, 400, () => !level.HasPrefix("[Sender] PlayerKillEvent(0, "));
         Assert.True(crossed > 0f);
         float exploded = level.Starting("[Sender] PlayerKillEvent(0, ").Single().Time;
         Assert.InRange(exploded - crossed, 2.95f, 3.05f);
@@ -140,15 +133,7 @@ public class ExplodeTests
     {
         LevelDriver level = LevelDriver.Running("Dodgeball", 2, seed: 1);
         PlayerItem runner = level.Player(0);
-        float toward = runner.Team == Team.TeamA ? 1f : -1f;
-        float start = Time.time;
-        float crossed = 0f;
-        for (int i = 0; i < 300 && level.Server.State.Value == GameState.Running; i++)
-        {
-            level.Step((tick, id) => id == 0 && Time.time - start < 1.5f ? Stick(toward, 0f) : default);
-            if (crossed == 0f && runner.transform.position.x * toward > 0.3f)
-                crossed = Time.time;
-        }
+        float crossed = Cross(level, runner.Team == Team.TeamA ? 1f : -1f, 1.5f, 300, () => level.Server.State.Value == GameState.Running);
         Assert.True(crossed > 0f);
         Assert.InRange(level.Starting("[Sender] PlayerKillEvent(0, ").Single().Time - crossed, 2.95f, 3.05f);
         Assert.Equal(GameState.Finished, level.Server.State.Value);
@@ -296,6 +281,25 @@ public class ExplodeTests
         Assert.True(level.StepUntil(() => block.hasBeenBrocken, 50));
         Assert.False(block.gameObject.activeSelf);
         Assert.Equal(durability - 1, block.durability);
+    }
+
+    /// <summary>
+    /// Player 0 walks along x toward the other half for walk seconds, the others idle, over at
+    /// most frames frames while going(); returns when he was first past the white line (0 for
+    /// never).
+    /// </summary>
+    private static float Cross(LevelDriver level, float toward, float walk, int frames, Func<bool> going)
+    {
+        PlayerItem runner = level.Player(0);
+        float start = Time.time;
+        float crossed = 0f;
+        for (int i = 0; i < frames && going(); i++)
+        {
+            level.Step((tick, id) => id == 0 && Time.time - start < walk ? Stick(toward, 0f) : default);
+            if (crossed == 0f && runner.transform.position.x * toward > 0.3f)
+                crossed = Time.time;
+        }
+        return crossed;
     }
 
     private static float X(string vector) => float.Parse(vector.TrimStart('(').Split(',')[0], CultureInfo.InvariantCulture);
