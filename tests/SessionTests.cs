@@ -219,13 +219,13 @@ public class SessionTests
 
     /// <summary>
     /// Each scoring system's points for one four-player match, from its kills and who was left.
+    /// (Counted, where the points are the kills, is the free-for-all's: MatchTests; SURVIVOR takes
+    /// WIN's branch and is Sumo's: SumoTests.)
     /// </summary>
     [Theory]
-    [InlineData(ScoringSystem.counted)]
     [InlineData(ScoringSystem.DEATHORDER)]
     [InlineData(ScoringSystem.PODIUM)]
     [InlineData(ScoringSystem.WIN)]
-    [InlineData(ScoringSystem.SURVIVOR)]
     public void EachScoringSystemGivesItsRoundPoints(ScoringSystem scoring)
     {
         MatchResult result = MatchHost.Run(new MatchOptions { Mode = "ScoredFfa", Modes = new List<ModeSetup> { new ScoredFfa(scoring) }, Seed = 4, MaxScore = 10, MaxFrames = 3000 }, line => { });
@@ -236,9 +236,6 @@ public class SessionTests
         byte survivor = round.Lives.Single(l => l.Value > 0).Key;
         switch (scoring)
         {
-            case ScoringSystem.counted:
-                Assert.Equal(kills, points);
-                break;
             case ScoringSystem.DEATHORDER:
                 Assert.Equal(new[] { 0, 1, 2, 3 }, points.Values.OrderBy(p => p));
                 Assert.Equal(3, points[survivor]);
