@@ -138,7 +138,8 @@ public class ActionTests
     [Fact]
     public void AchievementCountsAreTheGamesIncrementCalls()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = 1, Bots = 1, Seed = 3, MaxScore = 2 }, line => { });
+        // The short free-for-all of MatchTests (one scripted player and one bot, seed 3, to 2).
+        MatchResult result = MatchTests.ShortFfa.Value;
 
         // Every Ffa death is a fall into a hole (none of them a trap), each one counted.
         int deaths = result.Lines.Count(l => l.StartsWith("[Sender] PlayerActionType(") && l.EndsWith(", Death)"));

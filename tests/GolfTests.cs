@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -27,13 +28,15 @@ public class GolfTests
     /// <summary>
     /// Seed 33 runs to the end of the first round within the frames: the player scores, the bot
     /// scores with a rainbow ball it owns that the player kicked in, then the player scores again.
+    /// The tests read the one run, made the first time one asks, with each goal as it was scored.
     /// </summary>
-    private static MatchResult Run(List<Goal> goals = null)
+    private static readonly Lazy<(MatchResult Result, List<Goal> Goals)> Round = new Lazy<(MatchResult, List<Goal>)>(() =>
     {
-        return MatchHost.Run(new MatchOptions { Mode = "Golf", Players = 1, Bots = 1, Seed = 33, MaxFrames = 3700 }, line =>
+        List<Goal> goals = new List<Goal>();
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Golf", Players = 1, Bots = 1, Seed = 33, MaxFrames = 3700 }, line =>
         {
             Match goal = GoalLine.Match(line);
-            if (goals == null || !goal.Success)
+            if (!goal.Success)
                 return;
             List<BallItem> falling = LevelManagerServer.Instance.Balls.Values.Where(b => b.transform.position.y < 0f).ToList();
             BallItem ball = falling.FirstOrDefault();
@@ -45,14 +48,15 @@ public class GolfTests
                 Hitter = ball != null && ball.BallImpactDetection.lastImpact != null ? ball.BallImpactDetection.lastImpact.Id : (byte)255,
             });
         });
-    }
+        return (result, goals);
+    });
 
     private static int Index(List<string> lines, string text, int from = 0) => lines.FindIndex(from, l => l.Contains(text));
 
     [Fact]
     public void GoalsOpenCloseAndScoreUntilTheRoundGoal()
     {
-        List<string> lines = Run().Lines;
+        List<string> lines = Round.Value.Result.Lines;
         int running = Index(lines, "[Sender] UpdateState(Running)");
         Assert.True(running > 0);
 
@@ -122,8 +126,7 @@ public class GolfTests
     [Fact]
     public void AGoalGoesToTheBallsOwnerElseToItsLastHitter()
     {
-        List<Goal> goals = new List<Goal>();
-        Run(goals);
+        List<Goal> goals = Round.Value.Goals;
 
         Assert.Equal(3, goals.Count);
         foreach (Goal goal in goals)
@@ -140,7 +143,7 @@ public class GolfTests
     [Fact]
     public void TrapHolesTakeBallsAndPlayersAndScoreNothing()
     {
-        List<string> lines = Run().Lines;
+        List<string> lines = Round.Value.Result.Lines;
         List<int> falls = Enumerable.Range(0, lines.Count)
             .Where(i => lines[i].StartsWith("[Sender] Hole_AnimateFall(6,") || lines[i].StartsWith("[Sender] Hole_AnimateFall(7,")).ToList();
 

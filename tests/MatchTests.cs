@@ -9,10 +9,17 @@ using Xunit;
 [Collection("Engine")]
 public class MatchTests
 {
+    /// <summary>
+    /// The short free-for-all (one scripted player and one bot, seed 3, to a score of 2), run the
+    /// first time one asks: this test and ActionTests' achievement counts read it.
+    /// </summary>
+    internal static readonly Lazy<MatchResult> ShortFfa = new Lazy<MatchResult>(() =>
+        MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = 1, Bots = 1, Seed = 3, MaxScore = 2 }, line => { }));
+
     [Fact]
     public void FfaRunsToGameOverAndScoresFollowTheKills()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Ffa", Players = 1, Bots = 1, Seed = 3, MaxScore = 2 }, line => { });
+        MatchResult result = ShortFfa.Value;
 
         Assert.True(result.GameOver);
         Assert.Equal(new[]
