@@ -16,7 +16,6 @@ public class TeamGoalTests
     private class Match
     {
         public MatchResult Result;
-        public readonly List<string> Lines = new List<string>();
         /// <summary>The player id on each team (one player a side).</summary>
         public readonly Dictionary<Team, byte> Of = new Dictionary<Team, byte>();
     }
@@ -31,7 +30,6 @@ public class TeamGoalTests
         MatchOptions options = new MatchOptions { Mode = mode, Players = 2, Bots = 0, Seed = 5, InputScript = "", Time = time, MaxFrames = frames };
         match.Result = MatchHost.Run(options, line =>
         {
-            match.Lines.Add(line);
             onLine?.Invoke(line);
             LevelManagerServer level = LevelManagerServer.Instance;
             if (level != null && level != hooked)
@@ -101,7 +99,7 @@ public class TeamGoalTests
         // The goal went to Red, credited to Red's player, and the ball left the field.
         Assert.Equal(1f, afterGoal[Team.Red]);
         Assert.Equal(0f, afterGoal[Team.Blue]);
-        Assert.Contains("[Sender] DralaLioEvent_AddScore(" + redId + ", 1)", match.Lines);
+        Assert.Contains("[Sender] DralaLioEvent_AddScore(" + redId + ", 1)", match.Result.Lines);
         // FootSpecialRules (rocketLeague) put Red back on its start and kicked a new ball off at
         // the level's ball spawn point.
         Assert.True(Vector3.Distance(new Vector3(0f, 0.5f, 0f), kickOff.Value) < 0.1f);
@@ -114,7 +112,7 @@ public class TeamGoalTests
     private static BallItem BallInPlay(LevelManagerServer level, PreSpawnBallType type) =>
         level.Balls.Values.FirstOrDefault(b => b.transform.position.y > 0f && b.gameObject.activeSelf && b.pool.type == type);
 
-    private static int IndexOf(Match match, string line) => match.Lines.IndexOf(line);
+    private static int IndexOf(Match match, string line) => match.Result.Lines.IndexOf(line);
 
     [Fact]
     public void FootballOneGoalAheadAtTimeUpPlaysExtraTimeThenTheLeadersWinTheGame()
@@ -136,7 +134,7 @@ public class TeamGoalTests
         int extraTimeOut = IndexOf(match, "[Event] GameEndAnnouncementStart");
         int finished = IndexOf(match, "[Room] Finished");
         Assert.True(0 < timeOut && timeOut < extraTime && extraTime < extraTimeOut && extraTimeOut < finished);
-        Assert.DoesNotContain("[Sender] LedPanel_GoldenGoal()", match.Lines);
+        Assert.DoesNotContain("[Sender] LedPanel_GoldenGoal()", match.Result.Lines);
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
         Assert.Equal(0f, match.Result.Rounds[0].TeamGoals[Team.Red]);
 
@@ -169,8 +167,8 @@ public class TeamGoalTests
         int goldenBall = IndexOf(match, "[Sender] SpawnerBallSpawn(0, GoldenBall, 255)");
         int finished = IndexOf(match, "[Room] Finished");
         Assert.True(0 < timeOut && timeOut < goldenGoal && goldenGoal < goldenBall && goldenBall < finished);
-        Assert.DoesNotContain("[Sender] LedPanel_ExtraTime()", match.Lines);
-        Assert.DoesNotContain("[Event] GameEndAnnouncementStart", match.Lines);
+        Assert.DoesNotContain("[Sender] LedPanel_ExtraTime()", match.Result.Lines);
+        Assert.DoesNotContain("[Event] GameEndAnnouncementStart", match.Result.Lines);
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(new[] { match.Of[Team.Red], match.Of[Team.Blue] }, match.Result.FinalOrder);
     }
@@ -209,7 +207,7 @@ public class TeamGoalTests
         // Two points ahead when time is up: the match ends there, with neither extra time nor a
         // golden goal.
         int timeOut = IndexOf(match, "[Event] TimeOut");
-        Assert.Equal("[Room] Finished", match.Lines.Skip(timeOut + 1).First(l => l.StartsWith("[Room]") || l.StartsWith("[Sender] LedPanel")));
+        Assert.Equal("[Room] Finished", match.Result.Lines.Skip(timeOut + 1).First(l => l.StartsWith("[Room]") || l.StartsWith("[Sender] LedPanel")));
         Assert.True(match.Result.GameOver);
         Assert.Equal(new[] { match.Of[Team.Blue], match.Of[Team.Red] }, match.Result.FinalOrder);
     }
@@ -246,7 +244,7 @@ public class TeamGoalTests
         int goldenGoal = IndexOf(match, "[Sender] LedPanel_GoldenGoal()");
         int finished = IndexOf(match, "[Room] Finished");
         Assert.True(0 < IndexOf(match, "[Event] TimeOut") && IndexOf(match, "[Event] TimeOut") < extra && extra < goldenGoal && goldenGoal < finished);
-        Assert.Contains(match.Lines.Skip(goldenGoal), l => l.StartsWith("[Sender] SpawnerBallSpawn(") && l.Contains("GoldenBall"));
+        Assert.Contains(match.Result.Lines.Skip(goldenGoal), l => l.StartsWith("[Sender] SpawnerBallSpawn(") && l.Contains("GoldenBall"));
         Assert.Equal(3, step);
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(2f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
