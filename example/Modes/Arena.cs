@@ -38,15 +38,8 @@ public class Arena : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         mode.playerMaxLives = 2;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         foreach (var setup in game.gameGeneralData.playerSetupDatas)
             setup.aimAssist = true;
         AddBallPool(game, "Ball", PreSpawnBallType.None);

@@ -26,15 +26,8 @@ public class BallExplode : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
         mode.respawnDelay = 1.5f;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         ExplodeKit.Teams(game);
         ExplodeKit.AddBallPool(game, "ExplodingBall", PreSpawnBallType.None, SpeedState.Regular, ball => ExplodeKit.Timer(ball, 5f, 2f));
     }

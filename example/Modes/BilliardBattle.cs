@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -28,16 +29,15 @@ public class BilliardBattle : ModeSetup
         mode.maxScore = 8;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
         // Presets by player count (2, 3, 4): about two balls each on the table.
-        for (int i = 0; i < game.modeData.poolPresets.Count; i++)
+        List<PoolPresetData> presets = UsePoolPresets(game, mode);
+        for (int i = 0; i < presets.Count; i++)
         {
             int players = i + 2;
-            game.modeData.poolPresets[i].minBallCount = players;
-            game.modeData.poolPresets[i].targetedBallCount = 2 * players;
-            game.modeData.poolPresets[i].maxBallCount = 2 * players;
+            presets[i].minBallCount = players;
+            presets[i].targetedBallCount = 2 * players;
+            presets[i].maxBallCount = 2 * players;
         }
         PoolTable.AddRainbowPool(game, "RainbowBall");
     }

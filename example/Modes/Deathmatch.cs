@@ -28,15 +28,10 @@ public class Deathmatch : ModeSetup
         mode.playerHasLives = true;
         mode.playerMaxLives = 2;
         mode.respawnDelay = 1f;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
         game.gameGeneralData.respawnWithTube = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
+        foreach (PoolPresetData preset in UsePoolPresets(game, mode, 2, 3, 4))
         {
-            preset.minBallCount = 2;
-            preset.targetedBallCount = 3;
-            preset.maxBallCount = 4;
             preset.minDelayBetweenSpawn = 1f;
             preset.delayBetweenSpawn = 2f;
             preset.maxDelayBetweenSpawn = 3f;

@@ -34,15 +34,8 @@ public class Discoball : ModeSetup
         mode.playerHasLives = true;
         // Enough lives for the kick step; the fight leaves each player one at most.
         mode.playerMaxLives = 9;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 2;
-            preset.targetedBallCount = 3;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 2, 3, 3);
         AddBallPool(game, "DiscoBall", PreSpawnBallType.None);
     }
 

@@ -21,15 +21,8 @@ public class Dodgeball : ModeSetup
         mode.scoringSystem = ScoringSystem.counted;
         mode.maxScore = 3;
         mode.playerCanRespawn = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 2;
-            preset.targetedBallCount = 4;
-            preset.maxBallCount = 4;
-        }
+        UsePoolPresets(game, mode, 2, 4, 4);
         ExplodeKit.Teams(game);
         ExplodeKit.AddBallPool(game, "DodgeBall", PreSpawnBallType.None, SpeedState.Neutral,
             ball => ExplodeKit.Spikes(ball, true), BallModifierType.SpikeBall);

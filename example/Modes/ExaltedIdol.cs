@@ -31,15 +31,8 @@ public class ExaltedIdol : ModeSetup
         mode.timeOutTriggerEndOfGame = true;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 2;
-        }
+        UsePoolPresets(game, mode, 1, 2, 2);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
 
         IdolSpecialRules rules = ScriptableObject.CreateInstance<IdolSpecialRules>();

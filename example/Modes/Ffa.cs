@@ -23,17 +23,10 @@ public class Ffa : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         mode.playerMaxLives = 2;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
         // Balls also spawn on the player spawn points: fewer balls than those points keeps one
         // free for a respawn.
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
         // The highlights of kills into holes.
         mode.playerActionEvents.Add(ActionEvents.KillStreak());

@@ -40,15 +40,8 @@ public class Golf : ModeSetup
         mode.goalLifespan = 10f;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 3;
-            preset.targetedBallCount = 4;
-            preset.maxBallCount = 5;
-        }
+        UsePoolPresets(game, mode, 3, 4, 5);
         mode.specialRules.Add(ScriptableObject.CreateInstance<GolfSpecialRules>());
         AddBallPool(game, "Ball", PreSpawnBallType.None, 3f);
         AddRainbowPool(game, "RainbowBall");

@@ -49,15 +49,8 @@ public class Jinx : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         mode.playerMaxLives = 1;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
         // The balls take the modifiers of the player who kicks them or wins a collision with them.
         foreach (GameObject ball in game.modeData.ballAvailable)

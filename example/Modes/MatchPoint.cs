@@ -16,15 +16,8 @@ public class MatchPoint : TeamGoalMode
         FillTeamMatch(game, mode, 60f, 20f);
         mode.specialRules.Add(ScriptableObject.CreateInstance<TennisSpecialRules>());
         // One ball on the court at a time, served a second after the last one is gone.
-        mode.usePoolPresets = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 1;
-            preset.maxBallCount = 1;
+        foreach (PoolPresetData preset in UsePoolPresets(game, mode, 1, 1, 1))
             preset.minDelayBetweenSpawn = 1f;
-        }
         AddPool<TennisBallPool>(game, "TennisBall", PreSpawnBallType.None, true);
         AddPool<BallPool>(game, "GoldenBall", PreSpawnBallType.GoldenBall, false);
     }

@@ -68,6 +68,33 @@ public abstract class ModeSetup
     }
 
     /// <summary>
+    /// Makes the mode keep its balls on the field by the pool presets (GamePresetData.poolPresets,
+    /// one per player count from 2) and returns them.
+    /// </summary>
+    protected static List<PoolPresetData> UsePoolPresets(GameType game, MultiplayerModeData mode)
+    {
+        mode.usePoolPresets = true;
+        game.modeData.usePoolPresets = true;
+        return game.modeData.poolPresets;
+    }
+
+    /// <summary>
+    /// The pool presets with the same counts for every player count: from min to max balls on the
+    /// field, aiming at targeted.
+    /// </summary>
+    protected static List<PoolPresetData> UsePoolPresets(GameType game, MultiplayerModeData mode, int min, int targeted, int max)
+    {
+        List<PoolPresetData> presets = UsePoolPresets(game, mode);
+        foreach (PoolPresetData preset in presets)
+        {
+            preset.minBallCount = min;
+            preset.targetedBallCount = targeted;
+            preset.maxBallCount = max;
+        }
+        return presets;
+    }
+
+    /// <summary>
     /// Registers a ball pool and its ball with Addressables and makes the mode use them.
     /// </summary>
     protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f, BallModifierType preset = BallModifierType.None)
