@@ -219,16 +219,16 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// A ball pool prefab whose balls load from ballKey.
+    /// A ball pool prefab (a pool of type T) whose balls load from ballKey.
     /// </summary>
-    public static GameObject BallPool(string name, string ballKey, PreSpawnBallType type, float weight = 1f)
+    public static T BallPool<T>(string name, string ballKey, PreSpawnBallType type, float weight, bool random) where T : global::BallPool
     {
         GameObject go = Root(name);
-        global::BallPool pool = go.AddComponent<global::BallPool>();
+        T pool = go.AddComponent<T>();
         pool.type = type;
         pool.weight = weight;
-        pool.canBeRandomlySpawn = true;
+        pool.canBeRandomlySpawn = random;
         SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballKey));
-        return go;
+        return pool;
     }
 }

@@ -29,7 +29,7 @@ public class BallExplode : ModeSetup
         mode.sameModeForTieBreaker = true;
         UsePoolPresets(game, mode, 1, 2, 3);
         ExplodeKit.Teams(game);
-        ExplodeKit.AddBallPool(game, "ExplodingBall", PreSpawnBallType.None, SpeedState.Regular, ball => ExplodeKit.Timer(ball, 5f, 2f));
+        AddBallPool<BallPool>(game, "ExplodingBall", PreSpawnBallType.None, build: ball => ExplodeKit.Timer(ball, 5f, 2f), speedStateOnSpawn: SpeedState.Regular);
     }
 
     public override LevelData LevelData()

@@ -39,7 +39,7 @@ public class BilliardBattle : ModeSetup
             presets[i].targetedBallCount = 2 * players;
             presets[i].maxBallCount = 2 * players;
         }
-        PoolTable.AddRainbowPool(game, "RainbowBall");
+        AddRainbowPool(game, "RainbowBall");
     }
 
     public override LevelData LevelData()

@@ -36,8 +36,8 @@ public class Deathmatch : ModeSetup
             preset.delayBetweenSpawn = 2f;
             preset.maxDelayBetweenSpawn = 3f;
         }
-        ExplodeKit.AddBallPool(game, "SpikeBall", PreSpawnBallType.SpikeBall, SpeedState.Regular,
-            ball => ExplodeKit.Spikes(ball, false), BallModifierType.SpikeBall);
+        AddBallPool<BallPool>(game, "SpikeBall", PreSpawnBallType.SpikeBall, preset: BallModifierType.SpikeBall,
+            build: ball => ExplodeKit.Spikes(ball, false), speedStateOnSpawn: SpeedState.Regular);
     }
 
     public override LevelData LevelData()

@@ -24,8 +24,8 @@ public class Dodgeball : ModeSetup
         mode.sameModeForTieBreaker = true;
         UsePoolPresets(game, mode, 2, 4, 4);
         ExplodeKit.Teams(game);
-        ExplodeKit.AddBallPool(game, "DodgeBall", PreSpawnBallType.None, SpeedState.Neutral,
-            ball => ExplodeKit.Spikes(ball, true), BallModifierType.SpikeBall);
+        AddBallPool<BallPool>(game, "DodgeBall", PreSpawnBallType.None, preset: BallModifierType.SpikeBall,
+            build: ball => ExplodeKit.Spikes(ball, true), speedStateOnSpawn: SpeedState.Neutral);
     }
 
     public override LevelData LevelData()

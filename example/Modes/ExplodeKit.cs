@@ -1,9 +1,6 @@
-using System;
-using System.Linq;
 using DralaLio.BallComponent;
 using DralaLio.Modifiers;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// The level pieces and balls of the team-half and tube modes (BallExplode, Dodgeball,
@@ -125,23 +122,6 @@ public static class ExplodeKit
         Destructible destructible = block.AddComponent<Destructible>();
         destructible.durability = durability;
         return destructible;
-    }
-
-    /// <summary>
-    /// Registers a ball pool whose ball is built by Prefabs.Ball and then finished by build, and
-    /// makes the mode use it; its balls leave a tube in speedStateOnSpawn.
-    /// </summary>
-    public static GameObject AddBallPool(GameType game, string ballName, PreSpawnBallType type, SpeedState speedStateOnSpawn, Action<GameObject> build, BallModifierType preset = BallModifierType.None)
-    {
-        GameObject ball = Prefabs.Ball(ballName, preset);
-        build(ball);
-        Addressables.Register(ballName, ball);
-        GameObject pool = Prefabs.BallPool(ballName + "Pool", ballName, type);
-        pool.GetComponent<BallPool>().speedStateOnSpawn = speedStateOnSpawn;
-        Addressables.Register(ballName + "Pool", pool);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-        return ball;
     }
 
     /// <summary>

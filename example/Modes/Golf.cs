@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DralaLio.SpecialRules;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Golf (GolfSpecialRules): every hole but the trap holes starts blocked; the rules open goal holes
@@ -45,26 +44,6 @@ public class Golf : ModeSetup
         mode.specialRules.Add(ScriptableObject.CreateInstance<GolfSpecialRules>());
         AddBallPool(game, "Ball", PreSpawnBallType.None, 3f);
         AddRainbowPool(game, "RainbowBall");
-    }
-
-    /// <summary>
-    /// A rainbow ball pool: each ball it spawns is owned by the player who owns the fewest.
-    /// </summary>
-    private static void AddRainbowPool(GameType game, string ballName)
-    {
-        GameObject ball = Prefabs.Ball(ballName);
-        ball.AddComponent<BallOwner>();
-        Addressables.Register(ballName, ball);
-        GameObject poolPrefab = new GameObject(ballName + "Pool");
-        poolPrefab.transform.SetParent(ball.transform.parent, false);
-        RainbowBallPool pool = poolPrefab.AddComponent<RainbowBallPool>();
-        pool.type = PreSpawnBallType.Rainbow;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = true;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(ballName + "Pool", poolPrefab);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
     }
 
     public override LevelData LevelData()

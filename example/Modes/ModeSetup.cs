@@ -95,16 +95,37 @@ public abstract class ModeSetup
     }
 
     /// <summary>
-    /// Registers a ball pool and its ball with Addressables and makes the mode use them.
+    /// Registers a ball and a pool of type T that spawns it with Addressables and makes the mode
+    /// use them. The ball's neutral preset is preset, and build finishes it (a timer, spikes, an
+    /// owner); a pool that is not random spawns only when the rules ask (the football's kick-off,
+    /// the golden ball); its balls leave a spawn tube in speedStateOnSpawn (Neutral unless given).
     /// </summary>
-    protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f, BallModifierType preset = BallModifierType.None)
+    protected static void AddBallPool<T>(GameType game, string ballName, PreSpawnBallType type, float weight = 1f,
+        BallModifierType preset = BallModifierType.None, Action<GameObject> build = null, bool random = true,
+        SpeedState speedStateOnSpawn = default) where T : BallPool
     {
         GameObject ball = Prefabs.Ball(ballName, preset);
+        build?.Invoke(ball);
         Addressables.Register(ballName, ball);
-        Addressables.Register(ballName + "Pool", Prefabs.BallPool(ballName + "Pool", ballName, type, weight));
+        T pool = Prefabs.BallPool<T>(ballName + "Pool", ballName, type, weight, random);
+        pool.speedStateOnSpawn = speedStateOnSpawn;
+        Addressables.Register(ballName + "Pool", pool.gameObject);
         game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
         game.modeData.ballAvailable.Add(ball);
     }
+
+    /// <summary>
+    /// A plain ball pool: random, its balls Neutral when they spawn.
+    /// </summary>
+    protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f) =>
+        AddBallPool<BallPool>(game, ballName, type, weight);
+
+    /// <summary>
+    /// The rainbow pool (type Rainbow), whose ball carries a BallOwner: each ball the pool spawns
+    /// goes to the player who owns the fewest.
+    /// </summary>
+    protected static void AddRainbowPool(GameType game, string ballName) =>
+        AddBallPool<RainbowBallPool>(game, ballName, PreSpawnBallType.Rainbow, build: ball => ball.AddComponent<BallOwner>());
 
     public static IEnumerable<Type> All() =>
         typeof(ModeSetup).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(ModeSetup)) && !t.IsAbstract);

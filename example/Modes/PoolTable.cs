@@ -1,8 +1,6 @@
-using System.Linq;
 using BrunoMikoski.AnimationSequencer;
 using DralaLio.BallComponent;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Level objects of the pool modes (BilliardBattle, Discoball), built as their scenes hold them:
@@ -80,38 +78,6 @@ public static class PoolTable
         return tube;
     }
 
-    private static Transform holder;
-
-    /// <summary>
-    /// Registers the rainbow pool (type Rainbow) and its ball, which carries a BallOwner: each
-    /// ball the pool spawns goes to the player who owns the fewest. Like the other prefabs, the
-    /// pool sits under an inactive root kept across scenes.
-    /// </summary>
-    public static void AddRainbowPool(GameType game, string ballName)
-    {
-        GameObject ball = Prefabs.Ball(ballName);
-        ball.AddComponent<BallOwner>();
-        Addressables.Register(ballName, ball);
-
-        if (holder == null)
-        {
-            GameObject root = new GameObject("PoolTablePrefabs");
-            root.SetActive(false);
-            Object.DontDestroyOnLoad(root);
-            holder = root.transform;
-        }
-        GameObject go = new GameObject(ballName + "Pool");
-        go.transform.SetParent(holder, false);
-        RainbowBallPool pool = go.AddComponent<RainbowBallPool>();
-        pool.type = PreSpawnBallType.Rainbow;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = true;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(ballName + "Pool", go);
-
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-    }
 }
 
 /// <summary>

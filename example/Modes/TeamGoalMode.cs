@@ -1,6 +1,4 @@
-using System.Linq;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// What the two-team goal modes (Football, MatchPoint) share: the two teams, a field split at
@@ -142,36 +140,10 @@ public abstract class TeamGoalMode : ModeSetup
         return tube;
     }
 
-    private static Transform poolHolder;
-
     /// <summary>
-    /// Registers a ball and a pool of type T that spawns it, and makes the mode use them: as
-    /// Prefabs.BallPool does, under an inactive root kept across scenes. A pool that is not random
+    /// A ball pool of type T whose balls leave a spawn tube rolling; a pool that is not random
     /// spawns only when the rules ask (the football's kick-off, the golden ball).
     /// </summary>
-    protected static T AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool
-    {
-        if (poolHolder == null)
-        {
-            GameObject root = new GameObject("ModePools");
-            root.SetActive(false);
-            Object.DontDestroyOnLoad(root);
-            poolHolder = root.transform;
-        }
-        GameObject ball = Prefabs.Ball(ballName);
-        Addressables.Register(ballName, ball);
-        GameObject go = new GameObject(ballName + "Pool");
-        go.transform.SetParent(poolHolder, false);
-        T pool = go.AddComponent<T>();
-        pool.type = type;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = random;
-        // Balls leave a spawn tube rolling.
-        pool.speedStateOnSpawn = SpeedState.Regular;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(go.name, go);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(go.name)).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-        return pool;
-    }
+    protected static void AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool =>
+        AddBallPool<T>(game, ballName, type, random: random, speedStateOnSpawn: SpeedState.Regular);
 }
