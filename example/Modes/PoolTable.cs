@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Level objects of the pool modes (BilliardBattle, Discoball), built as their scenes hold them:
-/// pocket holes, bouncers, spawn tubes, and the rainbow ball pool whose balls have an owner.
+/// pocket holes, bouncers and spawn tubes (the rainbow ball pool is ModeSetup.AddRainbowPool).
 /// </summary>
 public static class PoolTable
 {
