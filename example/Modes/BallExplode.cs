@@ -28,7 +28,7 @@ public class BallExplode : ModeSetup
         mode.respawnDelay = 1.5f;
         mode.sameModeForTieBreaker = true;
         UsePoolPresets(game, mode, 1, 2, 3);
-        ExplodeKit.Teams(game);
+        Teams(game, "TeamA", "TeamB");
         AddBallPool<BallPool>(game, "ExplodingBall", PreSpawnBallType.None, build: ball => ExplodeKit.Timer(ball, 5f, 2f), speedStateOnSpawn: SpeedState.Regular);
     }
 

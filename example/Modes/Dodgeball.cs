@@ -23,7 +23,7 @@ public class Dodgeball : ModeSetup
         mode.playerCanRespawn = false;
         mode.sameModeForTieBreaker = true;
         UsePoolPresets(game, mode, 2, 4, 4);
-        ExplodeKit.Teams(game);
+        Teams(game, "TeamA", "TeamB");
         AddBallPool<BallPool>(game, "DodgeBall", PreSpawnBallType.None, preset: BallModifierType.SpikeBall,
             build: ball => ExplodeKit.Spikes(ball, true), speedStateOnSpawn: SpeedState.Neutral);
     }

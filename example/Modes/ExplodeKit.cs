@@ -4,26 +4,11 @@ using UnityEngine;
 
 /// <summary>
 /// The level pieces and balls of the team-half and tube modes (BallExplode, Dodgeball,
-/// Deathmatch): the two teams, the halves and their white line, team spawn points, spawn tubes,
-/// destructible blocks, and balls that carry an explode timer or spikes.
+/// Deathmatch): the halves and their white line, team spawn points, spawn tubes, destructible
+/// blocks, and balls that carry an explode timer or spikes.
 /// </summary>
 public static class ExplodeKit
 {
-    /// <summary>
-    /// The two playing teams (GameGeneralData.teamSetupDatas): entry 0 is team 1 (TeamA), entry 1
-    /// team 2 (TeamB).
-    /// </summary>
-    public static void Teams(GameType game)
-    {
-        TeamSetupData teamA = ScriptableObject.CreateInstance<TeamSetupData>();
-        teamA.name = "TeamA";
-        teamA.teamId = (byte)Team.TeamA;
-        TeamSetupData teamB = ScriptableObject.CreateInstance<TeamSetupData>();
-        teamB.name = "TeamB";
-        teamB.teamId = (byte)Team.TeamB;
-        game.gameGeneralData.teamSetupDatas = new[] { teamA, teamB };
-    }
-
     /// <summary>
     /// A team's player spawn point: where its players start and respawn.
     /// </summary>

@@ -95,6 +95,21 @@ public abstract class ModeSetup
     }
 
     /// <summary>
+    /// The two playing teams (GameGeneralData.teamSetupDatas), named as the mode names them:
+    /// entry 0 is team 1 (TeamA, Red), entry 1 team 2 (TeamB, Blue).
+    /// </summary>
+    protected static void Teams(GameType game, string nameA, string nameB)
+    {
+        TeamSetupData teamA = ScriptableObject.CreateInstance<TeamSetupData>();
+        teamA.name = nameA;
+        teamA.teamId = (byte)Team.TeamA;
+        TeamSetupData teamB = ScriptableObject.CreateInstance<TeamSetupData>();
+        teamB.name = nameB;
+        teamB.teamId = (byte)Team.TeamB;
+        game.gameGeneralData.teamSetupDatas = new[] { teamA, teamB };
+    }
+
+    /// <summary>
     /// Registers a ball and a pool of type T that spawns it with Addressables and makes the mode
     /// use them. The ball's neutral preset is preset, and build finishes it (a timer, spikes, an
     /// owner); a pool that is not random spawns only when the rules ask (the football's kick-off,

@@ -30,14 +30,7 @@ public abstract class TeamGoalMode : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
         mode.respawnDelay = 2f;
-
-        TeamSetupData red = ScriptableObject.CreateInstance<TeamSetupData>();
-        red.name = "Red";
-        red.teamId = (byte)Team.Red;
-        TeamSetupData blue = ScriptableObject.CreateInstance<TeamSetupData>();
-        blue.name = "Blue";
-        blue.teamId = (byte)Team.Blue;
-        game.gameGeneralData.teamSetupDatas = new[] { red, blue };
+        Teams(game, "Red", "Blue");
     }
 
     /// <summary>
