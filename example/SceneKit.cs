@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -35,6 +36,18 @@ public static class SceneKit
         if (parent != null)
             go.transform.SetParent(parent, false);
         go.transform.position = position;
+        return go;
+    }
+
+    /// <summary>
+    /// A trigger box of the given size (a kill plane, the stage bound, a team's half, a pad).
+    /// </summary>
+    public static GameObject TriggerBox(string name, Vector3 position, Vector3 size)
+    {
+        GameObject go = Make(name, position);
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = true;
         return go;
     }
 
@@ -92,18 +105,24 @@ public static class SceneKit
             }
         }
 
-        GameObject bound = Make("StageBound", new Vector3(0f, -0.5f, 0f));
-        BoxCollider box = bound.AddComponent<BoxCollider>();
-        box.size = new Vector3(sizeX, 1f, sizeZ);
-        box.isTrigger = true;
-        bound.AddComponent<StageBound>();
+        StageBound(sizeX, sizeZ);
+    }
+
+    /// <summary>
+    /// The stage bound, a trigger sizeX by sizeZ under y = 0 that the bots pick their positions in.
+    /// </summary>
+    public static void StageBound(float sizeX, float sizeZ)
+    {
+        TriggerBox("StageBound", new Vector3(0f, -0.5f, 0f), new Vector3(sizeX, 1f, sizeZ)).AddComponent<global::StageBound>();
     }
 
     /// <summary>
     /// Four walls on the wall layer around a sizeX by sizeZ floor.
     /// </summary>
-    public static void Walls(float sizeX, float sizeZ, float height = 2f, float thickness = 1f)
+    public static void Walls(float sizeX, float sizeZ)
     {
+        const float height = 2f;
+        const float thickness = 1f;
         Wall(new Vector3(0f, height / 2f, sizeZ / 2f + thickness / 2f), new Vector3(sizeX + 2f * thickness, height, thickness));
         Wall(new Vector3(0f, height / 2f, -sizeZ / 2f - thickness / 2f), new Vector3(sizeX + 2f * thickness, height, thickness));
         Wall(new Vector3(sizeX / 2f + thickness / 2f, height / 2f, 0f), new Vector3(thickness, height, sizeZ));
@@ -149,20 +168,50 @@ public static class SceneKit
     }
 
     /// <summary>
-    /// A player spawn point: where a player starts (tagged OriginalSpawnPoint) and respawns, free
-    /// while no ball or player is within radius.
+    /// Holes of halfSize in the corners of a sizeX by sizeZ floor, each in from the walls by its
+    /// half size, and with middles one more halfway along each long side; numbered from 0 along
+    /// x, then z. make builds each hole (Hole when none is given).
     /// </summary>
-    public static PlayerSpawnPoint PlayerSpawn(Vector3 position, Character.FacingDirections facing, float radius = 1f)
+    public static List<Hole> CornerHoles(float sizeX, float sizeZ, float halfSize, bool middles, Func<byte, float, float, float, Hole> make = null)
+    {
+        make = make ?? Hole;
+        float[] xs = middles ? new[] { -sizeX / 2f + halfSize, 0f, sizeX / 2f - halfSize } : new[] { -sizeX / 2f + halfSize, sizeX / 2f - halfSize };
+        List<Hole> holes = new List<Hole>();
+        foreach (float x in xs)
+        {
+            foreach (float z in new[] { -sizeZ / 2f + halfSize, sizeZ / 2f - halfSize })
+                holes.Add(make((byte)holes.Count, x, z, halfSize));
+        }
+        return holes;
+    }
+
+    /// <summary>
+    /// A player spawn point: where a player starts (tagged OriginalSpawnPoint) and respawns, free
+    /// while no ball or player is within 1 m.
+    /// </summary>
+    public static PlayerSpawnPoint PlayerSpawn(Vector3 position, Character.FacingDirections facing)
     {
         GameObject go = Make("PlayerSpawnPoint", position);
         go.tag = "OriginalSpawnPoint";
         go.AddComponent<SphereCollider>().isTrigger = true;
         BallSpawnPoint area = go.AddComponent<BallSpawnPoint>();
-        area.radius = radius;
+        area.radius = 1f;
         area.PlayerSpawnPoint = true;
         PlayerSpawnPoint spawn = go.AddComponent<PlayerSpawnPoint>();
         spawn.FacingDirection = facing;
         return spawn;
+    }
+
+    /// <summary>
+    /// Four player spawn points at (±x, ±z), those at -x facing east and those at +x west: two
+    /// on one diagonal first (the first two players start face to face), then the other.
+    /// </summary>
+    public static void PlayerSpawns(float x, float z)
+    {
+        PlayerSpawn(new Vector3(-x, 0.5f, -z), Character.FacingDirections.East);
+        PlayerSpawn(new Vector3(x, 0.5f, z), Character.FacingDirections.West);
+        PlayerSpawn(new Vector3(-x, 0.5f, z), Character.FacingDirections.East);
+        PlayerSpawn(new Vector3(x, 0.5f, -z), Character.FacingDirections.West);
     }
 
     public static BallSpawnPoint BallSpawn(Vector3 position, float radius = 1f)
@@ -172,6 +221,16 @@ public static class SceneKit
         BallSpawnPoint point = go.AddComponent<BallSpawnPoint>();
         point.radius = radius;
         return point;
+    }
+
+    /// <summary>
+    /// A marker where a ball of the given pool type is placed when play starts.
+    /// </summary>
+    public static PreSpawnedBall PreSpawnedBall(Vector3 position, PreSpawnBallType type)
+    {
+        global::PreSpawnedBall ball = Make("PreSpawnedBall", position).AddComponent<global::PreSpawnedBall>();
+        ball.type = type;
+        return ball;
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Linq;
 using BrunoMikoski.AnimationSequencer;
 using DralaLio.BallComponent;
 using DralaLio.CameraComponents;
-using DralaLio.PlayerComponents;
 using UnityEngine;
 
 /// <summary>
@@ -53,12 +52,7 @@ public class Arena : ModeSetup
         Flipper(0, new Vector3(-6f, 0.5f, -6f), 110f, 60f);
         Flipper(1, new Vector3(6f, 0.5f, -6f), 250f, 300f);
 
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + 1.2f, SizeX / 2f - 1.2f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
-                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, false);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         // Each hole's trigger rises over its gap up to the height of a ball's centre, narrowed by a
         // ball's radius: what drops in is what has its centre over the gap, and the aim assist's
@@ -81,11 +75,9 @@ public class Arena : ModeSetup
         Obstacle();
         Button();
 
-        GameObject killPlane = SceneKit.Make("KillPlane", new Vector3(0f, -6f, 0f));
+        // The trace first: it must see what falls before the kill plane takes it away.
+        GameObject killPlane = SceneKit.TriggerBox("KillPlane", new Vector3(0f, -6f, 0f), new Vector3(80f, 2f, 80f));
         killPlane.AddComponent<ArenaTrace>().Label = "KillPlane";
-        BoxCollider plane = killPlane.AddComponent<BoxCollider>();
-        plane.size = new Vector3(80f, 2f, 80f);
-        plane.isTrigger = true;
         killPlane.AddComponent<KillPlane>();
 
         // The camera rig: the punch moves the camera inside its mount.
@@ -98,10 +90,7 @@ public class Arena : ModeSetup
         // One multiplier per speed state: none for a nudge at rest.
         punch.shakeStats.impactShakesMult = new[] { 0f, 0.5f, 1f, 1.5f, 2f, 0f, 0f, 0f };
 
-        SceneKit.PlayerSpawn(new Vector3(-9f, 0.5f, -2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(9f, 0.5f, 2.5f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-9f, 0.5f, 2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(9f, 0.5f, -2.5f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(9f, 2.5f);
 
         // New balls wait on the flippers.
         SceneKit.BallSpawn(new Vector3(-3.85f, 0.5f, -5.9f), 0.6f);
@@ -232,26 +221,25 @@ public class Arena : ModeSetup
         return rubble;
     }
 
+    /// <summary>
+    /// A 2 m square pad's trigger, traced for the balls it acts on.
+    /// </summary>
+    private static GameObject Pad(string name, Vector3 position)
+    {
+        GameObject pad = SceneKit.TriggerBox(name, position, new Vector3(2f, 1f, 2f));
+        ArenaTrace trace = pad.AddComponent<ArenaTrace>();
+        trace.Label = name;
+        trace.BallsOnly = true;
+        return pad;
+    }
+
     private static void Pads()
     {
-        GameObject pad = SceneKit.Make("SpeedBoost", new Vector3(-6f, 0.5f, 0f));
-        ArenaTrace padTrace = pad.AddComponent<ArenaTrace>();
-        padTrace.Label = "SpeedBoost";
-        padTrace.BallsOnly = true;
-        BoxCollider padBox = pad.AddComponent<BoxCollider>();
-        padBox.size = new Vector3(2f, 1f, 2f);
-        padBox.isTrigger = true;
-        pad.AddComponent<SpeedBoost>();
+        Pad("SpeedBoost", new Vector3(-6f, 0.5f, 0f)).AddComponent<SpeedBoost>();
 
         // A conveyor: it pushes balls along its right, north, and adds no tier.
-        GameObject conveyor = SceneKit.Make("SpeedBoostDirectionel", new Vector3(6f, 0.5f, 0f));
+        GameObject conveyor = Pad("SpeedBoostDirectionel", new Vector3(6f, 0.5f, 0f));
         conveyor.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
-        ArenaTrace conveyorTrace = conveyor.AddComponent<ArenaTrace>();
-        conveyorTrace.Label = "SpeedBoostDirectionel";
-        conveyorTrace.BallsOnly = true;
-        BoxCollider conveyorBox = conveyor.AddComponent<BoxCollider>();
-        conveyorBox.size = new Vector3(2f, 1f, 2f);
-        conveyorBox.isTrigger = true;
         SpeedBoostDirectionel push = conveyor.AddComponent<SpeedBoostDirectionel>();
         push.force = 30;
         push.addSpeedState = false;

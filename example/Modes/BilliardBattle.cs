@@ -52,17 +52,7 @@ public class BilliardBattle : ModeSetup
     public override void BuildLevel(int bodies)
     {
         // Pockets in the corners and halfway along the long sides.
-        Hole[] pockets = new Hole[6];
-        byte id = 0;
-        foreach (float x in new[] { -SizeX / 2f + 1f, 0f, SizeX / 2f - 1f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1f, SizeZ / 2f - 1f })
-            {
-                pockets[id] = PoolTable.Pocket(id, x, z, 1f);
-                id++;
-            }
-        }
-        SceneKit.Floor(SizeX, SizeZ, pockets);
+        SceneKit.Floor(SizeX, SizeZ, SceneKit.CornerHoles(SizeX, SizeZ, 1f, true, PoolTable.Pocket).ToArray());
         SceneKit.Walls(SizeX, SizeZ);
 
         PoolTable.Bumper(0, new Vector3(-4f, 0.5f, 2.5f), 0.6f);
@@ -72,10 +62,7 @@ public class BilliardBattle : ModeSetup
         PoolTable.Tube(0, new Vector3(-SizeX / 2f + 1.5f, 0.5f, 0f), Vector3.right, new Vector3(-SizeX / 2f - 2f, 0.5f, 0f));
         PoolTable.Tube(1, new Vector3(SizeX / 2f - 1.5f, 0.5f, 0f), Vector3.left, new Vector3(SizeX / 2f + 2f, 0.5f, 0f));
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 3f);
         // Two more places to respawn: a player respawns only where no ball or player stands.
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, -2f), Character.FacingDirections.North);
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, 2f), Character.FacingDirections.South);

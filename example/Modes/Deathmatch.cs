@@ -67,22 +67,12 @@ loop 400
     public override void BuildLevel(int bodies)
     {
         // A pocket in each corner: a ball that drops in is gone, a player who drops in is dead.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + 1.2f, SizeX / 2f - 1.2f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
-            {
-                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, false);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
         ExplodeKit.Block(new Vector3(0f, 1f, 0f), new Vector3(1.5f, 2f, 1.5f), 4);
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 3f);
 
         // A tube in the middle of each wall, launching across the floor past the spawn points.
         ExplodeKit.Tube(0, new Vector3(-5f, 0.5f, SizeZ / 2f - 1f), Vector3.back);

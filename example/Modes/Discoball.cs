@@ -83,7 +83,7 @@ loop 600
         // Placed from the last lane: the first ball, the one the bots' pool brain goes for, is
         // away from the first (scripted) player.
         for (int i = lanes.Length - 1; i >= 0; i--)
-            SceneKit.Make("PreSpawnedBall", new Vector3(lanes[i], 0.5f, -0.8f)).AddComponent<PreSpawnedBall>().type = PreSpawnBallType.None;
+            SceneKit.PreSpawnedBall(new Vector3(lanes[i], 0.5f, -0.8f), PreSpawnBallType.None);
         SceneKit.BallSpawn(new Vector3(0f, 0.5f, -4.5f));
     }
 }

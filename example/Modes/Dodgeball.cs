@@ -68,8 +68,8 @@ loop 400
         ExplodeKit.TeamSpawn(new Vector3(4.5f, 0.5f, 1.5f), Character.FacingDirections.West, Team.TeamB);
         foreach (float z in new[] { -1.5f, 1.5f })
         {
-            ExplodeKit.PreSpawnedBall(new Vector3(-1.2f, 0.5f, z), PreSpawnBallType.None);
-            ExplodeKit.PreSpawnedBall(new Vector3(1.2f, 0.5f, z), PreSpawnBallType.None);
+            SceneKit.PreSpawnedBall(new Vector3(-1.2f, 0.5f, z), PreSpawnBallType.None);
+            SceneKit.PreSpawnedBall(new Vector3(1.2f, 0.5f, z), PreSpawnBallType.None);
         }
 
         // More balls come on the centre line.

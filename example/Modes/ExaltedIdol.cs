@@ -87,36 +87,15 @@ public class ExaltedIdol : ModeSetup
     public override void BuildLevel(int bodies)
     {
         // Pockets in the corners and halfway along the long sides.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + 1.2f, 0f, SizeX / 2f - 1.2f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
-            {
-                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, true);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
-        KillPlane(SizeX, SizeZ);
+        // Under the whole stage, deeper than a hole's drop: it returns what falls out.
+        SceneKit.TriggerBox("KillPlane", new Vector3(0f, -10f, 0f), new Vector3(SizeX + 10f, 2f, SizeZ + 10f)).AddComponent<KillPlane>();
 
-        SceneKit.PlayerSpawn(new Vector3(-6f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(6f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-6f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(6f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(6f, 3f);
 
         SceneKit.BallSpawn(new Vector3(-3f, 0.5f, 0f));
         SceneKit.BallSpawn(new Vector3(3f, 0.5f, 0f));
-    }
-
-    /// <summary>
-    /// A trigger under the whole stage, deeper than a hole's drop, that returns what falls out.
-    /// </summary>
-    private static void KillPlane(float sizeX, float sizeZ)
-    {
-        GameObject go = SceneKit.Make("KillPlane", new Vector3(0f, -10f, 0f));
-        BoxCollider box = go.AddComponent<BoxCollider>();
-        box.size = new Vector3(sizeX + 10f, 2f, sizeZ + 10f);
-        box.isTrigger = true;
-        go.AddComponent<global::KillPlane>();
     }
 }

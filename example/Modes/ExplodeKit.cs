@@ -29,20 +29,12 @@ public static class ExplodeKit
         Side("HalfTeamA", -sizeX / 4f, sizeX / 2f, sizeZ, Team.TeamB);
         Side("HalfTeamB", sizeX / 4f, sizeX / 2f, sizeZ, Team.TeamA);
 
-        GameObject line = SceneKit.Make("WhiteLine", new Vector3(0f, 0.5f, 0f));
-        BoxCollider box = line.AddComponent<BoxCollider>();
-        box.size = new Vector3(0.1f, 1f, sizeZ);
-        box.isTrigger = true;
-        line.AddComponent<TennisWhiteLine>();
+        SceneKit.TriggerBox("WhiteLine", new Vector3(0f, 0.5f, 0f), new Vector3(0.1f, 1f, sizeZ)).AddComponent<TennisWhiteLine>();
     }
 
     private static void Side(string name, float x, float width, float sizeZ, Team scores)
     {
-        GameObject side = SceneKit.Make(name, new Vector3(x, 0.5f, 0f));
-        BoxCollider box = side.AddComponent<BoxCollider>();
-        box.size = new Vector3(width, 1f, sizeZ);
-        box.isTrigger = true;
-        side.AddComponent<TennisSide>().assignedTeam = scores;
+        SceneKit.TriggerBox(name, new Vector3(x, 0.5f, 0f), new Vector3(width, 1f, sizeZ)).AddComponent<TennisSide>().assignedTeam = scores;
     }
 
     /// <summary>
@@ -136,13 +128,5 @@ public static class ExplodeKit
         spikes.data.name = holder.name;
         spikes.data.isBallModifier = true;
         spikes.data.bmType = BallModifierType.SpikeBall;
-    }
-
-    /// <summary>
-    /// A marker where a ball of the given pool type is placed when play starts.
-    /// </summary>
-    public static void PreSpawnedBall(Vector3 position, PreSpawnBallType type)
-    {
-        SceneKit.Make("PreSpawnedBall", position).AddComponent<global::PreSpawnedBall>().type = type;
     }
 }

@@ -38,21 +38,11 @@ public class Ffa : ModeSetup
     public override void BuildLevel(int bodies)
     {
         // Pockets in the corners and halfway along the long sides.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + 1.2f, 0f, SizeX / 2f - 1.2f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
-            {
-                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, true);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 2.5f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -2.5f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 2.5f);
 
         SceneKit.BallSpawn(new Vector3(0f, 0.5f, 0f));
         SceneKit.BallSpawn(new Vector3(-2.5f, 0.5f, 0f));

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using DralaLio.SpecialRules;
 using UnityEngine;
 
@@ -57,14 +56,7 @@ public class Golf : ModeSetup
     {
         // Goal holes in the corners and halfway along the long sides, trap holes left and right
         // of the centre.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + HoleHalfSize, 0f, SizeX / 2f - HoleHalfSize })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + HoleHalfSize, SizeZ / 2f - HoleHalfSize })
-            {
-                holes.Add(GoalHole((byte)holes.Count, x, z));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, HoleHalfSize, true, (id, x, z, halfSize) => GoalHole(id, x, z));
         foreach (float x in new[] { -4f, 4f })
         {
             holes.Add(TrapHole((byte)holes.Count, x, 0f));
@@ -73,11 +65,7 @@ public class Golf : ModeSetup
         SceneKit.Walls(SizeX, SizeZ);
         // What drops through a trap hole whose door is closing (its trigger already off) falls
         // to the kill plane under the level.
-        GameObject killPlane = SceneKit.Make("KillPlane", new Vector3(0f, -8f, 0f));
-        BoxCollider plane = killPlane.AddComponent<BoxCollider>();
-        plane.size = new Vector3(SizeX + 10f, 2f, SizeZ + 10f);
-        plane.isTrigger = true;
-        killPlane.AddComponent<KillPlane>();
+        SceneKit.TriggerBox("KillPlane", new Vector3(0f, -8f, 0f), new Vector3(SizeX + 10f, 2f, SizeZ + 10f)).AddComponent<KillPlane>();
 
         SceneKit.PlayerSpawn(new Vector3(-2f, 0.5f, -2.5f), Character.FacingDirections.East);
         SceneKit.PlayerSpawn(new Vector3(2f, 0.5f, 2.5f), Character.FacingDirections.West);

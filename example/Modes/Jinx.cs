@@ -137,10 +137,7 @@ public class Jinx : ModeSetup
         SceneKit.Floor(SizeX, SizeZ);
         SceneKit.Walls(SizeX, SizeZ);
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 3f);
 
         SceneKit.BallSpawn(new Vector3(-2.5f, 0.5f, 0f));
         SceneKit.BallSpawn(new Vector3(2.5f, 0.5f, 0f));

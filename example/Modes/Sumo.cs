@@ -41,11 +41,7 @@ public class Sumo : ModeSetup
         ring.AddComponent<SumoZone>();
 
         // The void under the ring.
-        GameObject bottom = SceneKit.Make("StageBottom", new Vector3(0f, -6f, 0f));
-        BoxCollider voidBox = bottom.AddComponent<BoxCollider>();
-        voidBox.size = new Vector3(60f, 2f, 60f);
-        voidBox.isTrigger = true;
-        bottom.AddComponent<StageBottom>().offSetY = -1f;
+        SceneKit.TriggerBox("StageBottom", new Vector3(0f, -6f, 0f), new Vector3(60f, 2f, 60f)).AddComponent<StageBottom>().offSetY = -1f;
 
         // The floor: square tiles (top at y = 0) within the floor radius, listed from the edge in,
         // the order they drop.
@@ -81,11 +77,7 @@ public class Sumo : ModeSetup
         floor.SetActive(true);
 
         // Where the bots pick their spots: the ring.
-        GameObject bound = SceneKit.Make("StageBound", new Vector3(0f, -0.5f, 0f));
-        BoxCollider boundBox = bound.AddComponent<BoxCollider>();
-        boundBox.size = new Vector3(RingRadius, 1f, RingRadius);
-        boundBox.isTrigger = true;
-        bound.AddComponent<StageBound>();
+        SceneKit.StageBound(RingRadius, RingRadius);
 
         // Two players start face to face, then the other diagonal.
         foreach (float degrees in new[] { 45f, 225f, 135f, 315f })

@@ -68,9 +68,7 @@ public class Tutorial : ModeSetup
         foreach (float z in Lanes)
         {
             SceneKit.PlayerSpawn(new Vector3(StartX, 0.5f, z), Character.FacingDirections.East);
-            PreSpawnedBall ball = SceneKit.Make("PreSpawnedBall", new Vector3(BallX, 0.5f, z)).AddComponent<PreSpawnedBall>();
-            ball.type = PreSpawnBallType.None;
-            slots.balls.Add(ball);
+            slots.balls.Add(SceneKit.PreSpawnedBall(new Vector3(BallX, 0.5f, z), PreSpawnBallType.None));
         }
         // Places to respawn, east of the holes.
         SceneKit.PlayerSpawn(new Vector3(4f, 0.5f, -3f), Character.FacingDirections.West);
