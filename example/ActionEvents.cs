@@ -9,6 +9,17 @@ using UnityEngine;
 public static class ActionEvents
 {
     /// <summary>
+    /// Every highlight of kills into holes, for the modes that detect them all.
+    /// </summary>
+    public static void AddAll(MultiplayerModeData mode)
+    {
+        mode.playerActionEvents.Add(KillStreak());
+        mode.playerActionEvents.Add(LongShot());
+        mode.playerActionEvents.Add(Rebound());
+        mode.playerActionEvents.Add(Revenge());
+    }
+
+    /// <summary>
     /// Double kill: a second kill within 10 s of the first; triple kill: a third within 15 s of
     /// the first. The killer's own death ends the streak.
     /// </summary>

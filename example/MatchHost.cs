@@ -102,9 +102,7 @@ public static class MatchHost
             }
             else if ((message.StartsWith("[Sender] ") || message.StartsWith("[ServerGS] ")) && (snapshots || !message.Contains("] SendGameState(")))
                 print(message);
-            else if (message.StartsWith("[Arena] "))
-                print(message);
-            else if (message.StartsWith("[Level] "))
+            else if (message.StartsWith("[Arena] ") || message.StartsWith("[Level] "))
                 print(message);
         }
 

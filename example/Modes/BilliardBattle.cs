@@ -20,10 +20,7 @@ public class BilliardBattle : ModeSetup
         mode.multiplayerType = MultiplayerType.freeForAll;
         mode.pointSystem = PointSystem.SCORE_POOL;
         mode.scoringSystem = ScoringSystem.counted;
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
         mode.endCondition = EndCondition.achieveRoundGoal;
         mode.roundMaxScore = 3;
         mode.maxScore = 8;

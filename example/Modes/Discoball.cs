@@ -24,10 +24,7 @@ public class Discoball : ModeSetup
         mode.multiplayerType = MultiplayerType.freeForAll;
         mode.pointSystem = PointSystem.SCORE_POOL;
         mode.scoringSystem = ScoringSystem.counted;
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
         mode.endCondition = EndCondition.onePlayerLeft;
         mode.maxScore = 5;
         mode.playerCanRespawn = true;

@@ -29,10 +29,7 @@ public class Ffa : ModeSetup
         UsePoolPresets(game, mode, 1, 2, 3);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
         // The highlights of kills into holes.
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
     }
 
     public override void BuildLevel(int bodies)

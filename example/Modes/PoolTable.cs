@@ -20,11 +20,18 @@ public static class PoolTable
         hole.OnBallDetected += (item, into) =>
         {
             PlayerItem last = item.BallImpactDetection.lastImpact;
-            BallItem ball = item as BallItem;
-            string what = ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
-            Debug.Log("[Level] Pocket " + into.Id + ": " + what + ", last hit by " + (last != null ? "player " + last.Id : "nobody"));
+            Debug.Log("[Level] Pocket " + into.Id + ": " + What(item) + ", last hit by " + (last != null ? "player " + last.Id : "nobody"));
         };
         return hole;
+    }
+
+    /// <summary>
+    /// A ball (with its owner, if any) or a player, as the "[Level]" lines name them.
+    /// </summary>
+    public static string What(ComponentManager item)
+    {
+        BallItem ball = item as BallItem;
+        return ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
     }
 
     /// <summary>
@@ -116,9 +123,7 @@ public class BounceLog : MonoBehaviour
         Vector3 away = Away(item);
         if (Vector3.Dot(velocityBefore, away) < 0f && Vector3.Dot(item.ItemController.GetCurrentVelocity(), away) > 0f)
         {
-            BallItem ball = item as BallItem;
-            string what = ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
-            Debug.Log("[Level] Bounce: " + what + " off Bouncer" + index + ", tier " + before + " -> " + item.BallSpeedState.speedState);
+            Debug.Log("[Level] Bounce: " + PoolTable.What(item) + " off Bouncer" + index + ", tier " + before + " -> " + item.BallSpeedState.speedState);
         }
         item = null;
     }
