@@ -27,7 +27,10 @@ public static class Prefabs
         return holder;
     }
 
-    private static GameObject Root(string name)
+    /// <summary>
+    /// A prefab's root object, under the inactive holder kept across scenes.
+    /// </summary>
+    public static GameObject Root(string name)
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(Holder(), false);
@@ -71,33 +74,44 @@ public static class Prefabs
     }
 
     /// <summary>
+    /// What the game moves (a player or a ball): the root on its layer, tagged as its collider
+    /// is (a contact's Collision.gameObject is the body's object, whose tag ButtonController and
+    /// BallSpawnerTag read), its body, shell and model, the item T wired to them, and the
+    /// components every item uses.
+    /// </summary>
+    private static T Item<T>(string name, string tag, int layer, float shellRadius) where T : ComponentManager
+    {
+        GameObject go = Root(name);
+        go.layer = layer;
+        go.tag = tag;
+        CharacterController controller = Body(go, 0.5f);
+        CapsuleCollider shell = Shell(go, tag, layer, shellRadius);
+        GameObject model = Model(go);
+
+        T item = go.AddComponent<T>();
+        item.firstCollider = shell;
+        item.secondCollider = controller;
+        item.model = model;
+
+        go.AddComponent<BallImpactDetection>();
+        go.AddComponent<BallSpeedState>();
+        go.AddComponent<AimPrediction>().maxDistance = 10f;
+        go.AddComponent<BallSize>();
+        return item;
+    }
+
+    /// <summary>
     /// The player: PlayerItem with every component it, ComponentManager and AIController use,
     /// every brain, and the bots' difficulty profiles.
     /// </summary>
     public static GameObject Player(List<AIDifficultyData> difficulties)
     {
-        GameObject go = Root("Player");
-        go.layer = SceneKit.PlayerLayer;
-        // The body's object is tagged as its collider is: a contact's Collision.gameObject is the
-        // body's object, whose tag ButtonController and BallSpawnerTag read.
-        go.tag = "Player";
-        CharacterController controller = Body(go, 0.5f);
-        CapsuleCollider shell = Shell(go, "Player", SceneKit.PlayerLayer, 0.55f);
-        GameObject model = Model(go);
-
-        PlayerItem item = go.AddComponent<PlayerItem>();
-        item.firstCollider = shell;
-        item.secondCollider = controller;
-        item.model = model;
+        PlayerItem item = Item<PlayerItem>("Player", "Player", SceneKit.PlayerLayer, 0.55f);
+        GameObject go = item.gameObject;
+        GameObject model = item.model;
         item.Rigidbody = go.GetComponent<Rigidbody>();
-        item.characterController = controller;
+        item.characterController = go.GetComponent<CharacterController>();
         item.ActionsData = ScriptableObject.CreateInstance<PlayerActionsData>();
-
-        go.AddComponent<BallImpactDetection>();
-        go.AddComponent<BallSpeedState>();
-        AimPrediction aim = go.AddComponent<AimPrediction>();
-        aim.maxDistance = 10f;
-        go.AddComponent<BallSize>();
 
         PlayerController playerController = go.AddComponent<PlayerController>();
         playerController.mass = 1f;
@@ -187,22 +201,8 @@ public static class Prefabs
     /// </summary>
     public static GameObject Ball(string name, BallModifierType neutralPreset = BallModifierType.None)
     {
-        GameObject go = Root(name);
-        go.layer = SceneKit.BallLayer;
-        go.tag = "Ball";
-        CharacterController controller = Body(go, 0.5f);
-        CapsuleCollider shell = Shell(go, "Ball", SceneKit.BallLayer, 0.5f);
-        GameObject model = Model(go);
-
-        BallItem item = go.AddComponent<BallItem>();
-        item.firstCollider = shell;
-        item.secondCollider = controller;
-        item.model = model;
-
-        go.AddComponent<BallImpactDetection>();
-        go.AddComponent<BallSpeedState>();
-        go.AddComponent<AimPrediction>().maxDistance = 10f;
-        go.AddComponent<BallSize>();
+        BallItem item = Item<BallItem>(name, "Ball", SceneKit.BallLayer, 0.5f);
+        GameObject go = item.gameObject;
         BallController ballController = go.AddComponent<BallController>();
         ballController.mass = 1f;
         ballController.friction = 4f;
@@ -212,7 +212,7 @@ public static class Prefabs
         item.BallController = ballController;
         BallModifierController modifiers = go.AddComponent<BallModifierController>();
         modifiers.neutralPreset = neutralPreset;
-        modifiers.modifierScriptsHolder = model;
+        modifiers.modifierScriptsHolder = item.model;
         item.BallModifierController = modifiers;
         go.AddComponent<BallSpawnerTag>();
         return go;

@@ -205,16 +205,13 @@ public class Arena : ModeSetup
     private static GameObject rubble;
 
     /// <summary>
-    /// The barrel's broken version: a prefab of a few pieces, kept across scenes.
+    /// The barrel's broken version: a prefab of a few pieces.
     /// </summary>
     private static GameObject Rubble()
     {
         if (rubble == null)
         {
-            GameObject holder = new GameObject("ArenaPrefabs");
-            holder.SetActive(false);
-            Object.DontDestroyOnLoad(holder);
-            rubble = SceneKit.Make("Rubble", Vector3.zero, holder.transform);
+            rubble = Prefabs.Root("Rubble");
             for (int i = 0; i < 3; i++)
                 SceneKit.Make("Piece" + i, new Vector3(i * 0.3f, 0f, 0f), rubble.transform).AddComponent<MeshRenderer>();
         }

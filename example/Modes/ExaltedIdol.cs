@@ -48,15 +48,10 @@ public class ExaltedIdol : ModeSetup
     /// <summary>
     /// The idol prefab: a body that falls when dropped, with one solid collider on its own object
     /// tagged Idol (the kill plane reads it there) on the pickup layer (the players' pickup scan).
-    /// Kept under an inactive root so that nothing on it wakes; its clones are active.
     /// </summary>
     private static GameObject IdolPrefab()
     {
-        GameObject root = new GameObject("IdolPrefab");
-        root.SetActive(false);
-        Object.DontDestroyOnLoad(root);
-        GameObject go = new GameObject("Idol");
-        go.transform.SetParent(root.transform, false);
+        GameObject go = Prefabs.Root("Idol");
         go.tag = "Idol";
         go.layer = SceneKit.PickupLayer;
         go.AddComponent<Rigidbody>();

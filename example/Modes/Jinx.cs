@@ -88,19 +88,13 @@ public class Jinx : ModeSetup
     }
 
     /// <summary>
-    /// The ghost prefab: JinxGhostServer with its model and its spawn path, kept inactive across
-    /// scenes. The path (in its own space, which the ghost turns each frame so that local -y looks
+    /// The ghost prefab: JinxGhostServer with its model and its spawn path. The path (in its own space, which the ghost turns each frame so that local -y looks
     /// at the target and local z is up) rises out of the floor, swings toward the target and comes
     /// back down to where it started, from where the ghost zooms to the target.
     /// </summary>
     public static GameObject Ghost()
     {
-        GameObject holder = new GameObject("JinxPrefabs");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-
-        GameObject go = new GameObject("JinxGhost");
-        go.transform.SetParent(holder.transform, false);
+        GameObject go = Prefabs.Root("JinxGhost");
         GameObject model = new GameObject("JinxGhostModel");
         model.transform.SetParent(go.transform, false);
         GameObject pathObject = new GameObject("SpawnAnimationPath");
