@@ -351,7 +351,7 @@ public static class MatchHost
     /// modes shown (ShowVoteEvent); with fewer than three shown they leave it to the draw, as a
     /// press there indexes past the options (RoomState_ModeVote reads all three).
     /// </summary>
-    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net = null)
+    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net)
     {
         LevelManagerServer level = null;
         RoomStateBase state = null;
@@ -367,13 +367,14 @@ public static class MatchHost
                 bool press = PressStates.Contains(level.State.Value);
                 bool running = level.State.Value == GameState.Running;
                 bool vote = level.RoomState is RoomState_ModeVote;
+                TickInput Controller(uint tick) => press ? new TickInput { Roll = true, RollDown = true }
+                    : running ? script.Input((int)(tick - runningFrom)) : default;
                 if (net != null)
-                    nextTick = net.Send(tick => press ? new TickInput { Roll = true, RollDown = true } : running ? script.Input((int)(tick - runningFrom)) : default);
+                    nextTick = net.Send(Controller);
                 else
                 for (; nextTick <= level.TickId; nextTick++)
                 {
-                    TickInput input = press ? new TickInput { Roll = true, RollDown = true }
-                        : running ? script.Input((int)(nextTick - runningFrom)) : default;
+                    TickInput input = Controller(nextTick);
                     for (byte id = 0; id < options.Players; id++)
                         level.SendInputs(nextTick, id, vote ? Ballot(ballots[id], id, nextTick - voteFrom) : input, level.ProcessedTickId);
                 }

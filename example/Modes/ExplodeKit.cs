@@ -43,7 +43,7 @@ public static class ExplodeKit
     /// the mouth; the tube's own trigger (radius 1) tells whether the mouth is free; its
     /// BallDetector (radius 2) holds what the BallRepealer pushes out just before a spawn.
     /// </summary>
-    public static BallSpawner Tube(byte id, Vector3 exit, Vector3 launch, Team team = Team.NotDefined)
+    public static BallSpawner Tube(byte id, Vector3 exit, Vector3 launch)
     {
         launch = new Vector3(launch.x, 0f, launch.z).normalized;
         GameObject go = SceneKit.Make("Tube" + id, exit);
@@ -67,7 +67,6 @@ public static class ExplodeKit
         BallSpawner tube = go.AddComponent<BallSpawner>();
         tube.Id = id;
         tube.radius = 1f;
-        tube.teamAssigned = team;
         tube.spawnPoint = SceneKit.Make("SpawnPoint", exit, go.transform).transform;
         Vector3 inside = exit - launch * 5f;
         tube.preSpawnPoint = SceneKit.Make("PreSpawnPoint", inside, go.transform).transform;
@@ -115,15 +114,15 @@ public static class ExplodeKit
     /// <summary>
     /// The ball's spikes, always on (the SpikeBall modifier, or DodgeBall, which spares the last
     /// hitter's team): they kill while the ball is out of Neutral and retract once it is Neutral
-    /// and slower than minVelocityToKill. The ball's neutral preset must be SpikeBall.
+    /// and slower than minVelocityToKill (3). The ball's neutral preset must be SpikeBall.
     /// </summary>
-    public static void Spikes(GameObject ball, bool dodge, float minVelocityToKill = 3f)
+    public static void Spikes(GameObject ball, bool dodge)
     {
         GameObject holder = new GameObject(dodge ? "DodgeBall" : "SpikeBall");
         holder.transform.SetParent(ball.transform, false);
         SpikeBall spikes = dodge ? holder.AddComponent<DodgeBall>() : holder.AddComponent<SpikeBall>();
         spikes.alwaysEnabled = true;
-        spikes.minVelocityToKill = minVelocityToKill;
+        spikes.minVelocityToKill = 3f;
         spikes.data = ScriptableObject.CreateInstance<ModifierData>();
         spikes.data.name = holder.name;
         spikes.data.isBallModifier = true;

@@ -31,7 +31,6 @@ public class Football : TeamGoalMode
     public override LevelData LevelData()
     {
         LevelData data = base.LevelData();
-        data.hasSideForTeams = true;
         data.ballSpawnPoint = new Vector3(0f, 0.5f, 0f);
         return data;
     }

@@ -47,7 +47,7 @@ public class Golf : ModeSetup
 
     public override LevelData LevelData()
     {
-        LevelData data = ScriptableObject.CreateInstance<LevelData>();
+        LevelData data = base.LevelData();
         data.maxActiveGoals = 3;
         return data;
     }

@@ -36,7 +36,6 @@ public class MatchPoint : TeamGoalMode
     public override LevelData LevelData()
     {
         LevelData data = base.LevelData();
-        data.hasSideForTeams = true;
         data.shouldUseTube = true;
         return data;
     }

@@ -46,24 +46,20 @@ public abstract class ModeSetup
     public virtual List<AIDifficultyData> Difficulties()
     {
         List<AIDifficultyData> list = new List<AIDifficultyData>();
-        foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
-        {
-            AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
-            data.gameMode = GameMode;
-            data.botLevel = level;
-            list.Add(data);
-        }
-        // Discoball (the tutorial) fights with the Ffa brain, which takes the Ffa profiles.
-        if (GameMode == MultiplayerGameMode.Discoball)
+        void Profiles(MultiplayerGameMode gameMode)
         {
             foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
             {
                 AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
-                data.gameMode = MultiplayerGameMode.Ffa;
+                data.gameMode = gameMode;
                 data.botLevel = level;
                 list.Add(data);
             }
         }
+        Profiles(GameMode);
+        // Discoball (the tutorial) fights with the Ffa brain, which takes the Ffa profiles.
+        if (GameMode == MultiplayerGameMode.Discoball)
+            Profiles(MultiplayerGameMode.Ffa);
         return list;
     }
 
@@ -144,10 +140,4 @@ public abstract class ModeSetup
 
     public static IEnumerable<Type> All() =>
         typeof(ModeSetup).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(ModeSetup)) && !t.IsAbstract);
-
-    public static ModeSetup Find(string name)
-    {
-        Type type = All().FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
-        return type == null ? null : (ModeSetup)Activator.CreateInstance(type);
-    }
 }

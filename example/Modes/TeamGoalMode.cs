@@ -34,6 +34,16 @@ public abstract class TeamGoalMode : ModeSetup
     }
 
     /// <summary>
+    /// The level's data: players dealt on its sides by team.
+    /// </summary>
+    public override LevelData LevelData()
+    {
+        LevelData data = base.LevelData();
+        data.hasSideForTeams = true;
+        return data;
+    }
+
+    /// <summary>
     /// The walled field, with a goal mouth of the given width in the middle of each end wall and,
     /// behind it, a walled pocket over the goal hole, out of the stage bound the bots pick their
     /// places in. The goal at x &lt; 0 (behind Red's side) scores for Blue, the one at x &gt; 0
