@@ -203,6 +203,16 @@ public static class SceneKit
     }
 
     /// <summary>
+    /// A team's player spawn point: where its players start and respawn.
+    /// </summary>
+    public static PlayerSpawnPoint TeamSpawn(Vector3 position, Character.FacingDirections facing, Team team)
+    {
+        PlayerSpawnPoint spawn = PlayerSpawn(position, facing);
+        spawn.teamAssigned = team;
+        return spawn;
+    }
+
+    /// <summary>
     /// Four player spawn points at (±x, ±z), those at -x facing east and those at +x west: two
     /// on one diagonal first (the first two players start face to face), then the other.
     /// </summary>

@@ -63,10 +63,10 @@ loop 600
         SceneKit.Walls(SizeX, SizeZ);
         ExplodeKit.Halves(SizeX, SizeZ);
 
-        ExplodeKit.TeamSpawn(new Vector3(-6f, 0.5f, -2.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(-6f, 0.5f, 2.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(6f, 0.5f, -2.5f), Character.FacingDirections.West, Team.TeamB);
-        ExplodeKit.TeamSpawn(new Vector3(6f, 0.5f, 2.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-6f, 0.5f, -2.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(-6f, 0.5f, 2.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(6f, 0.5f, -2.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(6f, 0.5f, 2.5f), Character.FacingDirections.West, Team.TeamB);
 
         // One tube in each half, in the long walls, launching across the floor.
         ExplodeKit.Tube(0, new Vector3(-4f, 0.5f, SizeZ / 2f - 1f), Vector3.back);

@@ -62,10 +62,10 @@ loop 400
 
         // Two lanes. A team's first player (the lowest id) starts in the south lane, its second
         // further back in the north lane; each faces the centre line with a ball in front.
-        ExplodeKit.TeamSpawn(new Vector3(-2.5f, 0.5f, -1.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(2.5f, 0.5f, -1.5f), Character.FacingDirections.West, Team.TeamB);
-        ExplodeKit.TeamSpawn(new Vector3(-4.5f, 0.5f, 1.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(4.5f, 0.5f, 1.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-2.5f, 0.5f, -1.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(2.5f, 0.5f, -1.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-4.5f, 0.5f, 1.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(4.5f, 0.5f, 1.5f), Character.FacingDirections.West, Team.TeamB);
         foreach (float z in new[] { -1.5f, 1.5f })
         {
             SceneKit.PreSpawnedBall(new Vector3(-1.2f, 0.5f, z), PreSpawnBallType.None);

@@ -4,21 +4,11 @@ using UnityEngine;
 
 /// <summary>
 /// The level pieces and balls of the team-half and tube modes (BallExplode, Dodgeball,
-/// Deathmatch): the halves and their white line, team spawn points, spawn tubes, destructible
-/// blocks, and balls that carry an explode timer or spikes.
+/// Deathmatch): the halves and their white line, spawn tubes, destructible blocks, and balls
+/// that carry an explode timer or spikes.
 /// </summary>
 public static class ExplodeKit
 {
-    /// <summary>
-    /// A team's player spawn point: where its players start and respawn.
-    /// </summary>
-    public static PlayerSpawnPoint TeamSpawn(Vector3 position, Character.FacingDirections facing, Team team)
-    {
-        PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, facing);
-        spawn.teamAssigned = team;
-        return spawn;
-    }
-
     /// <summary>
     /// TeamA's half (x &lt; 0) and TeamB's half (x &gt; 0) of a sizeX by sizeZ floor, each a
     /// TennisSide trigger naming the team a ball exploding in it scores for (the other team), and

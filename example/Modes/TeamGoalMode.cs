@@ -85,22 +85,15 @@ public abstract class TeamGoalMode : ModeSetup
     }
 
     /// <summary>
-    /// Two start points per team on its own side, facing the other side.
+    /// Two start points per team on its own side (x &gt; 0), facing the other side.
     /// </summary>
     protected static void SideSpawns(float x, float z)
     {
         foreach (float side in new[] { -1f, 1f })
         {
-            SideSpawn(new Vector3(-x, 0.5f, side * z), Team.Red);
-            SideSpawn(new Vector3(x, 0.5f, side * z), Team.Blue);
+            SceneKit.TeamSpawn(new Vector3(-x, 0.5f, side * z), Character.FacingDirections.East, Team.Red);
+            SceneKit.TeamSpawn(new Vector3(x, 0.5f, side * z), Character.FacingDirections.West, Team.Blue);
         }
-    }
-
-    protected static PlayerSpawnPoint SideSpawn(Vector3 position, Team team)
-    {
-        PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, position.x < 0f ? Character.FacingDirections.East : Character.FacingDirections.West);
-        spawn.teamAssigned = team;
-        return spawn;
     }
 
     /// <summary>
