@@ -85,7 +85,8 @@ public abstract class TeamGoalMode : ModeSetup
     }
 
     /// <summary>
-    /// Two start points per team on its own side (x &gt; 0), facing the other side.
+    /// Two start points per team, at -z and +z on its own side, x (&gt; 0) from the middle (Red
+    /// at -x, Blue at +x), facing the other side.
     /// </summary>
     protected static void SideSpawns(float x, float z)
     {
