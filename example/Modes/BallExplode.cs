@@ -26,17 +26,10 @@ public class BallExplode : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
         mode.respawnDelay = 1.5f;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
-        ExplodeKit.Teams(game);
-        ExplodeKit.AddBallPool(game, "ExplodingBall", PreSpawnBallType.None, SpeedState.Regular, ball => ExplodeKit.Timer(ball, 5f, 2f));
+        UsePoolPresets(game, mode, 1, 2, 3);
+        Teams(game, "TeamA", "TeamB");
+        AddBallPool<BallPool>(game, "ExplodingBall", PreSpawnBallType.None, build: ball => ExplodeKit.Timer(ball, 5f, 2f), speedStateOnSpawn: SpeedState.Regular);
     }
 
     public override LevelData LevelData()
@@ -70,10 +63,10 @@ loop 600
         SceneKit.Walls(SizeX, SizeZ);
         ExplodeKit.Halves(SizeX, SizeZ);
 
-        ExplodeKit.TeamSpawn(new Vector3(-6f, 0.5f, -2.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(-6f, 0.5f, 2.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(6f, 0.5f, -2.5f), Character.FacingDirections.West, Team.TeamB);
-        ExplodeKit.TeamSpawn(new Vector3(6f, 0.5f, 2.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-6f, 0.5f, -2.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(-6f, 0.5f, 2.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(6f, 0.5f, -2.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(6f, 0.5f, 2.5f), Character.FacingDirections.West, Team.TeamB);
 
         // One tube in each half, in the long walls, launching across the floor.
         ExplodeKit.Tube(0, new Vector3(-4f, 0.5f, SizeZ / 2f - 1f), Vector3.back);

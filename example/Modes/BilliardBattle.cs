@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -19,27 +20,23 @@ public class BilliardBattle : ModeSetup
         mode.multiplayerType = MultiplayerType.freeForAll;
         mode.pointSystem = PointSystem.SCORE_POOL;
         mode.scoringSystem = ScoringSystem.counted;
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
         mode.endCondition = EndCondition.achieveRoundGoal;
         mode.roundMaxScore = 3;
         mode.maxScore = 8;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
         // Presets by player count (2, 3, 4): about two balls each on the table.
-        for (int i = 0; i < game.modeData.poolPresets.Count; i++)
+        List<PoolPresetData> presets = UsePoolPresets(game, mode);
+        for (int i = 0; i < presets.Count; i++)
         {
             int players = i + 2;
-            game.modeData.poolPresets[i].minBallCount = players;
-            game.modeData.poolPresets[i].targetedBallCount = 2 * players;
-            game.modeData.poolPresets[i].maxBallCount = 2 * players;
+            presets[i].minBallCount = players;
+            presets[i].targetedBallCount = 2 * players;
+            presets[i].maxBallCount = 2 * players;
         }
-        PoolTable.AddRainbowPool(game, "RainbowBall");
+        AddRainbowPool(game, "RainbowBall");
     }
 
     public override LevelData LevelData()
@@ -52,17 +49,7 @@ public class BilliardBattle : ModeSetup
     public override void BuildLevel(int bodies)
     {
         // Pockets in the corners and halfway along the long sides.
-        Hole[] pockets = new Hole[6];
-        byte id = 0;
-        foreach (float x in new[] { -SizeX / 2f + 1f, 0f, SizeX / 2f - 1f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1f, SizeZ / 2f - 1f })
-            {
-                pockets[id] = PoolTable.Pocket(id, x, z, 1f);
-                id++;
-            }
-        }
-        SceneKit.Floor(SizeX, SizeZ, pockets);
+        SceneKit.Floor(SizeX, SizeZ, SceneKit.CornerHoles(SizeX, SizeZ, 1f, true, PoolTable.Pocket).ToArray());
         SceneKit.Walls(SizeX, SizeZ);
 
         PoolTable.Bumper(0, new Vector3(-4f, 0.5f, 2.5f), 0.6f);
@@ -72,10 +59,7 @@ public class BilliardBattle : ModeSetup
         PoolTable.Tube(0, new Vector3(-SizeX / 2f + 1.5f, 0.5f, 0f), Vector3.right, new Vector3(-SizeX / 2f - 2f, 0.5f, 0f));
         PoolTable.Tube(1, new Vector3(SizeX / 2f - 1.5f, 0.5f, 0f), Vector3.left, new Vector3(SizeX / 2f + 2f, 0.5f, 0f));
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 3f);
         // Two more places to respawn: a player respawns only where no ball or player stands.
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, -2f), Character.FacingDirections.North);
         SceneKit.PlayerSpawn(new Vector3(0f, 0.5f, 2f), Character.FacingDirections.South);

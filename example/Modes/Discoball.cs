@@ -24,25 +24,15 @@ public class Discoball : ModeSetup
         mode.multiplayerType = MultiplayerType.freeForAll;
         mode.pointSystem = PointSystem.SCORE_POOL;
         mode.scoringSystem = ScoringSystem.counted;
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
         mode.endCondition = EndCondition.onePlayerLeft;
         mode.maxScore = 5;
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         // Enough lives for the kick step; the fight leaves each player one at most.
         mode.playerMaxLives = 9;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 2;
-            preset.targetedBallCount = 3;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 2, 3, 3);
         AddBallPool(game, "DiscoBall", PreSpawnBallType.None);
     }
 
@@ -90,7 +80,7 @@ loop 600
         // Placed from the last lane: the first ball, the one the bots' pool brain goes for, is
         // away from the first (scripted) player.
         for (int i = lanes.Length - 1; i >= 0; i--)
-            SceneKit.Make("PreSpawnedBall", new Vector3(lanes[i], 0.5f, -0.8f)).AddComponent<PreSpawnedBall>().type = PreSpawnBallType.None;
+            SceneKit.PreSpawnedBall(new Vector3(lanes[i], 0.5f, -0.8f), PreSpawnBallType.None);
         SceneKit.BallSpawn(new Vector3(0f, 0.5f, -4.5f));
     }
 }

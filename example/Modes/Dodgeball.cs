@@ -21,18 +21,11 @@ public class Dodgeball : ModeSetup
         mode.scoringSystem = ScoringSystem.counted;
         mode.maxScore = 3;
         mode.playerCanRespawn = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 2;
-            preset.targetedBallCount = 4;
-            preset.maxBallCount = 4;
-        }
-        ExplodeKit.Teams(game);
-        ExplodeKit.AddBallPool(game, "DodgeBall", PreSpawnBallType.None, SpeedState.Neutral,
-            ball => ExplodeKit.Spikes(ball, true), BallModifierType.SpikeBall);
+        UsePoolPresets(game, mode, 2, 4, 4);
+        Teams(game, "TeamA", "TeamB");
+        AddBallPool<BallPool>(game, "DodgeBall", PreSpawnBallType.None, preset: BallModifierType.SpikeBall,
+            build: ball => ExplodeKit.Spikes(ball, true), speedStateOnSpawn: SpeedState.Neutral);
     }
 
     public override LevelData LevelData()
@@ -69,14 +62,14 @@ loop 400
 
         // Two lanes. A team's first player (the lowest id) starts in the south lane, its second
         // further back in the north lane; each faces the centre line with a ball in front.
-        ExplodeKit.TeamSpawn(new Vector3(-2.5f, 0.5f, -1.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(2.5f, 0.5f, -1.5f), Character.FacingDirections.West, Team.TeamB);
-        ExplodeKit.TeamSpawn(new Vector3(-4.5f, 0.5f, 1.5f), Character.FacingDirections.East, Team.TeamA);
-        ExplodeKit.TeamSpawn(new Vector3(4.5f, 0.5f, 1.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-2.5f, 0.5f, -1.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(2.5f, 0.5f, -1.5f), Character.FacingDirections.West, Team.TeamB);
+        SceneKit.TeamSpawn(new Vector3(-4.5f, 0.5f, 1.5f), Character.FacingDirections.East, Team.TeamA);
+        SceneKit.TeamSpawn(new Vector3(4.5f, 0.5f, 1.5f), Character.FacingDirections.West, Team.TeamB);
         foreach (float z in new[] { -1.5f, 1.5f })
         {
-            ExplodeKit.PreSpawnedBall(new Vector3(-1.2f, 0.5f, z), PreSpawnBallType.None);
-            ExplodeKit.PreSpawnedBall(new Vector3(1.2f, 0.5f, z), PreSpawnBallType.None);
+            SceneKit.PreSpawnedBall(new Vector3(-1.2f, 0.5f, z), PreSpawnBallType.None);
+            SceneKit.PreSpawnedBall(new Vector3(1.2f, 0.5f, z), PreSpawnBallType.None);
         }
 
         // More balls come on the centre line.

@@ -1,42 +1,14 @@
-using System;
-using System.Linq;
 using DralaLio.BallComponent;
 using DralaLio.Modifiers;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// The level pieces and balls of the team-half and tube modes (BallExplode, Dodgeball,
-/// Deathmatch): the two teams, the halves and their white line, team spawn points, spawn tubes,
-/// destructible blocks, and balls that carry an explode timer or spikes.
+/// Deathmatch): the halves and their white line, spawn tubes, destructible blocks, and balls
+/// that carry an explode timer or spikes.
 /// </summary>
 public static class ExplodeKit
 {
-    /// <summary>
-    /// The two playing teams (GameGeneralData.teamSetupDatas): entry 0 is team 1 (TeamA), entry 1
-    /// team 2 (TeamB).
-    /// </summary>
-    public static void Teams(GameType game)
-    {
-        TeamSetupData teamA = ScriptableObject.CreateInstance<TeamSetupData>();
-        teamA.name = "TeamA";
-        teamA.teamId = (byte)Team.TeamA;
-        TeamSetupData teamB = ScriptableObject.CreateInstance<TeamSetupData>();
-        teamB.name = "TeamB";
-        teamB.teamId = (byte)Team.TeamB;
-        game.gameGeneralData.teamSetupDatas = new[] { teamA, teamB };
-    }
-
-    /// <summary>
-    /// A team's player spawn point: where its players start and respawn.
-    /// </summary>
-    public static PlayerSpawnPoint TeamSpawn(Vector3 position, Character.FacingDirections facing, Team team)
-    {
-        PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, facing);
-        spawn.teamAssigned = team;
-        return spawn;
-    }
-
     /// <summary>
     /// TeamA's half (x &lt; 0) and TeamB's half (x &gt; 0) of a sizeX by sizeZ floor, each a
     /// TennisSide trigger naming the team a ball exploding in it scores for (the other team), and
@@ -47,20 +19,12 @@ public static class ExplodeKit
         Side("HalfTeamA", -sizeX / 4f, sizeX / 2f, sizeZ, Team.TeamB);
         Side("HalfTeamB", sizeX / 4f, sizeX / 2f, sizeZ, Team.TeamA);
 
-        GameObject line = SceneKit.Make("WhiteLine", new Vector3(0f, 0.5f, 0f));
-        BoxCollider box = line.AddComponent<BoxCollider>();
-        box.size = new Vector3(0.1f, 1f, sizeZ);
-        box.isTrigger = true;
-        line.AddComponent<TennisWhiteLine>();
+        SceneKit.TriggerBox("WhiteLine", new Vector3(0f, 0.5f, 0f), new Vector3(0.1f, 1f, sizeZ)).AddComponent<TennisWhiteLine>();
     }
 
     private static void Side(string name, float x, float width, float sizeZ, Team scores)
     {
-        GameObject side = SceneKit.Make(name, new Vector3(x, 0.5f, 0f));
-        BoxCollider box = side.AddComponent<BoxCollider>();
-        box.size = new Vector3(width, 1f, sizeZ);
-        box.isTrigger = true;
-        side.AddComponent<TennisSide>().assignedTeam = scores;
+        SceneKit.TriggerBox(name, new Vector3(x, 0.5f, 0f), new Vector3(width, 1f, sizeZ)).AddComponent<TennisSide>().assignedTeam = scores;
     }
 
     /// <summary>
@@ -69,7 +33,7 @@ public static class ExplodeKit
     /// the mouth; the tube's own trigger (radius 1) tells whether the mouth is free; its
     /// BallDetector (radius 2) holds what the BallRepealer pushes out just before a spawn.
     /// </summary>
-    public static BallSpawner Tube(byte id, Vector3 exit, Vector3 launch, Team team = Team.NotDefined)
+    public static BallSpawner Tube(byte id, Vector3 exit, Vector3 launch)
     {
         launch = new Vector3(launch.x, 0f, launch.z).normalized;
         GameObject go = SceneKit.Make("Tube" + id, exit);
@@ -93,7 +57,6 @@ public static class ExplodeKit
         BallSpawner tube = go.AddComponent<BallSpawner>();
         tube.Id = id;
         tube.radius = 1f;
-        tube.teamAssigned = team;
         tube.spawnPoint = SceneKit.Make("SpawnPoint", exit, go.transform).transform;
         Vector3 inside = exit - launch * 5f;
         tube.preSpawnPoint = SceneKit.Make("PreSpawnPoint", inside, go.transform).transform;
@@ -128,23 +91,6 @@ public static class ExplodeKit
     }
 
     /// <summary>
-    /// Registers a ball pool whose ball is built by Prefabs.Ball and then finished by build, and
-    /// makes the mode use it; its balls leave a tube in speedStateOnSpawn.
-    /// </summary>
-    public static GameObject AddBallPool(GameType game, string ballName, PreSpawnBallType type, SpeedState speedStateOnSpawn, Action<GameObject> build, BallModifierType preset = BallModifierType.None)
-    {
-        GameObject ball = Prefabs.Ball(ballName, preset);
-        build(ball);
-        Addressables.Register(ballName, ball);
-        GameObject pool = Prefabs.BallPool(ballName + "Pool", ballName, type);
-        pool.GetComponent<BallPool>().speedStateOnSpawn = speedStateOnSpawn;
-        Addressables.Register(ballName + "Pool", pool);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-        return ball;
-    }
-
-    /// <summary>
     /// The ball's explode timer: it explodes lifeSpan seconds after spawning or crossing the white
     /// line, with a blink blinkTime seconds before.
     /// </summary>
@@ -158,26 +104,18 @@ public static class ExplodeKit
     /// <summary>
     /// The ball's spikes, always on (the SpikeBall modifier, or DodgeBall, which spares the last
     /// hitter's team): they kill while the ball is out of Neutral and retract once it is Neutral
-    /// and slower than minVelocityToKill. The ball's neutral preset must be SpikeBall.
+    /// and slower than minVelocityToKill (3). The ball's neutral preset must be SpikeBall.
     /// </summary>
-    public static void Spikes(GameObject ball, bool dodge, float minVelocityToKill = 3f)
+    public static void Spikes(GameObject ball, bool dodge)
     {
         GameObject holder = new GameObject(dodge ? "DodgeBall" : "SpikeBall");
         holder.transform.SetParent(ball.transform, false);
         SpikeBall spikes = dodge ? holder.AddComponent<DodgeBall>() : holder.AddComponent<SpikeBall>();
         spikes.alwaysEnabled = true;
-        spikes.minVelocityToKill = minVelocityToKill;
+        spikes.minVelocityToKill = 3f;
         spikes.data = ScriptableObject.CreateInstance<ModifierData>();
         spikes.data.name = holder.name;
         spikes.data.isBallModifier = true;
         spikes.data.bmType = BallModifierType.SpikeBall;
-    }
-
-    /// <summary>
-    /// A marker where a ball of the given pool type is placed when play starts.
-    /// </summary>
-    public static void PreSpawnedBall(Vector3 position, PreSpawnBallType type)
-    {
-        SceneKit.Make("PreSpawnedBall", position).AddComponent<global::PreSpawnedBall>().type = type;
     }
 }

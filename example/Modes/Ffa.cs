@@ -23,43 +23,23 @@ public class Ffa : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         mode.playerMaxLives = 2;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
         // Balls also spawn on the player spawn points: fewer balls than those points keeps one
         // free for a respawn.
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
         // The highlights of kills into holes.
-        mode.playerActionEvents.Add(ActionEvents.KillStreak());
-        mode.playerActionEvents.Add(ActionEvents.LongShot());
-        mode.playerActionEvents.Add(ActionEvents.Rebound());
-        mode.playerActionEvents.Add(ActionEvents.Revenge());
+        ActionEvents.AddAll(mode);
     }
 
     public override void BuildLevel(int bodies)
     {
         // Pockets in the corners and halfway along the long sides.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + 1.2f, 0f, SizeX / 2f - 1.2f })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + 1.2f, SizeZ / 2f - 1.2f })
-            {
-                holes.Add(SceneKit.Hole((byte)holes.Count, x, z, 1.2f));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, true);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 2.5f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 2.5f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -2.5f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 2.5f);
 
         SceneKit.BallSpawn(new Vector3(0f, 0.5f, 0f));
         SceneKit.BallSpawn(new Vector3(-2.5f, 0.5f, 0f));

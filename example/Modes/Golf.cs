@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using DralaLio.SpecialRules;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Golf (GolfSpecialRules): every hole but the trap holes starts blocked; the rules open goal holes
@@ -40,43 +38,16 @@ public class Golf : ModeSetup
         mode.goalLifespan = 10f;
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 3;
-            preset.targetedBallCount = 4;
-            preset.maxBallCount = 5;
-        }
+        UsePoolPresets(game, mode, 3, 4, 5);
         mode.specialRules.Add(ScriptableObject.CreateInstance<GolfSpecialRules>());
         AddBallPool(game, "Ball", PreSpawnBallType.None, 3f);
         AddRainbowPool(game, "RainbowBall");
     }
 
-    /// <summary>
-    /// A rainbow ball pool: each ball it spawns is owned by the player who owns the fewest.
-    /// </summary>
-    private static void AddRainbowPool(GameType game, string ballName)
-    {
-        GameObject ball = Prefabs.Ball(ballName);
-        ball.AddComponent<BallOwner>();
-        Addressables.Register(ballName, ball);
-        GameObject poolPrefab = new GameObject(ballName + "Pool");
-        poolPrefab.transform.SetParent(ball.transform.parent, false);
-        RainbowBallPool pool = poolPrefab.AddComponent<RainbowBallPool>();
-        pool.type = PreSpawnBallType.Rainbow;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = true;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(ballName + "Pool", poolPrefab);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-    }
-
     public override LevelData LevelData()
     {
-        LevelData data = ScriptableObject.CreateInstance<LevelData>();
+        LevelData data = base.LevelData();
         data.maxActiveGoals = 3;
         return data;
     }
@@ -85,14 +56,7 @@ public class Golf : ModeSetup
     {
         // Goal holes in the corners and halfway along the long sides, trap holes left and right
         // of the centre.
-        List<Hole> holes = new List<Hole>();
-        foreach (float x in new[] { -SizeX / 2f + HoleHalfSize, 0f, SizeX / 2f - HoleHalfSize })
-        {
-            foreach (float z in new[] { -SizeZ / 2f + HoleHalfSize, SizeZ / 2f - HoleHalfSize })
-            {
-                holes.Add(GoalHole((byte)holes.Count, x, z));
-            }
-        }
+        List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, HoleHalfSize, true, (id, x, z, halfSize) => GoalHole(id, x, z));
         foreach (float x in new[] { -4f, 4f })
         {
             holes.Add(TrapHole((byte)holes.Count, x, 0f));
@@ -101,11 +65,7 @@ public class Golf : ModeSetup
         SceneKit.Walls(SizeX, SizeZ);
         // What drops through a trap hole whose door is closing (its trigger already off) falls
         // to the kill plane under the level.
-        GameObject killPlane = SceneKit.Make("KillPlane", new Vector3(0f, -8f, 0f));
-        BoxCollider plane = killPlane.AddComponent<BoxCollider>();
-        plane.size = new Vector3(SizeX + 10f, 2f, SizeZ + 10f);
-        plane.isTrigger = true;
-        killPlane.AddComponent<KillPlane>();
+        SceneKit.TriggerBox("KillPlane", new Vector3(0f, -8f, 0f), new Vector3(SizeX + 10f, 2f, SizeZ + 10f)).AddComponent<KillPlane>();
 
         SceneKit.PlayerSpawn(new Vector3(-2f, 0.5f, -2.5f), Character.FacingDirections.East);
         SceneKit.PlayerSpawn(new Vector3(2f, 0.5f, 2.5f), Character.FacingDirections.West);

@@ -49,15 +49,8 @@ public class Jinx : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = true;
         mode.playerMaxLives = 1;
-        mode.usePoolPresets = true;
         mode.sameModeForTieBreaker = true;
-        game.modeData.usePoolPresets = true;
-        foreach (PoolPresetData preset in game.modeData.poolPresets)
-        {
-            preset.minBallCount = 1;
-            preset.targetedBallCount = 2;
-            preset.maxBallCount = 3;
-        }
+        UsePoolPresets(game, mode, 1, 2, 3);
         AddBallPool(game, "Ball", PreSpawnBallType.None);
         // The balls take the modifiers of the player who kicks them or wins a collision with them.
         foreach (GameObject ball in game.modeData.ballAvailable)
@@ -95,19 +88,13 @@ public class Jinx : ModeSetup
     }
 
     /// <summary>
-    /// The ghost prefab: JinxGhostServer with its model and its spawn path, kept inactive across
-    /// scenes. The path (in its own space, which the ghost turns each frame so that local -y looks
+    /// The ghost prefab: JinxGhostServer with its model and its spawn path. The path (in its own space, which the ghost turns each frame so that local -y looks
     /// at the target and local z is up) rises out of the floor, swings toward the target and comes
     /// back down to where it started, from where the ghost zooms to the target.
     /// </summary>
     public static GameObject Ghost()
     {
-        GameObject holder = new GameObject("JinxPrefabs");
-        holder.SetActive(false);
-        Object.DontDestroyOnLoad(holder);
-
-        GameObject go = new GameObject("JinxGhost");
-        go.transform.SetParent(holder.transform, false);
+        GameObject go = Prefabs.Root("JinxGhost");
         GameObject model = new GameObject("JinxGhostModel");
         model.transform.SetParent(go.transform, false);
         GameObject pathObject = new GameObject("SpawnAnimationPath");
@@ -144,10 +131,7 @@ public class Jinx : ModeSetup
         SceneKit.Floor(SizeX, SizeZ);
         SceneKit.Walls(SizeX, SizeZ);
 
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, -3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, 3f), Character.FacingDirections.West);
-        SceneKit.PlayerSpawn(new Vector3(-5f, 0.5f, 3f), Character.FacingDirections.East);
-        SceneKit.PlayerSpawn(new Vector3(5f, 0.5f, -3f), Character.FacingDirections.West);
+        SceneKit.PlayerSpawns(5f, 3f);
 
         SceneKit.BallSpawn(new Vector3(-2.5f, 0.5f, 0f));
         SceneKit.BallSpawn(new Vector3(2.5f, 0.5f, 0f));

@@ -46,45 +46,98 @@ public abstract class ModeSetup
     public virtual List<AIDifficultyData> Difficulties()
     {
         List<AIDifficultyData> list = new List<AIDifficultyData>();
-        foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
-        {
-            AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
-            data.gameMode = GameMode;
-            data.botLevel = level;
-            list.Add(data);
-        }
-        // Discoball (the tutorial) fights with the Ffa brain, which takes the Ffa profiles.
-        if (GameMode == MultiplayerGameMode.Discoball)
+        void Profiles(MultiplayerGameMode gameMode)
         {
             foreach (BotLevel level in Enum.GetValues(typeof(BotLevel)))
             {
                 AIDifficultyData data = ScriptableObject.CreateInstance<AIDifficultyData>();
-                data.gameMode = MultiplayerGameMode.Ffa;
+                data.gameMode = gameMode;
                 data.botLevel = level;
                 list.Add(data);
             }
         }
+        Profiles(GameMode);
+        // Discoball (the tutorial) fights with the Ffa brain, which takes the Ffa profiles.
+        if (GameMode == MultiplayerGameMode.Discoball)
+            Profiles(MultiplayerGameMode.Ffa);
         return list;
     }
 
     /// <summary>
-    /// Registers a ball pool and its ball with Addressables and makes the mode use them.
+    /// Makes the mode keep its balls on the field by the pool presets (GamePresetData.poolPresets,
+    /// one per player count from 2) and returns them.
     /// </summary>
-    protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f, BallModifierType preset = BallModifierType.None)
+    protected static List<PoolPresetData> UsePoolPresets(GameType game, MultiplayerModeData mode)
+    {
+        mode.usePoolPresets = true;
+        game.modeData.usePoolPresets = true;
+        return game.modeData.poolPresets;
+    }
+
+    /// <summary>
+    /// The pool presets with the same counts for every player count: from min to max balls on the
+    /// field, aiming at targeted.
+    /// </summary>
+    protected static List<PoolPresetData> UsePoolPresets(GameType game, MultiplayerModeData mode, int min, int targeted, int max)
+    {
+        List<PoolPresetData> presets = UsePoolPresets(game, mode);
+        foreach (PoolPresetData preset in presets)
+        {
+            preset.minBallCount = min;
+            preset.targetedBallCount = targeted;
+            preset.maxBallCount = max;
+        }
+        return presets;
+    }
+
+    /// <summary>
+    /// The two playing teams (GameGeneralData.teamSetupDatas), named as the mode names them:
+    /// entry 0 is team 1 (TeamA, Red), entry 1 team 2 (TeamB, Blue).
+    /// </summary>
+    protected static void Teams(GameType game, string nameA, string nameB)
+    {
+        TeamSetupData teamA = ScriptableObject.CreateInstance<TeamSetupData>();
+        teamA.name = nameA;
+        teamA.teamId = (byte)Team.TeamA;
+        TeamSetupData teamB = ScriptableObject.CreateInstance<TeamSetupData>();
+        teamB.name = nameB;
+        teamB.teamId = (byte)Team.TeamB;
+        game.gameGeneralData.teamSetupDatas = new[] { teamA, teamB };
+    }
+
+    /// <summary>
+    /// Registers a ball and a pool of type T that spawns it with Addressables and makes the mode
+    /// use them. The ball's neutral preset is preset, and build finishes it (a timer, spikes, an
+    /// owner); a pool that is not random spawns only when the rules ask (the football's kick-off,
+    /// the golden ball); its balls leave a spawn tube in speedStateOnSpawn (Neutral unless given).
+    /// </summary>
+    protected static void AddBallPool<T>(GameType game, string ballName, PreSpawnBallType type, float weight = 1f,
+        BallModifierType preset = BallModifierType.None, Action<GameObject> build = null, bool random = true,
+        SpeedState speedStateOnSpawn = default) where T : BallPool
     {
         GameObject ball = Prefabs.Ball(ballName, preset);
+        build?.Invoke(ball);
         Addressables.Register(ballName, ball);
-        Addressables.Register(ballName + "Pool", Prefabs.BallPool(ballName + "Pool", ballName, type, weight));
+        T pool = Prefabs.BallPool<T>(ballName + "Pool", ballName, type, weight, random);
+        pool.speedStateOnSpawn = speedStateOnSpawn;
+        Addressables.Register(ballName + "Pool", pool.gameObject);
         game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
         game.modeData.ballAvailable.Add(ball);
     }
 
+    /// <summary>
+    /// A plain ball pool: random, its balls Neutral when they spawn.
+    /// </summary>
+    protected static void AddBallPool(GameType game, string ballName, PreSpawnBallType type, float weight = 1f) =>
+        AddBallPool<BallPool>(game, ballName, type, weight);
+
+    /// <summary>
+    /// The rainbow pool (type Rainbow), whose ball carries a BallOwner: each ball the pool spawns
+    /// goes to the player who owns the fewest.
+    /// </summary>
+    protected static void AddRainbowPool(GameType game, string ballName) =>
+        AddBallPool<RainbowBallPool>(game, ballName, PreSpawnBallType.Rainbow, build: ball => ball.AddComponent<BallOwner>());
+
     public static IEnumerable<Type> All() =>
         typeof(ModeSetup).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(ModeSetup)) && !t.IsAbstract);
-
-    public static ModeSetup Find(string name)
-    {
-        Type type = All().FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
-        return type == null ? null : (ModeSetup)Activator.CreateInstance(type);
-    }
 }

@@ -1,12 +1,10 @@
-using System.Linq;
 using BrunoMikoski.AnimationSequencer;
 using DralaLio.BallComponent;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Level objects of the pool modes (BilliardBattle, Discoball), built as their scenes hold them:
-/// pocket holes, bouncers, spawn tubes, and the rainbow ball pool whose balls have an owner.
+/// pocket holes, bouncers and spawn tubes (the rainbow ball pool is ModeSetup.AddRainbowPool).
 /// </summary>
 public static class PoolTable
 {
@@ -22,11 +20,18 @@ public static class PoolTable
         hole.OnBallDetected += (item, into) =>
         {
             PlayerItem last = item.BallImpactDetection.lastImpact;
-            BallItem ball = item as BallItem;
-            string what = ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
-            Debug.Log("[Level] Pocket " + into.Id + ": " + what + ", last hit by " + (last != null ? "player " + last.Id : "nobody"));
+            Debug.Log("[Level] Pocket " + into.Id + ": " + What(item) + ", last hit by " + (last != null ? "player " + last.Id : "nobody"));
         };
         return hole;
+    }
+
+    /// <summary>
+    /// A ball (with its owner, if any) or a player, as the "[Level]" lines name them.
+    /// </summary>
+    public static string What(ComponentManager item)
+    {
+        BallItem ball = item as BallItem;
+        return ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
     }
 
     /// <summary>
@@ -80,38 +85,6 @@ public static class PoolTable
         return tube;
     }
 
-    private static Transform holder;
-
-    /// <summary>
-    /// Registers the rainbow pool (type Rainbow) and its ball, which carries a BallOwner: each
-    /// ball the pool spawns goes to the player who owns the fewest. Like the other prefabs, the
-    /// pool sits under an inactive root kept across scenes.
-    /// </summary>
-    public static void AddRainbowPool(GameType game, string ballName)
-    {
-        GameObject ball = Prefabs.Ball(ballName);
-        ball.AddComponent<BallOwner>();
-        Addressables.Register(ballName, ball);
-
-        if (holder == null)
-        {
-            GameObject root = new GameObject("PoolTablePrefabs");
-            root.SetActive(false);
-            Object.DontDestroyOnLoad(root);
-            holder = root.transform;
-        }
-        GameObject go = new GameObject(ballName + "Pool");
-        go.transform.SetParent(holder, false);
-        RainbowBallPool pool = go.AddComponent<RainbowBallPool>();
-        pool.type = PreSpawnBallType.Rainbow;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = true;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(ballName + "Pool", go);
-
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(ballName + "Pool")).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-    }
 }
 
 /// <summary>
@@ -150,9 +123,7 @@ public class BounceLog : MonoBehaviour
         Vector3 away = Away(item);
         if (Vector3.Dot(velocityBefore, away) < 0f && Vector3.Dot(item.ItemController.GetCurrentVelocity(), away) > 0f)
         {
-            BallItem ball = item as BallItem;
-            string what = ball != null ? "ball " + ball.Id + (ball.BallOwner != null ? " of player " + ball.BallOwner.GetOwner().PlayerId : "") : "player " + item.Id;
-            Debug.Log("[Level] Bounce: " + what + " off Bouncer" + index + ", tier " + before + " -> " + item.BallSpeedState.speedState);
+            Debug.Log("[Level] Bounce: " + PoolTable.What(item) + " off Bouncer" + index + ", tier " + before + " -> " + item.BallSpeedState.speedState);
         }
         item = null;
     }

@@ -1,6 +1,4 @@
-using System.Linq;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// What the two-team goal modes (Football, MatchPoint) share: the two teams, a field split at
@@ -32,14 +30,17 @@ public abstract class TeamGoalMode : ModeSetup
         mode.playerCanRespawn = true;
         mode.playerHasLives = false;
         mode.respawnDelay = 2f;
+        Teams(game, "Red", "Blue");
+    }
 
-        TeamSetupData red = ScriptableObject.CreateInstance<TeamSetupData>();
-        red.name = "Red";
-        red.teamId = (byte)Team.Red;
-        TeamSetupData blue = ScriptableObject.CreateInstance<TeamSetupData>();
-        blue.name = "Blue";
-        blue.teamId = (byte)Team.Blue;
-        game.gameGeneralData.teamSetupDatas = new[] { red, blue };
+    /// <summary>
+    /// The level's data: players dealt on its sides by team.
+    /// </summary>
+    public override LevelData LevelData()
+    {
+        LevelData data = base.LevelData();
+        data.hasSideForTeams = true;
+        return data;
     }
 
     /// <summary>
@@ -84,22 +85,16 @@ public abstract class TeamGoalMode : ModeSetup
     }
 
     /// <summary>
-    /// Two start points per team on its own side, facing the other side.
+    /// Two start points per team, at -z and +z on its own side, x (&gt; 0) from the middle (Red
+    /// at -x, Blue at +x), facing the other side.
     /// </summary>
     protected static void SideSpawns(float x, float z)
     {
         foreach (float side in new[] { -1f, 1f })
         {
-            SideSpawn(new Vector3(-x, 0.5f, side * z), Team.Red);
-            SideSpawn(new Vector3(x, 0.5f, side * z), Team.Blue);
+            SceneKit.TeamSpawn(new Vector3(-x, 0.5f, side * z), Character.FacingDirections.East, Team.Red);
+            SceneKit.TeamSpawn(new Vector3(x, 0.5f, side * z), Character.FacingDirections.West, Team.Blue);
         }
-    }
-
-    protected static PlayerSpawnPoint SideSpawn(Vector3 position, Team team)
-    {
-        PlayerSpawnPoint spawn = SceneKit.PlayerSpawn(position, position.x < 0f ? Character.FacingDirections.East : Character.FacingDirections.West);
-        spawn.teamAssigned = team;
-        return spawn;
     }
 
     /// <summary>
@@ -142,36 +137,10 @@ public abstract class TeamGoalMode : ModeSetup
         return tube;
     }
 
-    private static Transform poolHolder;
-
     /// <summary>
-    /// Registers a ball and a pool of type T that spawns it, and makes the mode use them: as
-    /// Prefabs.BallPool does, under an inactive root kept across scenes. A pool that is not random
+    /// A ball pool of type T whose balls leave a spawn tube rolling; a pool that is not random
     /// spawns only when the rules ask (the football's kick-off, the golden ball).
     /// </summary>
-    protected static T AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool
-    {
-        if (poolHolder == null)
-        {
-            GameObject root = new GameObject("ModePools");
-            root.SetActive(false);
-            Object.DontDestroyOnLoad(root);
-            poolHolder = root.transform;
-        }
-        GameObject ball = Prefabs.Ball(ballName);
-        Addressables.Register(ballName, ball);
-        GameObject go = new GameObject(ballName + "Pool");
-        go.transform.SetParent(poolHolder, false);
-        T pool = go.AddComponent<T>();
-        pool.type = type;
-        pool.weight = 1f;
-        pool.canBeRandomlySpawn = random;
-        // Balls leave a spawn tube rolling.
-        pool.speedStateOnSpawn = SpeedState.Regular;
-        SceneKit.Set(pool, "ballPrefabAssetReference", new AssetReferenceGameObject(ballName));
-        Addressables.Register(go.name, go);
-        game.gameGeneralData.ballPools = game.gameGeneralData.ballPools.Append(new AssetReferenceGameObject(go.name)).ToArray();
-        game.modeData.ballAvailable.Add(ball);
-        return pool;
-    }
+    protected static void AddPool<T>(GameType game, string ballName, PreSpawnBallType type, bool random) where T : BallPool =>
+        AddBallPool<T>(game, ballName, type, random: random, speedStateOnSpawn: SpeedState.Regular);
 }
