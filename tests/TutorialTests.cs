@@ -1,31 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Issue 15, the tutorial: runs from the start program's MatchHost, the scripted player playing
-/// example/Scripts/Tutorial.txt from the first slot. The tutorial is Discoball's game mode: its bots
+/// the mode's default script from the first slot. The tutorial is Discoball's game mode: its bots
 /// play the kick step with the pool brain and the fight with the free-for-all brain, so what they
 /// do, and so the seeds below, are those of the game's bots.
 /// </summary>
 public class TutorialTests
 {
-    private static string Script()
-    {
-        for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-        {
-            string path = Path.Combine(dir.FullName, "example", "Scripts", "Tutorial.txt");
-            if (File.Exists(path))
-                return File.ReadAllText(path);
-        }
-        throw new FileNotFoundException("example/Scripts/Tutorial.txt");
-    }
-
     private static MatchResult Run(int bots, int frames, string script = null, Action<string> print = null, int seed = 1, int players = 1) =>
-        MatchHost.Run(new MatchOptions { Mode = "Tutorial", Players = players, Bots = bots, Seed = seed, MaxFrames = frames, InputScript = script ?? Script() }, print ?? (line => { }));
+        MatchHost.Run(new MatchOptions { Mode = "Tutorial", Players = players, Bots = bots, Seed = seed, MaxFrames = frames, InputScript = script }, print ?? (line => { }));
 
     private static int Index(List<string> lines, string text) => lines.IndexOf("[Sender] " + text);
 

@@ -14,7 +14,7 @@ using UnityEngine;
 /// TUTORIAL is Discoball's game mode, and this is another level of it (Discoball.cs is the
 /// other): the bots play the kick step with the pool brain, aiming at the holes (goals here, as
 /// Discoball's pockets are), wander once their kick is validated, and fight with the free-for-all
-/// brain. example/Scripts/Tutorial.txt plays it from the first slot.
+/// brain. Its default input script plays it from the first slot.
 /// </summary>
 public class Tutorial : ModeSetup
 {
@@ -32,6 +32,39 @@ public class Tutorial : ModeSetup
     public const float HoleX = -1.5f;
 
     public override MultiplayerGameMode GameMode => MultiplayerGameMode.TUTORIAL;
+
+    public override string DefaultInput => @"# The tutorial, played from the first slot (south lane), ticks from the start of Running.
+# Step 1: roll (a short one, against the west wall), then stand up.
+10-12    -1,0 roll
+22       roll
+# Step 2: walk up to the ball and kick it east into the lane's hole.
+30-43    1,0
+60-64    1,0 kick
+# The fight starts when every human has kicked; 4.2 s later no one has a life to spare.
+# (The kicks below go where each bot starts; the bots move on their own, so they land by chance.)
+# Go along the west wall behind the next lane's player...
+80-96    -1,0
+110-138  0,1
+# ...kick them into their ball (the ball drops in their hole), then kick them in too.
+282-285  1,0
+286-290  1,0 kick
+320-323  1,0
+324-328  1,0 kick
+# The third lane.
+340-346  -1,0
+355-383  0,1
+395-398  1,0
+399-403  1,0 kick
+430-433  1,0
+434-438  1,0 kick
+# The fourth lane.
+450-456  -1,0
+465-493  0,1
+505-508  1,0
+509-513  1,0 kick
+540-543  1,0
+544-548  1,0 kick
+";
 
     public override void FillData(GameType game, MultiplayerModeData mode)
     {
