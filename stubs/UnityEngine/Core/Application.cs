@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Application (Unity engine): always playing, on a server platform; the
-// log event that Debug raises.
+// Stand-in for UnityEngine.Application (Unity engine): a server platform; the log event that Debug
+// raises.
 namespace UnityEngine
 {
     public enum RuntimePlatform
@@ -13,8 +13,6 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         public static event LogCallback logMessageReceived;
-
-        public static bool isPlaying => true;
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxServer;
 

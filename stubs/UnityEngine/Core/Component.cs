@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): the owner object,
-// its transform, tag and the GetComponent family forwarded to the GameObject; Behaviour.enabled.
+// its transform, CompareTag and the GetComponent family forwarded to the GameObject; Behaviour.enabled.
 using System;
 
 namespace UnityEngine
@@ -18,19 +18,9 @@ namespace UnityEngine
             set { if (gameObjectField != null) gameObjectField.name = value; else base.name = value; }
         }
 
-        public string tag
-        {
-            get => gameObjectField.tag;
-            set => gameObjectField.tag = value;
-        }
-
         public bool CompareTag(string tag) => gameObjectField.tag == tag;
 
         public T GetComponent<T>() => gameObjectField.GetComponent<T>();
-
-        public Component GetComponent(Type type) => gameObjectField.GetComponent(type);
-
-        public T[] GetComponents<T>() => gameObjectField.GetComponents<T>();
 
         public T GetComponentInChildren<T>() => gameObjectField.GetComponentInChildren<T>(false);
 
@@ -38,11 +28,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() => gameObjectField.GetComponentsInChildren<T>(false);
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectField.GetComponentsInChildren<T>(includeInactive);
-
         public T GetComponentInParent<T>() => gameObjectField.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => gameObjectField.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component

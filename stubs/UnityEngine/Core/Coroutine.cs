@@ -49,12 +49,6 @@ namespace UnityEngine
             if (c != null && c.owner == owner) c.done = true;
         }
 
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in all)
-                if (c.owner == owner && c.routine == routine) c.done = true;
-        }
-
         public static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in all)

@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public Transform transform => transformField;
 
-        public GameObject gameObject => this;
-
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }
@@ -122,16 +120,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (Component c in components)
-                if (c is T t) list.Add(t);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return default;
@@ -189,33 +177,6 @@ namespace UnityEngine
         }
 
         // ---- Queries over active objects ----
-
-        public static GameObject Find(string name)
-        {
-            string[] path = name.TrimStart('/').Split('/');
-            foreach (GameObject go in UnityRuntime.ActiveGameObjects())
-            {
-                if (go.name != path[path.Length - 1]) continue;
-                Transform t = go.transform;
-                int i = path.Length - 1;
-                while (i > 0 && t.parentField != null && t.parentField.name == path[i - 1])
-                {
-                    t = t.parentField;
-                    i--;
-                }
-                if (i == 0 && (!name.StartsWith('/') || t.parentField == null)) return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in UnityRuntime.ActiveGameObjects())
-                if (go.tag == tag) return go;
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {

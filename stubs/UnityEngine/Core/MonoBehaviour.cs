@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
 
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);

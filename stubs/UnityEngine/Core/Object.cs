@@ -78,18 +78,12 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
             => Serializer.Instantiate(original, null, true, position, rotation);
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Serializer.Instantiate(original, parent, true, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Instantiate((Object)original, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Instantiate((Object)original, position, rotation, parent);
 
         // ---- Queries (active objects only, creation order) ----
 
@@ -112,7 +106,5 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
 
         public static T FindAnyObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
-
-        public static T FindFirstObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
     }
 }

@@ -6,9 +6,7 @@ namespace UnityEngine
     {
         internal static double frameTime;
         internal static double fixedTimeValue;
-        internal static double unscaledTimeValue;
         internal static float frameDelta;
-        internal static float unscaledDelta;
         internal static bool inFixedStep;
         private static float timeScaleValue = 1f;
 
@@ -26,18 +24,12 @@ namespace UnityEngine
             set => timeScaleValue = value < 0f ? 0f : value;
         }
 
-        public static float unscaledTime => (float)unscaledTimeValue;
-
-        public static float unscaledDeltaTime => unscaledDelta;
-
-        public static float realtimeSinceStartup => (float)unscaledTimeValue;
-
         public static int frameCount { get; internal set; }
 
         internal static void ResetClock()
         {
-            frameTime = fixedTimeValue = unscaledTimeValue = 0;
-            frameDelta = unscaledDelta = 0f;
+            frameTime = fixedTimeValue = 0;
+            frameDelta = 0f;
             inFixedStep = false;
             timeScaleValue = 1f;
             fixedDeltaTime = 0.02f;

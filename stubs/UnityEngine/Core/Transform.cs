@@ -20,8 +20,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentField) return;
@@ -72,20 +70,6 @@ namespace UnityEngine
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
-
-        public Transform Find(string n)
-        {
-            Transform current = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform child in current.children)
-                    if (child.name == part) { next = child; break; }
-                if (next == null) return null;
-                current = next;
-            }
-            return current;
-        }
 
         // ---- Local values ----
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's yield instructions (Unity engine): YieldInstruction, WaitForSeconds,
-// WaitForFixedUpdate, WaitForEndOfFrame, CustomYieldInstruction, WaitUntil, WaitWhile.
+// WaitForFixedUpdate, WaitForEndOfFrame, CustomYieldInstruction, WaitUntil.
 using System;
 using System.Collections;
 
@@ -50,17 +50,5 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Unity's player loop (Unity engine): the host steps frames here. One Step() runs the
 // fixed steps due (FixedUpdate, physics, WaitForFixedUpdate), then Start, Update, Invoke timers,
 // coroutines, LateUpdate and the end of the frame (WaitForEndOfFrame, delayed Destroy).
-using System;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.PlayerLoop
@@ -10,15 +9,13 @@ namespace UnityEngine.PlayerLoop
     {
         private static double fixedAccumulator;
 
-        /// <summary>Simulated seconds per frame (unscaled); default 0.02.</summary>
+        /// <summary>Simulated seconds per frame (before Time.timeScale); default 0.02.</summary>
         public static float FrameTime { get; set; } = 0.02f;
 
         /// <summary>Runs one frame.</summary>
         public static void Step()
         {
             Time.frameCount++;
-            Time.unscaledDelta = FrameTime;
-            Time.unscaledTimeValue += FrameTime;
             SceneManager.RunPendingLoads();
 
             float delta = FrameTime * Time.timeScale;
@@ -49,22 +46,6 @@ namespace UnityEngine.PlayerLoop
             UnityRuntime.Compact();
         }
 
-        public static void Run(int frames)
-        {
-            for (int i = 0; i < frames; i++) Step();
-        }
-
-        /// <summary>Steps until done() is true (checked before each frame and at the end); false if maxFrames ran out.</summary>
-        public static bool RunUntil(Func<bool> done, int maxFrames)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (done()) return true;
-                Step();
-            }
-            return done();
-        }
-
         /// <summary>Destroys every object at once (OnDisable/OnDestroy run), drops pending coroutines,
         /// invokes, destroys and scene loads, starts a fresh active scene (sceneLoaded handlers are
         /// cleared), resets Time to zero (timeScale 1, fixedDeltaTime 0.02), turns
@@ -80,7 +61,7 @@ namespace UnityEngine.PlayerLoop
             Object.nextInstanceId = 1;
         }
 
-        /// <summary>Names a layer for LayerMask.NameToLayer / LayerToName / GetMask.</summary>
+        /// <summary>Names a layer for LayerMask.NameToLayer.</summary>
         public static void DefineLayer(int index, string name) => LayerMask.SetLayerName(index, name);
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         internal sealed class SceneRecord
         {
             public string name;
-            public bool loaded;
         }
 
         private static readonly Dictionary<int, SceneRecord> scenes = new Dictionary<int, SceneRecord>();
@@ -33,7 +32,7 @@ namespace UnityEngine.SceneManagement
         private static Scene NewScene(string name)
         {
             int handle = nextHandle++;
-            scenes[handle] = new SceneRecord { name = name, loaded = true };
+            scenes[handle] = new SceneRecord { name = name };
             return new Scene(handle);
         }
 
@@ -60,8 +59,6 @@ namespace UnityEngine.SceneManagement
                     foreach (Object o in UnityRuntime.objects.ToArray())
                         if (o is GameObject go && !go.isDestroyed && go.transform.parentField == null && go.sceneHandle != dontDestroyHandle)
                             UnityRuntime.DestroyNow(go);
-                    foreach (KeyValuePair<int, SceneRecord> s in scenes)
-                        if (s.Key != dontDestroyHandle) s.Value.loaded = false;
                 }
                 Scene scene = NewScene(name);
                 if (mode == LoadSceneMode.Single) activeHandle = scene.handle;
