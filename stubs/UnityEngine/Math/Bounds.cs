@@ -15,53 +15,8 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
-
-        public Vector3 size
-        {
-            get => m_Extents * 2f;
-            set => m_Extents = value * 0.5f;
-        }
-
-        public Vector3 extents
-        {
-            get => m_Extents;
-            set => m_Extents = value;
-        }
-
         public Vector3 min => m_Center - m_Extents;
 
         public Vector3 max => m_Center + m_Extents;
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public bool Intersects(Bounds other)
-        {
-            Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-        }
-
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            lo = new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z));
-            hi = new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z));
-            m_Center = (lo + hi) * 0.5f;
-            m_Extents = (hi - lo) * 0.5f;
-        }
     }
 }

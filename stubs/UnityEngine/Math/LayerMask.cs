@@ -32,24 +32,11 @@ namespace UnityEngine
 
         internal static void SetLayerName(int layer, string name) => names[layer] = name;
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
-
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++)
                 if (names[i] != null && names[i] == layerName) return i;
             return -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
         }
     }
 }

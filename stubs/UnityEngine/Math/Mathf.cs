@@ -13,11 +13,7 @@ namespace UnityEngine
 
         public static float Abs(float f) => Math.Abs(f);
 
-        public static int Abs(int value) => Math.Abs(value);
-
         public static float Min(float a, float b) => a < b ? a : b;
-
-        public static int Min(int a, int b) => a < b ? a : b;
 
         public static float Max(float a, float b) => a > b ? a : b;
 
@@ -38,8 +34,6 @@ namespace UnityEngine
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
 
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 

@@ -23,7 +23,5 @@ namespace UnityEngine
             get => m_Direction;
             set => m_Direction = value.normalized;
         }
-
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 }
