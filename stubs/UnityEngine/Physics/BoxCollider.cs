@@ -10,13 +10,10 @@ namespace UnityEngine
 
         public Vector3 size { get => sizeField; set { sizeField = value; Changed(); } }
 
-        internal override PhysicsShape BuildShape(Vector3 position, Quaternion rotation, Vector3 scale) =>
-            Box(centerField, sizeField, position, rotation, scale);
-
-        internal static PhysicsShape Box(Vector3 center, Vector3 size, Vector3 position, Quaternion rotation, Vector3 scale)
+        internal override PhysicsShape BuildShape(Vector3 position, Quaternion rotation, Vector3 scale)
         {
-            var half = new Vector3(System.MathF.Abs(size.x * scale.x), System.MathF.Abs(size.y * scale.y), System.MathF.Abs(size.z * scale.z)) * 0.5f;
-            return PhysicsShape.MakeBox(WorldPoint(center, position, rotation, scale), rotation, half);
+            var half = new Vector3(System.MathF.Abs(sizeField.x * scale.x), System.MathF.Abs(sizeField.y * scale.y), System.MathF.Abs(sizeField.z * scale.z)) * 0.5f;
+            return PhysicsShape.MakeBox(WorldPoint(centerField, position, rotation, scale), rotation, half);
         }
     }
 }

@@ -14,10 +14,7 @@ namespace UnityEngine
         private int soleCheckedAt = -1;
         private bool sole;
 
-        private Vector3 centerField;
         private float radiusField = 0.5f, heightField = 2f;
-
-        public Vector3 center { get => centerField; set { centerField = value; Changed(); } }
 
         public float radius { get => radiusField; set { radiusField = value; Changed(); } }
 
@@ -34,7 +31,7 @@ namespace UnityEngine
 
         /// <summary>The capsule stays upright whatever the rotation.</summary>
         internal override PhysicsShape BuildShape(Vector3 position, Quaternion rotation, Vector3 s) =>
-            PhysicsShape.Capsule(WorldPoint(centerField, position, rotation, s), Vector3.up, radiusField * AbsMax(s.x, s.z), heightField * MathF.Abs(s.y));
+            PhysicsShape.Capsule(position, Vector3.up, radiusField * AbsMax(s.x, s.z), heightField * MathF.Abs(s.y));
 
         /// <summary>Whether no other solid collider (enabled or not) shares this controller's body; checked
         /// again only when colliders were added.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the shape maths of Unity's physics engine (Unity engine): a collider in world space as a
 // rounded core (a segment with a radius for spheres, capsules and character controllers; an oriented
-// box for box and mesh colliders), with point distance, shape distance and ray/sphere casts.
+// box for box colliders), with point distance, shape distance and ray/sphere casts.
 using System;
 
 namespace UnityEngine
