@@ -1,14 +1,13 @@
 using System;
-using System.Collections.Generic;
 
 /// <summary>
-/// An observable value: every set of Value (and every Fire) calls the registered handlers with the
-/// new value, in registration order.
+/// An observable value: every set of Value calls the registered handlers with the new value, in
+/// registration order (a PropertyEvent&lt;T&gt; fired on each set).
 /// </summary>
 public class Property<T>
 {
     private T _value;
-    private readonly List<KeyValuePair<Action<T>, object>> handlers = new List<KeyValuePair<Action<T>, object>>();
+    private readonly PropertyEvent<T> changed = new PropertyEvent<T>();
 
     public T Value
     {
@@ -16,7 +15,7 @@ public class Property<T>
         set
         {
             _value = value;
-            Notify();
+            changed.Fire(value);
         }
     }
 
@@ -26,7 +25,7 @@ public class Property<T>
     /// </summary>
     public void AddEvent(Action<T> handler, object owner, bool fire)
     {
-        handlers.Add(new KeyValuePair<Action<T>, object>(handler, owner));
+        changed.AddEvent(handler, owner, false);
         if (fire)
         {
             handler(_value);
@@ -43,32 +42,6 @@ public class Property<T>
 
     public void RemoveEvent(Action<T> handler)
     {
-        handlers.RemoveAll(h => h.Key == handler);
-    }
-
-    /// <summary>
-    /// Sets the value and notifies, like the Value setter.
-    /// </summary>
-    public void Fire(T value)
-    {
-        Value = value;
-    }
-
-    public void Clear()
-    {
-        handlers.Clear();
-    }
-
-    private void Notify()
-    {
-        foreach (var handler in handlers.ToArray())
-        {
-            if (handler.Value is UnityEngine.Object owner && owner == null)
-            {
-                handlers.Remove(handler);
-                continue;
-            }
-            handler.Key(_value);
-        }
+        changed.RemoveEvent(handler);
     }
 }
