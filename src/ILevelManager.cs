@@ -1,11 +1,8 @@
 /// <summary>
-/// What a local client calls on the level manager: joining, clock sync and inputs.
+/// The level manager as a local client holds it (ClientGSHolder.server). The clients of this
+/// program reach the server through ServerGS or LevelManagerServer itself, so nothing is called
+/// through this interface.
 /// </summary>
 public interface ILevelManager
 {
-    void PlayerJoined();
-
-    void TimeSyncRequest(uint timeMs);
-
-    void SendInputs(uint tickId, byte playerId, TickInput tickInput, uint lastStateReceivedId);
 }

@@ -7,7 +7,6 @@ public interface IPlayerMatch
 {
     PlayerInput PlayerInput { get; }
     PlayerSetupData SetupData { get; }
-    PlayerStats PlayerStats { get; }
     Team Team { get; }
     bool IsAlive { get; set; }
 
