@@ -1,27 +1,17 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// Hands out ball ids. The level manager keys every ball by its id, so an id is unique among the
-/// balls on stage whatever their type; it is reused once the ball is removed. 255 is never given:
-/// it means "no ball" to clients.
+/// balls on stage whatever their type; it is reused once the ball is removed.
 /// </summary>
 public static class BallIdGenerator
 {
-    private static readonly HashSet<byte> usedIds = new HashSet<byte>();
+    private static readonly ByteIdPool ids = new ByteIdPool("ball");
 
     /// <summary>
     /// The lowest free id, for a new ball of the given type.
     /// </summary>
     public static byte GetBallId(PreSpawnBallType type)
     {
-        for (int id = 0; id < byte.MaxValue; id++)
-        {
-            if (usedIds.Add((byte)id))
-            {
-                return (byte)id;
-            }
-        }
-        throw new System.InvalidOperationException("No free ball id");
+        return ids.Take();
     }
 
     /// <summary>
@@ -29,11 +19,11 @@ public static class BallIdGenerator
     /// </summary>
     public static void RemoveBallId(PreSpawnBallType type, byte id)
     {
-        usedIds.Remove(id);
+        ids.Release(id);
     }
 
     public static void Reset()
     {
-        usedIds.Clear();
+        ids.Clear();
     }
 }

@@ -1,5 +1,6 @@
 /// <summary>
-/// Kind of server pickup. PickabaleIdGenerator hands out pickable Ids by kind.
+/// Kind of server pickup, given when PickabaleIdGenerator is asked for an id (ids are unique
+/// across kinds).
 /// </summary>
 public enum PickabaleType
 {
