@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -61,27 +62,10 @@ public class ServerSenderOffline : ServerSender
                     + ": " + delta.Players.Count + " players, " + delta.Balls.Count + " balls, " + delta.Pickables.Count + " pickables changed, "
                     + (delta.RemovedPlayers.Count + delta.RemovedBalls.Count + delta.RemovedPickables.Count) + " removed";
             case IDictionary dictionary:
-                StringBuilder entries = new StringBuilder("{");
-                bool first = true;
-                foreach (DictionaryEntry entry in dictionary)
-                {
-                    if (!first)
-                        entries.Append(", ");
-                    entries.Append(FormatValue(entry.Key)).Append(':').Append(FormatValue(entry.Value));
-                    first = false;
-                }
-                return entries.Append('}').ToString();
+                return "{" + string.Join(", ", dictionary.Keys.Cast<object>()
+                    .Select(key => FormatValue(key) + ":" + FormatValue(dictionary[key]))) + "}";
             case IEnumerable items:
-                StringBuilder list = new StringBuilder("[");
-                bool firstItem = true;
-                foreach (object item in items)
-                {
-                    if (!firstItem)
-                        list.Append(',');
-                    list.Append(FormatValue(item));
-                    firstItem = false;
-                }
-                return list.Append(']').ToString();
+                return "[" + string.Join(",", items.Cast<object>().Select(FormatValue)) + "]";
             case IFormattable formattable:
                 return formattable.ToString(null, CultureInfo.InvariantCulture);
             default:
