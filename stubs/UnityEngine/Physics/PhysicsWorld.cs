@@ -284,13 +284,8 @@ namespace UnityEngine
             Vector3 dir = direction.normalized;
             if (dir.sqrMagnitude == 0f) return false;
             bool found = false;
-            PhysicsShape swept = Sweep(origin, radius, dir, maxDistance);
-            for (int i = 0; i < Colliders.Count; i++)
+            foreach ((Collider c, PhysicsShape s) in Near(Sweep(origin, radius, dir, maxDistance), layerMask))
             {
-                Collider c = Colliders[i];
-                if (!c.IsLive || !InMask(c, layerMask)) continue;
-                PhysicsShape s = c.WorldShape();
-                if (!s.Touches(swept, 0f)) continue;
                 if (s.Cast(origin, dir, radius, found ? hit.distance : maxDistance, out float t, out Vector3 p, out Vector3 n) != 1)
                     continue;
                 if (found && t >= hit.distance) continue;
@@ -306,13 +301,8 @@ namespace UnityEngine
         {
             var hits = new List<RaycastHit>();
             Vector3 dir = direction.normalized;
-            PhysicsShape swept = Sweep(origin, radius, dir, maxDistance);
-            for (int i = 0; i < Colliders.Count; i++)
+            foreach ((Collider c, PhysicsShape s) in Near(Sweep(origin, radius, dir, maxDistance), layerMask))
             {
-                Collider c = Colliders[i];
-                if (!c.IsLive || !InMask(c, layerMask)) continue;
-                PhysicsShape s = c.WorldShape();
-                if (!s.Touches(swept, 0f)) continue;
                 if (dir.sqrMagnitude == 0f)
                 {
                     if (s.PointDistance(origin, out _, out _) <= radius) hits.Add(new RaycastHit(c, Vector3.zero, dir * -1f, 0f));
@@ -332,15 +322,24 @@ namespace UnityEngine
         public static int OverlapSphere(Vector3 position, float radius, Collider[] results, int layerMask)
         {
             int count = 0;
-            PhysicsShape sphere = PhysicsShape.Capsule(position, position, radius);
-            for (int i = 0; i < Colliders.Count && count < results.Length; i++)
+            foreach ((Collider c, PhysicsShape s) in Near(PhysicsShape.Capsule(position, position, radius), layerMask))
+            {
+                if (count == results.Length) break;
+                if (s.PointDistance(position, out _, out _) <= radius) results[count++] = c;
+            }
+            return count;
+        }
+
+        /// <summary>The live colliders in layerMask whose box meets the volume's box, with their shapes.</summary>
+        private static IEnumerable<(Collider, PhysicsShape)> Near(PhysicsShape volume, int layerMask)
+        {
+            for (int i = 0; i < Colliders.Count; i++)
             {
                 Collider c = Colliders[i];
                 if (!c.IsLive || !InMask(c, layerMask)) continue;
                 PhysicsShape s = c.WorldShape();
-                if (s.Touches(sphere, 0f) && s.PointDistance(position, out _, out _) <= radius) results[count++] = c;
+                if (s.Touches(volume, 0f)) yield return (c, s);
             }
-            return count;
         }
     }
 }
