@@ -40,13 +40,8 @@ namespace UnityEngine
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
         }
 
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f) return 0f;
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
+        /// <summary>The angle of the two vectors in the plane z = 0.</summary>
+        public static float Angle(Vector2 from, Vector2 to) => Vector3.Angle(from, to);
 
         public static float SignedAngle(Vector2 from, Vector2 to)
             => Angle(from, to) * Mathf.Sign(from.x * to.y - from.y * to.x);
