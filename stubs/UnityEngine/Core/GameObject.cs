@@ -181,7 +181,7 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var list = new List<GameObject>();
-            foreach (GameObject go in UnityRuntime.ActiveGameObjects())
+            foreach (GameObject go in UnityRuntime.FindAll(typeof(GameObject)))
                 if (go.tag == tag) list.Add(go);
             return list.ToArray();
         }

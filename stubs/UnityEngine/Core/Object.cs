@@ -89,7 +89,7 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            List<Object> found = UnityRuntime.FindAll(type, false);
+            List<Object> found = UnityRuntime.FindAll(type);
             Array result = Array.CreateInstance(type, found.Count);
             for (int i = 0; i < found.Count; i++) result.SetValue(found[i], i);
             return (Object[])result;
@@ -97,14 +97,14 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            List<Object> found = UnityRuntime.FindAll(typeof(T), false);
+            List<Object> found = UnityRuntime.FindAll(typeof(T));
             T[] result = new T[found.Count];
             for (int i = 0; i < found.Count; i++) result[i] = (T)found[i];
             return result;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
+        public static T FindObjectOfType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T));
 
-        public static T FindAnyObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
+        public static T FindAnyObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T));
     }
 }

@@ -19,36 +19,28 @@ namespace UnityEngine
 
         // ---- Queries ----
 
-        private static bool IsActive(Object o, bool includeInactive)
+        private static bool IsActive(Object o)
         {
             if (o.isDestroyed) return false;
-            if (includeInactive) return true;
             if (o is Component c) return c.gameObjectField != null && c.gameObjectField.activeInHierarchy;
             if (o is GameObject go) return go.activeInHierarchy;
             return true;
         }
 
-        public static List<Object> FindAll(Type type, bool includeInactive)
+        /// <summary>The live objects of the type that are not on an inactive object, in creation order.</summary>
+        public static List<Object> FindAll(Type type)
         {
             var found = new List<Object>();
             foreach (Object o in objects)
-                if (type.IsInstanceOfType(o) && IsActive(o, includeInactive)) found.Add(o);
+                if (type.IsInstanceOfType(o) && IsActive(o)) found.Add(o);
             return found;
         }
 
-        public static Object FindFirst(Type type, bool includeInactive)
+        public static Object FindFirst(Type type)
         {
             foreach (Object o in objects)
-                if (type.IsInstanceOfType(o) && IsActive(o, includeInactive)) return o;
+                if (type.IsInstanceOfType(o) && IsActive(o)) return o;
             return null;
-        }
-
-        public static List<GameObject> ActiveGameObjects()
-        {
-            var found = new List<GameObject>();
-            foreach (Object o in objects)
-                if (o is GameObject go && !go.isDestroyed && go.activeInHierarchy) found.Add(go);
-            return found;
         }
 
         // ---- Awake / OnEnable / OnDisable ----
