@@ -1,8 +1,8 @@
 // Stand-in for MoreMountains.Tools.MMStateMachine<T> (MoreMountains Tools): holds one state of the
 // enum T and the one before it. ChangeState to the state already held does nothing (no change, no
 // OnStateChange), as MoreMountains documents; otherwise the current state becomes PreviousState,
-// the new one CurrentState, then OnStateChange is raised. triggerEvents is kept but nothing in this
-// code listens for state-change events, so none are sent.
+// the new one CurrentState, then OnStateChange is raised. The target and triggerEvents given to the
+// constructor are not kept: nothing reads them, and nothing listens for state-change events.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,16 +14,11 @@ namespace MoreMountains.Tools
 
         public OnStateChangeDelegate OnStateChange;
 
-        public GameObject Target;
-        public bool TriggerEvents;
-
         public T CurrentState { get; protected set; }
         public T PreviousState { get; protected set; }
 
         public MMStateMachine(GameObject target, bool triggerEvents)
         {
-            Target = target;
-            TriggerEvents = triggerEvents;
         }
 
         public virtual void ChangeState(T newState)
