@@ -11,8 +11,6 @@ namespace UnityEngine
         private readonly List<Collider> nearColliders = new List<Collider>();
         private readonly List<PhysicsShape> nearShapes = new List<PhysicsShape>();
         private readonly List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
-        private int soleCheckedAt = -1;
-        private bool sole;
 
         private float radiusField = 0.5f, heightField = 2f;
 
@@ -32,23 +30,6 @@ namespace UnityEngine
         /// <summary>The capsule stays upright whatever the rotation.</summary>
         internal override PhysicsShape BuildShape(Vector3 position, Quaternion rotation, Vector3 s) =>
             PhysicsShape.Capsule(position, Vector3.up, radiusField * AbsMax(s.x, s.z), heightField * MathF.Abs(s.y));
-
-        /// <summary>Whether no other solid collider (enabled or not) shares this controller's body; checked
-        /// again only when colliders were added.</summary>
-        internal bool IsSoleCollider()
-        {
-            if (soleCheckedAt == PhysicsWorld.Registrations) return sole;
-            soleCheckedAt = PhysicsWorld.Registrations;
-            Rigidbody body = attachedRigidbody;
-            sole = true;
-            foreach (Collider c in PhysicsWorld.Colliders)
-            {
-                if (c == null || c is CharacterController || c.isTrigger) continue;
-                Rigidbody other = c.gameObject.GetComponentInParent<Rigidbody>(true);
-                if (body != null ? ReferenceEquals(other, body) : other == null && ReferenceEquals(c.gameObject, gameObject)) sole = false;
-            }
-            return sole;
-        }
 
         public void Move(Vector3 motion)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
         protected Collider()
         {
             PhysicsWorld.Colliders.Add(this);
-            PhysicsWorld.Registrations++;
         }
 
         public bool enabled { get; set; } = true;

@@ -16,8 +16,6 @@ namespace UnityEngine
         public static Vector3 Gravity = new Vector3(0f, -9.81f, 0f);
 
         public static readonly List<Collider> Colliders = new List<Collider>();
-        /// <summary>Counts collider registrations, so that lookups over all colliders can be cached.</summary>
-        public static int Registrations;
         public static readonly List<Rigidbody> Bodies = new List<Rigidbody>();
         private static readonly HashSet<Pair> ignored = new HashSet<Pair>();
         private static Dictionary<Pair, bool> contacts = new Dictionary<Pair, bool>();
@@ -188,15 +186,6 @@ namespace UnityEngine
                     Collider = c, Shape = c.WorldShape(), Body = c.attachedRigidbody, Controller = cc != null,
                     Triggers = cc == null || cc.detectCollisions, Collides = cc == null && !c.isTrigger
                 });
-            }
-            // A controller that detects no collisions still enters triggers when its body has no other
-            // solid collider (enabled or not).
-            for (int i = 0; i < entries.Count; i++)
-            {
-                Entry e = entries[i];
-                if (e.Triggers || !((CharacterController)e.Collider).IsSoleCollider()) continue;
-                e.Triggers = true;
-                entries[i] = e;
             }
             reports.Clear();
             nextContacts.Clear();
