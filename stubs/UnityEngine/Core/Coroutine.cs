@@ -12,7 +12,6 @@ namespace UnityEngine
         internal enum Wait { NextFrame, Seconds, FixedUpdate, EndOfFrame, Routine }
 
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly List<IEnumerator> stack = new List<IEnumerator>();
         internal Wait wait;
         internal int stamp;
@@ -37,7 +36,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Add(routine);
             all.Add(c);
             Advance(c);
