@@ -78,9 +78,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
             => Serializer.Instantiate(original, null, true, position, rotation);
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-            => Serializer.Instantiate(original, parent, true, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
@@ -88,14 +85,11 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Instantiate((Object)original, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Instantiate((Object)original, position, rotation, parent);
-
         // ---- Queries (active objects only, creation order) ----
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            List<Object> found = UnityRuntime.FindAll(type, false);
+            List<Object> found = UnityRuntime.FindAll(type);
             Array result = Array.CreateInstance(type, found.Count);
             for (int i = 0; i < found.Count; i++) result.SetValue(found[i], i);
             return (Object[])result;
@@ -103,16 +97,14 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            List<Object> found = UnityRuntime.FindAll(typeof(T), false);
+            List<Object> found = UnityRuntime.FindAll(typeof(T));
             T[] result = new T[found.Count];
             for (int i = 0; i < found.Count; i++) result[i] = (T)found[i];
             return result;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
+        public static T FindObjectOfType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T));
 
-        public static T FindAnyObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
-
-        public static T FindFirstObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T), false);
+        public static T FindAnyObjectByType<T>() where T : Object => (T)UnityRuntime.FindFirst(typeof(T));
     }
 }
