@@ -190,11 +190,11 @@ public class GameManager : SingletonMB<GameManager>
         {
             if (!player.isReplacementBot)
             {
-                // With a team score panel, each team gets one entry keyed by team number, holding
-                // the final score of its first listed player.
+                // With a team score panel, each playing team gets one entry keyed by team number,
+                // holding the final score of its first listed player.
                 if (modeData.CompareMultiplayerType(MultiplayerType.TEAM_VS) && modeData.displayTeamScorePanel)
                 {
-                    if (!finalScore.ContainsKey((byte)player.Team))
+                    if (player.Team != Team.NotDefined && !finalScore.ContainsKey((byte)player.Team))
                     {
                         finalScore.Add((byte)player.Team, player.PlayerStats.finalScore);
                     }

@@ -1024,6 +1024,10 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
         {
             for (int i = 0; i < PlayersMatch.Count; i++)
             {
+                // A player on no team (left out of a tie breaker) plays for no team.
+                if (PlayersMatch[i].Team == Team.NotDefined)
+                    continue;
+
                 if (teamsWithScores.ContainsKey(PlayersMatch[i].Team))
                 {
                     teamsWithScores[PlayersMatch[i].Team] += PlayersMatch[i].PlayerStats.goal;

@@ -23,11 +23,11 @@ public class TeamGoalTests
     /// <summary>
     /// Runs a match of two idle scripted players; onTick sees the level on every world tick.
     /// </summary>
-    private static Match Play(string mode, float time, Action<LevelManagerServer> onTick, int frames = 6000, Action<string> onLine = null)
+    private static Match Play(string mode, float time, Action<LevelManagerServer> onTick, int frames = 6000, Action<string> onLine = null, int players = 2)
     {
         Match match = new Match();
         LevelManagerServer hooked = null;
-        MatchOptions options = new MatchOptions { Mode = mode, Players = 2, Bots = 0, Seed = 5, InputScript = "", Time = time, MaxFrames = frames };
+        MatchOptions options = new MatchOptions { Mode = mode, Players = players, Bots = 0, Seed = 5, InputScript = "", Time = time, MaxFrames = frames };
         match.Result = MatchHost.Run(options, line =>
         {
             onLine?.Invoke(line);
@@ -150,25 +150,28 @@ public class TeamGoalTests
     public void FootballTieAtTimeUpPlaysAGoldenGoalWithTheGoldenBall()
     {
         bool sunk = false;
+        bool extraTimeOver = false;
         Match match = Play("Football", 3f, level =>
         {
             BallItem golden = BallInPlay(level, PreSpawnBallType.GoldenBall);
-            if (!sunk && golden != null)
+            if (!sunk && extraTimeOver && golden != null)
             {
                 Sink(golden, level, Team.Red);
                 sunk = true;
             }
-        });
+        }, 6000, line => extraTimeOver |= line == "[Event] GameEndAnnouncementStart");
 
         // 0-0 when time is up: the golden goal brings the golden ball through the spawn tube
-        // (requested as PreSpawnGolden, the GoldenBall pool), and its goal ends the game at once.
+        // (requested as PreSpawnGolden, the GoldenBall pool); the clock's end of extra time leaves
+        // it alone, and its goal ends the game at once.
         int timeOut = IndexOf(match, "[Event] TimeOut");
         int goldenGoal = IndexOf(match, "[Sender] LedPanel_GoldenGoal()");
         int goldenBall = IndexOf(match, "[Sender] SpawnerBallSpawn(0, GoldenBall, 255)");
         int finished = IndexOf(match, "[Room] Finished");
         Assert.True(0 < timeOut && timeOut < goldenGoal && goldenGoal < goldenBall && goldenBall < finished);
+        Assert.True(sunk);
         Assert.DoesNotContain("[Sender] LedPanel_ExtraTime()", match.Result.Lines);
-        Assert.DoesNotContain("[Event] GameEndAnnouncementStart", match.Result.Lines);
+        Assert.Single(match.Result.Lines, "[Sender] LedPanel_GoldenGoal()");
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(new[] { match.Of[Team.Red], match.Of[Team.Blue] }, match.Result.FinalOrder);
     }
@@ -249,5 +252,34 @@ public class TeamGoalTests
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(2f, match.Result.Rounds[0].TeamGoals[Team.Blue]);
         Assert.Equal(new[] { match.Of[Team.Blue], match.Of[Team.Red] }, match.Result.FinalOrder);
+    }
+
+    [Fact]
+    public void MatchPointTeamTieBreakerLevelAtTimeUpGoesToAGoldenGoal()
+    {
+        // Round 1: two points for Blue, whose two players both reach the max score. Tie-breaker:
+        // a point each, then the golden goal.
+        Team[] goals = { Team.Blue, Team.Blue, Team.Red, Team.Blue, Team.Red };
+        int scored = 0;
+        BallItem last = null;
+        Match match = Play("MatchPoint", 10f, level =>
+        {
+            BallItem ball = level.State.Value == GameState.Running ? BallInPlay(level) : null;
+            bool served = ball != null && last == null;
+            last = ball;
+            if (served && scored < (level.isTieBreaker ? 4 : 2) || served && scored == 4 && ball.pool.type == PreSpawnBallType.GoldenBall)
+                Sink(ball, level, goals[scored++]);
+        }, 12000, null, 4);
+
+        // 1-1 at the tie-breaker's time-up is a tie between its two teams: a golden goal, which
+        // ends it with one side ahead.
+        int timeOut = match.Result.Lines.LastIndexOf("[Event] TimeOut");
+        Assert.Contains("TieBreaker", match.Result.States);
+        Assert.Equal("[Sender] LedPanel_GoldenGoal()", match.Result.Lines.Skip(timeOut + 1).First(l => l.StartsWith("[Room]") || l.StartsWith("[Sender] LedPanel")));
+        Assert.Equal(5, scored);
+        Assert.Equal(new Dictionary<Team, float> { { Team.Red, 2f }, { Team.Blue, 1f } }, match.Result.Rounds[1].TeamGoals);
+        Assert.Equal("[Sender] UpdateScore({1:3, 2:2}, RoundScore)", match.Result.Lines.Last(l => l.StartsWith("[Sender] UpdateScore(")));
+        Assert.True(match.Result.GameOver);
+        Assert.Equal(2, match.Result.Scores.Values.Distinct().Count(score => score > 3));
     }
 }

@@ -86,6 +86,10 @@ namespace DralaLio.SpecialRules
 
         public override void OnTimeOutExtraTime()
         {
+            // Only extra time ends here: a golden goal, once called, runs to its goal.
+            if (hasCalledGoldenGoal)
+                return;
+
             // Stops WaitForExtraTime so it can't end the game or start a golden goal alongside
             // this path.
             specialRulesManager.StopAllCoroutines();
@@ -143,6 +147,8 @@ namespace DralaLio.SpecialRules
 
         private IEnumerator GoldenGoalCoroutine()
         {
+            hasCalledGoldenGoal = true;
+
             // Short pause before the golden ball appears; the panel message and the spawn go out
             // together.
             yield return new WaitForSeconds(0.3f);
