@@ -20,6 +20,14 @@ public static class SceneKit
     public const int HoleLayer = 11;
     public const int PickupLayer = 12;
 
+    /// <summary>
+    /// The height of a kill plane under a stage that a player can leave: a rolling player falls
+    /// fastest, at most 20 m/s (the game's gravity of 40 reaches it after 5 m), so in a respawn's
+    /// 2 s of invincibility he drops 35 m and reaches a plane lower than that no longer
+    /// invincible.
+    /// </summary>
+    public const float KillPlaneY = -41f;
+
     public static void DefineLayers()
     {
         EngineLoop.DefineLayer(0, "Default");

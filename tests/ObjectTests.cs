@@ -260,7 +260,7 @@ public class ObjectTests
         PlayerItem player = level.Player(1);
         player.transform.position = new Vector3(10f, 0.5f, -0.8f);
         level.Step();
-        for (int i = 0; i < 150 && (player.Player.IsAlive || level.Server.Balls.ContainsKey(id)); i++)
+        for (int i = 0; i < 600 && (player.Player.IsAlive || level.Server.Balls.ContainsKey(id)); i++)
             level.Step((tick, p) => p == 1 ? new TickInput { Move = new Vector2(1f, 0f), MoveX = 1 } : default);
 
         Assert.False(level.Server.Balls.TryGetValue(id, out BallItem still) && still == ball);

@@ -260,7 +260,7 @@ public class SessionTests
     /// left 3, the other 2) while each player keeps the cumulative score of their team's points;
     /// with golden goal on and no team goal scores, a team left ends the match without one. The
     /// teams are drawn for each match, so the game can end with some players tied at the max: the
-    /// tie-breaker plays them, and the others, with no body and no team (0), score nothing.
+    /// tie-breaker plays them, and the others, with no body and no team, score nothing.
     /// </summary>
     [Fact]
     public void TeamPanelScoresPerTeamAndKeepsPlayerScores()
@@ -278,10 +278,8 @@ public class SessionTests
         {
             Dictionary<int, int> team = Parse(teams[i]);
             Dictionary<int, int> perTeam = Parse(roundScores[i]);
-            Assert.Equal(new[] { 1, 2 }, perTeam.Keys.Where(k => k != 0).OrderBy(k => k));
-            Assert.Equal(new[] { 2, 3 }, perTeam.Where(t => t.Key != 0).Select(t => t.Value).OrderBy(v => v));
-            Assert.Equal(team.Count < 4, perTeam.ContainsKey(0));
-            Assert.Equal(0, perTeam.GetValueOrDefault(0));
+            Assert.Equal(new[] { 1, 2 }, perTeam.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { 2, 3 }, perTeam.Values.OrderBy(v => v));
             foreach (KeyValuePair<byte, int> points in result.Rounds[i].Points)
                 Assert.Equal(team.ContainsKey(points.Key) ? perTeam[team[points.Key]] : 0, points.Value);
         }

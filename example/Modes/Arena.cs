@@ -75,8 +75,9 @@ public class Arena : ModeSetup
         Obstacle();
         Button();
 
-        // The trace first: it must see what falls before the kill plane takes it away.
-        GameObject killPlane = SceneKit.TriggerBox("KillPlane", new Vector3(0f, -6f, 0f), new Vector3(80f, 2f, 80f));
+        // The trace first: it must see what falls before the kill plane takes it away. The plane
+        // is wide enough for what flies out of the gap during its fall.
+        GameObject killPlane = SceneKit.TriggerBox("KillPlane", new Vector3(0f, SceneKit.KillPlaneY, 0f), new Vector3(200f, 2f, 200f));
         killPlane.AddComponent<ArenaTrace>().Label = "KillPlane";
         killPlane.AddComponent<KillPlane>();
 

@@ -64,11 +64,12 @@ public static class ExplodeKit
         tube.playerSpeedStateOnSpawn = SpeedState.Regular;
         SceneKit.Set(tube, "ballRepealer", repealer);
 
-        // The inside of the tube: a floor and four walls around the preSpawnPoint.
+        // The inside of the tube: a floor and four walls around the preSpawnPoint, on the tube's
+        // own axes (a wall's box is sized in them).
         SceneKit.Make("TubeFloor", new Vector3(inside.x, -0.5f, inside.z), go.transform).AddComponent<BoxCollider>().size = new Vector3(3f, 1f, 3f);
         foreach (Vector3 side in new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back })
         {
-            GameObject wall = SceneKit.Make("TubeWall", inside + side * 1.5f + Vector3.up, go.transform);
+            GameObject wall = SceneKit.Make("TubeWall", inside + go.transform.TransformDirection(side) * 1.5f + Vector3.up, go.transform);
             wall.layer = SceneKit.WallLayer;
             wall.tag = "Wall";
             wall.AddComponent<BoxCollider>().size = side.x != 0f ? new Vector3(0.2f, 2f, 3f) : new Vector3(3f, 2f, 0.2f);

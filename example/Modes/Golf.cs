@@ -64,8 +64,8 @@ public class Golf : ModeSetup
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
         // What drops through a trap hole whose door is closing (its trigger already off) falls
-        // to the kill plane under the level.
-        SceneKit.TriggerBox("KillPlane", new Vector3(0f, -8f, 0f), new Vector3(SizeX + 10f, 2f, SizeZ + 10f)).AddComponent<KillPlane>();
+        // to the kill plane under the level, wide enough for how far it rolls on during its fall.
+        SceneKit.TriggerBox("KillPlane", new Vector3(0f, SceneKit.KillPlaneY, 0f), new Vector3(200f, 2f, 200f)).AddComponent<KillPlane>();
 
         SceneKit.PlayerSpawn(new Vector3(-2f, 0.5f, -2.5f), Character.FacingDirections.East);
         SceneKit.PlayerSpawn(new Vector3(2f, 0.5f, 2.5f), Character.FacingDirections.West);
