@@ -21,7 +21,8 @@ public class TeamGoalTests
     }
 
     /// <summary>
-    /// Runs a match of two idle scripted players; onTick sees the level on every world tick.
+    /// Runs a match of idle scripted players (two by default); onTick sees the level on every
+    /// world tick.
     /// </summary>
     private static Match Play(string mode, float time, Action<LevelManagerServer> onTick, int frames = 6000, Action<string> onLine = null, int players = 2)
     {
