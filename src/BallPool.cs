@@ -100,7 +100,9 @@ public class BallPool : LeanGameObjectPool, MMEventListener<DralaLioEvent>
     public virtual BallItem SpawnBall(Vector3 position, Quaternion rotation, Vector3 dirForward = default, Transform parent = null, bool worldPositionStays = true)
     {
         GameObject go = null;
-        TrySpawn(position, rotation, parent, worldPositionStays, ref go);
+        // A pool without its prefab yet spawns nothing, and the caller gets null.
+        if (!TrySpawn(position, rotation, parent, worldPositionStays, ref go))
+            return null;
         BallItem ballItem = go.GetComponent<BallItem>();
 
         // Each spawn takes a fresh id per ball type from the generator.
@@ -177,7 +179,7 @@ public class BallPool : LeanGameObjectPool, MMEventListener<DralaLioEvent>
         base.OnEnable();
         EventRegister.MMEventStartListening<DralaLioEvent>(this);
         
-        // The tick handler is added here but never removed in OnDisable.
+        // The tick handler is added here and removed in OnDisable.
         SingletonMB<LevelManagerServer>.Instance.OnTick += Tick;
     }
 
@@ -188,5 +190,9 @@ public class BallPool : LeanGameObjectPool, MMEventListener<DralaLioEvent>
         ballPrefabAssetReference.ReleaseAsset();
         base.OnDisable();
         EventRegister.MMEventStopListening<DralaLioEvent>(this);
+        // The level may already be gone when the scene is torn down.
+        LevelManagerServer levelManager = SingletonMB<LevelManagerServer>.Instance;
+        if (levelManager != null)
+            levelManager.OnTick -= Tick;
     }
 }

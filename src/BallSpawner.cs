@@ -51,6 +51,8 @@ public class BallSpawner : BallSpawnPoint
         currentPool = pool;
         // The pre-spawned ball is launched by SpawnBall, not spawned a second time there.
         var prespawn = currentPool.SpawnBall(preSpawnPoint.position, Quaternion.identity, transform.forward, null, true);
+        if (prespawn == null)
+            return null;
         BallOwner bw = prespawn.BallOwner;
         this.prespawn = prespawn;
 
@@ -82,6 +84,8 @@ public class BallSpawner : BallSpawnPoint
 
     public void StopSpawn()
     {
+        CancelInvoke(nameof(RepealBall));
+        CancelInvoke(nameof(SpawnBall));
         prespawn = null;
     }
 
@@ -114,6 +118,9 @@ public class BallSpawner : BallSpawnPoint
             createdBall = prespawn;
             createdBall.transform.position = spawnPoint.position;
         }
+
+        if (createdBall == null)
+            return;
 
         // Larger balls are shifted out along right and up by the radius beyond 0.5. For example,
         // radius 1.5 gives an offset of 1.0 times (right + up).
@@ -175,6 +182,8 @@ public class BallSpawner : BallSpawnPoint
         if (specialPool != null)
         {
             var specialBall = specialPool.SpawnBall(spawnPoint.position, Quaternion.identity, transform.forward, null, true);
+            if (specialBall == null)
+                return;
             specialBall.SpawnerTag.Initialize();
             specialBall.BallSpeedState.SetSpeedState(speedOnSpecial);
             specialBall.ItemController.SetTheoreticalVelocity(this.transform.right * speedOnSpawn);

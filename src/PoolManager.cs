@@ -162,7 +162,7 @@ public class PoolManager : SingletonMB<PoolManager>, MMEventListener<DralaLioEve
                 {
                     if (availablePools[j].type == preSpawnedBalls[i].type)
                     {
-                        GameObject ball = availablePools[j].SpawnBall(preSpawnedBalls[i].transform.position, Quaternion.identity, Vector3.zero, null, true).gameObject;
+                        GameObject ball = availablePools[j].SpawnBall(preSpawnedBalls[i].transform.position, Quaternion.identity, Vector3.zero, null, true)?.gameObject;
                         break;
                     }
                 }

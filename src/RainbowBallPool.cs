@@ -34,16 +34,17 @@ public class RainbowBallPool : BallPool
             if(ballOwner  != null)
             {
                 
-                // Counts owned balls per candidate. An owner missing from the list gives index -1.
+                // Counts owned balls per candidate. An owner missing from the list (index -1) is
+                // not counted.
                 int index = players.IndexOf(ballOwner.GetOwner());
-                countPerPlayers[index]++;
+                if (index >= 0)
+                    countPerPlayers[index]++;
             }
         }
         List<PlayerMatch> minBalls = new List<PlayerMatch>();
       
-        // The starting minimum of 10 assumes every player owns fewer than 10 balls. If all own 10
-        // or more, minBalls stays empty.
-        int min = 10;
+        // The starting minimum is above any count, so the first candidate always sets it.
+        int min = int.MaxValue;
         for (int i = 0; i < countPerPlayers.Length; i++)
         {
             if (countPerPlayers[i] < min)
@@ -76,7 +77,8 @@ public class RainbowBallPool : BallPool
     public override BallItem SpawnBall(Vector3 position, Quaternion rotation, Vector3 dirForward = default(Vector3), Transform parent = null, bool worldPositionStays = true)
     {
         GameObject newBall = null;
-        TrySpawn(position, rotation, parent, worldPositionStays, ref newBall);
+        if (!TrySpawn(position, rotation, parent, worldPositionStays, ref newBall))
+            return null;
         BallItem ballItem = newBall.GetComponent<BallItem>();
 
         PlayerMatch player = GetNextPlayer();

@@ -1,5 +1,5 @@
 // Stand-in for MonoBehaviour.Invoke timers (Unity engine): the named method runs once the simulated
-// time reaches its due time, after Update.
+// time reaches its due time, after Update; CancelInvoke drops the target's pending calls of a method.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,6 +24,9 @@ namespace UnityEngine
         }
 
         public static void Clear() => pending.Clear();
+
+        public static void Cancel(MonoBehaviour target, string method) =>
+            pending.RemoveAll(e => ReferenceEquals(e.target, target) && e.method == method);
 
         public static void Run()
         {

@@ -18,5 +18,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
+
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
     }
 }
