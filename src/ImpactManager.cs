@@ -174,6 +174,9 @@ public class ImpactManager : SingletonMB<ImpactManager>
     }
     public void ProcessCollisionStay(ComponentManager componentManager, Collision collision)
     {
+        // As for an Enter, an entry whose body has since been destroyed is dropped.
+        if (componentManager == null || collision == null || collision.collider == null)
+            return;
         if (PhysicsUtils.LayerInMask(wallLayer, collision.gameObject.layer))
         {
             CollisionWithWall(componentManager, collision);
@@ -213,9 +216,9 @@ public class ImpactManager : SingletonMB<ImpactManager>
     }
 
     /// <summary>
-    /// Order matters here. The kill check, the standing check, the events and the first
-    /// destructible hit run before the bounce. A broken destructible or a standing player stops
-    /// before any position or velocity change.
+    /// Order matters here. The kill check, the standing check and the events run before the
+    /// bounce, and the destructible takes its one hit just before it. A standing player, or a
+    /// destructible broken without a rebound first, stops before any position or velocity change.
     /// </summary>
     private void CollisionWithWall(ComponentManager item, Collision wall)
     {
@@ -265,29 +268,6 @@ public class ImpactManager : SingletonMB<ImpactManager>
         // the events. The bounce itself uses a raycast hit found below.
         Vector3 vec3Collision = wall.GetContact(0).point;
         {
-            // Check Destructible
-            if (wall.gameObject.CompareTag("Destructible"))
-            {
-                Destructible destr = wall.gameObject.GetComponent<Destructible>();
-
-                // Ignore collision from kick
-                ComponentManager impactToGive = item.BallImpactDetection.GetImpactToGive();
-                if (impactToGive is PlayerItem playerItem)
-                {
-                    destr.TakeImpact(item.BallSpeedState.priority, vec3Collision, playerItem);
-                }
-                else
-                {
-                    destr.TakeImpact(item.BallSpeedState.priority, vec3Collision, null);
-                }
-
-
-                // A destructible broken by this hit absorbs the item. No bounce and no second
-                // destructible hit follow.
-                if (destr.hasBeenBrocken)
-                    return;
-            }
-
             // Check Led Panel
             if (wall.gameObject.CompareTag("LEDWalls"))
             {

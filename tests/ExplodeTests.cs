@@ -245,7 +245,7 @@ public class ExplodeTests
     /// <summary>
     /// A spike ball that nobody hit, spiked by its tier, kills the player it touches with no
     /// killer; it retracts once it is Neutral and slower than minVelocityToKill; a spike ball shot
-    /// at the destructible block breaks it on the first contact.
+    /// at the destructible block breaks it on the first contact, without wearing it first.
     /// </summary>
     [Fact]
     public void SpikeBallKillsRetractsWhenSlowAndBreaksTheBlockAtOnce()
@@ -280,7 +280,7 @@ public class ExplodeTests
         Shoot(other, level.Player(1), new Vector2(0f, -1f));
         Assert.True(level.StepUntil(() => block.hasBeenBrocken, 50));
         Assert.False(block.gameObject.activeSelf);
-        Assert.Equal(durability - 1, block.durability);
+        Assert.Equal(durability, block.durability);
     }
 
     /// <summary>

@@ -87,6 +87,22 @@ public class ObjectTests
     }
 
     [Fact]
+    public void FlippersStayAtRestFromTheLevelsStart()
+    {
+        LevelDriver level = LevelDriver.Start("Arena");
+        Flipper[] flippers = UnityEngine.Object.FindObjectsOfType<Flipper>();
+        for (int i = 0; i < 30; i++)
+        {
+            level.Step();
+            foreach (Flipper flipper in flippers)
+            {
+                Assert.Equal(0f, Vector3.Angle(Quaternion.Euler(flipper.originalRot) * Vector3.forward, flipper.transform.forward), 1);
+                Assert.False(flipper.ShouldBounce());
+            }
+        }
+    }
+
+    [Fact]
     public void FlippKillCrushesAPlayerPinnedAgainstAWallOnly()
     {
         LevelDriver level = ArenaRunning();
@@ -113,13 +129,12 @@ public class ObjectTests
         Destructible crate = Object<Destructible>("Crate");
         BallItem ball = Ball(level, new Vector3(-3.5f, 0.5f, 1.5f));
 
-        // A first contact wears it by two points (it takes the hit before and after the bounce),
-        // and the ball bounces back.
+        // A first contact wears it by one point (one hit a contact), and the ball bounces back.
         Roll(ball, Vector3.forward, SpeedState.Regular);
-        for (int i = 0; i < 40 && crate.durability == 4; i++)
+        for (int i = 0; i < 40 && crate.durability == 2; i++)
             level.Step();
         level.Step();
-        Assert.Equal(2, crate.durability);
+        Assert.Equal(1, crate.durability);
         Assert.False(crate.hasBeenBrocken);
         Assert.True(ball.ItemController.GetCurrentVelocity().z < 0f);
 
@@ -160,12 +175,12 @@ public class ObjectTests
         level.Step();
         Assert.True(ball.ItemController.GetCurrentVelocity().z > 0f);
 
-        // The barrel breaks under a Regular ball (2 points, worn by the hit's priority twice),
-        // rebounds it first, and leaves its rubble in the barrel's material.
+        // The barrel breaks under a High ball (2 points, worn by the hit's priority), rebounds it
+        // first, and leaves its rubble in the barrel's material.
         Destructible barrel = Object<Destructible>("Barrel");
         Material material = barrel.GetComponent<MeshRenderer>().material;
         BallItem other = Ball(level, new Vector3(0f, 0.5f, 1.5f));
-        Roll(other, Vector3.forward, SpeedState.Regular);
+        Roll(other, Vector3.forward, SpeedState.High);
         for (int i = 0; i < 40 && !barrel.hasBeenBrocken; i++)
             level.Step();
         Assert.True(barrel.hasBeenBrocken);

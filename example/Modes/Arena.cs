@@ -181,10 +181,10 @@ public class Arena : ModeSetup
 
     private static void Destructibles()
     {
-        // Four points of durability, one a contact's hit: the second contact breaks it and the
+        // Two points of durability, one a contact's hit: the second contact breaks it and the
         // ball goes through.
         Destructible crate = Destructible("Crate", new Vector3(-3.5f, 1f, 5f));
-        crate.durability = 4;
+        crate.durability = 2;
 
         // Only a hit of High priority or more breaks it; weaker ones bounce off.
         Destructible glass = Destructible("Glass", new Vector3(3.5f, 1f, 5f));
