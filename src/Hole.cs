@@ -84,6 +84,7 @@ public class Hole : MonoBehaviour
     public void Tick()
     {
         AnimateFall();
+        DelayDeactivateGoal();
     }
 
     public void Reset()

@@ -186,10 +186,12 @@ public class HolesManager
         {
             Hole newHole = actives[Random.Range(0, actives.Count)];
 
-            // Keeps at most maxActiveHoles goals; the oldest is turned off first.
+            // Keeps at most maxActiveHoles goals; the oldest is turned off first, unless its
+            // lifespan has already closed it.
             if(LastActivatedHoles.Count >= maxActiveHoles)
             {
-                LastActivatedHoles[0].ToogleGoal(false);
+                if (LastActivatedHoles[0].isGoal)
+                    LastActivatedHoles[0].ToogleGoal(false);
                 LastActivatedHoles.RemoveAt(0);
             }
 

@@ -30,11 +30,14 @@ public class GolfTests
     /// scores with a rainbow ball it owns that the player kicked in, then the player scores again.
     /// The tests read the one run, made the first time one asks, with each goal as it was scored.
     /// </summary>
-    private static readonly Lazy<(MatchResult Result, List<Goal> Goals)> Round = new Lazy<(MatchResult, List<Goal>)>(() =>
+    private static readonly Lazy<(MatchResult Result, List<Goal> Goals, List<(float Time, string Line)> Holes)> Round = new Lazy<(MatchResult, List<Goal>, List<(float, string)>)>(() =>
     {
         List<Goal> goals = new List<Goal>();
+        List<(float, string)> holes = new List<(float, string)>();
         MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Golf", Players = 1, Bots = 1, Seed = 33, MaxFrames = 3700 }, line =>
         {
+            if (line.StartsWith("[Sender] Hole_B"))
+                holes.Add((UnityEngine.Time.time, line));
             Match goal = GoalLine.Match(line);
             if (!goal.Success)
                 return;
@@ -48,7 +51,7 @@ public class GolfTests
                 Hitter = ball != null && ball.BallImpactDetection.lastImpact != null ? ball.BallImpactDetection.lastImpact.Id : (byte)255,
             });
         });
-        return (result, goals);
+        return (result, goals, holes);
     });
 
     private static int Index(List<string> lines, string text, int from = 0) => lines.FindIndex(from, l => l.Contains(text));
@@ -67,7 +70,8 @@ public class GolfTests
         Assert.DoesNotContain(lines, l => l.StartsWith("[Sender] Hole_BlockHole(6") || l.StartsWith("[Sender] Hole_BlockHole(7"));
 
         // Goals open (unblocked, highlighted, flagged); at most maxActiveGoals (3) at once, and
-        // the oldest open goal is the one closed; a ball or player falls only into an open goal.
+        // the oldest open goal is the one closed (here by its 10 s lifespan, with a goal opened
+        // every 5 s, so two at once); a ball or player falls only into an open goal.
         Regex block = new Regex(@"^\[Sender\] Hole_BlockHole\((\d+), (true|false)\)$");
         Regex fall = new Regex(@"^\[Sender\] Hole_AnimateFall\((\d+), \w+, (\w+)\)$");
         List<int> open = new List<int>();
@@ -106,7 +110,7 @@ public class GolfTests
                 Assert.Matches(@"^\[Sender\] Hole_AnimateFall\(\d+, false, true\)$", lines.Skip(i).First(l => fall.IsMatch(l)));
             }
         }
-        Assert.Equal(3, most);
+        Assert.Equal(2, most);
         Assert.True(opened >= 5);
         Assert.True(closed >= 2);
         Assert.Equal(3, scored);
@@ -121,6 +125,28 @@ public class GolfTests
         List<string> goals = lines.Take(finished).Where(l => GoalLine.IsMatch(l)).ToList();
         Assert.Equal(new[] { "[Sender] PlayerActionType(0, Goal)", "[Sender] PlayerActionType(1, Goal)", "[Sender] PlayerActionType(0, Goal)" }, goals);
         Assert.Contains("[Sender] DralaLioEvent_AddScore(0, 2)", lines.Skip(finished - 3).Take(4));
+    }
+
+    /// <summary>
+    /// An open goal blinks 1.6 s before its lifespan (10 s) is over, then closes.
+    /// </summary>
+    [Fact]
+    public void AGoalBlinksThenClosesAtTheEndOfItsLifespan()
+    {
+        List<(float Time, string Line)> holes = Round.Value.Holes;
+        int lived = 0;
+        for (int i = 0; i < holes.Count; i++)
+        {
+            Match open = Regex.Match(holes[i].Line, @"Hole_BlockHole\((\d+), false\)");
+            int close = open.Success ? holes.FindIndex(i, h => h.Line == "[Sender] Hole_BlockHole(" + open.Groups[1].Value + ", true)") : -1;
+            if (close < 0)
+                continue;
+            (float Time, string Line) blink = holes.Single(h => h.Line == "[Sender] Hole_BlinkHole(" + open.Groups[1].Value + ", 16)" && h.Time > holes[i].Time && h.Time <= holes[close].Time);
+            Assert.Equal(8.4f, blink.Time - holes[i].Time, 0.05f);
+            Assert.Equal(10f, holes[close].Time - holes[i].Time, 0.05f);
+            lived++;
+        }
+        Assert.True(lived >= 5);
     }
 
     [Fact]

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Golf (GolfSpecialRules): every hole but the trap holes starts blocked; the rules open goal holes
-/// over time (at most LevelData.maxActiveGoals at once, the oldest closed first). A ball that falls
+/// over time (at most LevelData.maxActiveGoals at once, the oldest closed first), and each closes
+/// at the end of its goalLifespan, blinking 1.6 s before. A ball that falls
 /// into an open goal scores a goal for its owner (a rainbow ball) or else for the last player who
 /// hit it; the first to roundMaxScore goals ends the match, and its round points are the goals
 /// (counted). Trap doors open and close over two trap holes, which take balls and players and
