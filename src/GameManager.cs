@@ -284,7 +284,8 @@ public class GameManager : SingletonMB<GameManager>
 
     /// <summary>
     /// Team death order: a team's time is its latest death, or 0 while any member is alive or has
-    /// lives. After an ascending sort, the first entry gets 3, then 2, and so on.
+    /// lives. Sorted with the teams still in (0) first, then the latest death first, the first
+    /// entry gets 3, then 2, and so on.
     /// </summary>
     private void SetDeathOrderPointsTeam()
     {
@@ -312,13 +313,14 @@ public class GameManager : SingletonMB<GameManager>
         }
 
         List<float> refList = new List<float>(teamsFinalScore);
-        refList.Sort();
+        refList.Sort((a, b) => a == 0 || b == 0 ? a.CompareTo(b) : b.CompareTo(a));
         int pointGranted = 3;
         for (int i = 0; i < refList.Count; i++)
         {
-            // IndexOf returns the first match, so two teams with the same time both map to the
-            // same team.
+            // IndexOf returns the first match; a team scored is marked -1, so a team with the
+            // same time is found next.
             int index = teamsFinalScore.IndexOf(refList[i]);
+            teamsFinalScore[index] = -1;
             List<PlayerItem> players = levelManager.GetPlayersFromTeam(teamsData[index]);
             for (int j = 0; j < players.Count; j++)
             {

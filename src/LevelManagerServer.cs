@@ -1056,9 +1056,8 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
         foreach (Team team in allTeamScores.Keys)
         {
-            // The -1 sentinel marks the first team. A strictly higher score then wins and stops
-            // the loop, so with three or more teams later teams are not compared. Ties keep the
-            // earlier team.
+            // The -1 sentinel marks the first team. A strictly higher score then wins, and every
+            // team is compared. Ties keep the earlier team.
             if (bestScore == -1)
             {
                 bestTeam = team;
@@ -1070,7 +1069,6 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             {
                 bestTeam = team;
                 bestScore = allTeamScores[team];
-                break;
             }
         }
         return bestTeam;
@@ -1097,6 +1095,8 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
         PlayerMatch currentHigher = PlayersMatch[0];
         float currentHigherScore = currentHigher.PlayerStats.finalScore;
         bool higherScoreIsUnique = false;
+        // Set when another player (of another team, or in free for all) shares the top score.
+        bool higherScoreIsShared = false;
 
         for (int i = 0; i < PlayersMatch.Count; i++)
         {
@@ -1104,6 +1104,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             {
                 currentHigherScore = PlayersMatch[i].PlayerStats.finalScore;
                 currentHigher = PlayersMatch[i];
+                higherScoreIsShared = false;
                 if (i == PlayersMatch.Count - 1 || (i == PlayersMatch.Count - 2 && PlayersMatch[i + 1].Team == currentHigher.Team && GameModeData.CompareMultiplayerType(MultiplayerType.teamWork)))
                 {
                     higherScoreIsUnique = true;
@@ -1116,8 +1117,12 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
                     higherScoreIsUnique = true;
                 }
             }
+            else if (PlayersMatch[i] != currentHigher && (PlayersMatch[i].SetupData.teamSetupData != currentHigher.SetupData.teamSetupData || GameModeData.CompareMultiplayerType(MultiplayerType.freeForAll)))
+            {
+                higherScoreIsShared = true;
+            }
         }
-        if (higherScoreIsUnique || GameModeData.CompareScoringSytem(ScoringSystem.counted))
+        if ((higherScoreIsUnique && !higherScoreIsShared) || GameModeData.CompareScoringSytem(ScoringSystem.counted))
         {
             return currentHigher;
         }
