@@ -16,10 +16,11 @@ public class BallDetector : MonoBehaviour
 
     private void Update()
     {
-        // Deactivated objects never send OnTriggerExit, so they are pruned here.
-        for (int i = 0; i < ballsInRadius.Count; i++)
+        // Deactivated or destroyed objects never send OnTriggerExit, so they are pruned here,
+        // from the end so a removal skips no entry.
+        for (int i = ballsInRadius.Count - 1; i >= 0; i--)
         {
-            if (!ballsInRadius[i].isActiveAndEnabled)
+            if (ballsInRadius[i] == null || !ballsInRadius[i].isActiveAndEnabled)
                 ballsInRadius.RemoveAt(i);
         }
     }

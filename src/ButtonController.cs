@@ -85,8 +85,9 @@ public class ButtonController : MonoBehaviour
         if(onPressed != null)
         {
             onPressed.Invoke();
-            // The release countdown is armed only when onPressed is assigned.
-            delayCounter = delayBetween;
+            // The release countdown is armed only when onPressed is assigned; a delay of zero
+            // releases on the next tick.
+            delayCounter = Mathf.Max(delayBetween, TimeData.TickRate);
         }
     }
 

@@ -31,8 +31,8 @@ public class FireEffect : Effect
     {
         base.StopEffect();
 
-        // Returns the player to IDLE unless a stun is still running.
-        if (!_playerItem.playerEffectManager.IsStunned())
+        // Returns the player to IDLE unless a stun is still running or the player is frozen.
+        if (!_playerItem.playerEffectManager.IsStunned() && !_playerItem.IsState(PlayerState.FREEZE))
             _playerState.ChangeState(PlayerState.IDLE);
     }
 

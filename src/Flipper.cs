@@ -22,6 +22,8 @@ public class Flipper : MonoBehaviour
     public void Start()
     {
         originalRot = gameObject.transform.rotation.eulerAngles;
+        // The flipper starts at rest, its return swing already over.
+        t = timeToReset;
         SetId(Id);
     }
 

@@ -61,8 +61,8 @@ public class FloorManagerServer : SingletonMB<FloorManagerServer>, MMEventListen
         startTime += TimeData.TickRate;
 
         // Tiles remove themselves from this list in FloorTileServer.Fall, which ends their
-        // ticking.
-        for (int i = 0; i < fallingFloorTiles.Count; i++)
+        // ticking; the list is walked from its end so a removal skips no tile.
+        for (int i = fallingFloorTiles.Count - 1; i >= 0; i--)
             fallingFloorTiles[i].Tick();
     }
     #endregion

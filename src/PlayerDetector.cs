@@ -11,10 +11,11 @@ public class PlayerDetector : MonoBehaviour
 
     protected virtual void Update()
     {
-        // Inactive players are pruned here, independently of OnTriggerExit.
-        for (int i = 0; i < playersInRadius.Count; i++)
+        // Inactive or destroyed players are pruned here, independently of OnTriggerExit, from the
+        // end so a removal skips no entry.
+        for (int i = playersInRadius.Count - 1; i >= 0; i--)
         {
-            if (!playersInRadius[i].isActiveAndEnabled)
+            if (playersInRadius[i] == null || !playersInRadius[i].isActiveAndEnabled)
                 playersInRadius.RemoveAt(i);
         }
     }

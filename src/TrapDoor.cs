@@ -34,6 +34,10 @@ public class TrapDoor : MonoBehaviour
 
     private void Tick()
     {
+        // A disabled door has no listener: a state change waits until it is enabled again.
+        if (!isActiveAndEnabled)
+            return;
+
         // A state change waits while the hole is animating a fall, so the collider is not switched
         // mid-animation.
         if (shouldBeClosed != closed)

@@ -99,6 +99,26 @@ public class PoolModesTests
     }
 
     /// <summary>
+    /// A tube's ball detector drops the bodies that leave play inside it, two in the same frame
+    /// included.
+    /// </summary>
+    [Fact]
+    public void TubeDetectorDropsTheBodiesThatDieInsideIt()
+    {
+        LevelDriver level = LevelDriver.Running("BilliardBattle");
+        BallDetector detector = UnityEngine.Object.FindObjectsOfType<BallDetector>().First();
+        level.Player(0).transform.position = detector.transform.position + new UnityEngine.Vector3(0.5f, 0f, 0.5f);
+        level.Player(1).transform.position = detector.transform.position + new UnityEngine.Vector3(0.5f, 0f, -0.5f);
+        level.Steps(2);
+        Assert.Equal(2, detector.ballsInRadius.Count);
+
+        foreach (byte id in new byte[] { 0, 1 })
+            level.Server.ProcessPlayerKilled(level.Player(id), killReason.fallHole, null, true, null);
+        level.Step();
+        Assert.Empty(detector.ballsInRadius);
+    }
+
+    /// <summary>
     /// In a tie breaker only the tied players play, and only they are given balls.
     /// </summary>
     [Fact]
