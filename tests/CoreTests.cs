@@ -96,6 +96,32 @@ public class CoreTests
     }
 
     [Fact]
+    public void AKickAtTheKickersLastTierGoesUpOnlyWithinTheTiersInUse()
+    {
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        BallSpeedState kicker = driver.Player(0).BallSpeedState;
+        GamePhysicData physics = GameType.Instance.gamePhysicData;
+
+        // He was Devestating: without the Unstoppable tier a Devestating ball he kicks stays so.
+        kicker.ChangeState(SpeedState.Devestating);
+        kicker.ChangeState(SpeedState.High);
+        Assert.Equal(SpeedState.Devestating, kicker.GetThisKickSpeedStateFromPriority(3, 0));
+
+        // With it, an Unstoppable one kicked by a player who was Unstoppable stays Unstoppable.
+        physics.useUnstoppableSpeedState = true;
+        try
+        {
+            kicker.ChangeState(SpeedState.Unstoppable);
+            kicker.ChangeState(SpeedState.High);
+            Assert.Equal(SpeedState.Unstoppable, kicker.GetThisKickSpeedStateFromPriority(4, 0));
+        }
+        finally
+        {
+            physics.useUnstoppableSpeedState = false;
+        }
+    }
+
+    [Fact]
     public void BallBouncesOffAWallAndFallsIntoAHole()
     {
         LevelDriver driver = LevelDriver.Running("Ffa");

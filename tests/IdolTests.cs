@@ -191,6 +191,8 @@ public class IdolTests
         IdolServer idol = Idol();
         IdolSpecialRules rules = Rules(level);
         PickUp(level);
+        // Once in his hands the idol turns with him as he walks off.
+        Assert.True(level.StepUntil(() => idol.transform.parent != null, 100));
         Vector3 spot = new Vector3(-3f, 0.5f, 0f);
         Assert.True(level.StepUntil(() => Flat(carrier.transform.position - spot) < 0.1f, 200,
             (tick, id) => id == 0 ? Toward(carrier, spot) : default));
@@ -202,6 +204,7 @@ public class IdolTests
         float droppedAt = Time.time;
         Vector3 dropped = idol.transform.position;
         Assert.True(Flat(dropped - spot) < 0.1f);
+        Assert.True(Vector3.Angle(idol.transform.forward, Vector3.forward) > 45f);
 
         // It waits timeToPickUp, then drifts straight home idolSpeed a frame, and is free there.
         List<(float Time, Vector3 Position)> path = new List<(float, Vector3)>();

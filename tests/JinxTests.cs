@@ -153,6 +153,18 @@ public class JinxTests
     }
 
     [Fact]
+    public void GhostWhosePathEndsOffItsRootStillReachesItsTarget()
+    {
+        // Three idle players; the path comes down a metre to the side of where it rose.
+        using LevelDriver live = LevelDriver.Running("Jinx", 3, 0, 0);
+        JinxGhostServer ghost = UnityEngine.Object.FindObjectOfType<JinxGhostServer>();
+        ghost.spawnAnimationPath.points[ghost.spawnAnimationPath.points.Count - 1] = new Vector3(1f, 0f, 0f);
+        HotPotatoSpecialRules rules = Rules(live);
+        Assert.True(live.StepUntil(() => rules.currentHolder != null, 400));
+        Assert.Same(ghost.target, rules.currentHolder);
+    }
+
+    [Fact]
     public void CursedBotChasesAnotherPlayerAndTheOthersTargetTheCursedOne()
     {
         using LevelDriver live = Potato(0);

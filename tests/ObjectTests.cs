@@ -425,6 +425,17 @@ public class ObjectTests
         {
             GameType.Instance.gameModeData.aimAssistOnlyOnTeamHole = false;
         }
+
+        // A hole straight ahead, open on both sides of the aim, bends nothing; with no hole in
+        // the fan the shot goes where it was aimed.
+        aim.transform.position = new Vector3(5f, 0.5f, -1f);
+        Vector2 ahead = new Vector2(10.8f - 5f, -6.8f + 1f).normalized;
+        Assert.True(Vector2.Angle(aim.SpherePredictDirectShot(ahead, Team.NotDefined), ahead) < 0.5f);
+        Assert.True(aim.directHitHole);
+        aim.transform.position = new Vector3(4f, 0.5f, -3.6f);
+        Vector2 west = new Vector2(-1f, 0f);
+        Assert.True(Vector2.Angle(aim.SpherePredictDirectShot(west, Team.NotDefined), west) < 0.01f);
+        Assert.False(aim.directHitHole);
     }
 
     [Fact]

@@ -20,9 +20,8 @@ namespace DralaLio.ActionEvent
 		        // Uses the last direction of the previous action, i.e. where the ball was heading
 		        // before the kick.
 		        Vector3 dir3D = action.previousImpact.impacts[action.previousImpact.impacts.Count - 1].dir;
-		        // The stored direction's y is treated as the ground z axis, with height flattened
-		        // to zero.
-		        var dir = new Vector3(dir3D.x, 0, dir3D.y).normalized;
+		        // The stored direction is in world space (y up); its height is flattened to zero.
+		        var dir = new Vector3(dir3D.x, 0, dir3D.z).normalized;
 		        
 		        // Return value is ignored; hood.collider stays null when nothing is hit.
 		        Physics.SphereCast(action.impacts[0].pos,.5f,dir, out hood, maxDistanceFromHole, holeLayerMask);

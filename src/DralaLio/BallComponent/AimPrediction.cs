@@ -33,25 +33,24 @@ namespace DralaLio.BallComponent
 
         /// <summary>
         /// Casts numberOfCast+1 spheres across a fan of angleOfCast centred on dir. The result is
-        /// the middle of the first and last rays that hit a usable hole, or the fan's starting edge
-        /// if none do.
+        /// the middle of the first and last rays that hit a usable hole, or dir itself if none do.
         /// </summary>
         public Vector2 SpherePredictDirectShot(Vector2 dir, Team team = Team.Spectator)
         {
             Vector3 from = transform.position;
 
             Vector2 dirCast = MathUtils.Rotate(dir, -(angleOfCast / 2f));
-            Vector3 goodHoleDirCast = new Vector3(dir.x, 0, dir.y);
+            Vector3 goodHoleDirCast = new Vector3(dirCast.x, 0, dirCast.y);
             
             RaycastHit hit;
 
-            Vector2 finalDir = dirCast;
+            Vector2 finalDir = dir;
             
             List<Vector2> possibleHits = new List<Vector2>();
             bool goodHole = false;
             for (int i = 0; i < numberOfCast + 1; i++)
             {
-                // The first cast uses dir itself rather than the fan's starting edge.
+                // The first cast is along the fan's starting edge.
                 hit = SphereCastInDirectionToNearestObstacle(from, goodHoleDirCast, maxDistance);
 
                 if (hit.collider != null)

@@ -115,9 +115,8 @@ namespace DralaLio.BallComponent
                     _timer = GetLerpDurationFromState() / GetComponentManager().ItemController.mass;
                     // Rate chosen so that after _timer seconds currentSpeed lands on the tier's
                     // lower bound; for example speed 20 falling to 12 over 2 s with mass 1 gives 4
-                    // per second. The extra division by mass makes the drop smaller than that for
-                    // mass above 1.
-                    decelerationSpeed = ((currentSpeed - GetDecreasingSpeedFromState()) / _timer) / GetComponentManager().ItemController.mass;
+                    // per second.
+                    decelerationSpeed = (currentSpeed - GetDecreasingSpeedFromState()) / _timer;
                     break;
                 case LerpSpeed.Delay:
                     delayedState = GetDecreasingState();
@@ -359,12 +358,12 @@ namespace DralaLio.BallComponent
 
         /// <summary>
         /// Resolves the tier this item gets when it is hit by something of otherPriority. A hit at
-        /// the same level as lastPriority goes one tier higher; a higher lastPriority wins over
-        /// otherPriority.
+        /// the same level as lastPriority goes one tier higher, up to the top tier in use; a higher
+        /// lastPriority wins over otherPriority.
         /// </summary>
         public SpeedState GetThisKickSpeedStateFromPriority(int otherPriority, int otherOverchargeCounter)
         {
-            if (otherPriority == lastPriority)
+            if (otherPriority == lastPriority && otherPriority < (gamePhysicData.useUnstoppableSpeedState ? 4 : 3))
             {
                 otherPriority++;
                 return GetSpeedStateAccordingToPriority(otherPriority);
@@ -404,7 +403,7 @@ namespace DralaLio.BallComponent
         }
 
         /// <summary>
-        /// determine the winner of the impact between two ball, negative = firstBall win, positive = secondBall win, 0 no winner
+        /// determine the winner of the impact between two ball, positive = firstBall win, negative = secondBall win, 0 no winner
         /// </summary>
         /// <param name="firstBall"></param>
         /// <param name="secondBall"></param>

@@ -193,7 +193,7 @@ namespace DralaLio.BallComponent
         public virtual void GetKicked(PlayerItem kicker, Vector2 kickDir)
         {
             GetComponentManager().BallImpactDetection.SetLastImpact(kicker);
-            GetComponentManager().BallImpactDetection.impactHistory.Initialise(Time.time, transform.position, kickDir, kicker, true);
+            GetComponentManager().BallImpactDetection.impactHistory.Initialise(Time.time, transform.position, new Vector3(kickDir.x, 0, kickDir.y), kicker, true);
             // The vertical velocity is kept, and kickDir gives the horizontal direction, mapping x
             // and y to x and z. Its magnitude is then normalised by SetTheoreticalVelocity.
             SetTheoreticalVelocity(new Vector3(kickDir.x, _theoreticalVelocity.y, kickDir.y));

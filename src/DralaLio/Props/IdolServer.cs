@@ -209,7 +209,7 @@ namespace DralaLio.Props
             var dir = (originalPos - this.transform.position).normalized;
             while(Vector3.Distance(this.transform.position, originalPos) > .5f)
             {
-                this.transform.Translate(dir * moveSpeed);
+                this.transform.position += dir * moveSpeed;
                 yield return null;
             }
             

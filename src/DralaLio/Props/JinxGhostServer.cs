@@ -106,13 +106,13 @@ namespace DralaLio.Props
 
             var speed = animationSpeed;
 
-            // Closeness is measured from the model, but the movement is applied to the root
-            // transform.
+            // Closeness and the steering are measured from the model; the movement is applied to
+            // the root transform, which carries the model.
             while (Vector3.Distance(model.transform.position, target.transform.position) > 0.5f)
             {
                 speed += this.acceleration * Time.deltaTime;
 
-                desiredDir = (target.transform.position - this.transform.position).normalized;
+                desiredDir = (target.transform.position - model.transform.position).normalized;
                 dir = Vector3.RotateTowards(dir, desiredDir, maxRotSpeed, maxMagnitudedelta);
 
                 if (Vector3.Distance(model.transform.position, target.transform.position) < animationSpeed * Time.deltaTime)
