@@ -252,7 +252,7 @@ namespace DralaLio.BallComponent
                 }
             }
 
-            if (modifiers == null)
+            if (currentModifiers.Count == 0)
             {
                 if ( !currentModifiers.Contains(BallModifierType.None))
                 {

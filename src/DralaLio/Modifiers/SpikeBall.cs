@@ -89,7 +89,7 @@ namespace DralaLio.Modifiers
                 return;
             }
             
-            if (!canKill.Value && speedState != SpeedState.Slow)
+            if (modifierEnabled && !canKill.Value && speedState != SpeedState.Slow)
             {
                 checkToDisable = false;
                 canKill.Value = true;
