@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DralaLio.PlayerComponents;
 using Xunit;
 
 /// <summary>
@@ -48,5 +49,23 @@ public class MatchTests
             Assert.True(result.Activity[id].Rolls > 0);
             Assert.True(result.Activity[id].Kicks > 0);
         }
+    }
+
+    /// <summary>
+    /// A free-for-all bot at its kick spot whose target dies (two scripted players and the bot)
+    /// takes the other player, and its kick spot goes behind him (FfaAI.SetNewTargetFFA).
+    /// </summary>
+    [Fact]
+    public void FfaBotWhoseTargetDiesAtItsKickSpotTakesTheOtherAndAKickSpotBehindHim()
+    {
+        LevelDriver level = LevelDriver.Running("Ffa", 2, 1);
+        PlayerItem first = level.Player(0), second = level.Player(1), bot = level.Player(2);
+        FfaAI brain = bot.GetComponent<FfaAI>();
+        brain.targetPlayer = first;
+        brain.targetPos = bot.transform.position;
+        level.Server.ProcessPlayerKilled(first, killReason.Knockback, second);
+        Assert.Equal(TargetType.Player, brain.SetNewTargetFFA());
+        Assert.Same(second, brain.targetPlayer);
+        Assert.InRange(LevelDriver.Flat(brain.targetPos - second.transform.position), 1.7f, 1.8f);
     }
 }

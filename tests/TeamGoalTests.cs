@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DralaLio.BallComponent;
+using DralaLio.PlayerComponents;
 using UnityEngine;
 using Xunit;
 
@@ -282,5 +283,21 @@ public class TeamGoalTests
         Assert.Equal("[Sender] UpdateScore({1:3, 2:2}, RoundScore)", match.Result.Lines.Last(l => l.StartsWith("[Sender] UpdateScore(")));
         Assert.True(match.Result.GameOver);
         Assert.Equal(2, match.Result.Scores.Values.Distinct().Count(score => score > 3));
+    }
+
+    /// <summary>
+    /// A Football bot whose defence comes up (its cooldown out, its chance taken) before it has
+    /// targeted any ball does not defend a ball it has none of: it plays on and goes for the ball.
+    /// </summary>
+    [Fact]
+    public void FootballBotDefenceBeforeAnyBallIsTargetedWaitsForOne()
+    {
+        LevelDriver level = LevelDriver.Running("Football", 1, 1);
+        FootballAI brain = level.Player(1).GetComponent<FootballAI>();
+        Assert.Null(brain.targetBall);
+        brain.defenseProbability = 1f;
+        SceneKit.Set(brain, "defenseCooldownMeter", 0f);
+        level.StepFor(3f);
+        Assert.NotNull(brain.targetBall);
     }
 }

@@ -259,9 +259,8 @@ namespace DralaLio.PlayerComponents
                 }
 
 
-                // The best player is reselected only when a target player already exists; with no
-                // target the next lines read targetPlayer.transform and fail.
-                if (targetPlayer != null)
+                // A target is picked when none is set yet, so the direction calculation below has one.
+                if (targetPlayer == null)
                 {
                     targetPlayer =  SelectBestPlayer(aiController.GetPlayersOnStage());
                 }
@@ -642,7 +641,8 @@ namespace DralaLio.PlayerComponents
             }
 
             //if the current target player is still the best choice and distance is <= 4 then dont change the target player
-            if ((possibleTargetPlayers.Contains(targetPlayer) ? targetPlayer : SelectBestPlayer(possibleTargetPlayers)) == targetPlayer && Vector3.Distance(transform.position, targetPos) <= 4)
+            //the current target is read first, as SelectBestPlayer sets targetPlayer
+            if (targetPlayer == (possibleTargetPlayers.Contains(targetPlayer) ? targetPlayer : SelectBestPlayer(possibleTargetPlayers)) && Vector3.Distance(transform.position, targetPos) <= 4)
             {
 
                 return TargetType.Player;
@@ -830,12 +830,12 @@ namespace DralaLio.PlayerComponents
 
         private bool IsLineIntersectingBox(Vector3 lineStart, Vector3 lineEnd, Vector3 boxCenter, float radius)
         {
-            // The box test reads the y components of the points as the second axis.
+            // The box lies on the ground plane: x and z are its two axes.
             float minX = boxCenter.x - radius;
             float maxX = boxCenter.x + radius;
-            float maxZ = boxCenter.y + radius;
+            float maxZ = boxCenter.z + radius;
 
-            float minZ = boxCenter.y - radius;
+            float minZ = boxCenter.z - radius;
 
             // Slab test: t1..t2 and t3..t4 are the parameter ranges where the infinite line lies
             // inside each slab. The line hits the box when the two ranges overlap. The range is
@@ -849,8 +849,8 @@ namespace DralaLio.PlayerComponents
                 t2 = temp;
             }
 
-            float t3 = (minZ - lineStart.y) / (lineEnd.y - lineStart.y);
-            float t4 = (maxZ - lineStart.y) / (lineEnd.y - lineStart.y);
+            float t3 = (minZ - lineStart.z) / (lineEnd.z - lineStart.z);
+            float t4 = (maxZ - lineStart.z) / (lineEnd.z - lineStart.z);
             if (t3 > t4)
             {
                 float temp = t3;
@@ -880,11 +880,13 @@ namespace DralaLio.PlayerComponents
             switch (currentKickState)
             {
                 case KickState.PreparingToKick:
-                    // This direction is computed but never used. Indexing [0] still requires at
-                    // least one active hole.
-                    Vector3 direction = aiController.GetActiveHoles()[0].transform.position - player.transform.position;
+                    // This direction is computed but never used, and only when there is an active hole.
+                    if (aiController.GetActiveHoles().Count > 0)
+                    {
+                        Vector3 direction = aiController.GetActiveHoles()[0].transform.position - player.transform.position;
 
-                    Vector2 normalizedDirection = new Vector2(direction.x, direction.z).normalized;
+                        Vector2 normalizedDirection = new Vector2(direction.x, direction.z).normalized;
+                    }
 
 
 
@@ -955,7 +957,8 @@ namespace DralaLio.PlayerComponents
         /// <summary>
         /// Chooses the active hole whose bearing from the AI is closest in angle to its kick
         /// direction (toward the held ball when there is one), stores it in targetHole, and returns
-        /// the vector to it. With no active holes idx stays -1 and the indexing throws.
+        /// the vector to it. With no active holes idx stays -1, targetHole is kept and the kick
+        /// direction is returned.
         /// </summary>
         public Vector3 GetOptimalDirToGoal() //simple but suboptimal gets which hole the ai has to aim at so that the current target player goes into the hole
         {
@@ -979,6 +982,11 @@ namespace DralaLio.PlayerComponents
                     smallestAngle = angle;
                     idx = i;
                 }
+            }
+
+            if (idx == -1)
+            {
+                return playerDirection;
             }
 
             targetHole = goalList[idx].transform.position;
@@ -1051,10 +1059,13 @@ namespace DralaLio.PlayerComponents
                 {
                     if (players[i].ItemController.Grounded)
                     {
-                        // The first grounded player is taken without updating shortestDis, so the
-                        // next grounded player replaces it as long as it is under 1000 units away.
+                        // The first grounded player is taken with its distance, and a later one
+                        // replaces it only when nearer.
                         if (closestPlayer == null)
+                        {
                             closestPlayer = players[i];
+                            shortestDis = Vector3.Distance(players[i].transform.position, player.transform.position);
+                        }
                         else if (closestPlayer != null &&
                                  Vector3.Distance(players[i].transform.position, player.transform.position) <
                                  shortestDis)

@@ -337,8 +337,9 @@ namespace DralaLio.PlayerComponents
                     Debug.Log("Current kick state is none");
                     // Each time the cooldown runs out, defense starts with probability
                     // defenseProbability. On a miss, the cooldown starts again from
-                    // defenseCooldownMax. The check only happens while no kick is under way.
-                    if(defenseCooldownMeter <= 0f)
+                    // defenseCooldownMax. The check only happens while no kick is under way, and
+                    // once a ball has been targeted, since the guard spot lies on its line.
+                    if(defenseCooldownMeter <= 0f && targetBall != null)
                     {
                         Debug.Log("Defense Cooldown Meter is less than 0");
                         var v2 = Random.value;
@@ -611,8 +612,11 @@ namespace DralaLio.PlayerComponents
             switch (currentKickState)
             {
                 case KickState.PreparingToKick:
+                    // This direction is not used; it is computed only when one of our holes is active.
+                    if (aiController.GetYourActiveHoles().Count > 0) {
                         var dirNoNormalized = aiController.GetYourActiveHoles()[0].transform.position - player.transform.position;
-                    var sqrDirNormalized = new Vector2(dirNoNormalized.x, dirNoNormalized.z).normalized;
+                        var sqrDirNormalized = new Vector2(dirNoNormalized.x, dirNoNormalized.z).normalized;
+                    }
                     // The kick is pressed here and held through Aim. The aim offset is drawn once
                     // per kick, so the aim stays steady while the kick is held.
                     aiController.PressKick();
@@ -636,6 +640,7 @@ namespace DralaLio.PlayerComponents
                         wanderDuration = Random.Range(minBoundForRelease , maxBoundForRelease);
                         currentKickState = KickState.None;
                         timeSinceLastKickForRoll = 1f;
+                        break;
                     }
                     timeSinceKickForKick += TimeData.TickRate;
                     timeLeftToAim-=TimeData.TickRate;
@@ -743,9 +748,9 @@ namespace DralaLio.PlayerComponents
                 targetBall = tmpBall;
                 Hole hole = aiController.GetYourActiveHoles()[0]; 
                 Vector3 direction = (hole.transform.position - tmpBall.transform.position).normalized;
-                // Lies flat in the XZ plane as (-dz, dy, -dx). For direction (1,0,0) this gives
-                // (0,0,-1).
-                Vector3 perpendicular = new Vector3(-direction.z, direction.y, -direction.x);
+                // Lies flat in the XZ plane as (dz, dy, -dx), at right angles to direction. For
+                // direction (1,0,0) this gives (0,0,-1).
+                Vector3 perpendicular = new Vector3(direction.z, direction.y, -direction.x);
                 float dist = 2.3f;
                 float distPerpen = 1.4f;
                 float secondaryMultiplicator = 2f;
@@ -762,11 +767,12 @@ namespace DralaLio.PlayerComponents
                     // With both multipliers at 2, the example gives ball - ((0,0,-2.8) +
                     // (4.6,0,0)) = (-4.6,0,2.8).
                     targetPos = tmpBall.transform.position - (perpendicular*distPerpen * secondaryMultiplicator + direction * dist * secondaryMultiplicator);
-                    // If that spot lies outside the stage bounds, the offset is mirrored in z and
-                    // scaled by 1.5 instead. In the example this gives (-3.45,0,-2.1).
+                    // If that spot lies outside the stage bounds, the offset goes to the other side
+                    // (the perpendicular flipped in x and z) and is scaled by 1.5 instead. In the
+                    // example this gives (-3.45,0,-2.1).
                     if(!SingletonMB<LevelManagerServer>.Instance.stageBound.IsInside(targetPos))
                     {
-                        targetPos = tmpBall.transform.position - (new Vector3(perpendicular.x, perpendicular.y, -perpendicular.z) *distPerpen * 1.5f + direction * dist * 1.5f);
+                        targetPos = tmpBall.transform.position - (new Vector3(-perpendicular.x, perpendicular.y, -perpendicular.z) *distPerpen * 1.5f + direction * dist * 1.5f);
                     }
                     
                 }
@@ -816,8 +822,7 @@ namespace DralaLio.PlayerComponents
         }
 
         /// <summary>
-        /// Returns another grounded player, preferring closer ones. Returns null when there is
-        /// none.
+        /// Returns the closest other grounded player. Returns null when there is none.
         /// </summary>
         public PlayerItem GetClosestPlayer()
         {
@@ -830,6 +835,7 @@ namespace DralaLio.PlayerComponents
                     if(playerItem == null)
                     {
                         playerItem = players[i];
+                        dist = Vector3.Distance(players[i].transform.position, player.transform.position);
                     }
                     else if(playerItem != null && Vector3.Distance(players[i].transform.position, player.transform.position) < dist)
                     {

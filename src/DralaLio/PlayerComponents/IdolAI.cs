@@ -652,8 +652,7 @@ namespace DralaLio.PlayerComponents
 
                 // On arriving at targetPos, the bot alternates between two escape points: first an
                 // adaptive one at half distance plus a noise offset, then a full-distance one. The
-                // noise vector is generated once per pair, so both halves of a cycle share the
-                // same offset.
+                // noise vector is generated once per pair, for its adaptive half.
                 if (Vector3.Distance(player.transform.position, targetPos) < 0.8f && currentKickState == KickState.None && !secondary)
                 {
                     if (generated)
@@ -666,8 +665,8 @@ namespace DralaLio.PlayerComponents
                 }
                 if (Vector3.Distance(player.transform.position, targetPos) < 0.8f && currentKickState == KickState.None && secondary)
                 {
-                    targetPos = EscapePosition();
                     secondary = false;
+                    targetPos = EscapePosition();
                     generated = true;
                 }
             }
@@ -1159,10 +1158,13 @@ namespace DralaLio.PlayerComponents
                     break;
 
                 case KickState.PreparingToKick:
-                    // Throws if there are no active holes. The computed direction is not used as
-                    // input.
-                    Vector3 dir = aiController.GetActiveHoles()[0].transform.position - player.transform.position;
-                    Vector2 joystickDir = new Vector2(dir.x, dir.z).normalized;
+                    // The computed direction is not used as input, and is only computed when there
+                    // is an active hole.
+                    if (aiController.GetActiveHoles().Count > 0)
+                    {
+                        Vector3 dir = aiController.GetActiveHoles()[0].transform.position - player.transform.position;
+                        Vector2 joystickDir = new Vector2(dir.x, dir.z).normalized;
+                    }
                     aiController.PressKick();
                     previousKickState = currentKickState;
                     currentKickState = KickState.Aim;
