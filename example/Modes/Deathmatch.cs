@@ -70,7 +70,8 @@ loop 400
         List<Hole> holes = SceneKit.CornerHoles(SizeX, SizeZ, 1.2f, false);
         SceneKit.Floor(SizeX, SizeZ, holes.ToArray());
         SceneKit.Walls(SizeX, SizeZ);
-        ExplodeKit.Block(new Vector3(0f, 1f, 0f), new Vector3(1.5f, 2f, 1.5f), 4);
+        // Two contacts break the block (one hit a contact); a spike ball breaks it at once.
+        ExplodeKit.Block(new Vector3(0f, 1f, 0f), new Vector3(1.5f, 2f, 1.5f), 2);
 
         SceneKit.PlayerSpawns(5f, 3f);
 
