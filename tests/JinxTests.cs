@@ -192,6 +192,37 @@ public class JinxTests
         Assert.Empty(live.Errors);
     }
 
+    [Fact]
+    public void CursedBotWithNobodyElseGroundedRoamsAndDropsThePinkBall()
+    {
+        using LevelDriver live = Potato(0);
+        HotPotatoSpecialRules rules = Rules(live);
+        PlayerItem cursed = live.Server.PlayersItem.First(p => p.isBot && p != rules.currentHolder);
+        rules.currentHolder.GetPlayerModifierManager().InvokeOnKickPlayer(cursed);
+        live.Steps(6);
+        // Everyone else in the air, as after a kick.
+        foreach (PlayerItem p in live.Server.PlayersItem.Where(p => p != cursed))
+            p.transform.position += Vector3.up * 4f;
+        live.Step();
+        Assert.DoesNotContain(live.Server.PlayersItem, p => p != cursed && p.ItemController.Grounded);
+
+        // Nobody to chase: it heads for a point on the stage.
+        JinxAI brain = cursed.GetComponent<JinxAI>();
+        SceneKit.Set(brain, "randomStartDelay", 0f);
+        SceneKit.Set(brain, "strategy", Strategy.Attack);
+        brain.targetPlayer = null;
+        brain.Tick(false);
+        Assert.Null(brain.targetPlayer);
+        Assert.InRange(brain.targetPos.x, -9f, 9f);
+
+        // Nobody to shoot a pink ball at: it goes back to attack.
+        SceneKit.Set(brain, "strategy", Strategy.PinkBall);
+        SceneKit.Set(brain, "targetPinkBall", live.Server.Balls.Values.First());
+        brain.Tick(false);
+        Assert.Equal(Strategy.Attack, Field<Strategy>(brain, "strategy"));
+        Assert.Empty(live.Errors);
+    }
+
     private static T Field<T>(object target, string name)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)

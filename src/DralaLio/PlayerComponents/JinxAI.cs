@@ -401,7 +401,8 @@ namespace DralaLio.PlayerComponents
             
             #region Hazard Behaviour
             // PinkBall mode owns the whole tick and returns at the end. It falls back to Attack as
-            // soon as the ball reference is gone or pinkDuration runs out.
+            // soon as the ball reference is gone, no player is there to target, or pinkDuration
+            // runs out.
             if (strategy == Strategy.PinkBall)
             {
                 if (this.targetPinkBall == null)
@@ -413,6 +414,12 @@ namespace DralaLio.PlayerComponents
                 if (targetPlayer == null)
                 {
                     targetPlayer = this.SelectBestPlayer(this.aiController.GetPlayersOnStage());
+                }
+                // None is picked while no other player is grounded.
+                if (targetPlayer == null)
+                {
+                    strategy = Strategy.Attack;
+                    return;
                 }
                 // Calculate direction from the ball towards the target player
                 Vector3 awayFromCursedPlayer = (targetPlayer.transform.position - targetPinkBall.transform.position).normalized;
@@ -732,6 +739,12 @@ namespace DralaLio.PlayerComponents
                     // Find the best player to jinx
                     var players = this.aiController.GetPlayersOnStage();
                     this.targetPlayer = this.SelectBestPlayer(players);
+                    // With no other player grounded, it roams as when nobody is cursed.
+                    if (this.targetPlayer == null)
+                    {
+                        this.SetRandomPosAsNewTarget();
+                        return TargetType.None;
+                    }
                     this.targetPos = this.targetPlayer.transform.position;
                     return TargetType.Player;
                 }
@@ -1134,7 +1147,8 @@ namespace DralaLio.PlayerComponents
         /// <summary>
         /// Player kick sequence: press, then aim at targetPlayer for aimTimeAfterKick, then
         /// release, followed by a short post-kick wander. If no ball is held during aim, the bot
-        /// releases at once and wanders. Each step runs on a separate tick.
+        /// releases at once and wanders; with no target player it goes on to the release. Each
+        /// step runs on a separate tick.
         /// </summary>
         private void HandleKickState()
         {
@@ -1171,7 +1185,7 @@ namespace DralaLio.PlayerComponents
                     }
                     timeSinceKickForKick += TimeData.TickRate;
                     timeLeftToAim -= TimeData.TickRate; // Decrease time left to aim
-                    if (timeLeftToAim > 0f)
+                    if (timeLeftToAim > 0f && targetPlayer != null)
                     {
                         Vector3 directionToTarget = targetPlayer.transform.position - player.transform.position;
                         Vector2 normalizedDirection = new Vector2(directionToTarget.x, directionToTarget.z).normalized;
