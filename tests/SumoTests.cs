@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DralaLio.PlayerComponents;
 using DralaLio.SpecialRules;
 using UnityEngine;
 using Xunit;
@@ -119,6 +120,22 @@ public class SumoTests
         for (int i = 0; i < 5; i++)
             level.Step();
         Assert.Contains("[Sender] UpdateState(Finished)", sent.Concat(level.Sent.Select(s => s.Line)));
+    }
+
+    [Fact]
+    public void SumoBotWandersForTheTimeItDrew()
+    {
+        using LevelDriver level = LevelDriver.Running("Sumo", 1, 1, 2);
+        SumoAI brain = level.Server.PlayersItem.First(p => p.isBot).GetComponent<SumoAI>();
+        System.Reflection.FieldInfo strategy = typeof(SumoAI).GetField("strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        bool Wandering() => (Strategy)strategy.GetValue(brain) == Strategy.Wander;
+
+        Assert.True(level.StepUntil(() => !Wandering(), 500));
+        Assert.True(level.StepUntil(Wandering, 1500));
+        float start = Time.time, drawn = brain.wanderDuration;
+        Assert.True(level.StepUntil(() => !Wandering(), 500));
+        Assert.InRange(Time.time - start, drawn - 0.05f, drawn + 0.1f);
+        Assert.Empty(level.Errors);
     }
 
     [Fact]

@@ -156,7 +156,6 @@ namespace DralaLio.PlayerComponents
                 }
                 
                 UpdateJoystickDirBasedOnTarget();
-                wanderDuration = wanderDuration - TimeData.TickRate;
                 if (wanderDuration <= 0 && strategy == Strategy.Wander)
                 {
                     strategy = Strategy.Attack;
