@@ -99,6 +99,42 @@ public class PoolModesTests
     }
 
     /// <summary>
+    /// A pool bot rolling before any ball is on the table (none targeted yet) stands up.
+    /// </summary>
+    [Fact]
+    public void PoolBotRollingBeforeItHasTargetedABallStandsUp()
+    {
+        using LevelDriver live = LevelDriver.Running("BilliardBattle", 1, 1, 5);
+        PlayerItem bot = live.Server.PlayersItem.First(p => p.isBot);
+        PoolAI brain = bot.GetComponent<PoolAI>();
+        Assert.Empty(live.Server.Balls);
+        SceneKit.Set(brain, "randomStartDelay", 0f);
+        bot.StateManager.ChangeState(PlayerState.Rolling);
+        brain.Tick(false);
+        Assert.Null(brain.targetBall);
+        Assert.True(bot.aiController.GetInput().RollDown);
+        Assert.Empty(live.Errors);
+    }
+
+    /// <summary>
+    /// A pool bot that has annoyed a player (for a second here) waits out the annoy cooldown
+    /// before it annoys again.
+    /// </summary>
+    [Fact]
+    public void PoolBotWaitsOutTheAnnoyCooldownBeforeAnnoyingAgain()
+    {
+        using LevelDriver live = LevelDriver.Running("BilliardBattle", 1, 1, 5);
+        PoolAI brain = live.Server.PlayersItem.First(p => p.isBot).GetComponent<PoolAI>();
+        brain.annoyLowerBound = brain.annoyUpperBound = 1f;
+        Assert.True(live.StepUntil(() => brain.strategy == Strategy.Annoy, 1000));
+        Assert.True(live.StepUntil(() => brain.strategy != Strategy.Annoy, 200));
+        float end = UnityEngine.Time.time;
+        Assert.True(live.StepUntil(() => brain.strategy == Strategy.Annoy, 1000));
+        Assert.True(UnityEngine.Time.time - end >= brain.annoyCooldownMax);
+        Assert.Empty(live.Errors);
+    }
+
+    /// <summary>
     /// In a tie breaker only the tied players play, and only they are given balls.
     /// </summary>
     [Fact]

@@ -406,6 +406,7 @@ namespace DralaLio.PlayerComponents
                 {
                    AnnoyRandomPlayer();
                    annoyDuration = Random.Range(annoyLowerBound, annoyUpperBound);
+                   annoyCooldownMeter = annoyCooldownMax;
                 }
                 else
                 {
@@ -439,9 +440,9 @@ namespace DralaLio.PlayerComponents
                 HandleTargetType(targetType);
                 RollingHandler(targetType);
 
-                // targetBall can be null here if no ball was ever chosen, and prematureEndRoll
+                // targetBall is null until a ball has been chosen, and prematureEndRoll
                 // dereferences it.
-                if (targetType == TargetType.None && player.CurrentState() == PlayerState.Rolling)
+                if (targetType == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
                 {
                     prematureEndRoll(targetBall);
                 }
@@ -592,9 +593,9 @@ namespace DralaLio.PlayerComponents
         
             if (targetBall != null)
             {
-                // targetHole is refreshed only when the timer allows, so between refreshes the
-                // stand point uses the last chosen hole.
-                if (_refreshRateOptimalDirGoal <= 0f)
+                // targetHole is refreshed only when the timer allows and a goal is active, so
+                // otherwise the stand point uses the last chosen hole.
+                if (_refreshRateOptimalDirGoal <= 0f && aiController.GetActiveGoals().Count > 0)
                 {
                     GetOptimalDirToGoal();
                 }
@@ -777,16 +778,16 @@ namespace DralaLio.PlayerComponents
         }
 
         /// <summary>
-        /// This is a slab test on x and y only, so z is ignored even though the AI moves in the x-z
-        /// plane. A segment parallel to an axis divides by zero, which gives infinities or NaN.
+        /// This is a slab test on x and z, the plane the AI moves in. A segment parallel to an axis
+        /// divides by zero, which gives infinities or NaN.
         /// </summary>
         bool IsLineIntersectingBox(Vector3 lineStart, Vector3 lineEnd, Vector3 boxCenter, float radius)
         {
             // Calculate the min and max points of the box
             float minX = boxCenter.x - radius;
             float maxX = boxCenter.x + radius;
-            float maxY = boxCenter.y + radius;
-            float minY = boxCenter.y - radius;
+            float maxZ = boxCenter.z + radius;
+            float minZ = boxCenter.z - radius;
 
             // X-Axis overlap test
             float tMin = (minX - lineStart.x) / (lineEnd.x - lineStart.x);
@@ -798,9 +799,9 @@ namespace DralaLio.PlayerComponents
                 tMax = temp;
             }
 
-            // Y-Axis overlap test
-            float tyMin = (minY - lineStart.y) / (lineEnd.y - lineStart.y);
-            float tyMax = (maxY - lineStart.y) / (lineEnd.y - lineStart.y);
+            // Z-Axis overlap test
+            float tyMin = (minZ - lineStart.z) / (lineEnd.z - lineStart.z);
+            float tyMax = (maxZ - lineStart.z) / (lineEnd.z - lineStart.z);
             if (tyMin > tyMax)
             {
                 var temp = tyMin;
@@ -992,9 +993,8 @@ namespace DralaLio.PlayerComponents
         }
         
         /// <summary>
-        /// The first eligible player is taken without checking its distance and smallestDistance
-        /// stays 1000, so that first player can be replaced by any later one closer than 1000, even
-        /// if the later one is farther away.
+        /// Closest grounded other player; null when none qualify. The 1000 starting value is
+        /// replaced by the first match.
         /// </summary>
         public PlayerItem GetClosestPlayer()
         {
@@ -1009,6 +1009,7 @@ namespace DralaLio.PlayerComponents
                     if (console == null)
                     {
                         console = players[i];
+                        smallestDistance = Vector3.Distance(players[i].transform.position, player.transform.position);
                     }
                     else if (console != null &&Vector3.Distance(players[i].transform.position, player.transform.position) < smallestDistance)
                     {
