@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DralaLio.BallComponent;
+using DralaLio.PlayerComponents;
 using UnityEngine;
 using Xunit;
 
@@ -175,6 +176,29 @@ public class TeamGoalTests
         Assert.Single(match.Result.Lines, "[Sender] LedPanel_GoldenGoal()");
         Assert.Equal(1f, match.Result.Rounds[0].TeamGoals[Team.Red]);
         Assert.Equal(new[] { match.Of[Team.Red], match.Of[Team.Blue] }, match.Result.FinalOrder);
+    }
+
+    /// <summary>
+    /// MatchPoint bots attacking and rolling before any ball is served (none targeted yet) stand
+    /// up: bots 1 and 2 play as a pair, bot 3 alone beside the scripted player.
+    /// </summary>
+    [Fact]
+    public void MatchPointBotsRollingBeforeAnyBallIsTargetedStandUp()
+    {
+        using LevelDriver live = LevelDriver.Running("MatchPoint", 1, 3, 5);
+        Assert.Empty(live.Server.Balls);
+        Type strategy = typeof(TennisAI).GetField("strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).FieldType;
+        foreach (PlayerItem bot in live.Server.PlayersItem.Where(p => p.isBot))
+        {
+            TennisAI brain = bot.GetComponent<TennisAI>();
+            SceneKit.Set(brain, "strategy", Enum.Parse(strategy, "Attack"));
+            SceneKit.Set(brain, "randomStartDelay", 0f);
+            bot.StateManager.ChangeState(PlayerState.Rolling);
+            brain.Tick(false);
+            Assert.Null(brain.targetBall);
+            Assert.True(bot.aiController.GetInput().RollDown);
+        }
+        Assert.Empty(live.Errors);
     }
 
     [Fact]

@@ -862,8 +862,8 @@ namespace DralaLio.PlayerComponents
                 
                 RollingHandler(tt);
                 // prematureEndRoll reads targetBall, which stays null until some ball has been
-                // targeted. Here that happens while rolling with no target.
-                if (tt == TargetType.None && player.CurrentState() == PlayerState.Rolling)
+                // targeted.
+                if (tt == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
                 {
                     prematureEndRoll(targetBall);
                 }
@@ -1196,7 +1196,7 @@ namespace DralaLio.PlayerComponents
                HandleTargetType(tt);
                
                 RollingHandler(tt);
-                if (tt == TargetType.None && player.CurrentState() == PlayerState.Rolling)
+                if (tt == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
                 {
                     prematureEndRoll(targetBall);
                 }
@@ -1371,7 +1371,7 @@ namespace DralaLio.PlayerComponents
                         wanderDuration = Random.Range(minBoundForRelease, maxBoundForRelease);
                         currentKickState = KickState.None;
                         timeSinceLastKickForRoll = 1;
-
+                        break;
                     }
 
                     // This adds time back to the kick cooldown for every aiming tick, so a long
@@ -1806,9 +1806,9 @@ namespace DralaLio.PlayerComponents
         {
             Vector3 dirToBall = aiController.GetYourActiveHoles()[0].transform.position - ball.transform.position;
 
-            // This perpendicular also swaps the sign of x and z, so its length is 1 only when
-            // dirToBall has no vertical part.
-            Vector3 perpVectorClockWise = new Vector3(-dirToBall.normalized.z, dirToBall.normalized.y, -dirToBall.normalized.x);
+            // The flat direction turned a quarter clockwise; its length is 1 only when dirToBall
+            // has no vertical part.
+            Vector3 perpVectorClockWise = new Vector3(dirToBall.normalized.z, dirToBall.normalized.y, -dirToBall.normalized.x);
 
             
              float distanceIncrease = 2.3f;
@@ -2131,8 +2131,7 @@ namespace DralaLio.PlayerComponents
             PlayerItem closest = null;
             float minDistance = 1000;
 
-            // The first grounded player found is taken without any distance check and minDistance
-            // stays at 1000, so the result is not always the closest player.
+            // The first grounded player found sets minDistance, and only a closer one replaces it.
             for (int i = 0; i < players.Count; i++)
             {
                 if (player != players[i] && players[i].ItemController.Grounded)
@@ -2140,6 +2139,7 @@ namespace DralaLio.PlayerComponents
                     if (closest == null)
                     {
                         closest = players[i];
+                        minDistance = Vector3.Distance(players[i].transform.position, player.transform.position);
                     }
                     else if (closest != null && Vector3.Distance(players[i].transform.position, player.transform.position) < minDistance)
                     {
@@ -2185,11 +2185,17 @@ namespace DralaLio.PlayerComponents
             if (currentState == PlayerState.Walking)
             {
                 // After getting up from a roll or a death, or after a pending impact, the bot
-                // re-targets and steers at once. This always uses the solo targeting, even in duo
-                // play.
+                // re-targets and steers at once, with the duo targeting when paired with a bot.
                 if (previousState == PlayerState.Dying || previousState == PlayerState.Rolling || shouldStandUp)
                 {
-                    SetNewTargetTennis();
+                    if (botAlone)
+                    {
+                        SetNewTargetTennis();
+                    }
+                    else
+                    {
+                        SetNewTargetTennisDuo();
+                    }
                     UpdateJoystickDirBasedOnTarget();
 
 
