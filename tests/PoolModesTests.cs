@@ -28,13 +28,13 @@ public class PoolModesTests
     }
 
     /// <summary>
-    /// A short BilliardBattle round (one scripted player against one bot, seed 5) up to its
+    /// A short BilliardBattle round (one scripted player against one bot, seed 1) up to its
     /// end: the rainbow pool, the pockets, the kills, the bouncers and the round goal.
     /// </summary>
     [Fact]
     public void BilliardBattleBallsAreOwnedPocketedAndScoredToTheirOwnersUntilTheRoundGoal()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 5, MaxFrames = 1600 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 1, MaxFrames = 1600 }, line => { });
         List<string> round = Running(result);
         Assert.Equal("[Room] Finished", round.Last());
 

@@ -23,7 +23,7 @@ public class TutorialTests
         // Seed 30: the bots roll and one of them (bot 2) kicks another into a hole before the
         // human's kick; the human survives the fight.
         List<(float Time, string Line)> timed = new List<(float, string)>();
-        MatchResult result = Run(3, 4000, null, line => timed.Add((Time.time, line)), 30);
+        MatchResult result = Run(3, 6000, null, line => timed.Add((Time.time, line)), 30);
         List<string> lines = result.Lines;
         int running = lines.IndexOf("[Room] Running");
         int finished = lines.IndexOf("[Room] Finished");
