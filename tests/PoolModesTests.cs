@@ -28,13 +28,13 @@ public class PoolModesTests
     }
 
     /// <summary>
-    /// A short BilliardBattle round (one scripted player against one bot, seed 5) up to its
+    /// A short BilliardBattle round (one scripted player against one bot, seed 1) up to its
     /// end: the rainbow pool, the pockets, the kills, the bouncers and the round goal.
     /// </summary>
     [Fact]
     public void BilliardBattleBallsAreOwnedPocketedAndScoredToTheirOwnersUntilTheRoundGoal()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 5, MaxFrames = 1600 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 1, MaxFrames = 1600 }, line => { });
         List<string> round = Running(result);
         Assert.Equal("[Room] Finished", round.Last());
 
@@ -116,6 +116,42 @@ public class PoolModesTests
             level.Server.ProcessPlayerKilled(level.Player(id), killReason.fallHole, null, true, null);
         level.Step();
         Assert.Empty(detector.ballsInRadius);
+    }
+
+    /// <summary>
+    /// A pool bot rolling before any ball is on the table (none targeted yet) stands up.
+    /// </summary>
+    [Fact]
+    public void PoolBotRollingBeforeItHasTargetedABallStandsUp()
+    {
+        using LevelDriver live = LevelDriver.Running("BilliardBattle", 1, 1, 5);
+        PlayerItem bot = live.Server.PlayersItem.First(p => p.isBot);
+        PoolAI brain = bot.GetComponent<PoolAI>();
+        Assert.Empty(live.Server.Balls);
+        SceneKit.Set(brain, "randomStartDelay", 0f);
+        bot.StateManager.ChangeState(PlayerState.Rolling);
+        brain.Tick(false);
+        Assert.Null(brain.targetBall);
+        Assert.True(bot.aiController.GetInput().RollDown);
+        Assert.Empty(live.Errors);
+    }
+
+    /// <summary>
+    /// A pool bot that has annoyed a player (for a second here) waits out the annoy cooldown
+    /// before it annoys again.
+    /// </summary>
+    [Fact]
+    public void PoolBotWaitsOutTheAnnoyCooldownBeforeAnnoyingAgain()
+    {
+        using LevelDriver live = LevelDriver.Running("BilliardBattle", 1, 1, 5);
+        PoolAI brain = live.Server.PlayersItem.First(p => p.isBot).GetComponent<PoolAI>();
+        brain.annoyLowerBound = brain.annoyUpperBound = 1f;
+        Assert.True(live.StepUntil(() => brain.strategy == Strategy.Annoy, 1000));
+        Assert.True(live.StepUntil(() => brain.strategy != Strategy.Annoy, 200));
+        float end = UnityEngine.Time.time;
+        Assert.True(live.StepUntil(() => brain.strategy == Strategy.Annoy, 1000));
+        Assert.True(UnityEngine.Time.time - end >= brain.annoyCooldownMax);
+        Assert.Empty(live.Errors);
     }
 
     /// <summary>
