@@ -1799,8 +1799,8 @@ namespace DralaLio.PlayerComponents
 
         /// <summary>
         /// This circles to a point beside and past the ball, on the far side from the opponents'
-        /// hole, so the bot ends up behind it. If that point is off-stage, it mirrors in z and uses
-        /// a shorter offset.
+        /// hole, so the bot ends up behind it. If that point is off-stage, it goes to the other side
+        /// (the perpendicular flipped in x and z) and uses a shorter offset.
         /// </summary>
         private void RushTowardsSecondaryTarget(BallItem ball)
         {
@@ -1822,7 +1822,7 @@ namespace DralaLio.PlayerComponents
             // We did not reach a valid target.
             if (!SingletonMB<LevelManagerServer>.Instance.stageBound.IsInside(targetPos))
             {
-                targetPos = clip(ball.transform.position - (new Vector3(perpVectorClockWise.x, perpVectorClockWise.y, -perpVectorClockWise.z) * distanceRotation*1.5f + ((dirToBall.normalized) * distanceIncrease*1.5f)));
+                targetPos = clip(ball.transform.position - (new Vector3(-perpVectorClockWise.x, perpVectorClockWise.y, -perpVectorClockWise.z) * distanceRotation*1.5f + ((dirToBall.normalized) * distanceIncrease*1.5f)));
             }
         }
 
