@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issues 4-7: the input buffer the tick loop consumes, a player's roll, a ball's speed tiers,
-/// and the contacts that bounce a ball off a wall and drop it into a hole.
+/// Issues 4-7: the input buffer the tick loop consumes, a player's roll and kick, a ball's speed
+/// tiers, and the contacts that bounce a ball off a wall and drop it into a hole.
 /// </summary>
 public class CoreTests
 {
@@ -70,6 +70,44 @@ public class CoreTests
         Assert.Equal(new[] { PlayerState.Standing, PlayerState.Queue, PlayerState.Dash }, states.Take(3));
         Assert.NotEqual(SpeedState.Neutral, player.BallSpeedState.GetSpeedState());
         Assert.True(player.transform.position.x - before.x > 1f);
+    }
+
+    [Fact]
+    public void ARollPressedAndReleasedOnOneTickDashesAlongTheStick()
+    {
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        PlayerItem player = driver.Player(0);
+        uint at = driver.Server.TickId + 2;
+        Vector3 before = player.transform.position;
+
+        driver.Steps(30, (tick, id) => id == 0 && tick == at
+            ? new TickInput { Move = new Vector2(1f, 0f), MoveX = 1, RollDown = true, Roll = true, RollUp = true } : default);
+
+        Assert.True(player.transform.position.x - before.x > 1f);
+    }
+
+    [Fact]
+    public void AKickLeavesWhoStandsBehindTheKickerAndAMissLetsHimKickAgainAtOnce()
+    {
+        LevelDriver driver = LevelDriver.Running("Ffa");
+        PlayerItem kicker = driver.Player(0), behind = driver.Player(1);
+        Assert.Empty(driver.Server.Balls);
+        // Player 1 stands in reach (1.2 m) right behind player 0, outside his pre-kick cone.
+        behind.transform.position = kicker.transform.position - kicker.model.transform.forward * 1.2f;
+        uint from = driver.Server.TickId + 2;
+        int kicks = 0;
+
+        // Kick pressed twice, 14 ticks apart: the first misses, the second comes after its check.
+        for (int i = 0; i < 30; i++)
+        {
+            PlayerState was = kicker.CurrentState();
+            driver.Step((tick, id) => id == 0 && (tick == from || tick == from + 14) ? new TickInput { KickDown = true, Kick = true } : default);
+            if (was != PlayerState.Kick && kicker.CurrentState() == PlayerState.Kick)
+                kicks++;
+        }
+
+        Assert.False(driver.HasPrefix("[Sender] PlayerGettingKicked("));
+        Assert.Equal(2, kicks);
     }
 
     [Fact]

@@ -111,6 +111,7 @@ namespace DralaLio.PlayerComponents
                     
                         ComputeNewVelocity();
                         StickToTheGround();
+                        CheckGrounded();
                     }
                     
            

@@ -475,6 +475,8 @@ namespace DralaLio.PlayerComponents
                     // ballToKick is left null and the target is cleared.
                     break;
                 }
+
+                ballToKick = null;
             }
 
             if (ballToKick == null)
@@ -763,7 +765,7 @@ namespace DralaLio.PlayerComponents
             State = KickStateValues.none;
         }
 
-        private void ResetKick()
+        private void ResetKick(bool connected = true)
         {
             // Standing up is skipped in Dash, Stun and Chaos, so those states keep control of the
             // pose.
@@ -771,7 +773,11 @@ namespace DralaLio.PlayerComponents
             {
                 _playerItem.GetPlayerStanding().StandUp(); // Only stand up if not following have state
             }
-            StartKickCoolDown(kickCooldownDuration);
+            // A kick that held nothing keeps the fail cooldown InitiateKick started.
+            if (connected)
+            {
+                StartKickCoolDown(kickCooldownDuration);
+            }
             StartImuneAfterKickCoroutine();
         }
 
@@ -919,7 +925,7 @@ namespace DralaLio.PlayerComponents
         {
             if (!currentBallHit)
             {
-                ResetKick();
+                ResetKick(false);
                 return;
             }
             StartKickingTargetedBall();

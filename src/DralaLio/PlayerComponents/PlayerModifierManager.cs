@@ -81,16 +81,16 @@ namespace DralaLio.PlayerComponents
             else
             {
                 AddModifierBis(data, ref currentPlayerModifiers);
-                AddModifierScript();
+                AddModifierScript(data);
             }
         }
         
         /// <summary>
         /// A modifier whose pmType already has a component only re-initializes that component, so
-        /// adding it again never stacks a second component. Types that ModifierFactory cannot map
-        /// are skipped.
+        /// adding it again never stacks a second component; the components of the other held
+        /// modifiers are left as they are. Types that ModifierFactory cannot map are skipped.
         /// </summary>
-        private void AddModifierScript()
+        private void AddModifierScript(ModifierData data)
         {
             List<ModifierData> currentPlayerModifiersListTemp = new List<ModifierData>();
 
@@ -102,7 +102,10 @@ namespace DralaLio.PlayerComponents
                 {
                     if(currentPlayerModifiers[i].pmType == GetCurrentPlayerModifiersScript()[j].data.pmType)
                     {
-                        GetCurrentPlayerModifiersScript()[j].Initialize();
+                        if (data.pmType == currentPlayerModifiers[i].pmType)
+                        {
+                            GetCurrentPlayerModifiersScript()[j].Initialize();
+                        }
                         already = true;
                     }
                 }
@@ -144,7 +147,16 @@ namespace DralaLio.PlayerComponents
                     ModifierData currentMod = currentModifiers[j];
                     if (data.excludedModifier[i] == currentMod)
                     {
-                        currentModifiersListTemp.Remove(currentMod);
+                        RemoveModifierBis(currentMod, ref currentModifiersListTemp);
+
+                        // An excluded player modifier's component is disabled, as in RemoveModifier.
+                        foreach (Modifier script in GetCurrentPlayerModifiersScript())
+                        {
+                            if (!currentMod.isBallModifier && script.data.pmType == currentMod.pmType)
+                            {
+                                script.SetModifierEnabled(false);
+                            }
+                        }
 
                         // The client event is sent only when the incoming modifier has an icon,
                         // but the canvas message is sent for every removed one.
@@ -250,7 +262,12 @@ namespace DralaLio.PlayerComponents
                 }
             }
 
-            // The canvas message is sent even when the modifier was not in the list.
+            // The client event (for a modifier with an icon, as when it was added) and the canvas
+            // message are sent even when the modifier was not in the list.
+            if(data.modifierIcon != null)
+            {
+                sender.DralaLioModifierEvent_RemoveModifier(data.Type, playerItem.Id);
+            }
             sender.PlayerModifierCanvas_ModifierMessage(playerItem.Id, data.Type, false);
         }
 
@@ -265,6 +282,11 @@ namespace DralaLio.PlayerComponents
             if (data.hasAmmo && shotsLeft.Keys.Contains(data))
             {
                 shotsLeft.Remove(data);
+            }
+
+            if (data.hasDuration && modifiersToRemoveAfterDelay.Keys.Contains(data))
+            {
+                modifiersToRemoveAfterDelay.Remove(data);
             }
         }
 

@@ -223,10 +223,12 @@ namespace DralaLio.PlayerComponents
             _currentInput.y = _verticalMovement;
             _normalizedInput = _currentInput.normalized;
 
-            // if acceleration is equal to zero, we're moving at full speed (no accel curve)
+            // if acceleration is equal to zero, we're moving at full speed (no accel curve), and an
+            // interpolated movement speed follows at its full rate
             if ((Acceleration == 0f) || (Deceleration == 0f))
             {
                 _lerpedInput = _currentInput;
+                _acceleration = 1f;
             }
             // otherwise, we smooth our movement
             else

@@ -231,6 +231,8 @@ namespace DralaLio.PlayerComponents
 
             if (currentPickCoroutine != null)
             {
+                // The animation turned off the queue ability; Drop sees nothing carried yet.
+                _playerItem.GetPlayerQueue().AbilityPermitted = true;
                 currentPickCoroutine.ResetHolder();
                 currentPickCoroutine = null;
             }

@@ -161,6 +161,8 @@ namespace DralaLio.PlayerComponents
             Vector2 baseDirection = _movement != Vector2.zero ? _movement : Vector2.up.MMRotate(-_playerItem.GetPlayerOrientation().ModelAngles.y);
 
             aimModule.BeginNewAim(baseDirection);
+            // A release on the tick the charge starts shoots along this starting aim.
+            aimDirection = baseDirection.normalized;
 
             currentChargeTime = 0;
             currentCharge = 0;
