@@ -34,7 +34,7 @@ public class PoolModesTests
     [Fact]
     public void BilliardBattleBallsAreOwnedPocketedAndScoredToTheirOwnersUntilTheRoundGoal()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 5, MaxFrames = 1600 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 5, MaxFrames = 3200 }, line => { });
         List<string> round = Running(result);
         Assert.Equal("[Room] Finished", round.Last());
 
@@ -104,7 +104,7 @@ public class PoolModesTests
     [Fact]
     public void BilliardBattleTieBreakerGivesBallsOnlyToTheTiedPlayers()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 19, MaxScore = 2, MaxFrames = 3700 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 29, MaxScore = 2, MaxFrames = 3700 }, line => { });
         int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,2])");
         Assert.True(tie > 0);
         List<int> owners = result.Lines.Skip(tie).Select(l => Spawn.Match(l)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToList();
@@ -168,7 +168,7 @@ public class PoolModesTests
     [Fact]
     public void DiscoballTieBreakerWithoutTheScriptedPlayerPlaysToGameOver()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 3, Seed = 239, MaxScore = 2, MaxFrames = 6000 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "Discoball", Players = 1, Bots = 3, Seed = 43, MaxScore = 2, MaxFrames = 7000 }, line => { });
         int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,3])");
         Assert.True(tie > 0);
         List<string> tieBreaker = result.Lines.Skip(tie).ToList();

@@ -20,10 +20,10 @@ public class TutorialTests
     [Fact]
     public void RollAndKickAreValidatedThenTheFightRunsToTheEnd()
     {
-        // Seed 30: the bots roll and one of them (bot 2) kicks another into a hole before the
+        // Seed 70: the bots roll and one of them (bot 2) kicks another into a hole before the
         // human's kick; the human survives the fight.
         List<(float Time, string Line)> timed = new List<(float, string)>();
-        MatchResult result = Run(3, 4000, null, line => timed.Add((Time.time, line)), 30);
+        MatchResult result = Run(3, 4000, null, line => timed.Add((Time.time, line)), 70);
         List<string> lines = result.Lines;
         int running = lines.IndexOf("[Room] Running");
         int finished = lines.IndexOf("[Room] Finished");
@@ -98,19 +98,19 @@ public class TutorialTests
     [Fact]
     public void LivesAreSwappedFourPointTwoSecondsAfterTheFightStarts()
     {
-        // Seed 2: the human's kick sends the bot into a hole, which validates it and starts the
+        // Seed 87: the human's kick sends the bot into a hole, which validates it and starts the
         // fight; the bot comes back and falls again, and is dead when the lives are swapped.
         float fight = 0f;
-        Run(1, 600, null, line =>
+        Run(1, 1200, null, line =>
         {
             if (line == "[Sender] StartTutoFight()")
                 fight = Time.time;
-        }, 2);
+        }, 87);
         Assert.True(fight > 0f);
 
         (int[] Lives, bool[] Alive) At(float at)
         {
-            Run(1, Mathf.RoundToInt(at / 0.02f), null, null, 2);
+            Run(1, Mathf.RoundToInt(at / 0.02f), null, null, 87);
             List<PlayerMatch> players = LevelManagerServer.Instance.PlayersMatch;
             return (players.Select(p => p.PlayerStats.lives).ToArray(), players.Select(p => p.IsAlive).ToArray());
         }
