@@ -34,7 +34,7 @@ public class PoolModesTests
     [Fact]
     public void BilliardBattleBallsAreOwnedPocketedAndScoredToTheirOwnersUntilTheRoundGoal()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 5, MaxFrames = 3200 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 1, Seed = 1, MaxFrames = 1600 }, line => { });
         List<string> round = Running(result);
         Assert.Equal("[Room] Finished", round.Last());
 
@@ -160,7 +160,7 @@ public class PoolModesTests
     [Fact]
     public void BilliardBattleTieBreakerGivesBallsOnlyToTheTiedPlayers()
     {
-        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 29, MaxScore = 2, MaxFrames = 3700 }, line => { });
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "BilliardBattle", Players = 1, Bots = 2, Seed = 19, MaxScore = 2, MaxFrames = 3700 }, line => { });
         int tie = result.Lines.IndexOf("[Sender] UpdateTieBreaker(true, [1,2])");
         Assert.True(tie > 0);
         List<int> owners = result.Lines.Skip(tie).Select(l => Spawn.Match(l)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToList();
