@@ -1,7 +1,7 @@
 using DralaLio;
 
 /// <summary>
-///** => Effect Base class
+/// Effect Base class
 /// </summary>
 public partial class Effect
 {
