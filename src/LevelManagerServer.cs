@@ -160,8 +160,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
     private void FinishStartAfterAssetsLoaded()
     {
-        var matchInfoHolder = SingletonMB<MatchInfoHolder>.Instance;
-        var matchInfo = matchInfoHolder.GetMatchInfo();
+        var matchInfo = SingletonMB<MatchInfoHolder>.Instance.GetMatchInfo();
         if (matchInfo.LoadingSceneMode == LoadingSceneMode.test)
             return;
 
@@ -305,8 +304,8 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             List<PlayerSpawnPoint> playerSpawnPoints = FindObjectsOfType<PlayerSpawnPoint>().ToList();
             for (int j = 0; j < GameGeneralData.teamSetupDatas.Length; j++)
             {
-                List<PlayerItem> team1Player = GetPlayersFromTeam(GameGeneralData.teamSetupDatas[j]);
-                for (int i = 0; i < team1Player.Count; i++)
+                List<PlayerItem> teamPlayers = GetPlayersFromTeam(GameGeneralData.teamSetupDatas[j]);
+                for (int i = 0; i < teamPlayers.Count; i++)
                 {
                     for (int k = 0; k < playerSpawnPoints.Count; k++)
                     {
@@ -315,8 +314,8 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
                         // share it.
                         if (j == (int)playerSpawnPoints[k].teamAssigned - 1)
                         {
-                            team1Player[i].Player.SetTeam(playerSpawnPoints[k].teamAssigned);
-                            playerSpawnPoints[k].SpawnPlayer(team1Player[i]);
+                            teamPlayers[i].Player.SetTeam(playerSpawnPoints[k].teamAssigned);
+                            playerSpawnPoints[k].SpawnPlayer(teamPlayers[i]);
                             Debug.Log("Spawn point : " + playerSpawnPoints[k].gameObject.name);
                             playerSpawnPoints.RemoveAt(k);
                             break;
@@ -405,7 +404,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
 
             if(GameModeData.playerCanRespawn && GameModeData.playerHasLives)
             {
-                item.Stats.SetLives((int)GameModeData.playerMaxLives);
+                item.Stats.SetLives(GameModeData.playerMaxLives);
             }
         }
 
@@ -619,21 +618,12 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
         for (int i = 0; i < PlayersMatch.Count; i++)
         {
             PlayerMatch playerMatch = PlayersMatch[i];
-
-            byte playerId = playerMatch.PlayerId;
-            PlayerItemState playerState = playerMatch.GetPlayerItemState();
-
-            gameSnapshot.AddPlayerState(playerId, playerState);
+            gameSnapshot.AddPlayerState(playerMatch.PlayerId, playerMatch.GetPlayerItemState());
         }
 
         foreach (KeyValuePair<byte, BallItem> ball in Balls)
         {
-
-            byte ballId = ball.Key;
-
-            BallItemState ballState = ball.Value.GetState();
-
-            gameSnapshot.AddBallState(ballId, ballState);
+            gameSnapshot.AddBallState(ball.Key, ball.Value.GetState());
         }
 
 
@@ -701,7 +691,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
         if (GameManager.maxScoreReached)
         {
 
-            LoadingSceneManager.LoadScene("Podium");
+            LoadingSceneManager.LoadScene(AddressableSceneManager.PodiumSceneName);
             
 
             return;
@@ -1229,7 +1219,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
     public bool CheckIfOnlyOneTeamLeft()
     {
         List<TeamSetupData> teamDatas = GetTeamsData();
-        int playerAlive = 0;
+        int teamsAlive = 0;
 
 
         for (int i = 0; i < teamDatas.Count; i++)
@@ -1240,7 +1230,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             {
                 if (team[j].Player.IsAlive || team[j].Stats.HasLives)
                 {
-                    playerAlive++;
+                    teamsAlive++;
                    
 
                     // Only one living member is needed per team. The count is teams with someone
@@ -1250,7 +1240,7 @@ public class LevelManagerServer : SingletonMB<LevelManagerServer>, MMEventListen
             }
         }
         // This also returns true when every team is out.
-        return playerAlive <= 1;
+        return teamsAlive <= 1;
     }
 
     public List<TeamSetupData> GetTeamsData()

@@ -37,12 +37,12 @@ public class RoomState_GameOver : RoomStateBase
 
     private void Execute()
     {
-        byte[] orderedImpls = GameManager.Instance.GetFinalOrder();
+        byte[] finalOrder = GameManager.Instance.GetFinalOrder();
         RuntimeManager.StudioSystem.setParameterByName("Game Mode (map)", 0);
-        MatchInfoHolder.Instance.FinalOrder = orderedImpls;
+        MatchInfoHolder.Instance.FinalOrder = finalOrder;
         // Without a ServerGS instance, the podium is loaded locally through Addressables.
         if (ServerGS.Instance != null)
-            ServerGS.Instance.LoadPodiumScene(orderedImpls);
+            ServerGS.Instance.LoadPodiumScene(finalOrder);
         else
             AddressableSceneManager.Instance.LoadPodium();
         done = true;

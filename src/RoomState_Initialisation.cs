@@ -36,17 +36,11 @@ public class RoomState_Initialisation : RoomStateBase
             var info = players[i];
             var playerId = info.PlayerId;
 
-            var name = info.Name;
-
-            var isBot = info.isBot;
-
-            var isReplacementBot = info.isReplacementBot;
-
             // The setup data is indexed by PlayerId, so every id must be below the length of
             // playerSetupDatas.
             var setupData = setupDatas[playerId];
 
-            var player = new PlayerMatch(playerId, name, setupData, isBot, isReplacementBot);
+            var player = new PlayerMatch(playerId, info.Name, setupData, info.isBot, info.isReplacementBot);
 
             room.Players.Add(playerId, player);
             room.PlayersMatch.Add(player);
@@ -73,11 +67,11 @@ public class RoomState_Initialisation : RoomStateBase
         if (SingletonMB<GameManager>.Instance.isTieBreaker)
         {
             List<IPlayerMatch> players = new List<IPlayerMatch>();
-            var p = SingletonMB<GameManager>.Instance.players;
+            var tiedPlayers = SingletonMB<GameManager>.Instance.players;
 
-            for (int i = 0; i < p.Count; i++)
+            for (int i = 0; i < tiedPlayers.Count; i++)
             {
-                players.Add(p[i]);
+                players.Add(tiedPlayers[i]);
             }
 
             room.Sender.UpdateTieBreaker(SingletonMB<GameManager>.Instance.isTieBreaker, players);

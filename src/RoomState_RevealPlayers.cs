@@ -43,12 +43,12 @@ public class RoomState_RevealPlayers : RoomStateBase
         }
         if (playersSorted.Count > 0)
         {
-            PlayerItem p = playersSorted[0];
-            uint counter = revealCounters[p.Id];
+            PlayerItem player = playersSorted[0];
+            uint counter = revealCounters[player.Id];
             // The spawn effect plays only on the first tick of each player's reveal.
             if (counter == 0)
             {
-                room.Sender.PlayPlayerSpawnFx(p.transform.position);
+                room.Sender.PlayPlayerSpawnFx(player.transform.position);
                 
             }
             counter += TimeData.TickRateMs;
@@ -58,13 +58,13 @@ public class RoomState_RevealPlayers : RoomStateBase
             if (counter >= 100)
             {
                 playersSorted.RemoveAt(0);
-                revealCounters.Remove(p.Id);
-                room.SpawnPlayer(p, p.transform.position, false);
-                room.Sender.SpawnPlayer(p.Id, p.transform.position);
+                revealCounters.Remove(player.Id);
+                room.SpawnPlayer(player, player.transform.position, false);
+                room.Sender.SpawnPlayer(player.Id, player.transform.position);
                 spawnWaitCounterMS = 400;
                 return;
             }
-            revealCounters[p.Id] = counter;
+            revealCounters[player.Id] = counter;
         }
         else
         {

@@ -10,9 +10,9 @@ public class ServerListenerOffline : IServiceGameServerListener
         levelManager.RoomState.PlayerJoined(playerId);
     }
 
-    public void SendInputs(uint tickId, byte playerId, TickInput inputs, uint lastStateTickId)
+    public void SendInputs(uint tickId, byte playerId, TickInput input, uint lastStateTickId)
     {
-        levelManager.ReceiveInputs(tickId, playerId, inputs, lastStateTickId);
+        levelManager.ReceiveInputs(tickId, playerId, input, lastStateTickId);
     }
 
     /// <summary>
