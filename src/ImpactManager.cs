@@ -74,11 +74,11 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
     public void CollisionEnter(ComponentManager componentManager, Collision collision)
     {
-        CollisionInfo f = new CollisionInfo(componentManager, collision, CollisionType.CollisionEnter);
+        CollisionInfo collisionInfo = new CollisionInfo(componentManager, collision, CollisionType.CollisionEnter);
         // Both bodies of a pair report the contact. This check keeps one Enter per pair per tick,
         // so the bounce is not applied twice. Stay reports are not checked and can repeat.
-        if (collisions.Contains(f)) return;
-        collisions.Add(f);
+        if (collisions.Contains(collisionInfo)) return;
+        collisions.Add(collisionInfo);
     }
     
     public void ClearCollisions()
@@ -88,8 +88,8 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
     public void CollisionStay(ComponentManager componentManager, Collision collision)
     {
-        CollisionInfo f = new CollisionInfo(componentManager, collision, CollisionType.CollisionStay);
-        collisions.Add(f);
+        CollisionInfo collisionInfo = new CollisionInfo(componentManager, collision, CollisionType.CollisionStay);
+        collisions.Add(collisionInfo);
     }
     
     public void Tick()
@@ -101,14 +101,14 @@ public class ImpactManager : SingletonMB<ImpactManager>
         if (collisions.Count == 0) return;
         for (int i = 0; i < collisions.Count; i++)
         {
-            CollisionInfo f = collisions[i];
-            switch (f.CollisionType)
+            CollisionInfo collisionInfo = collisions[i];
+            switch (collisionInfo.CollisionType)
             {
                 case CollisionType.CollisionEnter:
-                    ProcessCollisionEnter(f.Item, f.Collision);
+                    ProcessCollisionEnter(collisionInfo.Item, collisionInfo.Collision);
                     break;
                 case CollisionType.CollisionStay:
-                    ProcessCollisionStay(f.Item, f.Collision);
+                    ProcessCollisionStay(collisionInfo.Item, collisionInfo.Collision);
                     break;
             }
         }
@@ -129,9 +129,9 @@ public class ImpactManager : SingletonMB<ImpactManager>
         if (PhysicsUtils.LayerInMask(wallLayer, collision.gameObject.layer))
         {
             CollisionWithWall(componentManager, collision);
-            BallItem b = componentManager as BallItem;
+            BallItem ball = componentManager as BallItem;
             // A wall hit only fires the ball's impact modifiers when the ball is not mid-kick.
-            if (b != null && !b.IsGettingKicked()) b.BallModifierController.InvokeOnImpact();
+            if (ball != null && !ball.IsGettingKicked()) ball.BallModifierController.InvokeOnImpact();
         }
 
         PlayerItem player = componentManager as PlayerItem;
@@ -234,10 +234,10 @@ public class ImpactManager : SingletonMB<ImpactManager>
         {
             if (!wall.gameObject.CompareTag("FlippKill") && !wall.gameObject.CompareTag("Flipper"))
             {
-                if (item is PlayerItem p)
+                if (item is PlayerItem player)
                 {
-                    SingletonMB<LevelManagerServer>.Instance.Sender.PlayerKillEvent(item.Id, p.transform.position);
-                    SingletonMB<LevelManagerServer>.Instance.ProcessPlayerKilled(p, killReason.Flippkill, item.BallImpactDetection.GetImpactToGive(), true, item.BallImpactDetection.impactHistory);
+                    SingletonMB<LevelManagerServer>.Instance.Sender.PlayerKillEvent(item.Id, player.transform.position);
+                    SingletonMB<LevelManagerServer>.Instance.ProcessPlayerKilled(player, killReason.Flippkill, item.BallImpactDetection.GetImpactToGive(), true, item.BallImpactDetection.impactHistory);
                 }
             }
         }
@@ -250,16 +250,16 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
         // Check if player is in standing mode
         if (!wall.gameObject.CompareTag("Flipper") || (flipper != null && !flipper.ShouldBounce())) {
-            PlayerItem pIcon = item as PlayerItem;
-            if (pIcon != null)
+            PlayerItem player = item as PlayerItem;
+            if (player != null)
             {
-                if (pIcon.playerController.IsStandingUp)
+                if (player.playerController.IsStandingUp)
                 {
-                    pIcon.playerController.StopStandUpAfterImpact();
-                    pIcon.GetPlayerStanding().StandUp();
+                    player.playerController.StopStandUpAfterImpact();
+                    player.GetPlayerStanding().StandUp();
                 }
                 
-                if(pIcon.playerController.IsStanding())
+                if(player.playerController.IsStanding())
                     return;
             }
         }
@@ -309,7 +309,7 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
         // The ray origins are spread sideways, at right angles to the travel direction on the
         // ground plane.
-        Vector3 directionTrajectory = Quaternion.Euler(0, -90, 0) * direction;
+        Vector3 sidewaysDirection = Quaternion.Euler(0, -90, 0) * direction;
         float width = item.BallSize.Radius;
 
         List<RaycastHit> hits = new List<RaycastHit>();
@@ -322,7 +322,7 @@ public class ImpactManager : SingletonMB<ImpactManager>
             // The rays start at the previous position, so a wall the item has already gone into is
             // still hit from the outside. Each ray is 2 units long and only tests this wall's
             // collider.
-            Ray r = new Ray((itemPosition + directionTrajectory * width), direction.normalized);
+            Ray r = new Ray((itemPosition + sidewaysDirection * width), direction.normalized);
             if (wall.collider.Raycast(r, out RaycastHit hit, 2f))
             {
                 hits.Add(hit);
@@ -462,12 +462,12 @@ public class ImpactManager : SingletonMB<ImpactManager>
             return;
 
         //Checks
-        PlayerItem player1 = item2 as PlayerItem;
-        if (player1 != null)
+        PlayerItem player2 = item2 as PlayerItem;
+        if (player2 != null)
         {
-            if (player1.OnImpact != null) player1.OnImpact();
+            if (player2.OnImpact != null) player2.OnImpact();
         
-            PlayerKick playerKick = player1.GetPlayerKick();
+            PlayerKick playerKick = player2.GetPlayerKick();
             // The ball this player is kicking passes through the kicker, unless the ball is
             // invincible.
             if (item1 == playerKick.currentBallHit && playerKick.IsKicking() && !item1.IsInvincible())
@@ -475,12 +475,12 @@ public class ImpactManager : SingletonMB<ImpactManager>
                 return;
             }
         }
-        PlayerItem player2 = item1 as PlayerItem;
-        if (player2 != null)
+        PlayerItem player1 = item1 as PlayerItem;
+        if (player1 != null)
         {
-            if (player2.OnImpact != null) player2.OnImpact();
+            if (player1.OnImpact != null) player1.OnImpact();
             
-            PlayerKick playerKick = player2.GetPlayerKick();
+            PlayerKick playerKick = player1.GetPlayerKick();
             if (item2 == playerKick.currentBallHit && playerKick.IsKicking() && !item2.IsInvincible()) 
             { 
                 return;
@@ -584,17 +584,17 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
         // If colliding while rolling, find back exact collision point by solving polynomial equation 
         // (see https://gamedev.stackexchange.com/questions/54610/how-to-calculate-delay-before-two-balls-collide-from-ball-positions-speeds/305870#305870
-        float bonus;
+        float minusRootOfDiscriminant;
         float t;
         // The two items are rewound to the moment their centres were exactly sR apart. With d = p1
         // - p2 and v = v1 - v2, this solves |d - v t|^2 = sR^2, a quadratic in t. The larger root
         // is the contact moment when going backward.
         if (item1.IsRolling() && item2.IsRolling())
         {
-            bonus = -Mathf.Sqrt(Mathf.Pow(-2 * x1 * x1Speed + 2 * x1 * x2Speed - 2 * y1 * y1Speed + 2 * y1 * y2Speed + 2 * x1Speed * x2 + 2 * y1Speed * y2 - 2 * x2 * x2Speed - 2 * y2 * y2Speed, 2) - 4 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed) * (x1 * x1 - 2 * x1 * x2 + y1 * y1 - 2 * y1 * y2 + x2 * x2 + y2 * y2 - sR * sR));
+            minusRootOfDiscriminant = -Mathf.Sqrt(Mathf.Pow(-2 * x1 * x1Speed + 2 * x1 * x2Speed - 2 * y1 * y1Speed + 2 * y1 * y2Speed + 2 * x1Speed * x2 + 2 * y1Speed * y2 - 2 * x2 * x2Speed - 2 * y2 * y2Speed, 2) - 4 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed) * (x1 * x1 - 2 * x1 * x2 + y1 * y1 - 2 * y1 * y2 + x2 * x2 + y2 * y2 - sR * sR));
 
-            float tp1 = (-bonus + 2 * x1 * x1Speed - 2 * x1 * x2Speed + 2 * y1 * y1Speed - 2 * y1 * y2Speed - 2 * x1Speed * x2 - 2 * y1Speed * y2 + 2 * x2 * x2Speed + 2 * y2 * y2Speed) / (2 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed));
-            float tp2 = (bonus + 2 * x1 * x1Speed - 2 * x1 * x2Speed + 2 * y1 * y1Speed - 2 * y1 * y2Speed - 2 * x1Speed * x2 - 2 * y1Speed * y2 + 2 * x2 * x2Speed + 2 * y2 * y2Speed) / (2 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed));
+            float tp1 = (-minusRootOfDiscriminant + 2 * x1 * x1Speed - 2 * x1 * x2Speed + 2 * y1 * y1Speed - 2 * y1 * y2Speed - 2 * x1Speed * x2 - 2 * y1Speed * y2 + 2 * x2 * x2Speed + 2 * y2 * y2Speed) / (2 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed));
+            float tp2 = (minusRootOfDiscriminant + 2 * x1 * x1Speed - 2 * x1 * x2Speed + 2 * y1 * y1Speed - 2 * y1 * y2Speed - 2 * x1Speed * x2 - 2 * y1Speed * y2 + 2 * x2 * x2Speed + 2 * y2 * y2Speed) / (2 * (x1Speed * x1Speed - 2 * x1Speed * x2Speed + y1Speed * y1Speed - 2 * y1Speed * y2Speed + x2Speed * x2Speed + y2Speed * y2Speed));
 
             // NaN comes from a negative discriminant (paths never touch) or equal velocities
             // (0/0). The hit is then dropped.
@@ -618,22 +618,22 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
         // Reflect direction on impact point
         Vector2 _item1item2 = position1 - position2;
-        Vector2 itemSpeed = speed1 - speed2;
+        Vector2 relativeSpeed1 = speed1 - speed2;
 
         // Elastic collision with masses: each velocity loses 2*m_other/(m1+m2) times its part
         // along the centre line. With equal masses and a head-on hit at speeds 4 and 0, the items
         // swap: 0 and 4.
-        Vector2 i1 = speed1 - (2 * (item2.ItemController.mass /
+        Vector2 elasticSpeed1 = speed1 - (2 * (item2.ItemController.mass /
                                       (item2.ItemController.mass + item1.ItemController.mass)) *
-                                     (Vector2.Dot(itemSpeed, _item1item2) / _item1item2.sqrMagnitude)) *
+                                     (Vector2.Dot(relativeSpeed1, _item1item2) / _item1item2.sqrMagnitude)) *
                          _item1item2;
 
         Vector2 _item2Item1 = position2 - position1;
-        Vector2 itemToTranslate = speed2 - speed1;
+        Vector2 relativeSpeed2 = speed2 - speed1;
 
-        Vector2 i2 = speed2 - (2 * (item1.ItemController.mass /
+        Vector2 elasticSpeed2 = speed2 - (2 * (item1.ItemController.mass /
                                       (item2.ItemController.mass + item1.ItemController.mass)) *
-                                     (Vector2.Dot(itemToTranslate, _item2Item1) / _item2Item1.sqrMagnitude)) *
+                                     (Vector2.Dot(relativeSpeed2, _item2Item1) / _item2Item1.sqrMagnitude)) *
                          _item2Item1;
 
         Vector2 itemCollisionPoint1 = position1 + _item2Item1.normalized * item1.BallSize.Radius;
@@ -681,8 +681,8 @@ public class ImpactManager : SingletonMB<ImpactManager>
         }
 
         // Translation
-        Vector3 new_i1 = new Vector3(speed1.x, 0, speed1.y);
-        Vector3 new_i2 = new Vector3(speed2.x, 0, speed2.y);
+        Vector3 newVelocity1 = new Vector3(speed1.x, 0, speed1.y);
+        Vector3 newVelocity2 = new Vector3(speed2.x, 0, speed2.y);
 
 
         // Case where one of the two items is standing
@@ -690,66 +690,66 @@ public class ImpactManager : SingletonMB<ImpactManager>
         {
             if (item1.ItemController.shouldBeStun)
             {
-                new_i1 = new Vector3(i1.x, 0, i1.y);
-                new_i2 = new Vector3(i2.x, 0, i2.y);
+                newVelocity1 = new Vector3(elasticSpeed1.x, 0, elasticSpeed1.y);
+                newVelocity2 = new Vector3(elasticSpeed2.x, 0, elasticSpeed2.y);
             }
             else
-            if (new_i2.magnitude > i2.magnitude)
+            if (newVelocity2.magnitude > elasticSpeed2.magnitude)
             {
-                Vector3 new_it1 = new Vector3(speed2.x, 0, speed2.y);
-                Vector3 new_it2 = new Vector3(_item1item2.x, 0, _item1item2.y);
-                new_i2 = Vector3.Reflect(new_it1, new_it2.normalized);
+                Vector3 incomingVelocity = new Vector3(speed2.x, 0, speed2.y);
+                Vector3 centreLine = new Vector3(_item1item2.x, 0, _item1item2.y);
+                newVelocity2 = Vector3.Reflect(incomingVelocity, centreLine.normalized);
             }
             else
             {
-                Vector3 i2Speed = new Vector3(i2.x, 0, i2.y) * item1.ItemController.standingBallKickForce;
+                Vector3 standingKickVelocity2 = new Vector3(elasticSpeed2.x, 0, elasticSpeed2.y) * item1.ItemController.standingBallKickForce;
 
-                if(i2Speed.magnitude < SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce)
-                    i2Speed = i2Speed.normalized * SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce;
-                else if (i2Speed.magnitude > SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce)
-                    i2Speed = i2Speed.normalized * SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce;
+                if(standingKickVelocity2.magnitude < SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce)
+                    standingKickVelocity2 = standingKickVelocity2.normalized * SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce;
+                else if (standingKickVelocity2.magnitude > SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce)
+                    standingKickVelocity2 = standingKickVelocity2.normalized * SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce;
                 
-                new_i2 = i2Speed;
+                newVelocity2 = standingKickVelocity2;
             }
         }
         else if (!item2.IsRolling() && item1.IsRolling())
         {
             if (item2.ItemController.shouldBeStun)
             {
-                new_i1 = new Vector3(i1.x, 0, i1.y);
-                new_i2 = new Vector3(i2.x, 0, i2.y);
+                newVelocity1 = new Vector3(elasticSpeed1.x, 0, elasticSpeed1.y);
+                newVelocity2 = new Vector3(elasticSpeed2.x, 0, elasticSpeed2.y);
             }
             else
-            if (new_i1.magnitude > i1.magnitude)
+            if (newVelocity1.magnitude > elasticSpeed1.magnitude)
             {
-                Vector3 new_it1 = new Vector3(speed1.x, 0, speed1.y);
-                Vector3 new_it2 = new Vector3(_item2Item1.x, 0, _item2Item1.y);
+                Vector3 incomingVelocity = new Vector3(speed1.x, 0, speed1.y);
+                Vector3 centreLine = new Vector3(_item2Item1.x, 0, _item2Item1.y);
 
-                new_i1 = Vector3.Reflect(new_it1, new_it2.normalized);
+                newVelocity1 = Vector3.Reflect(incomingVelocity, centreLine.normalized);
             }
             else
             {
-                Vector3 i1Speed = new Vector3(i1.x, 0, i1.y) * item2.ItemController.standingBallKickForce;
+                Vector3 standingKickVelocity1 = new Vector3(elasticSpeed1.x, 0, elasticSpeed1.y) * item2.ItemController.standingBallKickForce;
 
-                if(i1Speed.magnitude < SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce)
-                    i1Speed = i1Speed.normalized * SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce;
-                else if (i1Speed.magnitude > SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce)
-                    i1Speed = i1Speed.normalized * SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce;
+                if(standingKickVelocity1.magnitude < SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce)
+                    standingKickVelocity1 = standingKickVelocity1.normalized * SingletonMB<GameType>.Instance.gamePhysicData.minStandingKickForce;
+                else if (standingKickVelocity1.magnitude > SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce)
+                    standingKickVelocity1 = standingKickVelocity1.normalized * SingletonMB<GameType>.Instance.gamePhysicData.maxStandingKickForce;
                 
-                new_i1 = i1Speed;
+                newVelocity1 = standingKickVelocity1;
             }
         }
         else // General case
         {
-            new_i1 = new Vector3(i1.x, 0, i1.y);
-            new_i2 = new Vector3(i2.x, 0, i2.y);
+            newVelocity1 = new Vector3(elasticSpeed1.x, 0, elasticSpeed1.y);
+            newVelocity2 = new Vector3(elasticSpeed2.x, 0, elasticSpeed2.y);
         }
         
         // Compute final priority
         int totalPriority = item2.BallSpeedState.priority + item1.BallSpeedState.priority;
         
-        int priority1ToApply = BallSpeedState.GetPriorityAccordingToSpeed(new_i1.magnitude);
-        int priority2ToApply = BallSpeedState.GetPriorityAccordingToSpeed(new_i2.magnitude);
+        int priority1ToApply = BallSpeedState.GetPriorityAccordingToSpeed(newVelocity1.magnitude);
+        int priority2ToApply = BallSpeedState.GetPriorityAccordingToSpeed(newVelocity2.magnitude);
         
         // If priorityToApply is > to total priority, reduce this priority
         if (priority2ToApply + priority1ToApply > totalPriority) {
@@ -774,32 +774,32 @@ public class ImpactManager : SingletonMB<ImpactManager>
         if (item2.IsGettingKicked() && impactType != 0) item2.ItemController.StopGettingKicked();
 
         // Forward position
-        if (new_i1 != new Vector3(speed1.x, 0, speed1.y))
+        if (newVelocity1 != new Vector3(speed1.x, 0, speed1.y))
         {
             PlayerItem playerItem = item1 as PlayerItem;
             if (playerItem != null && playerItem.GetPlayerController().IsStandingUp && !item1.ItemController.shouldBeStun)
             {
-                playerItem.GetPlayerController().standUpAfterImpactDir = new_i1;
+                playerItem.GetPlayerController().standUpAfterImpactDir = newVelocity1;
             }
             else
             {
-                item1.ItemController.SetTheoreticalVelocity(new_i1, true);
+                item1.ItemController.SetTheoreticalVelocity(newVelocity1, true);
             }
-            item1.BallImpactDetection.impactHistory.AddImpact(item1.transform.position, new_i1, ImpactHistory.BallImpactType.Ball);
+            item1.BallImpactDetection.impactHistory.AddImpact(item1.transform.position, newVelocity1, ImpactHistory.BallImpactType.Ball);
         }
 
-        if (new_i2 != new Vector3(speed2.x, 0, speed2.y))
+        if (newVelocity2 != new Vector3(speed2.x, 0, speed2.y))
         {
             PlayerItem playerItem = item2 as PlayerItem;
             if (playerItem != null && playerItem.playerController.IsStandingUp && !item2.ItemController.shouldBeStun)
             {
-                playerItem.GetPlayerController().standUpAfterImpactDir = new_i2;
+                playerItem.GetPlayerController().standUpAfterImpactDir = newVelocity2;
             }
             else
             {
-                item2.ItemController.SetTheoreticalVelocity(new_i2, true);
+                item2.ItemController.SetTheoreticalVelocity(newVelocity2, true);
             }
-            item2.BallImpactDetection.impactHistory.AddImpact(item2.transform.position, new_i2, ImpactHistory.BallImpactType.Ball);
+            item2.BallImpactDetection.impactHistory.AddImpact(item2.transform.position, newVelocity2, ImpactHistory.BallImpactType.Ball);
         }
 
         // Camera punch
@@ -842,8 +842,8 @@ public class ImpactManager : SingletonMB<ImpactManager>
 
         // ApplyResult runs last for both items, after positions, speed states and velocities are
         // all set.
-        item1.ItemController.ApplyResult(new_i1, speedState1, item2);
-        item2.ItemController.ApplyResult(new_i2, speedState2, item1);
+        item1.ItemController.ApplyResult(newVelocity1, speedState1, item2);
+        item2.ItemController.ApplyResult(newVelocity2, speedState2, item1);
     }
 
 

@@ -73,9 +73,9 @@ public class SpringAimModule
             float maxDeltaAng = Vector2.SignedAngle(newInputDir, aimMinDir);
 
             // True when the input lies outside the arc between aimMinDir and aimMaxDir.
-            bool state = (minDeltaAng < 0 || maxDeltaAng > 0);
+            bool outsideArc = (minDeltaAng < 0 || maxDeltaAng > 0);
 
-            if (state)
+            if (outsideArc)
             {
                 // On leaving the arc, the nearer bound is chosen and held through inBound until
                 // the input comes back inside. Swinging the input behind the arc therefore does
@@ -121,8 +121,7 @@ public class SpringAimModule
         lastFrameAim = previousResult;
 
         // Clamping caps each tick's turn at maxAimRotSpeed·dt degrees.
-        float clampedValue = Mathf.Clamp(springForce, -maxAimRotSpeed, maxAimRotSpeed);
-        springForce = clampedValue;
+        springForce = Mathf.Clamp(springForce, -maxAimRotSpeed, maxAimRotSpeed);
 
         rotationSpeed = springForce * dt;
 
