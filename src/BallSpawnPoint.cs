@@ -36,8 +36,7 @@ public class BallSpawnPoint : MonoBehaviour
 
     public virtual bool CanSpawnInArea()
     {
-        bool empty = ballsInRadius.Count == 0;
-        return empty;
+        return ballsInRadius.Count == 0;
     }
     #region COLLISION
     

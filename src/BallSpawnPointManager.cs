@@ -147,11 +147,11 @@ public class BallSpawnPointManager : SingletonMB<BallSpawnPointManager>
     /// <returns></returns>
     public BallSpawner GetRandomTube()
     {
-        List<BallSpawner> ballSpawnPoints = GetAvailableTubes();
-        if (ballSpawnPoints.Count == 0) return null;
+        List<BallSpawner> availableTubes = GetAvailableTubes();
+        if (availableTubes.Count == 0) return null;
 
-        int random = Random.Range(0, ballSpawnPoints.Count);
-        return ballSpawnPoints[random];
+        int random = Random.Range(0, availableTubes.Count);
+        return availableTubes[random];
     }
     
     /// <summary>
@@ -160,11 +160,11 @@ public class BallSpawnPointManager : SingletonMB<BallSpawnPointManager>
     /// <returns></returns>
     public BallSpawner GetRandomTubeForTeam(Team team)
     {
-        List<BallSpawner> ballSpawnPoints = GetAvailableTubesFromTeam(team);
-        if (ballSpawnPoints.Count == 0) return null;
+        List<BallSpawner> availableTubes = GetAvailableTubesFromTeam(team);
+        if (availableTubes.Count == 0) return null;
 
-        int random = Random.Range(0, ballSpawnPoints.Count);
-        return ballSpawnPoints[random];
+        int random = Random.Range(0, availableTubes.Count);
+        return availableTubes[random];
     }
 
     /// <summary>
@@ -235,16 +235,16 @@ public class BallSpawnPointManager : SingletonMB<BallSpawnPointManager>
     /// <returns></returns>
     public List<BallSpawner> GetAllTubesFromTeam(Team team)
     {
-        List<BallSpawner> availableTubes = new List<BallSpawner>();
+        List<BallSpawner> teamTubes = new List<BallSpawner>();
         for (int i = 0; i < tubes.Count; i++)
         {
             if (tubes[i].teamAssigned == team)
             {
-                availableTubes.Add(tubes[i]);
+                teamTubes.Add(tubes[i]);
             }
         }
 
-        return availableTubes;
+        return teamTubes;
     }
 
     /// <summary>

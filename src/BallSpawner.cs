@@ -53,11 +53,11 @@ public class BallSpawner : BallSpawnPoint
         var prespawn = currentPool.SpawnBall(preSpawnPoint.position, Quaternion.identity, transform.forward, null, true);
         if (prespawn == null)
             return null;
-        BallOwner bw = prespawn.BallOwner;
+        BallOwner ballOwner = prespawn.BallOwner;
         this.prespawn = prespawn;
 
         // 255 tells clients the ball has no owner.
-        byte ownerId = bw ? bw.GetOwner().PlayerId : (byte)255;
+        byte ownerId = ballOwner ? ballOwner.GetOwner().PlayerId : (byte)255;
         
         // The repel runs 0.07 s before the spawn, so the exit is clear when the object appears.
         Invoke(nameof(RepealBall), 1.83f);

@@ -256,22 +256,22 @@ public class GameManager : SingletonMB<GameManager>
             //calculer point gagné par les autres
             if(!((PlayerMatch)woPlayersMatches[0]).isReplacementBot)
             {
-                float finalScore = ((PlayerMatch)woPlayersMatches[0]).PlayerStats.timeOfDeath;
+                float earliestTimeOfDeath = ((PlayerMatch)woPlayersMatches[0]).PlayerStats.timeOfDeath;
                 IPlayerMatch reff = woPlayersMatches[0];
 
                 if (((PlayerMatch)reff).isReplacementBot)
                 {
-                    finalScore = ((PlayerMatch)woPlayersMatches[1]).PlayerStats.timeOfDeath;
-                    reff = (IPlayerMatch)woPlayersMatches[1];
+                    earliestTimeOfDeath = ((PlayerMatch)woPlayersMatches[1]).PlayerStats.timeOfDeath;
+                    reff = woPlayersMatches[1];
                 }
 
                 for (int j = 0; j < woPlayersMatches.Count; j++)
                 {
-                    if (!((PlayerMatch)woPlayersMatches[0]).isReplacementBot && ((PlayerMatch)woPlayersMatches[j]).PlayerStats.timeOfDeath < finalScore
+                    if (!((PlayerMatch)woPlayersMatches[0]).isReplacementBot && ((PlayerMatch)woPlayersMatches[j]).PlayerStats.timeOfDeath < earliestTimeOfDeath
                         && ((PlayerMatch)woPlayersMatches[j]).PlayerStats.timeOfDeath != 0)
                     {
-                        reff = (IPlayerMatch)woPlayersMatches[j];
-                        finalScore = ((PlayerMatch)reff).PlayerStats.timeOfDeath;
+                        reff = woPlayersMatches[j];
+                        earliestTimeOfDeath = ((PlayerMatch)reff).PlayerStats.timeOfDeath;
                     }
                 }
 
@@ -525,13 +525,13 @@ public class GameManager : SingletonMB<GameManager>
             {
                 maxScoreReached = true;
 
-                List<PlayerItem> _players = levelManager.PlayersItem;
+                List<PlayerItem> playerItems = levelManager.PlayersItem;
 
-                for(int i = 0; i < _players.Count; i++)
+                for(int i = 0; i < playerItems.Count; i++)
                 {
-                    if(entry.Key == _players[i].Id)
+                    if(entry.Key == playerItems[i].Id)
                     {
-                        DralaLioEvent.Trigger(DralaLioEventTypes.WinnerDismissed, _players[i]);
+                        DralaLioEvent.Trigger(DralaLioEventTypes.WinnerDismissed, playerItems[i]);
                     }
                 }
             }
@@ -551,13 +551,13 @@ public class GameManager : SingletonMB<GameManager>
             {
                 maxScoreReached = true;
 
-                List<PlayerItem> _players = levelManager.PlayersItem;
+                List<PlayerItem> playerItems = levelManager.PlayersItem;
 
-                for (int i = 0; i < _players.Count; i++)
+                for (int i = 0; i < playerItems.Count; i++)
                 {
-                    if (entry.Key == _players[i].Id)
+                    if (entry.Key == playerItems[i].Id)
                     {
-                        freezedPlayers.Add(_players[i]);
+                        freezedPlayers.Add(playerItems[i]);
                     }
                 }
                 
@@ -612,20 +612,14 @@ public class GameManager : SingletonMB<GameManager>
 
             Reset();
 
-            ClientGS client = null;
-
             if (SingletonMB<ClientGS>.Instance != null)
             {
-                client = SingletonMB<ClientGS>.Instance;
-                Destroy(client.gameObject);
+                Destroy(SingletonMB<ClientGS>.Instance.gameObject);
             }
-
-            ServerGS server = null;
 
             if (SingletonMB<ServerGS>.Instance != null)
             {
-                server = SingletonMB<ServerGS>.Instance;
-                Destroy(server.gameObject);
+                Destroy(SingletonMB<ServerGS>.Instance.gameObject);
             }
         }
     }

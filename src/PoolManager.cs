@@ -162,7 +162,7 @@ public class PoolManager : SingletonMB<PoolManager>, MMEventListener<DralaLioEve
                 {
                     if (availablePools[j].type == preSpawnedBalls[i].type)
                     {
-                        GameObject ball = availablePools[j].SpawnBall(preSpawnedBalls[i].transform.position, Quaternion.identity, Vector3.zero, null, true)?.gameObject;
+                        availablePools[j].SpawnBall(preSpawnedBalls[i].transform.position, Quaternion.identity, Vector3.zero, null, true);
                         break;
                     }
                 }
@@ -196,8 +196,7 @@ public class PoolManager : SingletonMB<PoolManager>, MMEventListener<DralaLioEve
         // 1 spike on stage, 2 <= 2, so a spike is forced.
         if(availablePools.Contains(GetPoolFromType(PreSpawnBallType.SpikeBall)) && preset.maxBallCount - ballsOnStage.Count <= (levelData.minSpikeBallOnField - SpikeBallOnStage()))
         {
-            BallSpawner ballspawner = null;
-            ballspawner = SingletonMB<BallSpawnPointManager>.Instance.GetRandomTube();
+            BallSpawner ballspawner = SingletonMB<BallSpawnPointManager>.Instance.GetRandomTube();
 
             if (ballspawner != null)
             {

@@ -61,17 +61,17 @@ public class RainbowBallPool : BallPool
         
         // Ties are broken by the lowest position in the player list. With counts [1, 0, 0], player
         // index 1 is chosen.
-        int index2 = 10;
+        int lowestIndex = 10;
 
         for (int i = 0; i < minBalls.Count; i++)
         {
-            if (index2 > players.IndexOf(minBalls[i]))
+            if (lowestIndex > players.IndexOf(minBalls[i]))
             {
-                index2 = players.IndexOf(minBalls[i]);
+                lowestIndex = players.IndexOf(minBalls[i]);
             }
         }
 
-        return players[index2];
+        return players[lowestIndex];
     }
     public List<IPlayerMatch> pastSpawnOrder = new List<IPlayerMatch>();
     public override BallItem SpawnBall(Vector3 position, Quaternion rotation, Vector3 dirForward = default(Vector3), Transform parent = null, bool worldPositionStays = true)
