@@ -124,7 +124,7 @@ public class FloorManagerServer : SingletonMB<FloorManagerServer>, MMEventListen
 
     public void OnMMEvent(DralaLioEvent dralaLioEvent)
     {
-        // Only this event starts falling. In the code shown, only Reset clears isFalling.
+        // Only this event starts falling. Only Reset clears isFalling.
         if (dralaLioEvent.EventType == DralaLioEventTypes.OnStartFloorFall)
         {
             isFalling = true;

@@ -122,14 +122,14 @@ public class Hole : MonoBehaviour
         return !isBlackHole && !isBlocked && !isGoal && !isTrap;
     }
 
-    public void ToggleRandomEvent(bool b)
+    public void ToggleRandomEvent(bool active)
     {
-        shouldTriggerEvent = b;
+        shouldTriggerEvent = active;
 
-        eventInidicator.SetActive(b);
-        holeHighlight.gameObject.SetActive(b);
+        eventInidicator.SetActive(active);
+        holeHighlight.gameObject.SetActive(active);
 
-        if (b)
+        if (active)
         {
             eventInidicator.transform.DOScale(1, 0.3f).From(0, true);
             holeHighlight.DOScale(1, 0.3f).From(0, true);
@@ -284,10 +284,10 @@ public class Hole : MonoBehaviour
 
                 // The first flag needs event, goal and alwaysGiveToAssignedTeam all set. The
                 // second needs event or goal.
-                var but = shouldTriggerEvent && isGoal && alwaysGiveToAssignedTeam;
-                var bool1 = shouldTriggerEvent || isGoal;
+                var scored = shouldTriggerEvent && isGoal && alwaysGiveToAssignedTeam;
+                var animate = shouldTriggerEvent || isGoal;
 
-                levelManager.Sender.Hole_AnimateFall(Id, but, bool1);
+                levelManager.Sender.Hole_AnimateFall(Id, scored, animate);
             }
         }
 
