@@ -30,12 +30,12 @@ namespace DralaLio.SpecialRules
                 // Records each player's position at start as their respawn point. The ContainsKey
                 // check skips duplicates in PlayersItem.
                 playersPos = new Dictionary<PlayerItem, Vector3>();
-                List<PlayerItem> tmp = levelManager.PlayersItem;
-                for (int i = 0; i < tmp.Count; i++)
+                List<PlayerItem> players = levelManager.PlayersItem;
+                for (int i = 0; i < players.Count; i++)
                 {
-                    if (!playersPos.ContainsKey(tmp[i]))
+                    if (!playersPos.ContainsKey(players[i]))
                     {
-                        playersPos.Add(tmp[i], tmp[i].transform.position);
+                        playersPos.Add(players[i], players[i].transform.position);
                     }
                 }
                 specialRulesManager.StartSpecialCoroutine(waitForGoals());

@@ -67,8 +67,8 @@ namespace DralaLio.SpecialRules
         {
             if (startAssignGoal)
             {
-                AssignGoalCoroutine();
-                // The rainbow ball timer is counted down here, but no shown code spawns the ball.
+                AssignGoal();
+                // The rainbow ball timer is counted down here, but nothing spawns the ball when it runs out.
                 timeUntilRainbowBall -= TimeData.TickRate;
                 if (!canSpawnRainbowBall && SingletonMB<PoolManager>.Instance.specialBalls.Count <= 0)
                 {
@@ -104,7 +104,7 @@ namespace DralaLio.SpecialRules
 
         }
 
-        void AssignGoalCoroutine()
+        void AssignGoal()
         {
             // Below the cap, a new hole opens after half the lifespan; at any count, after the
             // full lifespan. With 10000 ms these are 5000 and 10000 ms.

@@ -203,13 +203,13 @@ namespace DralaLio.SpecialRules
         {
             List<PlayerItem> players = levelManager.GetAlivePlayers();
             PlayerItem closestPLayer = players[0];
-            float tmpDist = (closestPLayer.transform.position - previousPos).sqrMagnitude;
+            float closestDist = (closestPLayer.transform.position - previousPos).sqrMagnitude;
             foreach (var player in players)
             {
                 float dist = (player.transform.position - previousPos).sqrMagnitude;
-                if (dist < tmpDist)
+                if (dist < closestDist)
                 {
-                    tmpDist = dist;
+                    closestDist = dist;
                     closestPLayer = player;
                 }
             }

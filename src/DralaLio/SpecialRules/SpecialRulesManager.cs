@@ -27,10 +27,10 @@ namespace DralaLio.SpecialRules
             this.levelManager = levelManager;
 
             datas = new List<SpecialRulesData>();
-            List<ScriptableObject> tmp = levelManager.GameModeData.specialRules;
-            for (int i = 0; i < tmp.Count; i++)
+            List<ScriptableObject> specialRules = levelManager.GameModeData.specialRules;
+            for (int i = 0; i < specialRules.Count; i++)
             {
-                datas.Add((SpecialRulesData)tmp[i]);
+                datas.Add((SpecialRulesData)specialRules[i]);
             }
 
             for (int i = 0; i < datas.Count; i++)

@@ -50,22 +50,22 @@ namespace DralaLio.SpecialRules
 
         public void DisableKick()
         {
-            List<PlayerItem> tmp = levelManager.PlayersItem;
-            for (int i = 0; i < tmp.Count; i++)
+            List<PlayerItem> players = levelManager.PlayersItem;
+            for (int i = 0; i < players.Count; i++)
             {
-                tmp[i].GetPlayerKick().PermitAbility(false);
+                players[i].GetPlayerKick().PermitAbility(false);
                 // Sets gravity to a fixed 90 for every player, whatever it was before.
-                tmp[i].ItemController.Gravity = 90f;
+                players[i].ItemController.Gravity = 90f;
             }
         }
 
         public void SizeUp()
         {
-            List<PlayerItem> tmp = levelManager.PlayersItem;
-            for (int i = 0; i < tmp.Count; i++)
+            List<PlayerItem> players = levelManager.PlayersItem;
+            for (int i = 0; i < players.Count; i++)
             {
                 // Calls Grow with false once per player on spawn completion.
-                tmp[i].BallSize.Grow(false);
+                players[i].BallSize.Grow(false);
             }
         }
     }
