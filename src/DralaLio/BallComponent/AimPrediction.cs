@@ -61,10 +61,10 @@ namespace DralaLio.BallComponent
 
                         if (hole != null && !hole.isBlocked)
                         {
-                            bool isOnAssist = SingletonMB<GameType>.Instance.gameModeData.aimAssistOnlyOnTeamHole;
+                            bool onlyOnTeamHole = SingletonMB<GameType>.Instance.gameModeData.aimAssistOnlyOnTeamHole;
                             // With team-only assist, neutral Spectator holes are still accepted.
-                            if (!isOnAssist || hole.assignedTeam == Team.Spectator
-                                || (isOnAssist && hole.assignedTeam == team))
+                            if (!onlyOnTeamHole || hole.assignedTeam == Team.Spectator
+                                || (onlyOnTeamHole && hole.assignedTeam == team))
                             {
                                 possibleHits.Add(dirCast);
                                 goodHole = true;
@@ -171,7 +171,7 @@ namespace DralaLio.BallComponent
         private RaycastHit SphereCastInDirectionToNearestObstacle(Vector3 from, Vector3 dir, float distance)
         {
             RaycastHit hit;
-            bool b = Physics.SphereCast(from, sphereRadius, dir.normalized, out hit, distance, layerMask);
+            Physics.SphereCast(from, sphereRadius, dir.normalized, out hit, distance, layerMask);
 
             return hit;
         }

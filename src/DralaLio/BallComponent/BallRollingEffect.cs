@@ -60,17 +60,17 @@ namespace DralaLio.BallComponent
 
             Vector3 movement = lastPosition - transform.position;
 
-            float angle = movement.magnitude;
-            if (angle == 0) { return; }
+            float distance = movement.magnitude;
+            if (distance == 0) { return; }
 
             var axis = Vector3.Cross(Vector3.down, movement);
             if (axis == Vector3.zero) { return; }
 
             // Example: moving 0.5 units with radius 0.5 gives 1 radian, about 57.3 degrees. Balls
             // that are not real use a fixed radius of 0.5.
-            var rotation = Quaternion.AngleAxis(angle / (notRealBall ? 0.5f : ComponentManager.BallSize.Radius) * 180 / Mathf.PI, axis);
+            var rotation = Quaternion.AngleAxis(distance / (notRealBall ? 0.5f : ComponentManager.BallSize.Radius) * 180 / Mathf.PI, axis);
 
-            model.transform.rotation = rotation * model.transform.rotation; ;
+            model.transform.rotation = rotation * model.transform.rotation;
             lastPosition = transform.position;
 
         }

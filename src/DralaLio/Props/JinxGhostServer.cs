@@ -137,8 +137,6 @@ namespace DralaLio.Props
 
             // The state sent out is the model's position, not the root's, because the model is
             // what travels along the path.
-            Vector3 pos = this.transform.position;
-
             state.PositionX = model.transform.position.x;
             state.PositionY = model.transform.position.y;
             state.PositionZ = model.transform.position.z;
