@@ -66,7 +66,7 @@ namespace DralaLio.PlayerComponents
         public bool isTargetingSecondaryTarget;
 
         private bool hasSetRandomPos;
-        private bool generated = true;
+        private bool shouldGenerateNoise = true;
 
         private Strategy strategy;
         private KickState previousKickState;
@@ -655,10 +655,10 @@ namespace DralaLio.PlayerComponents
                 // noise vector is generated once per pair, for its adaptive half.
                 if (Vector3.Distance(player.transform.position, targetPos) < 0.8f && currentKickState == KickState.None && !secondary)
                 {
-                    if (generated)
+                    if (shouldGenerateNoise)
                     {
                         randomNoiseVector = GenerateRandomVector(3f, 4f);
-                        generated = false;
+                        shouldGenerateNoise = false;
                     }
                     targetPos = EscapePositionAdaptive();
                     secondary = true;
@@ -667,7 +667,7 @@ namespace DralaLio.PlayerComponents
                 {
                     secondary = false;
                     targetPos = EscapePosition();
-                    generated = true;
+                    shouldGenerateNoise = true;
                 }
             }
 
@@ -782,22 +782,22 @@ namespace DralaLio.PlayerComponents
             float otherPlayerCordX = targetPlayer.transform.position.x;
             float otherPlayerCordZ = targetPlayer.transform.position.z;
 
-            float otherMyselfVelocityX = player.playerController.GetTheoriticalVelocity().x;
-            float otherMyselfVelocityZ = player.playerController.GetTheoriticalVelocity().z;
-            float otherMyselfCordX = player.transform.position.x;
-            float otherMyselfCordZ = player.transform.position.z;
+            float myVelocityX = player.playerController.GetTheoriticalVelocity().x;
+            float myVelocityZ = player.playerController.GetTheoriticalVelocity().z;
+            float myCordX = player.transform.position.x;
+            float myCordZ = player.transform.position.z;
 
 
             float xError = 1.5f;
             float zError = 1.5f;
-            bool onArrivalIOppositeDirX = (otherPlayerVelocityX > 0 && otherMyselfVelocityX < 0) || (otherPlayerVelocityX < 0 && otherMyselfVelocityX > 0);
-            bool onArrivalIOppositeDirZ = (otherPlayerVelocityZ > 0 && otherMyselfVelocityZ < 0) || (otherPlayerVelocityZ < 0 && otherMyselfVelocityZ > 0);
+            bool onArrivalIOppositeDirX = (otherPlayerVelocityX > 0 && myVelocityX < 0) || (otherPlayerVelocityX < 0 && myVelocityX > 0);
+            bool onArrivalIOppositeDirZ = (otherPlayerVelocityZ > 0 && myVelocityZ < 0) || (otherPlayerVelocityZ < 0 && myVelocityZ > 0);
 
-            if (onArrivalIOppositeDirX && otherPlayerCordZ < otherMyselfCordZ + zError && otherPlayerCordZ > otherMyselfCordZ - zError)
+            if (onArrivalIOppositeDirX && otherPlayerCordZ < myCordZ + zError && otherPlayerCordZ > myCordZ - zError)
             {
                 aiController.QuickPressRoll();
             }
-            else if (onArrivalIOppositeDirZ && otherPlayerCordX < otherMyselfCordX + xError && otherPlayerCordX > otherMyselfCordX - xError)
+            else if (onArrivalIOppositeDirZ && otherPlayerCordX < myCordX + xError && otherPlayerCordX > myCordX - xError)
             {
                 aiController.QuickPressRoll();
             }
@@ -1021,8 +1021,8 @@ namespace DralaLio.PlayerComponents
         {
             Vector3 borderMin = new Vector3(minX, 0, player.transform.position.z);
             Vector3 borderMax = new Vector3(maxX, 0, player.transform.position.z);
-            Vector3 borderMinZ = new Vector3(player.transform.position.x, 0, maxZ);
-            Vector3 borderMaxZ = new Vector3(player.transform.position.x, 0, minZ);
+            Vector3 borderMaxZ = new Vector3(player.transform.position.x, 0, maxZ);
+            Vector3 borderMinZ = new Vector3(player.transform.position.x, 0, minZ);
             float distToBorderTolerance = 0.5f;
 
 
