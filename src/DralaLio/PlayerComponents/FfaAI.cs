@@ -268,8 +268,7 @@ namespace DralaLio.PlayerComponents
                 // The target spot sits 1.75 units behind the spike ball on the far side from the
                 // target player, so a kick drives the ball toward that player. Example: ball at
                 // (0,0,0) and player at (4,0,0) give targetPos (-1.75,0.5,0).
-                Vector3 diff = targetPlayer.transform.position - targetSpikeBall.transform.position; 
-                Vector3 dir = diff.normalized; 
+                Vector3 dir = (targetPlayer.transform.position - targetSpikeBall.transform.position).normalized; 
                 float distanceBehindBall = 1.75f;
                 targetPos = targetSpikeBall.transform.position - dir * distanceBehindBall;
 
@@ -507,9 +506,9 @@ namespace DralaLio.PlayerComponents
                         {
 
 
-                            Vector3 direction2 = targetPlayer.transform.position - player.transform.position;
+                            Vector3 toTargetPlayer = targetPlayer.transform.position - player.transform.position;
 
-                            Vector2 dirToTargetPlayer = new Vector2(direction2.x, direction2.z).normalized;
+                            Vector2 dirToTargetPlayer = new Vector2(toTargetPlayer.x, toTargetPlayer.z).normalized;
 
                             aiController.GiveJoystickInput(dirToTargetPlayer);
 
@@ -675,11 +674,10 @@ namespace DralaLio.PlayerComponents
                 // turn, so the spot can move more than once.
                 foreach (var trap in aiController.GetActiveTrapHoles())
                 {
-                    var currNormalTrap = trap;
-                    if (IsLineIntersectingBox(player.transform.position, targetPos, currNormalTrap.transform.position,
+                    if (IsLineIntersectingBox(player.transform.position, targetPos, trap.transform.position,
                             4f)) // so we dont kick the ball into a trap accidentally
                     {
-                        targetPos = AdjustTargetPosition(targetPos, currNormalTrap.transform.position);
+                        targetPos = AdjustTargetPosition(targetPos, trap.transform.position);
                     }
                 }
 
@@ -922,20 +920,20 @@ namespace DralaLio.PlayerComponents
                         {
 
 
-                            Vector3 direction2 = GetOptimalDirToGoal();
+                            Vector3 dirToGoal = GetOptimalDirToGoal();
 
 
 
-                            Vector2 normalizedDirection2 = new Vector2(direction2.x, direction2.z).normalized;
+                            Vector2 aimDirection = new Vector2(dirToGoal.x, dirToGoal.z).normalized;
 
 
 
                             if (randomness != 0)
                             {
-                                normalizedDirection2 = MathUtils.Rotate(normalizedDirection2, currentRandomness);
+                                aimDirection = MathUtils.Rotate(aimDirection, currentRandomness);
                             }
 
-                            aiController.GiveJoystickInput(normalizedDirection2);
+                            aiController.GiveJoystickInput(aimDirection);
                         }
                     }
                     else

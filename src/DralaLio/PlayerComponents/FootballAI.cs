@@ -177,11 +177,11 @@ namespace DralaLio.PlayerComponents
         void SetDefenseTarget()
         {
             Debug.Log("Entered set defense target Function");
-            Vector3 ballItem = targetBall.transform.position;
-            Vector3 Hole = aiController.GetTheirHoles()[0].transform.position;
+            Vector3 ballPos = targetBall.transform.position;
+            Vector3 holePos = aiController.GetTheirHoles()[0].transform.position;
             float t = Random.Range(defenseLerpLower, defenseLerpUpper);
            
-            targetPos = Vector3.Lerp(ballItem, Hole, t);
+            targetPos = Vector3.Lerp(ballPos, holePos, t);
             targetPos.y = 0.5f;
             strategy = Strategy.DefenseFootball;
         }
@@ -253,21 +253,21 @@ namespace DralaLio.PlayerComponents
             {
           
                 List<BallItem> balls = aiController.GetBallOnStage();
-                GameObject bi = null;
+                GameObject ballObject = null;
                 if (balls.Count > 0) { 
-                    bi = aiController.GetBallOnStage()[0].gameObject;
+                    ballObject = aiController.GetBallOnStage()[0].gameObject;
                 }
 
                 // During defense, a kick is started only when the first ball on stage is within
                 // closeForKickThreshold and the kick timer has run out. The joystick points
                 // straight at the ball.
-                if (bi != null && Vector3.Distance(player.transform.position, bi.transform.position) < closeForKickThreshold && timeSinceKickForKick <= 0f) 
+                if (ballObject != null && Vector3.Distance(player.transform.position, ballObject.transform.position) < closeForKickThreshold && timeSinceKickForKick <= 0f) 
 
                 {
                     if (currentKickState == KickState.None){
                         currentKickState = KickState.PreparingToKick;
                     }
-                    var jDir = bi.transform.position - player.transform.position;
+                    var jDir = ballObject.transform.position - player.transform.position;
                     var sqrDirNormalized = new Vector2(jDir.x, jDir.z).normalized;
                     aiController.GiveJoystickInput(sqrDirNormalized);
                     HandleKickState();
@@ -342,9 +342,9 @@ namespace DralaLio.PlayerComponents
                     if(defenseCooldownMeter <= 0f && targetBall != null)
                     {
                         Debug.Log("Defense Cooldown Meter is less than 0");
-                        var v2 = Random.value;
-                        Debug.Log("Random value 2 is : " + v2);
-                        if (v2 <= defenseProbability)
+                        var defenseRoll = Random.value;
+                        Debug.Log("Random value 2 is : " + defenseRoll);
+                        if (defenseRoll <= defenseProbability)
                         {
                             Debug.Log("Entered Defense State with the probability mecanic");
                             SetDefenseTarget();
@@ -366,8 +366,7 @@ namespace DralaLio.PlayerComponents
                 // so when both fire on one tick, Wander overrides the strategy.
                 if(currentKickState == KickState.None && wanderCooldownMeter <= 0f)
                 {
-                    var v = Random.value;
-                    if(v <= wanderProbability)
+                    if(Random.value <= wanderProbability)
                     {
                         Wander();
                     }
@@ -713,12 +712,12 @@ namespace DralaLio.PlayerComponents
             if(multiplicator>0){
                 bRight = -bRight;
             }
-            Vector3 a = -ball.transform.position + character.transform.position;
-            a.Normalize();
+            Vector3 ballToCharacter = -ball.transform.position + character.transform.position;
+            ballToCharacter.Normalize();
             // The dot product of two unit vectors lies in [-1,1], so Acos gives a value from 0 to
             // 180 degrees.
-            float AisW = Mathf.Acos(Vector3.Dot(bRight, a)) * Mathf.Rad2Deg;
-            if(AisW <= degree){
+            float angle = Mathf.Acos(Vector3.Dot(bRight, ballToCharacter)) * Mathf.Rad2Deg;
+            if(angle <= degree){
                 return true;
             }
             
@@ -734,9 +733,9 @@ namespace DralaLio.PlayerComponents
         public TargetType  SetNewTarget()
         {
             List<BallItem> balls = aiController.GetBallOnStage();
-            BallItem tmpBall = null;
+            BallItem ball = null;
             if (balls.Count > 0 && balls[0].transform.position.y > 0) { 
-                tmpBall = balls[0];
+                ball = balls[0];
             }
             else
             {
@@ -744,35 +743,35 @@ namespace DralaLio.PlayerComponents
             }
 
 
-            if (tmpBall!=null){
-                targetBall = tmpBall;
+            if (ball!=null){
+                targetBall = ball;
                 Hole hole = aiController.GetYourActiveHoles()[0]; 
-                Vector3 direction = (hole.transform.position - tmpBall.transform.position).normalized;
+                Vector3 direction = (hole.transform.position - ball.transform.position).normalized;
                 // Lies flat in the XZ plane as (dz, dy, -dx), at right angles to direction. For
                 // direction (1,0,0) this gives (0,0,-1).
                 Vector3 perpendicular = new Vector3(direction.z, direction.y, -direction.x);
                 float dist = 2.3f;
                 float distPerpen = 1.4f;
                 float secondaryMultiplicator = 2f;
-                targetPos = tmpBall.transform.position - direction * dist;
+                targetPos = ball.transform.position - direction * dist;
                 // When the AI is not within 90 degrees of the ball's side axis, it heads first to
                 // a wider offset spot, so it goes round the ball instead of pushing it the wrong
                 // way. While this flag is set, Tick will not start a kick through the normal
                 // distance check.
-                if (!IsWithinXDegrees(this.gameObject, tmpBall.gameObject,90,hole.transform.position.x))
+                if (!IsWithinXDegrees(this.gameObject, ball.gameObject,90,hole.transform.position.x))
                 {
                     Debug.LogError("red");
                     isTargetingSecondaryTarget = true;
                     
                     // With both multipliers at 2, the example gives ball - ((0,0,-2.8) +
                     // (4.6,0,0)) = (-4.6,0,2.8).
-                    targetPos = tmpBall.transform.position - (perpendicular*distPerpen * secondaryMultiplicator + direction * dist * secondaryMultiplicator);
+                    targetPos = ball.transform.position - (perpendicular*distPerpen * secondaryMultiplicator + direction * dist * secondaryMultiplicator);
                     // If that spot lies outside the stage bounds, the offset goes to the other side
                     // (the perpendicular flipped in x and z) and is scaled by 1.5 instead. In the
                     // example this gives (-3.45,0,-2.1).
                     if(!SingletonMB<LevelManagerServer>.Instance.stageBound.IsInside(targetPos))
                     {
-                        targetPos = tmpBall.transform.position - (new Vector3(-perpendicular.x, perpendicular.y, -perpendicular.z) *distPerpen * 1.5f + direction * dist * 1.5f);
+                        targetPos = ball.transform.position - (new Vector3(-perpendicular.x, perpendicular.y, -perpendicular.z) *distPerpen * 1.5f + direction * dist * 1.5f);
                     }
                     
                 }
