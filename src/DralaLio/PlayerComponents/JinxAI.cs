@@ -53,7 +53,7 @@ namespace DralaLio.PlayerComponents
         private BotJinxState botJinxState;
         private int roll_cooldown;
         private bool visiblePlayers;
-        private bool generated = true;
+        private bool shouldGenerateNoise = true;
         private BallItem targetPinkBall;
         public float pinkLowerBound = 4f;
         public float pinkUpperBound = 6f;
@@ -649,12 +649,12 @@ namespace DralaLio.PlayerComponents
                     KickState.None && secondary == false)
                 {
                     // The noise offset is rolled once per adaptive-point/plain-point cycle. The
-                    // generated flag is reset only after the second point, so both points share
-                    // the same noise.
-                    if (generated)
+                    // shouldGenerateNoise flag is reset only after the second point, so both
+                    // points share the same noise.
+                    if (shouldGenerateNoise)
                     {
                         randomNoiseVector = GenerateRandomVector(3.0f, 5.0f);
-                        generated = false;
+                        shouldGenerateNoise = false;
                     }
 
                     // FleePositionAdaptive is called before secondary is set to true. This matters
@@ -670,7 +670,7 @@ namespace DralaLio.PlayerComponents
                     targetPos = FleePosition();
                     secondary = false;
                     // For next time we get there
-                    generated = true;
+                    shouldGenerateNoise = true;
                 }
                 
                 
@@ -802,15 +802,15 @@ namespace DralaLio.PlayerComponents
             Vector3 top = new Vector3(player.transform.position.x, 0.0f,minZ);
             
             // Calculate the distance of the player's position from the target position
-            float distanceToTarget = Vector3.Distance(player.transform.position, topLeft);
-            float distanceToTarget2 = Vector3.Distance(player.transform.position, bottomRight);
-            float distanceToTarget3 = Vector3.Distance(player.transform.position, bottom);
-            float distanceToTarget4 = Vector3.Distance(player.transform.position, top);
+            float distanceToMinX = Vector3.Distance(player.transform.position, topLeft);
+            float distanceToMaxX = Vector3.Distance(player.transform.position, bottomRight);
+            float distanceToMaxZ = Vector3.Distance(player.transform.position, bottom);
+            float distanceToMinZ = Vector3.Distance(player.transform.position, top);
             // Define a threshold value for "close enough" positions
             float closeEnoughThreshold = 0.5f; // Adjust this value as needed
 
             // Check if the player is close to reaching the target position
-            return distanceToTarget < closeEnoughThreshold || distanceToTarget2<closeEnoughThreshold||distanceToTarget3<closeEnoughThreshold||distanceToTarget4<closeEnoughThreshold;
+            return distanceToMinX < closeEnoughThreshold || distanceToMaxX<closeEnoughThreshold||distanceToMaxZ<closeEnoughThreshold||distanceToMinZ<closeEnoughThreshold;
         }
         
         /// <summary>
@@ -850,8 +850,8 @@ namespace DralaLio.PlayerComponents
                 {
                     if(isMovingTowardsMe(p))
                     {
-                        Vector3 otherPlayerToMe = (p.transform.position - player.transform.position).normalized;
-                        fleeVector = fleeVector - otherPlayerToMe;
+                        Vector3 meToOtherPlayer = (p.transform.position - player.transform.position).normalized;
+                        fleeVector = fleeVector - meToOtherPlayer;
                     }
                 }
                 
@@ -900,16 +900,16 @@ namespace DralaLio.PlayerComponents
                 {
                     if (isMovingTowardsMe(p))
                     {
-                        Vector3 otherPlayerToMe = (p.transform.position - player.transform.position).normalized;
+                        Vector3 meToOtherPlayer = (p.transform.position - player.transform.position).normalized;
                         
                         // Bigger push away if the player is the cursed one
                         if (p == this.GetCursedPlayer())
                         {
                             float repelling_factor = 3.0f;
-                            fleeVector = fleeVector -  repelling_factor*otherPlayerToMe;
+                            fleeVector = fleeVector -  repelling_factor*meToOtherPlayer;
                             continue;
                         }
-                        fleeVector = fleeVector - otherPlayerToMe;
+                        fleeVector = fleeVector - meToOtherPlayer;
                     }
                 }
                 

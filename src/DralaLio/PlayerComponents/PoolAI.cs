@@ -201,9 +201,7 @@ namespace DralaLio.PlayerComponents
         /// </summary>
         private void AnnoyRandomPlayer()
         {
-            var target = GetRandomPlayer();
-            
-            targetPlayerAnnoy = target;
+            targetPlayerAnnoy = GetRandomPlayer();
 
             if (targetPlayerAnnoy != null)
             {
@@ -297,9 +295,7 @@ namespace DralaLio.PlayerComponents
                 // picked. If one is found the rest of this tick is skipped.
                 if (targetPlayerAnnoy != null && IsPlayerEnteringHole())
                 {
-                    var target = GetRandomPlayer();
-            
-                    targetPlayerAnnoy = target;
+                    targetPlayerAnnoy = GetRandomPlayer();
 
                     if (targetPlayerAnnoy != null)
                     {
@@ -512,9 +508,9 @@ namespace DralaLio.PlayerComponents
         {
             var gtVel = targetPlayerAnnoy.playerController.GetTheoriticalVelocity();
             var position = targetPlayerAnnoy.transform.position;
-            var isStunnedAndInRange = targetPlayerAnnoy.CurrentState() == PlayerState.Stunned;
+            var isStunned = targetPlayerAnnoy.CurrentState() == PlayerState.Stunned;
                 
-            if (IsPlayerHeadingToAnyHole(position, gtVel,isStunnedAndInRange))
+            if (IsPlayerHeadingToAnyHole(position, gtVel,isStunned))
             {
                 return true;
             }
@@ -800,17 +796,17 @@ namespace DralaLio.PlayerComponents
             }
 
             // Z-Axis overlap test
-            float tyMin = (minZ - lineStart.z) / (lineEnd.z - lineStart.z);
-            float tyMax = (maxZ - lineStart.z) / (lineEnd.z - lineStart.z);
-            if (tyMin > tyMax)
+            float tzMin = (minZ - lineStart.z) / (lineEnd.z - lineStart.z);
+            float tzMax = (maxZ - lineStart.z) / (lineEnd.z - lineStart.z);
+            if (tzMin > tzMax)
             {
-                var temp = tyMin;
-                tyMin = tyMax;
-                tyMax = temp;
+                var temp = tzMin;
+                tzMin = tzMax;
+                tzMax = temp;
             }
 
             // Check for overlap in both axes
-            if ((tMin > tyMax) || (tyMin > tMax))
+            if ((tMin > tzMax) || (tzMin > tMax))
             {
                 return false;
             }
@@ -913,12 +909,12 @@ namespace DralaLio.PlayerComponents
 
             for (int i = 0; i < goalHoles.Count; i++)
             {
-                float directionDifferenceInAngle2 = Vector3.Angle((goalHoles[i].transform.position - player.transform.position),
+                float angleToGoal = Vector3.Angle((goalHoles[i].transform.position - player.transform.position),
                     previousDirection);
             
-                if (directionDifferenceInAngle2 < smallestAngle)
+                if (angleToGoal < smallestAngle)
                 {
-                    smallestAngle = directionDifferenceInAngle2;
+                    smallestAngle = angleToGoal;
                     indexOfClosestHole = i;
                 }
             }
@@ -936,10 +932,10 @@ namespace DralaLio.PlayerComponents
                 right = -right;
             }
             
-            var directionFromCharacterToHole = -ball.transform.position + character.transform.position;
-            directionFromCharacterToHole.Normalize();
+            var directionFromBallToCharacter = -ball.transform.position + character.transform.position;
+            directionFromBallToCharacter.Normalize();
 
-            var angleBetween = Mathf.Acos(Vector3.Dot(right, directionFromCharacterToHole));
+            var angleBetween = Mathf.Acos(Vector3.Dot(right, directionFromBallToCharacter));
             
             return angleBetween*(180/Mathf.PI) <= (degree);
         }
@@ -999,27 +995,27 @@ namespace DralaLio.PlayerComponents
         public PlayerItem GetClosestPlayer()
         {
             var players = LevelManagerServer.Instance.PlayersItem;
-            PlayerItem console = null;
+            PlayerItem closestPlayer = null;
             float smallestDistance = 1000f;
             
             for (int i = 0; i < players.Count; i++)
             {
                 if (player != players[i] && players[i].ItemController.Grounded)
                 {
-                    if (console == null)
+                    if (closestPlayer == null)
                     {
-                        console = players[i];
+                        closestPlayer = players[i];
                         smallestDistance = Vector3.Distance(players[i].transform.position, player.transform.position);
                     }
-                    else if (console != null &&Vector3.Distance(players[i].transform.position, player.transform.position) < smallestDistance)
+                    else if (closestPlayer != null &&Vector3.Distance(players[i].transform.position, player.transform.position) < smallestDistance)
                     {
                         smallestDistance =  Vector3.Distance(players[i].transform.position, player.transform.position);
-                        console = players[i];
+                        closestPlayer = players[i];
                     }
                 }
             }
 
-            return console;
+            return closestPlayer;
         }
     
         public PlayerItem GetRandomPlayer()
