@@ -400,36 +400,36 @@ namespace DralaLio.PlayerComponents
 
             // The back-line anchor defaults to the shrunken side wall. If one of the bouncers is
             // on this side, its edge facing the centre is used instead.
-            Vector3 maxZwBouncerCompensation = Vector3.zero;
+            Vector3 backLineAnchor = Vector3.zero;
 
             if (left)
             {
-                maxZwBouncerCompensation = new Vector3(minX , 0.5f, 0);
+                backLineAnchor = new Vector3(minX , 0.5f, 0);
             } else
             {
-                maxZwBouncerCompensation = new Vector3(maxX , 0.5f, 0);
+                backLineAnchor = new Vector3(maxX , 0.5f, 0);
             }
 
             if (hasBouncer)
             {
-                Vector3 myPos = GetMyBouncerPos(bouncers, left);
+                Vector3 bouncerPos = GetMyBouncerPos(bouncers, left);
 
                 // GetMyBouncerPos returns Vector3.zero when it finds no bouncer on this side, so a
                 // zero result keeps the wall anchor.
-                if (myPos != Vector3.zero)
+                if (bouncerPos != Vector3.zero)
                 {
-                    maxZwBouncerCompensation = new Vector3(myPos.x, 0.5f, 0);
+                    backLineAnchor = new Vector3(bouncerPos.x, 0.5f, 0);
                 }
             }
-            Vector3 centermMinZ = new Vector3(0, 0.5f, 0);
+            Vector3 innerAnchor = new Vector3(0, 0.5f, 0);
 
             if (left)
             {
-                centermMinZ.x = -7.2f;
+                innerAnchor.x = -7.2f;
             }
             else
             {
-                centermMinZ.x = 7.2f;
+                innerAnchor.x = 7.2f;
             }
 
             // Both branches give the same point: Lerp(c, a, 1 - t) equals Lerp(a, c, t). The
@@ -438,10 +438,10 @@ namespace DralaLio.PlayerComponents
             float rLerp = Random.Range(0.15f, 0.38f);
             if (left)
             {
-                targetPos = Vector3.Lerp(maxZwBouncerCompensation, centermMinZ, rLerp);
+                targetPos = Vector3.Lerp(backLineAnchor, innerAnchor, rLerp);
             } else
             {
-                targetPos = Vector3.Lerp(centermMinZ, maxZwBouncerCompensation, 1 - rLerp);
+                targetPos = Vector3.Lerp(innerAnchor, backLineAnchor, 1 - rLerp);
             }
  
             targetPos.y = 0.5f;
@@ -506,33 +506,33 @@ namespace DralaLio.PlayerComponents
             var bouncers = aiController.GetBouncers();
             bool hasBouncer = bouncers.Count > 0;
 
-            Vector3 maxZwBouncerCompensation = Vector3.zero;
+            Vector3 backLineAnchor = Vector3.zero;
 
             if (left)
             {
-                maxZwBouncerCompensation = new Vector3(minX , 0.5f, 0);
+                backLineAnchor = new Vector3(minX , 0.5f, 0);
             } else
             {
-                maxZwBouncerCompensation = new Vector3(maxX, 0.5f, 0);
+                backLineAnchor = new Vector3(maxX, 0.5f, 0);
             }
 
             if (hasBouncer)
             {
-                Vector3 myPos = GetMyBouncerPos(bouncers, left);
+                Vector3 bouncerPos = GetMyBouncerPos(bouncers, left);
 
-                if (myPos != Vector3.zero)
+                if (bouncerPos != Vector3.zero)
                 {
-                    maxZwBouncerCompensation = new Vector3(myPos.x, 0.5f, 0);
+                    backLineAnchor = new Vector3(bouncerPos.x, 0.5f, 0);
                 }
             }
-            Vector3 centermMinZ = new Vector3(0, 0.5f, 0);
+            Vector3 innerAnchor = new Vector3(0, 0.5f, 0);
 
             if (left)
             {
-                centermMinZ.x = -8;
+                innerAnchor.x = -8;
             } else
             {
-                centermMinZ.x = 8;
+                innerAnchor.x = 8;
             }
 
             float rLerp =  Random.Range(0.2f, 0.3f);
@@ -543,11 +543,11 @@ namespace DralaLio.PlayerComponents
             {
                 if (left)
                 {
-                    targetPos = Vector3.Lerp(maxZwBouncerCompensation, centermMinZ, rLerp);
+                    targetPos = Vector3.Lerp(backLineAnchor, innerAnchor, rLerp);
                 }
                 else
                 {
-                    targetPos = Vector3.Lerp(centermMinZ, maxZwBouncerCompensation, 1 - rLerp);
+                    targetPos = Vector3.Lerp(innerAnchor, backLineAnchor, 1 - rLerp);
                 }
 
                 targetPos.y = 0.5f;
@@ -792,8 +792,7 @@ namespace DralaLio.PlayerComponents
                
 
                 wanderDuration -= TimeData.TickRate;
-                // This also ends the short wander that follows a kick. wanderAfterKick is cleared
-                // here and nowhere else in the shown code.
+                // This also ends the short wander that follows a kick, and clears wanderAfterKick.
                 if (wanderDuration <= 0 && strategy == Strategy.Wander)
                 {
                     wanderAfterKick = false;
@@ -830,8 +829,8 @@ namespace DralaLio.PlayerComponents
 
 
 
-                // When a ball becomes visible, tBallReload gets a 0.2–0.4 s value. Nothing in the
-                // shown code reads it after that.
+                // When a ball becomes visible, tBallReload gets a 0.2–0.4 s value. Nothing in this
+                // class reads it after that.
                 if (BallVisibilityCheck())
                 {
                     if (!visibleBall)
@@ -850,20 +849,20 @@ namespace DralaLio.PlayerComponents
 
 
 
-                TargetType tt = TargetType.None;
+                TargetType targetType = TargetType.None;
 
                 if (visibleBall)
                 {
 
-                    tt = SetNewTargetTennisDuo();
+                    targetType = SetNewTargetTennisDuo();
                 }
                
-                HandleTargetType(tt);
+                HandleTargetType(targetType);
                 
-                RollingHandler(tt);
+                RollingHandler(targetType);
                 // prematureEndRoll reads targetBall, which stays null until some ball has been
                 // targeted.
-                if (tt == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
+                if (targetType == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
                 {
                     prematureEndRoll(targetBall);
                 }
@@ -1184,19 +1183,19 @@ namespace DralaLio.PlayerComponents
 
 
 
-                TargetType tt = TargetType.None;
+                TargetType targetType = TargetType.None;
 
                 if (visibleBall)
                 {
 
-                    tt = SetNewTargetTennis();
+                    targetType = SetNewTargetTennis();
 
                 }
 
-               HandleTargetType(tt);
+               HandleTargetType(targetType);
                
-                RollingHandler(tt);
-                if (tt == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
+                RollingHandler(targetType);
+                if (targetType == TargetType.None && targetBall != null && player.CurrentState() == PlayerState.Rolling)
                 {
                     prematureEndRoll(targetBall);
                 }
@@ -1570,13 +1569,13 @@ namespace DralaLio.PlayerComponents
                     if (BehindTheBall(ball))
                     {
                         Debug.Log("RUSH");
-                        Vector3 transo = RushTowardsBall(ball);
+                        Vector3 rushTarget = RushTowardsBall(ball);
                         // The rush target is only replaced when it moves by more than 0.5. A
                         // smaller move keeps hasReachBallTarget, so the bot does not jitter around
                         // the point.
-                        if (Vector3.Distance(transo, targetPos) > 0.5f) {
+                        if (Vector3.Distance(rushTarget, targetPos) > 0.5f) {
                             hasReachBallTarget = false;
-                            targetPos = transo;
+                            targetPos = rushTarget;
                         }
                       
                     } else
@@ -1681,12 +1680,10 @@ namespace DralaLio.PlayerComponents
         {
             if (left)
             {
-                Vector3 to = new Vector3(-.5f, 0, 0);
-                targetPos = ball.transform.position + to;
+                targetPos = ball.transform.position + new Vector3(-.5f, 0, 0);
             } else
             {
-                Vector3 to = new Vector3(.5f, 0, 0);
-                targetPos = ball.transform.position + to;
+                targetPos = ball.transform.position + new Vector3(.5f, 0, 0);
             }
         }
         /// <summary>
@@ -1804,11 +1801,11 @@ namespace DralaLio.PlayerComponents
         /// </summary>
         private void RushTowardsSecondaryTarget(BallItem ball)
         {
-            Vector3 dirToBall = aiController.GetYourActiveHoles()[0].transform.position - ball.transform.position;
+            Vector3 dirBallToHole = aiController.GetYourActiveHoles()[0].transform.position - ball.transform.position;
 
-            // The flat direction turned a quarter clockwise; its length is 1 only when dirToBall
+            // The flat direction turned a quarter clockwise; its length is 1 only when dirBallToHole
             // has no vertical part.
-            Vector3 perpVectorClockWise = new Vector3(dirToBall.normalized.z, dirToBall.normalized.y, -dirToBall.normalized.x);
+            Vector3 perpVectorClockWise = new Vector3(dirBallToHole.normalized.z, dirBallToHole.normalized.y, -dirBallToHole.normalized.x);
 
             
              float distanceIncrease = 2.3f;
@@ -1817,12 +1814,12 @@ namespace DralaLio.PlayerComponents
 
 
             float multiplicator = 2f;
-            targetPos = clip(ball.transform.position - (perpVectorClockWise * distanceRotation * multiplicator + ((dirToBall.normalized) * distanceIncrease * multiplicator)));
+            targetPos = clip(ball.transform.position - (perpVectorClockWise * distanceRotation * multiplicator + ((dirBallToHole.normalized) * distanceIncrease * multiplicator)));
 
             // We did not reach a valid target.
             if (!SingletonMB<LevelManagerServer>.Instance.stageBound.IsInside(targetPos))
             {
-                targetPos = clip(ball.transform.position - (new Vector3(-perpVectorClockWise.x, perpVectorClockWise.y, -perpVectorClockWise.z) * distanceRotation*1.5f + ((dirToBall.normalized) * distanceIncrease*1.5f)));
+                targetPos = clip(ball.transform.position - (new Vector3(-perpVectorClockWise.x, perpVectorClockWise.y, -perpVectorClockWise.z) * distanceRotation*1.5f + ((dirBallToHole.normalized) * distanceIncrease*1.5f)));
             }
         }
 
@@ -2157,22 +2154,22 @@ namespace DralaLio.PlayerComponents
             var players = SingletonMB<LevelManagerServer>.Instance.PlayersItem;
 
 
-            List<PlayerItem> olist = new List<PlayerItem>();
+            List<PlayerItem> availablePlayers = new List<PlayerItem>();
 
             for (int i = 0; i < players.Count; i++)
             {
                 if (player != players[i] && players[i].ItemController.Grounded)
                 {
-                    olist.Add(players[i]);
+                    availablePlayers.Add(players[i]);
                 }
             }
 
-            if (olist.Count == 0)
+            if (availablePlayers.Count == 0)
             {
                 return null;
             }
 
-            return olist[UnityEngine.Random.Range(0, olist.Count)];
+            return availablePlayers[UnityEngine.Random.Range(0, availablePlayers.Count)];
         }
 
 
