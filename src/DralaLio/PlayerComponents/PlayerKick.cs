@@ -289,7 +289,7 @@ namespace DralaLio.PlayerComponents
         }
 
         private RaycastHit rayHit;
-        private ComponentManager temp;
+        private ComponentManager hitItem;
         private List<ComponentManager> ballInRange = new List<ComponentManager>();
 
         public bool testNewKick = true;
@@ -301,58 +301,58 @@ namespace DralaLio.PlayerComponents
 
             // Rays fan out from -angle/2 toward +angle/2 around the facing direction. For example,
             // an angle of 90 with 16 rays steps 5.625 degrees per ray.
-            Vector2 tempDir = MathUtils.Rotate(new Vector2(modelDir.x, modelDir.z), -preKickRayCastAngle / 2);
-            Vector3 tempCastDir = new Vector3(tempDir.x, 0, tempDir.y).normalized;
+            Vector2 rayDir = MathUtils.Rotate(new Vector2(modelDir.x, modelDir.z), -preKickRayCastAngle / 2);
+            Vector3 rayCastDir = new Vector3(rayDir.x, 0, rayDir.y).normalized;
 
             // Ray counts scale with player size: at scale 1 there are 16 rays, and the outermost 3
             // on each side are shortened to 75% of the reach.
             int rayCount = Mathf.RoundToInt(16 * transform.localScale.x);
             int playerColliderRayCount = Mathf.RoundToInt(6 * transform.localScale.x);
 
-            temp = null;
+            hitItem = null;
             for (int i = 0; i < rayCount; i++)
             {
-                float maxDist;
+                float reachFactor;
                 if (i < playerColliderRayCount / 2 || i >= rayCount - playerColliderRayCount / 2)
                 {
-                    maxDist = 0.75f;
+                    reachFactor = 0.75f;
                 }
                 else
                 {
-                    maxDist = 1f;
+                    reachFactor = 1f;
                 }
 
                 // Lowers the ray origin as the player grows. At scale 2, for example, the origin
                 // sits 0.5 units below the centre.
                 Vector3 from = transform.position - new Vector3(0, 0.5f, 0) * (transform.localScale.x - 1);
-                float raycastDistance = (maxDistanceToConnect + offsetMaxDistanceToConnect) * transform.localScale.x * maxDist;
+                float raycastDistance = (maxDistanceToConnect + offsetMaxDistanceToConnect) * transform.localScale.x * reachFactor;
 
-                bool _hitDetect = Physics.Raycast(from, tempCastDir, out rayHit, raycastDistance, (int)SingletonMB<GameType>.Instance.gameGeneralData.ballLayer);
+                bool _hitDetect = Physics.Raycast(from, rayCastDir, out rayHit, raycastDistance, (int)SingletonMB<GameType>.Instance.gameGeneralData.ballLayer);
 
                 if (_hitDetect)
                 {
-                    temp = rayHit.collider.GetComponentInParent<ComponentManager>();
+                    hitItem = rayHit.collider.GetComponentInParent<ComponentManager>();
 
-                    if (!ballInRange.Contains(temp) && temp != _playerItem)
+                    if (!ballInRange.Contains(hitItem) && hitItem != _playerItem)
                     {
-                        if (temp is PlayerItem playerHit)
+                        if (hitItem is PlayerItem playerHit)
                         {
                             // Teammates are only excluded in N2 mode; in every other mode any
                             // other player can be targeted.
                             if (!SingletonMB<GameType>.Instance.gameModeData.CompareMultiplayerType(MultiplayerType.N2) || playerHit.Team != _playerItem.Team)
                             {
-                                ballInRange.Add(temp);
+                                ballInRange.Add(hitItem);
                             }
                         }
                         else
                         {
-                            ballInRange.Add(temp);
+                            ballInRange.Add(hitItem);
                         }
                     }
                 }
 
-                tempDir = MathUtils.Rotate(tempDir, preKickRayCastAngle / (rayCount));
-                tempCastDir = new Vector3(tempDir.x, 0, tempDir.y).normalized;
+                rayDir = MathUtils.Rotate(rayDir, preKickRayCastAngle / (rayCount));
+                rayCastDir = new Vector3(rayDir.x, 0, rayDir.y).normalized;
             }
 
             float minAngleDist = 360f;
@@ -594,8 +594,8 @@ namespace DralaLio.PlayerComponents
                 {
                     // The vector keeps the target's own z, so only the x and y offsets from the
                     // hit point are measured.
-                    float yDiff = (new Vector3(rayHit.point.x, rayHit.point.y, newTarget.transform.position.z) - newTarget.transform.position).magnitude;
-                    if (yDiff > maxDistFromInvisibleWall)
+                    float distFromInvisibleWall = (new Vector3(rayHit.point.x, rayHit.point.y, newTarget.transform.position.z) - newTarget.transform.position).magnitude;
+                    if (distFromInvisibleWall > maxDistFromInvisibleWall)
                     {
                         return;
                     }
@@ -835,9 +835,9 @@ namespace DralaLio.PlayerComponents
             }
             else if (currentBallHit.gettingKickedBy != this)
             {
-                Vector3 playerMBallPos = ballPos - currentBallHit.gettingKickedBy.transform.position;
+                Vector3 otherKickerToBall = ballPos - currentBallHit.gettingKickedBy.transform.position;
                 Vector3 playerBall = ballPos - transform.position;
-                Vector3 aimRefiner = playerMBallPos + playerBall;
+                Vector3 aimRefiner = otherKickerToBall + playerBall;
                 Vector2 aimRefiner2D = new Vector2(aimRefiner.x, aimRefiner.z);
                 aimDir = aimRefiner2D.normalized;
                 State = KickStateValues.shoot;
@@ -1117,7 +1117,7 @@ namespace DralaLio.PlayerComponents
             state.KickState = (byte)State;
             if(currentBallHit != null)
             {
-                state.Direction = new Vector2(aimDir.x, aimDir.y);
+                state.Direction = aimDir;
                 state.HitHole = currentBallHit.AimPrediction.directHitHole;
             }
 
