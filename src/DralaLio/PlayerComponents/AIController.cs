@@ -96,7 +96,7 @@ namespace DralaLio.PlayerComponents
         }
         public TickInput GetInput()
         {
-            TickInput newTickInput = new TickInput
+            return new TickInput
             {
                 MoveX = MoveX,
                 MoveY = MoveY,
@@ -109,7 +109,6 @@ namespace DralaLio.PlayerComponents
                 RollUp = RollUp,
                 ThirdDown = ThirdDown
             };
-            return newTickInput;
 
         }
 

@@ -236,20 +236,20 @@ namespace DralaLio.PlayerComponents
                     forceFriction = reverseVect * TimeData.TickRate * mass * currentFriction;
                 }
                
-                Vector3 lol;
+                Vector3 velocityAfterFriction;
 
                 // Friction larger than the remaining speed sets the velocity to zero, which stops
                 // it from reversing direction.
                 if (forceFriction.sqrMagnitude >  _theoreticalVelocity.sqrMagnitude)
                 {
-                    lol = Vector3.zero;
+                    velocityAfterFriction = Vector3.zero;
                 }
                 else
                 {
-                    lol = _theoreticalVelocity + forceFriction;
+                    velocityAfterFriction = _theoreticalVelocity + forceFriction;
                 }
                 
-                SetTheoreticalVelocity(lol);
+                SetTheoreticalVelocity(velocityAfterFriction);
             }
         }
 

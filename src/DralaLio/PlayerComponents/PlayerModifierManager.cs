@@ -251,13 +251,13 @@ namespace DralaLio.PlayerComponents
 
                 // Components are disabled, not destroyed, so AddModifierScript can re-initialize
                 // them later by pmType.
-                var currentShots = GetCurrentPlayerModifiersScript();
+                var modifierScripts = GetCurrentPlayerModifiersScript();
 
-                for (int i = 0; i < currentShots.Count; i++)
+                for (int i = 0; i < modifierScripts.Count; i++)
                 {
-                    if (currentShots[i].data.pmType == data.pmType)
+                    if (modifierScripts[i].data.pmType == data.pmType)
                     {
-                        currentShots[i].SetModifierEnabled(false);
+                        modifierScripts[i].SetModifierEnabled(false);
                     }
                 }
             }

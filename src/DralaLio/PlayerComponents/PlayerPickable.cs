@@ -17,7 +17,7 @@ namespace DralaLio.PlayerComponents
         /// </summary>
         Collider[] hitColliders = new Collider[10];
         PickableObject currentPickTarget;
-        PickableObject currentPickCoroutine;
+        PickableObject currentPickInProgress;
         PickableObject currentPick;
 
         public Transform carriedHolder;
@@ -73,13 +73,13 @@ namespace DralaLio.PlayerComponents
 
         void ScanForPickupable()
         {
-            int colliders = Physics.OverlapSphereNonAlloc(transform.position, pickupRange, hitColliders, pickUpLayer);
+            int hitCount = Physics.OverlapSphereNonAlloc(transform.position, pickupRange, hitColliders, pickUpLayer);
 
             PickableObject nearestPickable = null;
             // The first valid candidate always replaces this start value. Distances are squared,
             // and are compared only against each other.
             float nearestDist = 100f; //big number around
-            for (int i = 0; i < colliders; i++)
+            for (int i = 0; i < hitCount; i++)
             {
                 var col = hitColliders[i];
 
@@ -144,7 +144,7 @@ namespace DralaLio.PlayerComponents
 
         IEnumerator PickupAnim(PickableObject pickup)
         {
-            currentPickCoroutine = pickup;
+            currentPickInProgress = pickup;
             // The holder is claimed at the start, so other scans see the object as taken while it
             // moves.
             pickup.SetHolder(_playerItem);
@@ -199,7 +199,7 @@ namespace DralaLio.PlayerComponents
 
             // pickUpCoroutine is not cleared here, so Pickup will not start again until Reset
             // runs.
-            currentPickCoroutine = null;
+            currentPickInProgress = null;
         }
 
 
@@ -229,12 +229,12 @@ namespace DralaLio.PlayerComponents
                 currentPickTarget = null;
             }
 
-            if (currentPickCoroutine != null)
+            if (currentPickInProgress != null)
             {
                 // The animation turned off the queue ability; Drop sees nothing carried yet.
                 _playerItem.GetPlayerQueue().AbilityPermitted = true;
-                currentPickCoroutine.ResetHolder();
-                currentPickCoroutine = null;
+                currentPickInProgress.ResetHolder();
+                currentPickInProgress = null;
             }
 
             Drop();
