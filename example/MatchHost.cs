@@ -14,7 +14,7 @@ public class MatchOptions
     public int Players = 1;
     public int Bots = 3;
     public int Seed;
-    /// <summary>The scripted players' input script (InputScript format); null for the default.</summary>
+    /// <summary>The scripted players' input script (InputScript format); null for each mode's own default.</summary>
     public string InputScript;
     /// <summary>Overrides the mode's maxScore when set.</summary>
     public int? MaxScore;
@@ -158,7 +158,7 @@ public static class MatchHost
         {
             EngineLoop.Reset(options.Seed);
             SceneKit.DefineLayers();
-            InputScript script = InputScript.Parse(options.InputScript ?? setup.DefaultInput, emit);
+            InputScript script = options.InputScript == null ? null : InputScript.Parse(options.InputScript, emit);
 
             Dictionary<MultiplayerModeData, ModeSetup> setups = BuildHolders(modes, setup, options);
             if (options.Random)
@@ -186,10 +186,13 @@ public static class MatchHost
                 }
                 level.BuildLevel(bodies);
                 SceneKit.Managers(level.LevelData());
+                // Without --input, the scripted players play this mode's default script.
+                if (options.InputScript == null)
+                    script = InputScript.Parse(level.DefaultInput, emit);
             };
             SceneManager.LoadScene(setup.SceneName);
 
-            Play(options, script, emit, result, () => podium, net);
+            Play(options, () => script, emit, result, () => podium, net);
             net?.Summary();
 
             GameManager gameManager = GameManager.Instance;
@@ -351,7 +354,7 @@ public static class MatchHost
     /// modes shown (ShowVoteEvent); with fewer than three shown they leave it to the draw, as a
     /// press there indexes past the options (RoomState_ModeVote reads all three).
     /// </summary>
-    private static void Play(MatchOptions options, InputScript script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net)
+    private static void Play(MatchOptions options, Func<InputScript> script, Action<string> emit, MatchResult result, Func<bool> podium, NetClients net)
     {
         LevelManagerServer level = null;
         RoomStateBase state = null;
@@ -368,7 +371,7 @@ public static class MatchHost
                 bool running = level.State.Value == GameState.Running;
                 bool vote = level.RoomState is RoomState_ModeVote;
                 TickInput Controller(uint tick) => press ? new TickInput { Roll = true, RollDown = true }
-                    : running ? script.Input((int)(tick - runningFrom)) : default;
+                    : running ? script().Input((int)(tick - runningFrom)) : default;
                 if (net != null)
                     nextTick = net.Send(Controller);
                 else

@@ -38,6 +38,11 @@ public class SessionTests
     // Two more modes for the vote, each its own scene.
     public class ScoredFfaB : ScoredFfa { }
     public class ScoredFfaC : ScoredFfa { }
+    // A mode whose default input script leaves the scripted players idle.
+    public class IdleFfa : ScoredFfa
+    {
+        public override string DefaultInput => "";
+    }
 
     /// <summary>
     /// Two teams of two, one side each, scored by team death order on a team score panel, with
@@ -190,6 +195,21 @@ public class SessionTests
         Assert.Equal(7, result.Scores[winner]);
         Assert.Equal(6, result.Scores[(byte)(1 - winner)]);
         Assert.Equal(new[] { winner, (byte)(1 - winner) }, result.FinalOrder);
+    }
+
+    /// <summary>
+    /// Issue 40: without an input script in the options, each mode played takes its own default
+    /// one. The first mode's leaves the scripted player idle; the voted mode's own (the walk, roll
+    /// and kick loop) has him roll.
+    /// </summary>
+    [Fact]
+    public void EachModeOfARandomSessionPlaysItsOwnDefaultScript()
+    {
+        List<ModeSetup> modes = new List<ModeSetup> { new IdleFfa(), new ScoredFfaB(), new ScoredFfaC() };
+        MatchResult result = MatchHost.Run(new MatchOptions { Mode = "IdleFfa", Modes = modes, Random = true, Players = 1, Bots = 1, Seed = 5, MaxScore = 10, MaxFrames = 6000 }, line => { });
+
+        Assert.NotEqual("[Scene] IdleFfa", After(result, "[Room] ModeVote").First(l => l.StartsWith("[Scene] ")));
+        Assert.True(result.Activity[0].Rolls > 0);
     }
 
     /// <summary>
